@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Camera))]
+public class PlayerCamera : MonoBehaviour
+{
+}

@@ -1,0 +1,13 @@
+using Core;
+using Core.Progress;
+using Core.Utility;
+using UnityEngine;
+
+/// <summary>
+/// Tools that shoot.
+/// </summary>
+public abstract class Weapon : Tool
+{
+	public		abstract int Damage	{ get; }
+	public		abstract bool IsBurning { get; }
+}
