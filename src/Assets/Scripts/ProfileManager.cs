@@ -3,10 +3,8 @@ using System.Collections;
 using Core;
 using Core.Collision;
 using UnityEngine;
-using Core.Net;
 using Coroutines;
 using World;
-using World.Drawables.UI;
 using World.Interfaces;
 
 public class ProfileManager : MonoBehaviour

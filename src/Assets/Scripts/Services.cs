@@ -2,15 +2,12 @@ using System.Collections;
 using Coroutines;
 using UnityEngine;
 using World;
-using World.Entities;
 using World.Interfaces;
 using World.Settings;
 using Core;
 using Core.Animation;
 using Core.Collision;
-using Core.Graphics;
 using Core.Utility;
-using World.Entities;
 
 public sealed class Services : MonoBehaviour, IUpdatable
 {
@@ -88,7 +85,7 @@ public sealed class Services : MonoBehaviour, IUpdatable
 
 	void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.F5))
+		if (UnityEngine.Input.GetKeyDown(KeyCode.F5))
 		{
 			Application.targetFrameRate = 30;
 			Debug.Log("now framerate is "+Application.targetFrameRate);

@@ -4,6 +4,7 @@ using World.Interfaces;
 using World.Settings;
 using Core;
 using Core.Collision;
+using Utility = Core.Utility;
 
 class Sign : PrefabListItem, ISign, IUpdatable, IRoomObject, IRoomObjectTransitions
 {
@@ -93,7 +94,7 @@ class Sign : PrefabListItem, ISign, IUpdatable, IRoomObject, IRoomObjectTransiti
             Vector2 direction = playerDisp.normalized;
             if (direction.y > 0 //player is south
                 && Mathf.Abs(direction.x) < Constants.Sign.ActivationSpread
-                && Services.Player.Facing == Direction.N)
+                && Services.Player.Facing == Direction.Up)
             {
                 return true;
             }

@@ -144,7 +144,7 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
 	{
 		switch (action)
 		{
-			case InputAction.Attack:
+			case InputAction.Pressed:
 				End();
 				break;
 		}
@@ -153,12 +153,12 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
 	bool mouseDown;
 	private bool MouseInput(MouseMode mode, Vector2 P)
 	{
-		if (mode == MouseMode.Down)
+		if (mode == MouseMode.Left)
 		{
 			// Record mouse down event.
 			mouseDown = true;
 		}
-		else if (mode == MouseMode.Up && mouseDown)
+		else if (mode == MouseMode.LeftUp && mouseDown)
 		{
 			End();
 		}

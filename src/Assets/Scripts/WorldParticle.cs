@@ -5,7 +5,7 @@ using Core;
 public class WorldParticle : MonoBehaviour, IUpdatable
 {
 	[SerializeField]
-	private ParticleSystem _particlePrefab;
+	private UnityEngine.ParticleSystem _particlePrefab;
 	[SerializeField]
 	private float _minDelay;
 	[SerializeField]
@@ -60,7 +60,7 @@ public class WorldParticle : MonoBehaviour, IUpdatable
 			// Instantiate particle.
 			var obj = Instantiate(_particlePrefab, Vector3.zero, Quaternion.identity);
 
-			var obj_ps = obj as ParticleSystem;
+			var obj_ps = obj as UnityEngine.ParticleSystem;
 
 			// Remember that this particle system belongs to us.
 			obj_ps.transform.parent = transform;

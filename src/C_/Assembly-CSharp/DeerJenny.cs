@@ -1,11 +1,6 @@
-using Boomlagoon.JSON;
 using Coroutines;
 using Core;
-using Core.Map;
-using Core.Messages;
-using Core.Metadata;
 using Core.Utility;
-using InControl;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +16,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 	private DeerJennyMagicBall _magicBulletPrefab;
 
 	[SerializeField]
-	private ParticleSystem _staffParticle;
+	private UnityEngine.ParticleSystem _staffParticle;
 
 	[SerializeField]
 	private AudioSource[] _stickDeflectSounds;
@@ -36,7 +31,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 	private Vector2[] _magicOffset;
 
 	[SerializeField]
-	private ParticleSystem _ballParticle;
+	private UnityEngine.ParticleSystem _ballParticle;
 
 	[SerializeField]
 	private AudioSource _introFlashSound;
@@ -74,7 +69,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 
 	private Transform blockTransform;
 
-	private ParticleSystem blockParticles;
+	private UnityEngine.ParticleSystem blockParticles;
 
 	private ICoroutineID behaviorCoroutine;
 
@@ -259,7 +254,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 			Services.AudioManager.PlayOneShot(this._summonOrbSound, AudioManager.AudioLayer.World, 0f, null, 0f);
 			Services.AudioManager.PlayOneShot(this._spawnStaticFireSound, AudioManager.AudioLayer.World, 0f, null, 0f);
 			Vector3 orbPosition = base.transform.position + (Vector3)this._magicOffset[UnityEngine.Random.Range(0, 7)];
-			ParticleSystem loadParticle = Services.ParticleSystemManager.CreateParticleSystem("LoadMagicOrb", null).GetComponent<ParticleSystem>();
+			UnityEngine.ParticleSystem loadParticle = Services.ParticleSystemManager.CreateParticleSystem("LoadMagicOrb", null).GetComponent<UnityEngine.ParticleSystem>();
 			loadParticle.transform.position = orbPosition;
 			loadParticle.Play(true);
 			this.sprite.Play("Ultra");
@@ -392,7 +387,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 		if (this.blockTransform == null || (this.blockParticles != null && !this.blockParticles.isPlaying))
 		{
 			this.blockTransform = Services.ParticleSystemManager.CreateParticleSystem("BlockSpark", base.transform);
-			this.blockParticles = this.blockTransform.GetComponentInChildren<ParticleSystem>();
+			this.blockParticles = this.blockTransform.GetComponentInChildren<UnityEngine.ParticleSystem>();
 			Services.AudioManager.PlayOneShot((Services.Player.CurrentWeapon != Services.Player.Stick) ? this._swordDeflectSounds : this._stickDeflectSounds, base.transform.position, AudioManager.AudioLayer.World, 0f, null, 0f);
 		}
 	}

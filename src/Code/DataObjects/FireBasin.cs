@@ -15,7 +15,7 @@ internal class FireBasin : PrefabListItem, ITriggerObject
 
 	private SpriteAnimation spriteAnimation;
 	private Transform particleSystemTransform;
-	private ParticleSystem emitter;
+	private UnityEngine.ParticleSystem emitter;
 	private LightSource lightSource;
 	private float lightIntensity;
 	private Animation glowAnimation;
@@ -99,7 +99,7 @@ internal class FireBasin : PrefabListItem, ITriggerObject
 		particleSystemTransform = Services.ParticleSystemManager.CreateParticleSystem("FireBasin", transform);
 		float flameDepth = Position2D.GetDepth(worldPosition + new Vector2(Constants.Tile.Width / 2.0f, Constants.Tile.Height / 2.0f));
 		Position2D.SetDepth(particleSystemTransform, flameDepth);
-		emitter = particleSystemTransform.GetComponent<ParticleSystem>();
+		emitter = particleSystemTransform.GetComponent<UnityEngine.ParticleSystem>();
 		emitter.Stop();
 		emitter.Clear();
 

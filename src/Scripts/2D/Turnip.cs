@@ -226,7 +226,7 @@ public class Turnip : Enemy {
       Services.Player.Character.TakeDamage(Constants.Turnip.Damage, kbForce, DamageType.Bump);
     }
     if ((other.CollisionTags & CollisionTags.Ground) != 0) {
-      if (other.Transform.parent.GetComponent<Bomb>() != null) {
+      if (other.transform.parent.GetComponent<Bomb>() != null) {
         // bomb hit me
         Direction dir = Core.Utility.Position.GeneralDirectionFromVector(other.Center - self.Center);
         Character.TakeDamage(Constants.Bomb.EnemyDamage, Core.Utility.Position.GetVectorFromDirection(dir) * Constants.Bomb.EnemyExplosionKnockBackForce, DamageType.Explosion);
@@ -236,7 +236,7 @@ public class Turnip : Enemy {
 
   protected override void OnBodyCollision(RectCollider self, RectCollider other) {
     if ((other.CollisionTags & CollisionTags.Ground) != 0) {
-      if (other.Transform.parent.GetComponent<Bomb>() != null) {
+      if (other.transform.parent.GetComponent<Bomb>() != null) {
         // bomb hit me
         Direction dir = Core.Utility.Position.GeneralDirectionFromVector(self.Center - other.Center);
         Character.TakeDamage(Constants.Bomb.EnemyDamage, Core.Utility.Position.GetVectorFromDirection(dir) * Constants.Bomb.EnemyExplosionKnockBackForce, DamageType.Explosion);

@@ -6,7 +6,7 @@ public class SkipToScene : MonoBehaviour {
 	[SerializeField] private string sceneName = "Intro05";
 
 	void Update () {
-		if (Input.GetButtonDown("Attack") || Input.GetButtonDown("MenuAccept") || Input.GetMouseButtonDown(0)) {
+		if (UnityEngine.Input.GetButtonDown("Attack") || UnityEngine.Input.GetButtonDown("MenuAccept") || UnityEngine.Input.GetMouseButtonDown(0)) {
 			if (objectsToDestroy != null) {
 				foreach (GameObject go in objectsToDestroy)
 					if (go != null)

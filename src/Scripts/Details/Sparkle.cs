@@ -1,13 +1,14 @@
 using UnityEngine;
 using System.Collections;
 using Core;
+using Utility = Core.Utility;
 
 public class Sparkle : MonoBehaviour, IUpdatable {
     [SerializeField] private AudioSource[] _sparksSounds;
 
     private const float Time = 0.33f;
 
-    private ParticleSystem particleEffect;
+    private UnityEngine.ParticleSystem particleEffect;
     private ISparkleObject objectToTrack = null;
     private bool skip = false;
     private Vector3 startPosition = Vector3.zero;
@@ -70,7 +71,7 @@ public class Sparkle : MonoBehaviour, IUpdatable {
 
     public void Initialize() {
         Transform particle = Services.ParticleSystemManager.CreateParticleSystem("SparkTrigger", this.transform);
-        this.particleEffect = particle.GetComponent<ParticleSystem>();
+        this.particleEffect = particle.GetComponent<UnityEngine.ParticleSystem>();
         this.particleEffect.transform.localPosition = Vector3.zero;
 
         Services.CoroutineManager.StartCoroutine(Move(), null);

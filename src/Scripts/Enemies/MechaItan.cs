@@ -6,6 +6,7 @@ using Core;
 using Core.Utility;
 using Core.Collision;
 using UnityEngine;
+using Utility = Core.Utility;
 
 public class MechaItan : Enemy, IBoss, IBlockableEnemy
 {
@@ -712,7 +713,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         mainObj.position = pos.startPosition;
         spriteObj.localPosition = pos.spriteStart;
         shadowObj.localScale = pos.shadowScaleFinal;
-        shadowObj.SetDepth(Core.Constants.DepthOrder.Shadow);
+        Position2D.SetDepth(shadowObj, Core.Constants.DepthOrder.Shadow);
     }
 
     /// <summary>
@@ -750,7 +751,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             mainObj.position = Utility.Misc.LinearStep(pos.startPosition, pos.finalPosition, f);
             spriteObj.localPosition = Utility.Misc.QuadraticBezierCurve(pos.spriteStart, pos.spriteTop, pos.spriteFinal, f);
             shadowObj.localScale = Utility.Misc.QuadraticBezierCurve(pos.shadowScaleFinal, pos.shadowScaleTop, pos.shadowScaleFinal, f);
-            shadowObj.SetDepth(Core.Constants.DepthOrder.Shadow);
+            Position2D.SetDepth(shadowObj, Core.Constants.DepthOrder.Shadow);
 
             if (!owner.skipShoot)
                 yield return null;
@@ -771,7 +772,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         var results = new ShootAnimatePositions();
         results.finalPosition = landingTile.ToWorldPosition();
         results.finalPosition.y = -results.finalPosition.y;
-        results.finalPosition.z = ((Vector2)results.finalPosition).GetDepth();
+        results.finalPosition.z = Position2D.GetDepth((Vector2)results.finalPosition);
 
         results.startPosition = startPosition;
 
@@ -936,7 +937,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         yield return AnimateShootingObject(this, 3, fireBasin.gameObject.transform, spriteObject.transform, shadowObject.transform, pos);
         context.ShotObject = null;
 
-        fireBasin.transform.SetDepth(Constants.DepthOrder.Trigger);
+        Position2D.SetDepth(fireBasin.transform, Constants.DepthOrder.Trigger);
         Services.AudioManager.PlayOneShot(_fireLandsSounds, fireBasin.transform.position, AudioManager.AudioLayer.World, 0f, null, 0);
 
         if (skipShoot)
@@ -2314,7 +2315,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
                 pos.finalPosition = landingTile.ToWorldPosition();
             }
             pos.finalPosition.y = -pos.finalPosition.y;
-            pos.finalPosition.z = ((Vector2)pos.finalPosition).GetDepth();
+            pos.finalPosition.z = Position2D.GetDepth((Vector2)pos.finalPosition);
             pos.finalPosition += PositionAdjust;
             pos.shadowScaleFinal = shadowSprite.Transform.localScale;
 

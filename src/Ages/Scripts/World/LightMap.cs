@@ -3,7 +3,6 @@ using Core;
 using World;
 
 using UTF = Core.IUpdatable;
-using OI = Core.Interactions.ObjectInteraction;
 
 using UL = UnityEngine;
 using IRON = World.Interfaces.IRoomObjectTransitions;
@@ -13,6 +12,7 @@ using MTH = Core.Utility.Misc;
 
 using UC = UnityEngine.Color;
 using T = UnityEngine.Texture2D;
+using ConstantTypes = Core.ConstantTypes;
 
 public class LightMap : UL.MonoBehaviour, UTF, IRON
 {

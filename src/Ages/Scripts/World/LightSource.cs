@@ -2,15 +2,12 @@ using Core;
 using World;
 using World.Interfaces;
 
-using Upd = Core.IUpdatable;
-using RO = World.RoomObject;
 
 using IRoomOb = World.Interfaces.IRoomObjectTransitions;
 using OT = World.ObjectType;
 
 using IRoom = World.Interfaces.IRoom;
 
-using OI = Core.Interactions.ObjectInteraction;
 
 using UL = UnityEngine;
 
@@ -18,6 +15,7 @@ using MTH = Core.Utility.Misc;
 
 using UC = UnityEngine.Color;
 using PO = Core.Point;
+using Utility = Core.Utility;
 
 public class LightSource : UL.MonoBehaviour
 {

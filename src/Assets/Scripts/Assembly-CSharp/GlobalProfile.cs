@@ -14,7 +14,8 @@ public class GlobalProfile
 	public enum TouchMode
 	{
 		TouchScreen = 0,
-		TouchIcons = 1
+		TouchIcons = 1,
+		Off = 2
 	};
 
 	//== Constants

@@ -3,7 +3,6 @@ using Core;
 using Core.Animation;
 using System.Collections;
 using System.Collections.Generic;
-using Core.Planes;
 using Core.Utility;
 
 [RequireComponent(typeof(Camera))]

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Coroutines;
-using Core.Audio;
 using Core.Utility;
-using Player;
 using World;
 
 

@@ -3,11 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Core;
 using Core.Collision;
-using Core.Enums;
-using Core.Strings;
 using Core.Utility;
 using Coroutines;
-using International;
 using World;
 using World.Interfaces;
 
@@ -96,7 +93,7 @@ class OldMan : Enemy, IOldMan
 	{
 		var position = tilePosition.ToWorldPosition() + new Vector2(0.5f, 0.5f);
 
-		transform.Set2DPositionAutoDepth(position);
+		Position2D.Set2DPositionAutoDepth(transform, position);
 
 		spriteAnimation = Services.AnimationManager.CreateAnimation("OldMan", gameObject.transform);
 		spriteAnimation.PlaySingleFrame("Idle", 0);
@@ -108,7 +105,7 @@ class OldMan : Enemy, IOldMan
 
 		shadowSprite = Services.AnimationManager.CreateAnimation("ShadowBlob", transform);
 		shadowSprite.Play("Character");
-		shadowSprite.Transform.SetDepth(Constants.DepthOrder.Shadow);
+		Position2D.SetDepth(shadowSprite.Transform, Constants.DepthOrder.Shadow);
 		shadowSprite.Transform.localPosition = new Vector3(0, 0.03f, 0);
 		shadowSprite.Transform.localScale = new Vector3(0.75f, 0.5f, 1);
 		shadowSprite.Alpha = 0.3f;
@@ -163,7 +160,7 @@ class OldMan : Enemy, IOldMan
 		if(ignoreCollisionTime > 0)
 			return;
 
-		if((other.CollisionTags & CollisionTag.Sword) != 0)
+		if((other.CollisionTags & CollisionTags.Sword) != 0)
 		{
 			MeleeWeapon weapon = other.Tag as MeleeWeapon;
 			if(weapon != null)
@@ -183,7 +180,7 @@ class OldMan : Enemy, IOldMan
 				ignoreCollisionTime = 0.75f;
 			}
 		}
-		else if((other.CollisionTags & CollisionTag.Freeze) != 0)
+		else if((other.CollisionTags & CollisionTags.Freeze) != 0)
 		{
 			Freezed();
 			ignoreCollisionTime = 0.75f;
@@ -480,14 +477,14 @@ class OldMan : Enemy, IOldMan
 
 		Vector2 startPosition = new Vector2(transform.position.x, -transform.position.y);
 
-		particles.Set2DPosition(startPosition, Constants.DepthOrder.EnemyFlySmokeParticle);
+		Position2D.Set2DPosition(particles, startPosition, Constants.DepthOrder.EnemyFlySmokeParticle);
 
 		yield return Core.Utility.Coroutines.DoActionForTime(Constants.OldMan.FlyTime, (t) =>
 		{
 			Vector2 newPosition = new Vector2(startPosition.x, startPosition.y - t * Constants.OldMan.FlyHeight);
 
-			transform.Set2DPositionAutoDepth(newPosition);
-			particles.Set2DPositionNoDepthChange(newPosition);
+			Position2D.Set2DPositionAutoDepth(transform, newPosition);
+			Position2D.Set2DPositionNoDepthChange(particles, newPosition);
 		});
 
 		ParticleEmitter[] particleEmitters = particles.GetComponentsInChildren<ParticleEmitter>();
@@ -507,7 +504,7 @@ class OldMan : Enemy, IOldMan
 	{
 		var position = tile.ToWorldPosition() + new Vector2(0.5f, 0.5f);
 
-		transform.Set2DPositionAutoDepth(position);
+		Position2D.Set2DPositionAutoDepth(transform, position);
 
 		if(!SpawnedByBoss)
 		{

@@ -108,7 +108,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
     private SpriteAnimation sprite;
 
     private Transform blockTransform;
-    private ParticleSystem blockParticles;
+    private UnityEngine.ParticleSystem blockParticles;
 
     private int currentFrame = -1;
     #endregion
@@ -213,7 +213,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
         if (blockTransform == null || (blockParticles != null && !blockParticles.isPlaying))
         {
             blockTransform = Services.ParticleSystemManager.CreateParticleSystem("BlockSpark", transform);
-            blockParticles = blockTransform.GetComponentInChildren<ParticleSystem>();
+            blockParticles = blockTransform.GetComponentInChildren<UnityEngine.ParticleSystem>();
             Services.AudioManager.PlayOneShot(Services.Player.CurrentWeapon == Services.Player.Stick ? _stickDeflectSounds : _swordDeflectSounds,
                                               transform.position, AudioManager.AudioLayer.World);
         }

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Core.Audio;
-using Core.Input;
 using Core.Utility;
 
 public class PauseMenuLayer : MonoBehaviour

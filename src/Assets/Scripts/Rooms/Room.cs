@@ -9,6 +9,7 @@ using Core.Collision;
 using Core;
 using Core.Utility;
 using Coroutines;
+using Utility = Core.Utility;
 
 public class Room : PrefabListItem, IRoom
 {

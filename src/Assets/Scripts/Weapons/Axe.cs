@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Core;
-using Core.Audio;
 using Core.Collision;
 using Core.Utility;
 
-using Player;
 
 using World.Interfaces;
 
@@ -204,7 +202,7 @@ class Axe : Projectile
 	{
 		HasBeenTeleported = true;
 		
-		Vector2 position = Position.ToWorldPosition(tile);
+		Vector2 position = Core.Utility.Position.ToWorldPosition(tile);
 		
 		position2D.Position = position + Constants.TeleportWandTarget.IceBulletTeleportOffset;
 	}

@@ -174,7 +174,7 @@ public class PushBlock : World.Settings.PrefabListItem, IRoomObject
 
 	void Collided(RectCollider self, RectCollider other)
 	{
-		if((other.CollisionTags & CollisionTag.Freeze) == CollisionTag.Freeze)
+		if((other.CollisionTags & CollisionTags.Freeze) == CollisionTags.Freeze)
 			Freeze();
 	}
 
@@ -222,7 +222,7 @@ public class PushBlock : World.Settings.PrefabListItem, IRoomObject
 		Despawn();
 
 		var particles = Services.ParticleSystemManager.CreateParticleSystem("EnemyMelt", transform);
-		particles.Set2DPosition(Position2D.Position + Constants.PushBlock.MeltOffset, Position2D.Position.y);
+		Position2D.Set2DPosition(particles, Position2D.Position + Constants.PushBlock.MeltOffset, Position2D.Position.y);
 
 		Services.CameraEffects.Impact(Constants.PushBlock.DestroyShakeStrength, Constants.PushBlock.DestroyShakeNegation);
 

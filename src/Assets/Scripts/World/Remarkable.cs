@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using Core;
-using Core.Strings;
 using Core.Utility;
 using Coroutines;
-using International;
 using UnityEngine;
 using World.Interfaces;
 

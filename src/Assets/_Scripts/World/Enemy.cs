@@ -4,7 +4,6 @@ using Coroutines;
 using UnityEngine;
 using Core;
 using Core.Collision;
-using Core.Input;
 using Core.Utility;
 using World;
 using World.Settings;
@@ -117,7 +116,7 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 
 	protected virtual IEnumerator Spawn()
 	{
-		Services.AudioManager.PlayOneShot(_spawnDespawnSmokeSounds, transform.position, AudioManager.AudioLayer.World, pitchVariation: 0.25f, filter: "nmes");
+		Services.AudioManager.PlayOneShot(_spawnDespawnSmokeSounds, transform.position, AudioManager.AudioLayer.World);
 
 		Transform t = Services.ParticleSystemManager.CreateParticleSystem("EnemySpawn");
 		t.localPosition = transform.position + (Vector3)Data.DeathEffectOffset;
@@ -149,7 +148,7 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 			Destroy(t.gameObject, 2.0f);
 
 			Character.ShadowSprite.Alpha = 0f;
-			Services.AudioManager.PlayOneShot(_spawnDespawnSmokeSounds, transform.position, AudioManager.AudioLayer.World, pitchVariation: 0.25f, filter: "nmes");
+			Services.AudioManager.PlayOneShot(_spawnDespawnSmokeSounds, transform.position, AudioManager.AudioLayer.World);
 		}
 	}
 

@@ -3,7 +3,6 @@ using System.Collections;
 using Coroutines;
 using Core;
 using Core.Utility;
-using Cutscene;
 using UnityEngine;
 using World.Interfaces;
 
@@ -31,10 +30,10 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
     private TheLichousFireBall _fireBallPrefab;
 
     [SerializeField]
-    private ParticleSystem _leftHandParticles;
+    private UnityEngine.ParticleSystem _leftHandParticles;
 
     [SerializeField]
-    private ParticleSystem _rightHandParticles;
+    private UnityEngine.ParticleSystem _rightHandParticles;
 
     [SerializeField]
     private AudioSource[] _stickDeflectSounds;
@@ -64,7 +63,7 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
     private MeshRenderer _glowRenderer;
 
     [SerializeField]
-    private ParticleSystem[] _orbs;
+    private UnityEngine.ParticleSystem[] _orbs;
 
     [SerializeField]
     private Transform _orbParent;
@@ -200,7 +199,7 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
 
         yield return Core.Utility.Coroutines.WaitForTime(0.75f, UpdateLayer.Gameplay);
 
-        Services.CutsceneManager.Trigger(CutsceneType.BossHere, Character.Collider.Center, string.Empty, 0.0f, true, true);
+        Services.CutsceneManager.Trigger(Cutscene.BossHere, Character.Collider.Center, string.Empty, 0.0f, true, true);
 
         yield return Core.Utility.Coroutines.WaitForTime(0.75f, UpdateLayer.Gameplay);
 
@@ -779,7 +778,7 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
 
         deathAnimationRunning = false;
 
-        sprite.GameObject.transform.SetDepth(Constants.DepthOrder.DeadEnemies);
+        Position2D.SetDepth(sprite.GameObject.transform, Constants.DepthOrder.DeadEnemies);
     }
     #endregion
 

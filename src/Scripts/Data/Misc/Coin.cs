@@ -58,7 +58,7 @@ internal class Coin : MonoBehaviour
 
     private void Update()
     {
-        if (!isInitialized || destroying || UpdateManager.GetPause(UpdateLayer.WorldLayer))
+        if (!isInitialized || destroying || UpdateManager.GetPause(UpdateLayer.World))
             return;
 
         var coinPos = Services.HUD.CoinPosition + randomHUD;

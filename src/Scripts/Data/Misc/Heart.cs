@@ -5,7 +5,6 @@ using Core.Utility;
 using UnityEngine;
 using Coroutines;
 using World;
-using World.BookKeeping;
 using World.Interfaces;
 
 /// <summary>
@@ -119,7 +118,7 @@ internal class Heart : MonoBehaviour, IRoomObjectTransitions
 
     private void Collision(RectCollider self, RectCollider other)
     {
-        if (((other.CollisionTags & Tags.Player) != 0) || (other.Tag as MeleeWeapon) != null)
+        if (((other.CollisionTags & CollisionTags.Player) != 0) || (other.Tag as MeleeWeapon) != null)
         {
             Destroy();
             Services.Player.SetHealth(Services.Player.Health + 4);

@@ -3,7 +3,6 @@ using Core;
 using Core.Collision;
 using Coroutines;
 using UnityEngine;
-using World.BookKeeping;
 using World.Interfaces;
 
 [RequireComponent(typeof(Position2D))]

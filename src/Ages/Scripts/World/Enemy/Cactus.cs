@@ -4,16 +4,14 @@ using Coroutines;
 using World;
 using World.Interfaces;
 
-using Upd = Core.IUpdatable;
-using RO = World.RoomObject;
 
-using OI = Core.Interactions.ObjectInteraction;
 
 using UL = UnityEngine;
 
 using MTH = Core.Utility.Misc;
 
 using IEnumerator = System.Collections.IEnumerator;
+using ConstantTypes = Core.ConstantTypes;
 
 public class Cactus : Enemy
 {

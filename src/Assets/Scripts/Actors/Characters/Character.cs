@@ -5,7 +5,6 @@ using Input;
 using Core;
 using Core.ConstantTypes;
 using Core.Collision;
-using Core.Strategic;
 using Core.Utility;
 using World;
 using Coroutines;

@@ -508,13 +508,13 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     Vector2 pressPos, prevPos;
     bool MouseInput(Input.MouseMode mode, Vector2 P)
     {
-        if (mode == Input.MouseMode.Press)
+        if (mode == Input.MouseMode.Left)
         {
             prevPos = pressPos = P;
             pressTime = Time.realtimeSinceStartup;
             didMove = false;
         }
-        else if (mode == Input.MouseMode.Release)
+        else if (mode == Input.MouseMode.LeftUp)
         {
             if (!didMove)
             {

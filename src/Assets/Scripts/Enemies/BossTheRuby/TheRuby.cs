@@ -712,7 +712,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
     }
     yield return base.NormalDieEffect();
     deathAnimationRunning = false;
-    sprite.GameObject.transform.SetDepth(Constants.DepthOrder.DeadEnemies);
+    Position2D.SetDepth(sprite.GameObject.transform, Constants.DepthOrder.DeadEnemies);
   }
   public Vector2 CameraPosition
   {

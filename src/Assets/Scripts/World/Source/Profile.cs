@@ -6,6 +6,8 @@ using System.Xml;
 using Core;
 using UnityEngine;
 using World.Interfaces;
+using Utility = Core.Utility;
+using World;
 public class Profile : IProfile {
 	private XmlDocument document;
 	private XmlDeclaration declaration;

@@ -472,15 +472,15 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 
     private bool BuyClicked()
 	{
-		if (Input.GetAxis("Attack") > 0f)
+		if (UnityEngine.Input.GetAxis("Attack") > 0f)
         {
             return true;
         }
-        if (Platform.HasTouch && Input.GetMouseButtonDown(0))
+        if (Platform.HasTouch && UnityEngine.Input.GetMouseButtonDown(0))
         {
             var leftPoint = camera.WorldToScreenPoint(Ittle.transform.position - (Vector3.right * 1f));
             var rightPoint = camera.WorldToScreenPoint(Ittle.transform.position + (Vector3.right * 1f));
-            var mousePos = Input.mousePosition;
+            var mousePos = UnityEngine.Input.mousePosition;
             if (mousePos.x > leftPoint.x && mousePos.x < rightPoint.x)
             {
                 return true;
@@ -491,13 +491,13 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 
 	private bool BuyReleased()
 	{
-		if (Input.GetAxis("Attack") > 0f)
+		if (UnityEngine.Input.GetAxis("Attack") > 0f)
 		{
 			return false;
 		}
 		if (Platform.HasTouch)
         {
-            return !Input.GetMouseButton(0);
+            return !UnityEngine.Input.GetMouseButton(0);
         }
         return true;
 	}
@@ -549,7 +549,7 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 		
 		while (true)
 		{
-			if (Input.GetAxis("Attack") > 0f || ClickedAccept)
+			if (UnityEngine.Input.GetAxis("Attack") > 0f || ClickedAccept)
 			{
 				ClickedDecline = ClickedAccept = false;
 				
@@ -600,7 +600,7 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 				}
 				break;
 			}
-			else if (Input.GetAxis("IceWand") > 0f || ClickedDecline)
+			else if (UnityEngine.Input.GetAxis("IceWand") > 0f || ClickedDecline)
 			{
 				ClickedDecline = ClickedAccept = false;
 

@@ -5,6 +5,7 @@ using Core.Collision;
 using Core.Utility;
 using UnityEngine;
 using World;
+using World.Interfaces;
 
 public class Fishbun : Enemy
 {

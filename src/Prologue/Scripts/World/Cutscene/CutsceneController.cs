@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Core.Math;
 using Core.Utility;
 
 public class CutsceneController : MonoBehaviour, IUpdatable {
@@ -430,7 +429,7 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
             return;
         }
 
-        if(Input.GetButtonDown("MenuAccept") || Input.GetButtonDown("Attack") || Input.GetMouseButtonDown(0)) {
+        if(UnityEngine.Input.GetButtonDown("MenuAccept") || UnityEngine.Input.GetButtonDown("Attack") || UnityEngine.Input.GetMouseButtonDown(0)) {
             Progress();
         }
     }

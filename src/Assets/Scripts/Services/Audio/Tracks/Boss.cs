@@ -52,7 +52,7 @@ namespace Tracks
             }
             
             fadeOutCoroutine.Stop();
-            fadeInCoroutine = Services.CoroutineManager.StartCoroutine(FadeIn(), null, CoroutineLayer.ServiceMusicPlayer);
+            fadeInCoroutine = Services.CoroutineManager.StartCoroutine(FadeIn(), null, CoroutineLayer.Music);
         }
 
         ICoroutineID fadeInCoroutine;
@@ -82,7 +82,7 @@ namespace Tracks
 
             fadeInCoroutine.Stop();
 
-            fadeOutCoroutine = Services.CoroutineManager.StartCoroutine(FadeOut(), null, CoroutineLayer.ServiceMusicPlayer);
+            fadeOutCoroutine = Services.CoroutineManager.StartCoroutine(FadeOut(), null, CoroutineLayer.Music);
         }
         
         IEnumerator FadeOut()

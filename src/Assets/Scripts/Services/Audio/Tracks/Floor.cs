@@ -54,7 +54,7 @@ namespace Tracks
         {
             base.Begin();
             fadeOutCoroutine.Stop();
-            fadeInCoroutine = Services.CoroutineManager.StartCoroutine(FadeIn(), null, CoroutineLayer.ServiceMusicPlayer);
+            fadeInCoroutine = Services.CoroutineManager.StartCoroutine(FadeIn(), null, CoroutineLayer.Music);
         }
 
         ICoroutineID fadeInCoroutine;
@@ -84,7 +84,7 @@ namespace Tracks
             
             //Timeout
             if (this.Timeout > 0.0f)
-                timeoutCoroutine = Services.CoroutineManager.StartCoroutine(TimeoutCheck(), null, CoroutineLayer.ServiceMusicPlayer);
+                timeoutCoroutine = Services.CoroutineManager.StartCoroutine(TimeoutCheck(), null, CoroutineLayer.Music);
      
         }
 
@@ -95,7 +95,7 @@ namespace Tracks
             timeoutCoroutine.Stop();
             fadeInCoroutine.Stop();
 
-            fadeOutCoroutine = Services.CoroutineManager.StartCoroutine(FadeOut(), null, CoroutineLayer.ServiceMusicPlayer);
+            fadeOutCoroutine = Services.CoroutineManager.StartCoroutine(FadeOut(), null, CoroutineLayer.Music);
         }
         
         IEnumerator FadeOut()

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SteamLeaderboards;
 
 public static class GameCenterLoggerInner
 {

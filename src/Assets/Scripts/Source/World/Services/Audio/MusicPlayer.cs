@@ -7,7 +7,7 @@ using UnityEngine;
 using Coroutines;
 using Core;
 using Tracks;
-using World.Implementations;
+using TransportationObjectHolder = World.Implementations.TransportationObjectHolder;
 using World.Interfaces;
 
 public class MusicPlayer : IWorldObject

@@ -2,6 +2,7 @@ using Coroutines;
 using UnityEngine;
 using Core;
 using Input;
+using Manager = Input.Manager;
 using System.Collections.Generic;
 using System;
 

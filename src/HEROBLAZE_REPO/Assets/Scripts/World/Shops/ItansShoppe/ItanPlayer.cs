@@ -168,9 +168,9 @@ public class ItanPlayer: MonoBehaviour
         }
 
         // figure out what kind of movement we have
-        float dirAxis=Input.GetAxisRaw("Horizontal");
-        bool leftIsDown=Input.GetKey(InputUtil.LeftKey);
-        bool rightIsDown=Input.GetKey(InputUtil.RightKey);
+        float dirAxis=UnityEngine.Input.GetAxisRaw("Horizontal");
+        bool leftIsDown=UnityEngine.Input.GetKey(InputUtil.LeftKey);
+        bool rightIsDown=UnityEngine.Input.GetKey(InputUtil.RightKey);
 
         if(leftIsDown)
         {
@@ -183,11 +183,11 @@ public class ItanPlayer: MonoBehaviour
 
         if(Platform.HasTouch)
         {
-            if(Input.GetMouseButton(0))
+            if(UnityEngine.Input.GetMouseButton(0))
             {
                 Camera c=Services.World.ItansShoppe.Camera;
 
-                Vector3 mousePos=Input.mousePosition;
+                Vector3 mousePos=UnityEngine.Input.mousePosition;
                 Vector3 thisPt=c.WorldToScreenPoint(transform.position-Vector3.right*1);
                 Vector3 plusPt=c.WorldToScreenPoint(transform.position+Vector3.right*1);
 

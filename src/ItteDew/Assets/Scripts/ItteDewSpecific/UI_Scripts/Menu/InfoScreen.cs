@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Security.Policy;
 using Core;
-using Core.Messaging;
 using Core.Utility;
 
 
@@ -260,9 +259,9 @@ public class InfoScreen : MonoBehaviour
         this.showCoroutine = null;
         while (true)
         {
-            if (Input.GetAxisRaw("Attack") > 0 || Input.GetMouseButton(0))
+            if (UnityEngine.Input.GetAxisRaw("Attack") > 0 || UnityEngine.Input.GetMouseButton(0))
             {
-                while (Input.GetAxisRaw("Attack") > 0 || Input.GetMouseButton(0))
+                while (UnityEngine.Input.GetAxisRaw("Attack") > 0 || UnityEngine.Input.GetMouseButton(0))
                 {
                     yield return null;
                 }

@@ -4,6 +4,7 @@ using Core.Utility;
 using System.Collections.Generic;
 using UnityEngine;
 using World;
+using ConstantTypes = Core.ConstantTypes;
 
 class IceBullet : Projectile
 {

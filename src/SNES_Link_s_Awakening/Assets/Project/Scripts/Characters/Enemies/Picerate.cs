@@ -5,7 +5,7 @@ using Core;
 using Core.Collision;
 using Coroutines;
 using World;
-using World.Components;
+using World.Interfaces;
 
 public class Picerate : Enemy, IBlockableEnemy
 {
@@ -418,6 +418,6 @@ public class Picerate : Enemy, IBlockableEnemy
         yield return base.NormalDieEffect();
 
         // Fix depth.
-        this.sprite.GameObject.transform.SetDepth(Core.Constants.DepthOrder.DeadEnemies);
+        Position2D.SetDepth(this.sprite.GameObject.transform, Core.Constants.DepthOrder.DeadEnemies);
     }
 }

@@ -1,6 +1,4 @@
 using Core;
-using Core.Physics;
-using Core.Progress;
 using Core.Utility;
 using UnityEngine;
 
@@ -54,7 +52,7 @@ public class TeleportWandTarget : Tool
         case World.TileType.Sand:
             Services.AudioManager.PlayOneShot(_teleportHitSand, soundPos);
             Transform sandBlastFX = Services.ParticleSystemManager.CreateParticleSystem("SandBlast");
-            sandBlastFX.Set2DPositionAutoDepth(Services.Player.Character.FeetPosition + Constants.TeleportWandTarget.SandBlastOffset);
+            Position2D.Set2DPositionAutoDepth(sandBlastFX, Services.Player.Character.FeetPosition + Constants.TeleportWandTarget.SandBlastOffset);
         	yield break;
         case World.TileType.HotLava:
             if (((Room)Services.World.ActiveRoom).CheckActiveFireBasin(position)) yield break;

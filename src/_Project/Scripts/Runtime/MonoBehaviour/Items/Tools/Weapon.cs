@@ -1,5 +1,4 @@
 using Core;
-using Core.Progress;
 using Core.Utility;
 using UnityEngine;
 

@@ -32,7 +32,7 @@ public class Block : PrefabListItem, IRoomObject, IRoomObjectTransitions
     {
         Vector2 worldPosition = Position.ToWorldPosition(tilePosition);
         WorldPosition = worldPosition;
-        transform.Set2DPositionAutoDepth(worldPosition);
+        Position2D.Set2DPositionAutoDepth(transform, worldPosition);
 
         switch (owningRoom.RoomID.Data.Floor.Zone.Name)
         {

@@ -72,7 +72,7 @@ namespace Tracks
         /// <param name="volume">The volume to play the track at (default: 1f)</param>
         public Rooms(string zoneName, string trackName, Point[] roomIndices, float volume = 1f)
             :
-            base(zoneName, trackName)
+            base(zoneName, new[] { trackName })
         {
             // Save the properties
             this.Volume = volume;
@@ -296,7 +296,7 @@ namespace Tracks
         /// <param name="volume">The volume at which to play the track at</param>
         public Zone(string zoneName, string trackName, float volume = 1f, float timeout = 0f)
             : 
-            base(zoneName, trackName) 
+            base(zoneName, new[] { trackName }) 
         {
             // Save the properties
             this.Volume = volume;

@@ -21,8 +21,8 @@ public class AnimatedTile : PrefabListItem, IRoomObject, IAnimatedTile, IRoomObj
 	{
         Vector2 worldPosition = Position.ToWorldPosition(tilePosition);
         WorldPosition = worldPosition;
-		transform.Set2DPositionAutoDepth(worldPosition);
-		transform.SetDepth(-1f);
+		Position2D.Set2DPositionAutoDepth(transform, worldPosition);
+		Position2D.SetDepth(transform, -1f);
 
 	    sprite = Services.AnimationManager.CreateAnimation(Animation, transform);
 	    sprite.PackedSprite.PlayAnim(0);

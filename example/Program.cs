@@ -1,0 +1,119 @@
+// The host's part: starts the engine stand-in on one of the game's scenes, feeds it the key presses of an input file
+// frame by frame, and prints every Debug line and, on `show`, the screen.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+internal static class Program
+{
+	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME]";
+
+	private static int Main(string[] args)
+	{
+		string input = null;
+		string scene = "Start";
+		string data = null;
+		string platform = null;
+		List<string> positional = new List<string>();
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--data" && i + 1 < args.Length)
+			{
+				data = args[++i];
+			}
+			else if (args[i] == "--platform" && i + 1 < args.Length)
+			{
+				platform = args[++i];
+			}
+			else
+			{
+				positional.Add(args[i]);
+			}
+		}
+		if (positional.Count < 1 || positional.Count > 2)
+		{
+			Console.Error.WriteLine(Usage);
+			return 2;
+		}
+		input = positional[0];
+		if (positional.Count == 2)
+		{
+			scene = positional[1];
+		}
+
+		EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+		EngineHost.PersistentDataPath = data ?? Path.Combine(Path.GetTempPath(), "ittledew-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(EngineHost.PersistentDataPath);
+		if (platform != null)
+		{
+			EngineHost.Platform = ParsePlatform(platform);
+		}
+
+		Scenes.Register();
+		EngineHost.LoadScene(scene);
+
+		int lineNumber = 0;
+		foreach (string raw in File.ReadAllLines(input))
+		{
+			lineNumber++;
+			string line = raw.Trim();
+			if (line.Length == 0 || line.StartsWith("#"))
+			{
+				continue;
+			}
+			string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			int frames;
+			if (words[0] == "show")
+			{
+				ScreenPrinter.Print();
+			}
+			else if (words[0] == "quit")
+			{
+				EngineHost.Quit();
+				EngineHost.Frame();
+				return 0;
+			}
+			else if (words[0] == "pointer" && words.Length == 3)
+			{
+				EngineHost.SetPointer(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)));
+			}
+			else if (int.TryParse(words[0], out frames))
+			{
+				EngineHost.SetHeld(new ArraySegment<string>(words, 1, words.Length - 1));
+				for (int f = 0; f < frames; f++)
+				{
+					EngineHost.Frame();
+				}
+				EngineHost.SetHeld(new string[0]);
+			}
+			else
+			{
+				Console.Error.WriteLine(input + ":" + lineNumber + ": not a step: " + line);
+				return 2;
+			}
+		}
+		return 0;
+	}
+
+	private static RuntimePlatform ParsePlatform(string name)
+	{
+		switch (name.ToLowerInvariant())
+		{
+			case "steam":
+			case "desktop":
+			case "windows":
+				return RuntimePlatform.WindowsPlayer;
+			case "iphone":
+			case "ios":
+				return RuntimePlatform.IPhonePlayer;
+			case "android":
+				return RuntimePlatform.Android;
+			case "wiiu":
+			case "wii":
+				return RuntimePlatform.WiiU;
+		}
+		return (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), name, true);
+	}
+}

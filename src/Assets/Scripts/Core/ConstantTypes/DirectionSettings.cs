@@ -1,0 +1,7 @@
+namespace Core.ConstantTypes
+{
+	public class DirectionSettings
+	{
+		public int DirectionTypes { get; init; }
+	}
+}

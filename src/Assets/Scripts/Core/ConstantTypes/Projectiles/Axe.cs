@@ -1,0 +1,7 @@
+namespace Core.ConstantTypes.Projectiles
+{
+	public class Axe : Projectile
+	{
+		public float SpinSpeed { get; init; }
+	}
+}

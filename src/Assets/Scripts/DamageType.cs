@@ -1,0 +1,10 @@
+public enum DamageType
+{
+	Misc,
+	Bump,
+	Sword,
+	Fire,
+	Axe,
+	Explosion,
+	Electricity,
+}

@@ -1,0 +1,6 @@
+public enum ETool
+{
+	FireSword,
+	IceWand,
+	TeleportWand,
+}

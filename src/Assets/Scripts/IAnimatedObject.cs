@@ -1,0 +1,6 @@
+using System;
+
+public interface IAnimatedObject
+{
+	event Action<IAnimatedObject> ReachedEnd;
+}

@@ -1,0 +1,4 @@
+public interface IAnimatedTile
+{
+	string Animation { get; set; }
+}

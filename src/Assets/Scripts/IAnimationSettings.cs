@@ -1,0 +1,7 @@
+public interface IAnimationSettings
+{
+	bool Loop { get; set; }
+	int CurrentFrame { get; }
+	int FrameCount { get; }
+	float Length { get; }
+}

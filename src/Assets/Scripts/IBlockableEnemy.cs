@@ -1,0 +1,6 @@
+public interface IBlockableEnemy
+{
+	bool CanBlock { get; }
+
+	void Block();
+}

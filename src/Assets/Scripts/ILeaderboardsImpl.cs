@@ -1,0 +1,7 @@
+public interface ILeaderboardsImpl
+{
+	void UploadLeaderboardTimes(OnDoneUploadingLeaderboard onDone);
+	void ShowLeaderboards();
+	void ShowAchievements();
+	void Destroy();
+}

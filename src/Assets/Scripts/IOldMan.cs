@@ -1,0 +1,5 @@
+public interface IOldMan : ITeleportable
+{
+	bool Insane { get; set; }
+	string MessageID { get; set; }
+}

@@ -1,0 +1,6 @@
+using World.Interfaces;
+
+public interface IRemarkable : IRoomObject
+{
+	string MessageID { get; set; }
+}

@@ -1,0 +1,4 @@
+public interface ISign
+{
+	string MessageID { get; set; }
+}

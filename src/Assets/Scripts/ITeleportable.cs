@@ -1,0 +1,6 @@
+using Core;
+
+public interface ITeleportable
+{
+	void Teleport(Point tile);
+}

@@ -1,0 +1,4 @@
+public interface ITriggeredEventExecutor
+{
+	void Execute(string command, World.Interfaces.ITriggerGroup triggerGroup);
+}

@@ -1,0 +1,7 @@
+namespace Input
+{
+	public enum InputAction
+	{
+		Pressed,
+	}
+}

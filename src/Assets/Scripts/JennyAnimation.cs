@@ -1,0 +1,8 @@
+public enum JennyAnimation
+{
+	Walk,
+	Attack,
+	Special,
+	Frozen,
+	Die
+}

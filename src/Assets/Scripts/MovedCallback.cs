@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void MovedCallback(Vector2 movement);

@@ -1,0 +1,105 @@
+using Core;
+using UnityEngine;
+using World;
+using World.Interfaces;
+using World.Settings;
+
+public class NewStair : PrefabListItem, IRoomObject, IUpdatable
+{
+	private SpriteAnimation sprite;
+	private bool isUpdating;
+
+	public override ObjectType Type { get { return ObjectType.NewStair; } }
+	public ITransportationObject Me { get; set; }
+	public ITransportationObject LinkedStair { get; set; }
+
+	public Transform Transform { get { return transform; } }
+	public SpriteAnimation Sprite { get { return sprite; } }
+	public Vector2 WorldPosition { get; private set; }
+
+	public int UpdateOrder { get { return Constants.UpdateOrder.Stair; } }
+	public int StartOrder { get { return Constants.StartupOrder.Stair; } }
+
+	public void CreateVisuals(Point tilePosition, IRoom owningRoom)
+	{
+		WorldPosition = Core.Utility.Position.ToWorldPosition(tilePosition);
+		Position2D.Set2DPosition(transform, WorldPosition, Constants.DepthOrder.BelowShadow);
+
+		sprite = Services.AnimationManager.CreateAnimation("Stair", transform);
+	}
+
+	public void DestroyVisuals(IRoom owningRoom)
+	{
+		sprite.Destroy();
+	}
+
+	public void Activate()
+	{
+		throw new System.NotImplementedException();
+	}
+
+	public void EnterTransitionBegin()
+	{
+	}
+
+	public void EnterTransitionTick(float f)
+	{
+	}
+
+	public void EnterTransitionEnd()
+	{
+		UpdateManager.Add(this);
+		isUpdating = true;
+	}
+
+	public void PreExitBegin()
+	{
+		if (isUpdating)
+		{
+			UpdateManager.Remove(this);
+			isUpdating = false;
+		}
+	}
+
+	public void PreExitTick(float f)
+	{
+	}
+
+	public void PreExitEnd()
+	{
+	}
+
+	public void ExitTransitionBegin()
+	{
+	}
+
+	public void ExitTransitionTick(float f)
+	{
+	}
+
+	public void ExitTransitionEnd()
+	{
+	}
+
+	public void Initialize()
+	{
+	}
+
+	public void Cleanup()
+	{
+	}
+
+	public void Tick()
+	{
+		if (Services.Player == null)
+			return;
+
+		Vector2 feet = Services.Player.Character.FeetPosition;
+		if (feet.x >= WorldPosition.x && feet.x < WorldPosition.x + 1 && feet.y >= WorldPosition.y && feet.y < WorldPosition.y + 1)
+			Services.World.ChangeRoom(Me);
+	}
+
+	public void LateTick()
+	{
+	}
+}

@@ -1,0 +1,4 @@
+public enum SaveVersion
+{
+	Version19 = 19
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void TakeDamageCallback(int amount, Vector2 force, DamageType damageType);

@@ -1,0 +1,14 @@
+using Core;
+using UnityEngine;
+
+public class WallShadowMap : MonoBehaviour
+{
+	[SerializeField] private WallShadow _shadowPrefab;
+
+	public void AddShadow(Point tile)
+	{
+		WallShadow shadow = Instantiate(_shadowPrefab);
+		shadow.transform.parent = transform;
+		Position2D.Set2DPosition(shadow.transform, Core.Utility.Position.ToWorldPosition(tile), Constants.DepthOrder.Shadow);
+	}
+}

@@ -1,0 +1,10 @@
+namespace World
+{
+	public enum DoorType
+	{
+		Open,
+		Locked,
+		Monster,
+		Bomb
+	}
+}

@@ -1,0 +1,6 @@
+namespace World.Interfaces
+{
+	public interface ICrystal : ITriggerObject
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace World.Interfaces
+{
+	public interface IDoor : IRoomObject
+	{
+		ITransportationObject LinkedDoor { get; }
+	}
+}

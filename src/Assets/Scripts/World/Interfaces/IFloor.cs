@@ -1,0 +1,9 @@
+namespace World.Interfaces
+{
+	public interface IFloor
+	{
+		int Index { get; }
+		IZone Zone { get; }
+		MapTile[,] MapTiles { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using Core;
+
+namespace World.Interfaces
+{
+	public interface IPlayerSpawn : IRoomObject
+	{
+		void SpawnPlayer(Point tilePosition, IRoom startingRoom);
+	}
+}

@@ -1,0 +1,7 @@
+namespace World.Interfaces
+{
+	public interface IRoomID
+	{
+		RoomSetupData Data { get; }
+	}
+}

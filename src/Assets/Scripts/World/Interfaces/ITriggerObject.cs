@@ -1,0 +1,7 @@
+namespace World.Interfaces
+{
+	public interface ITriggerObject : IRoomObject
+	{
+		ITrigger Trigger { get; }
+	}
+}

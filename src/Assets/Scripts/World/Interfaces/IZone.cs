@@ -1,0 +1,7 @@
+namespace World.Interfaces
+{
+	public interface IZone
+	{
+		string Name { get; }
+	}
+}

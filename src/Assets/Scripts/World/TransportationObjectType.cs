@@ -1,0 +1,12 @@
+namespace World
+{
+	public enum TransportationObjectType
+	{
+		EdgeScroll,
+		Door,
+		Stair,
+		Warp,
+		AreaTransition,
+		DropPort
+	}
+}

@@ -1,0 +1,28 @@
+// Stand-in for GooglePlayGames.BasicApi (Google Play Games plugin): DataSource, and SavedGame's request status and conflict strategies.
+namespace GooglePlayGames.BasicApi
+{
+	public enum DataSource
+	{
+		ReadCacheOrNetwork,
+		ReadNetworkOnly
+	}
+}
+
+namespace GooglePlayGames.BasicApi.SavedGame
+{
+	public enum SavedGameRequestStatus
+	{
+		Success = 1,
+		TimeoutError = -1,
+		InternalError = -2,
+		AuthenticationError = -3,
+		BadInputError = -4
+	}
+
+	public enum ConflictResolutionStrategy
+	{
+		UseLongestPlaytime,
+		UseOriginal,
+		UseUnmerged
+	}
+}

@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.AsyncOperation (Unity engine): an operation (a level load) a coroutine can wait for.
+namespace UnityEngine
+{
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; private set; }
+
+		public float progress
+		{
+			get { return isDone ? 1f : 0f; }
+		}
+
+		internal void Finish()
+		{
+			isDone = true;
+		}
+	}
+}

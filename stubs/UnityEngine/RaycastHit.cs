@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.RaycastHit (Unity engine): where a ray met a collider.
+namespace UnityEngine
+{
+	public struct RaycastHit
+	{
+		public Vector3 point { get; set; }
+		public float distance { get; set; }
+		public Collider collider { get; set; }
+	}
+}

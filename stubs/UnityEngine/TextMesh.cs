@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.TextMesh (Unity engine): a text shown in the world; its text and font are kept as data.
+namespace UnityEngine
+{
+	public class TextMesh : Component
+	{
+		[SerializeField] private string _text = "";
+		[SerializeField] private Font _font;
+
+		public string text
+		{
+			get { return _text; }
+			set { _text = value ?? ""; }
+		}
+
+		public Font font
+		{
+			get { return _font; }
+			set { _font = value; }
+		}
+	}
+}
