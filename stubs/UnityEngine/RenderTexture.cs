@@ -5,6 +5,11 @@ namespace UnityEngine
 	{
 		private bool _created;
 
+		public RenderTexture(int width, int height, int depth)
+			: this(width, height, depth, RenderTextureFormat.Default)
+		{
+		}
+
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width;

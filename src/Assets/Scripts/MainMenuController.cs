@@ -235,11 +235,16 @@ public class MainMenuController : MonoBehaviour
 		currentLayer.Begin(this);
 	}
 
-	// A slot that holds a save that loads is loaded, any other starts a new game.
 	private IEnumerator Play(int slot)
 	{
 		busy = true;
 		currentLayer.End();
+		yield return PlaySlot(profileManager, slot);
+	}
+
+	// A slot that holds a save that loads is loaded, any other starts a new game; then the World scene loads.
+	public static IEnumerator PlaySlot(ProfileManager profileManager, int slot)
+	{
 		ProfileManager.SelectedSaveIndex = slot;
 
 		Profile check = new Profile(slot, profileManager.GlobalProfile);

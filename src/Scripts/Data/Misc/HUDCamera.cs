@@ -140,6 +140,7 @@ public class HUDCamera : MonoBehaviour, Core.IUpdatable
         {
             RenderTexture.Release();
         }
+        RenderTexture = new RenderTexture(width, height, 24);
 
         CameraAspectRatio = (float)width / height;
         ScreenAspectRatio = (float)Screen.width / Screen.height;

@@ -1,0 +1,113 @@
+using System.Collections;
+using Core.Animation;
+using Core.Collision;
+using UnityEngine;
+using World.Settings;
+
+// The game's start: builds each scene the code loads, as Unity's loader builds it from the scene file, and the
+// prefabs the scenes hold, and registers them with the engine.
+public static class Scenes
+{
+	public static void Register()
+	{
+		EngineHost.RegisterScene("Load", () => new GameObject("Load").AddComponent<Load>());
+		EngineHost.RegisterScene("World", World);
+	}
+
+	private static void World()
+	{
+		if (GameObject.Find("Profile Manager") == null)
+		{
+			// The World scene started on its own plays save slot 1, as the main menu would.
+			new GameObject("Profile Manager").AddComponent<ProfileManager>();
+			new GameObject("Play Slot").AddComponent<PlaySlot>();
+			return;
+		}
+
+		GameObject rendering = new GameObject("Rendering");
+		HUDCamera hudCamera = Add<HUDCamera>(rendering, "HUD Camera");
+		PostProcessCamera postProcessCamera = Add<PostProcessCamera>(rendering, "Post Process Camera");
+		WorldCamera worldCamera = Add<WorldCamera>(rendering, "World Camera");
+		LightCamera lightCamera = Add<LightCamera>(rendering, "Light Camera");
+		PlayerCamera playerCamera = Add<PlayerCamera>(rendering, "Player Camera");
+		worldCamera.gameObject.tag = "MainCamera";
+
+		Set(hudCamera, "_renderPlane", new GameObject("Render Plane").transform);
+		hudCamera.GetComponent<Camera>().orthographic = true;
+		TextMesh timeDisplayer = Add<TextMesh>(Add<Transform>(hudCamera.gameObject, "Time").gameObject, "Time Displayer");
+		Set(hudCamera, "_timeDisplayer", timeDisplayer);
+		Set(hudCamera, "_postProcessCamera", postProcessCamera.GetComponent<Camera>());
+		Set(postProcessCamera, "_overlayShader", Add<Overlay>(postProcessCamera.gameObject, "Overlay"));
+		Set(lightCamera, "_hudCamera", hudCamera);
+		Set(worldCamera, "_hudCamera", hudCamera);
+		Curtains curtains = Add<Curtains>(worldCamera.gameObject, "Curtains");
+		Set(curtains, "_left", Add<Transform>(curtains.gameObject, "Left"));
+		Set(curtains, "_right", Add<Transform>(curtains.gameObject, "Right"));
+		Set(worldCamera, "_curtains", curtains);
+		Set(worldCamera, "_topLayerPlane", Add<MeshRenderer>(worldCamera.gameObject, "Top Layer Plane"));
+
+		GameObject services = new GameObject("Services");
+		Set(services.AddComponent<Services>(), new object[]
+		{
+			"_coroutineManager", Add<CoroutineManager>(services, "Coroutine Manager"),
+			"_collisionManager", Add<CollisionManager>(services, "Collision Manager"),
+			"_audioManager", Add<AudioManager>(services, "Audio Manager"),
+			"_particleSystemManager", Add<ParticleSystemManager>(services, "Particle System Manager"),
+			"_animationManager", AnimationManager(services),
+			"_HUD", Add<HUD>(services, "HUD"),
+			"_sparkleManager", Add<SparkleManager>(services, "Sparkle Manager"),
+			"_cutsceneManager", Add<CutsceneManager>(services, "Cutscene Manager"),
+			"_worldCamera", worldCamera,
+			"_playerCamera", playerCamera,
+			"_lightCamera", lightCamera,
+			"_postProcessCamera", postProcessCamera,
+			"_hudCamera", hudCamera,
+			"_settings", Settings(services),
+			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
+		});
+	}
+
+	private static AnimationManager AnimationManager(GameObject services)
+	{
+		AnimationManager animationManager = Add<AnimationManager>(services, "Animation Manager");
+		Set(animationManager, "_animationMap", new AnimationMap());
+		return animationManager;
+	}
+
+	private static WorldFactorySettings Settings(GameObject services)
+	{
+		WorldFactorySettings settings = Add<WorldFactorySettings>(services, "World Factory Settings");
+		Set(settings, "_worldData", Resources.Load("World", typeof(TextAsset)));
+		Set(settings, "_prefabs", new PrefabListItem[0]);
+		return settings;
+	}
+
+	private static T Add<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject gameObject = new GameObject(name);
+		gameObject.transform.parent = parent.transform;
+		return typeof(T) == typeof(Transform) ? (T)(Component)gameObject.transform : gameObject.AddComponent<T>();
+	}
+
+	private static void Set(object target, string field, object value)
+	{
+		EngineHost.SetField(target, field, value);
+	}
+
+	private static void Set(object target, object[] fields)
+	{
+		for (int i = 0; i < fields.Length; i += 2)
+		{
+			EngineHost.SetField(target, (string)fields[i], fields[i + 1]);
+		}
+	}
+
+	// Plays save slot 1 when the World scene is started without the main menu.
+	private sealed class PlaySlot : MonoBehaviour
+	{
+		private IEnumerator Start()
+		{
+			yield return MainMenuController.PlaySlot(GameObject.Find("Profile Manager").GetComponent<ProfileManager>(), 1);
+		}
+	}
+}
