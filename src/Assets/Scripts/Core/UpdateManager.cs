@@ -145,9 +145,14 @@ namespace Core
 
 		internal static void DriverDestroyed(UpdateDriver destroyed)
 		{
-			if (destroyed != (object)driver)
-				return;
+			if (destroyed == (object)driver)
+				Reset();
+		}
 
+		// Forgets everything: what was added, the pauses and the driver (for tests; the engine's Reset destroys
+		// the driver, which does the same).
+		internal static void Reset()
+		{
 			driver = null;
 			coroutines = null;
 			pending.Clear();

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Core;
+using Core.Collision;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	// The shared set-up: a clean engine and game state, the objects a test needs, and frames.
+	public static class Harness
+	{
+		// Every test calls this first (from its class's constructor).
+		public static void Reset()
+		{
+			EngineHost.Reset();
+			UpdateManager.Reset();
+			EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+		}
+
+		public static void Frames(int count = 1)
+		{
+			for (int i = 0; i < count; i++)
+				EngineHost.Frame();
+		}
+
+		public static T Make<T>(string name = null) where T : Component
+		{
+			return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+		}
+
+		// What the World scene holds for the game's loop: the CoroutineManager (which the UpdateManager then ticks)
+		// and the CollisionManager, after their Starts have run.
+		public static GameObject World()
+		{
+			GameObject services = new GameObject("Services");
+			services.AddComponent<CoroutineManager>();
+			services.AddComponent<CollisionManager>();
+			Frames();
+			return services;
+		}
+
+		// A registered box at that game-space top-left corner.
+		public static RectCollider Box(float x, float y, float width, float height, CollisionTags tags, CollisionTags collidesWith = CollisionTags.None)
+		{
+			RectCollider box = Make<RectCollider>(tags.ToString());
+			box.Position = new Vector2(x, y);
+			box.Width = width;
+			box.Height = height;
+			box.ChangeTags(tags, collidesWith);
+			box.Register();
+			return box;
+		}
+
+		// A character set up as the game does (Character.Set), with a registered 1 x 1 body collider (tag Character,
+		// stopped by walls) on its object, its top-left corner at position. Its shadow is a bare sprite handed in
+		// beforehand: Character.CreateShadow needs Services.AnimationManager and Services.World, which only the World
+		// scene sets, and a ShadowBlob sprite that Resources/Sprites.txt does not define yet.
+		public static Character Character(Vector2 position, Core.ConstantTypes.Character data)
+		{
+			GameObject go = new GameObject("Character");
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.ChangeTags(CollisionTags.Character, CollisionTags.Wall);
+			body.Register();
+			Character character = go.AddComponent<Character>();
+			EngineHost.SetField(character, "_bodyCollider", body);
+
+			PackedSprite shadow = Make<PackedSprite>("Shadow");
+			shadow.transform.parent = go.transform;
+			typeof(Character).GetProperty("ShadowSprite").SetValue(character, new SpriteAnimation(shadow));
+
+			character.Set(data, new GameObject("Drawer"), null);
+			character.Position = position;
+			return character;
+		}
+	}
+}
