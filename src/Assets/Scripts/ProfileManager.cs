@@ -13,7 +13,7 @@ public class ProfileManager : MonoBehaviour
 	private const float JUST_DEW_IT_TIME = 15f*60f;
 
 
-	public void CompletedGame()
+	private void UnlockToolAchivement()
 	{
 		if (ActiveProfile.FireSwordUnlocked.Value)
 		{
@@ -66,7 +66,11 @@ public class ProfileManager : MonoBehaviour
 				}
 			}
 		}
+	}
 
+	public void CompletedGame()
+	{
+		UnlockToolAchivement();
 		if (ActiveProfile.SecondsPlayed < JUST_DEW_IT_TIME)
 		{
 			GlobalProfile.UnlockAchivement(Achivement.JustDewIt);

@@ -65,6 +65,7 @@ public static class Scenes
 			"_settings", Settings(services),
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
+		new GameObject("Progression Tracker").AddComponent<ProgressionTracker>();
 	}
 
 	private static AnimationManager AnimationManager(GameObject services)
