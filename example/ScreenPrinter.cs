@@ -1,4 +1,5 @@
-// Prints the screen of this project on `show`: frame, scene, room, Ittle, music, the open screen and every active text.
+// Prints the screen of this project on `show`: frame, scene, room (its walls, objects and the sprites shown), Ittle,
+// music, the open screen and every active text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,8 +15,40 @@ internal static class ScreenPrinter
 			Core.Point room = Services.World.ActiveRoomID.Data.Index;
 			Console.WriteLine("room: " + Services.World.ActiveZone.Name + " floor " + Services.World.ActiveFloor.Index + " room " + room);
 		}
+		if (Services.World != null && Services.World.ActiveRoom != null)
+		{
+			List<string> walls = new List<string>();
+			foreach (Core.Collision.RectCollider wall in Services.World.ActiveRoom.Transform.GetComponentsInChildren<Core.Collision.RectCollider>())
+			{
+				walls.Add(wall.CollisionTags.ToString());
+			}
+			List<string> objects = new List<string>();
+			foreach (World.Interfaces.IStaticRoomObject staticObject in Services.World.ActiveRoomID.Data.StaticObjects)
+			{
+				World.Implementations.StaticRoomObject created = staticObject as World.Implementations.StaticRoomObject;
+				if (created != null && created.Instance != null)
+				{
+					objects.Add(staticObject.Type + " " + created.Tile);
+				}
+			}
+			Console.WriteLine("walls: " + Counted(walls));
+			Console.WriteLine("objects: " + (objects.Count == 0 ? "none" : string.Join(", ", objects)));
+		}
+		List<string> sprites = new List<string>();
+		foreach (PackedSprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(PackedSprite)))
+		{
+			SpriteResource resource = sprite.myResource as SpriteResource;
+			if (sprite.gameObject.activeInHierarchy && resource != null)
+			{
+				sprites.Add(resource.SpriteName);
+			}
+		}
+		if (sprites.Count > 0)
+		{
+			Console.WriteLine("sprites: " + Counted(sprites));
+		}
 		Player player = Services.Player;
-		if (player != null)
+		if (player != null && player.Character.Data != null)
 		{
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ittle: tile {0} health {1} coins {2}",
 				Core.Utility.Position.ToTilePosition(player.Character.FeetPosition), player.Health, player.Coins));
@@ -43,5 +76,23 @@ internal static class ScreenPrinter
 				Console.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
 			}
 		}
+	}
+
+	// "A x2, B" for the names A, B, A, in name order.
+	private static string Counted(List<string> names)
+	{
+		SortedDictionary<string, int> counts = new SortedDictionary<string, int>(StringComparer.Ordinal);
+		foreach (string name in names)
+		{
+			int count;
+			counts.TryGetValue(name, out count);
+			counts[name] = count + 1;
+		}
+		List<string> parts = new List<string>();
+		foreach (KeyValuePair<string, int> pair in counts)
+		{
+			parts.Add(pair.Value == 1 ? pair.Key : pair.Key + " x" + pair.Value);
+		}
+		return parts.Count == 0 ? "none" : string.Join(", ", parts);
 	}
 }

@@ -92,7 +92,7 @@ public class HUD : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		if (Services.Player == null || Services.ProfileManager == null || Services.ProfileManager.ActiveProfile == null)
+		if (Services.Player == null || Services.Player.Character.Data == null || Services.ProfileManager == null || Services.ProfileManager.ActiveProfile == null)
 			return;
 
 		RefreshHearts();

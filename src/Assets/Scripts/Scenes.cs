@@ -10,6 +10,7 @@ public static class Scenes
 {
 	public static void Register()
 	{
+		Prefabs.Register();
 		EngineHost.RegisterScene("Load", () => new GameObject("Load").AddComponent<Load>());
 		EngineHost.RegisterScene("World", World);
 	}
@@ -51,11 +52,11 @@ public static class Scenes
 		{
 			"_coroutineManager", Add<CoroutineManager>(services, "Coroutine Manager"),
 			"_collisionManager", Add<CollisionManager>(services, "Collision Manager"),
-			"_audioManager", Add<AudioManager>(services, "Audio Manager"),
-			"_particleSystemManager", Add<ParticleSystemManager>(services, "Particle System Manager"),
+			"_audioManager", AudioManager(services),
+			"_particleSystemManager", ParticleSystemManager(services),
 			"_animationManager", AnimationManager(services),
-			"_HUD", Add<HUD>(services, "HUD"),
-			"_sparkleManager", Add<SparkleManager>(services, "Sparkle Manager"),
+			"_HUD", HUD(services),
+			"_sparkleManager", SparkleManager(services),
 			"_cutsceneManager", Add<CutsceneManager>(services, "Cutscene Manager"),
 			"_worldCamera", worldCamera,
 			"_playerCamera", playerCamera,
@@ -65,6 +66,13 @@ public static class Scenes
 			"_settings", Settings(services),
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
+	}
+
+	private static AudioManager AudioManager(GameObject services)
+	{
+		AudioManager audioManager = Add<AudioManager>(services, "Audio Manager");
+		Set(audioManager, "_reverbZones", new AudioManager.ReverbZoneData[0]);
+		return audioManager;
 	}
 
 	private static AnimationManager AnimationManager(GameObject services)
@@ -78,23 +86,68 @@ public static class Scenes
 	{
 		WorldFactorySettings settings = Add<WorldFactorySettings>(services, "World Factory Settings");
 		Set(settings, "_worldData", Resources.Load("World", typeof(TextAsset)));
-		Set(settings, "_prefabs", new PrefabListItem[0]);
+		Set(settings, "_prefabs", Prefabs.RoomObjects());
 		return settings;
 	}
 
-	private static T Add<T>(GameObject parent, string name) where T : Component
+	private static ParticleSystemManager ParticleSystemManager(GameObject services)
+	{
+		ParticleSystemManager particleSystemManager = Add<ParticleSystemManager>(services, "Particle System Manager");
+		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger"));
+		return particleSystemManager;
+	}
+
+	private static SparkleManager SparkleManager(GameObject services)
+	{
+		SparkleManager sparkleManager = Add<SparkleManager>(services, "Sparkle Manager");
+		Set(sparkleManager, "_sparklePrefab", Prefabs.Sparkle());
+		return sparkleManager;
+	}
+
+	// The HUD's parts as far as the World scene's start needs them.
+	private static HUD HUD(GameObject services)
+	{
+		HUD hud = Add<HUD>(services, "HUD");
+		ToolButtons toolButtons = Add<ToolButtons>(hud.gameObject, "Tool Buttons");
+		GameObject weapon = Add<Transform>(toolButtons.gameObject, "Weapon").gameObject;
+		Add<MeshRenderer>(weapon, "Stick");
+		Add<MeshRenderer>(weapon, "Sword");
+		Set(toolButtons, new object[]
+		{
+			"_weapon", weapon,
+			"_icewand", Add<Transform>(toolButtons.gameObject, "Ice Wand").gameObject,
+			"_teleportWand", Add<Transform>(toolButtons.gameObject, "Portal Wand").gameObject,
+			"_teleportTarget", Add<Transform>(toolButtons.gameObject, "Portal Block").gameObject,
+		});
+		GameObject coin = Add<Transform>(hud.gameObject, "Coin").gameObject;
+		Set(hud, new object[]
+		{
+			"_hearts", new PackedSprite[0],
+			"_coin", coin,
+			"_coinText", Add<TextMesh>(coin, "Coin Text"),
+			"_paper", Add<Transform>(hud.gameObject, "Paper").gameObject,
+			"_paperPieces", new GameObject[0],
+			"_toolButtons", toolButtons,
+			"_tippsie", Add<Transform>(hud.gameObject, "Tippsie").gameObject,
+			"_mapIcon", Add<Transform>(hud.gameObject, "Map Icon").gameObject,
+			"_toolHints", new GameObject[0],
+		});
+		return hud;
+	}
+
+	internal static T Add<T>(GameObject parent, string name) where T : Component
 	{
 		GameObject gameObject = new GameObject(name);
 		gameObject.transform.parent = parent.transform;
 		return typeof(T) == typeof(Transform) ? (T)(Component)gameObject.transform : gameObject.AddComponent<T>();
 	}
 
-	private static void Set(object target, string field, object value)
+	internal static void Set(object target, string field, object value)
 	{
 		EngineHost.SetField(target, field, value);
 	}
 
-	private static void Set(object target, object[] fields)
+	internal static void Set(object target, object[] fields)
 	{
 		for (int i = 0; i < fields.Length; i += 2)
 		{

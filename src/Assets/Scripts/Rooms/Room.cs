@@ -326,6 +326,7 @@ public class Room : PrefabListItem, IRoom
         {
             var roomObject = staticObjects[nextObjectToLoad++];
             var objectInstance = roomObject.CreateObject(this);
+            objects.Add(objectInstance);
 
             if (roomObject.Type == ObjectType.NewDoor)
             {

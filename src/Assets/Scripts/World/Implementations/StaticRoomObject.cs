@@ -49,54 +49,19 @@ namespace World.Implementations
 			if (Instance == null)
 				return;
 
-			Instance.DestroyVisuals(room);
 			Object.Destroy(Instance.Transform.gameObject);
 			Instance = null;
 		}
 
-		public void EnterTransitionBegin()
-		{
-			if (Instance != null) Instance.EnterTransitionBegin();
-		}
-
-		public void EnterTransitionTick(float f)
-		{
-			if (Instance != null) Instance.EnterTransitionTick(f);
-		}
-
-		public void EnterTransitionEnd()
-		{
-			if (Instance != null) Instance.EnterTransitionEnd();
-		}
-
-		public void PreExitBegin()
-		{
-			if (Instance != null) Instance.PreExitBegin();
-		}
-
-		public void PreExitTick(float f)
-		{
-			if (Instance != null) Instance.PreExitTick(f);
-		}
-
-		public void PreExitEnd()
-		{
-			if (Instance != null) Instance.PreExitEnd();
-		}
-
-		public void ExitTransitionBegin()
-		{
-			if (Instance != null) Instance.ExitTransitionBegin();
-		}
-
-		public void ExitTransitionTick(float f)
-		{
-			if (Instance != null) Instance.ExitTransitionTick(f);
-		}
-
-		public void ExitTransitionEnd()
-		{
-			if (Instance != null) Instance.ExitTransitionEnd();
-		}
+		// The instance is one of the room's objects: the room itself hands it the transitions and DestroyVisuals.
+		public void EnterTransitionBegin() { }
+		public void EnterTransitionTick(float f) { }
+		public void EnterTransitionEnd() { }
+		public void PreExitBegin() { }
+		public void PreExitTick(float f) { }
+		public void PreExitEnd() { }
+		public void ExitTransitionBegin() { }
+		public void ExitTransitionTick(float f) { }
+		public void ExitTransitionEnd() { }
 	}
 }

@@ -138,7 +138,7 @@ namespace World.Implementations
 
 		public void Tick()
 		{
-			if (TransitionActive || ActiveRoom == null || Services.Player == null)
+			if (TransitionActive || ActiveRoom == null || Services.Player == null || Services.Player.Character.Data == null)
 				return;
 
 			Vector2 feet = Services.Player.Character.FeetPosition;

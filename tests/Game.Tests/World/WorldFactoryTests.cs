@@ -1,0 +1,51 @@
+using System.Linq;
+using Core;
+using Xunit;
+
+namespace Game.Tests
+{
+	using World;
+	using World.Implementations;
+
+	// The world of Resources/World.txt: MAINPATH floor 0 with the default room 3,3 and the room 3,2 north of it.
+	public class WorldFactoryTests
+	{
+		public WorldFactoryTests()
+		{
+			Harness.Reset();
+		}
+
+		private static string[] Objects(Room room)
+		{
+			return room.Data.StaticObjects.Cast<StaticRoomObject>().Select(o => o.Type + " " + o.Tile).ToArray();
+		}
+
+		[Fact]
+		public void TheFactoryBuildsTheRoomsAndObjectsWithTheUnlockedTriggerGroupsOpen()
+		{
+			World world = WorldHarness.Build(new TriggerUnlocked(new RoomVariable<int>("MAINPATH", 0, 3, 2, 1)));
+
+			Floor floor = world.GetZone("MAINPATH").GetFloor(0);
+			Room start = floor.GetRoom(3, 3);
+			Room north = floor.GetRoom(3, 2);
+			Assert.Equal(2, floor.Rooms.Cast<Room>().Count(r => r != null));
+			Assert.Same(start, world.ActiveRoomID);
+			Assert.Equal(new[] { "PlayerSpawn 59,45", "Animation 54,44", "Animation 64,48", "Block 56,47" }, Objects(start));
+			Assert.Equal(new[] { "Block 58,31", "Block 60,31", "Animation 63,33" }, Objects(north));
+
+			Assert.True(north.GetTriggerGroup(1).IsAllTriggersOn);
+			Assert.False(north.Data.MonsterTriggerGroup.IsAllTriggersOn);
+		}
+
+		[Fact]
+		public void GetTileTypeAtGivesTheActiveFloorsTileTypes()
+		{
+			World world = WorldHarness.Build();
+
+			Assert.Equal(TileType.Wall, world.GetTileTypeAt(new Point(57, 40)));
+			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(58, 39)));
+			Assert.Equal(TileType.Sand, world.GetTileTypeAt(new Point(57, 31)));
+			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(59, 45)));
+		}
+	}
+}

@@ -1,0 +1,40 @@
+using System.Linq;
+using Core;
+using Core.Collision;
+using Core.Utility;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class WorldStartTests
+	{
+		public WorldStartTests()
+		{
+			Harness.Reset();
+		}
+
+		[Fact]
+		public void TheWorldSceneSpawnsIttleInTheDefaultRoom()
+		{
+			WorldHarness.Start();
+
+			Assert.Equal("MAINPATH", Services.World.ActiveZone.Name);
+			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal(new Point(59, 45), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(4, Services.Player.Health);
+			PackedSprite ittle = Services.Player.Animator.Sprite.PackedSprite;
+			Assert.Equal(ittle.GetAnim("StandingDown").index, ittle.CurAnimIndex);
+
+			RectCollider[] walls = Services.World.ActiveRoom.Transform.GetComponentsInChildren<RectCollider>();
+			Assert.Equal(5, walls.Count(w => w.CollisionTags == CollisionTags.Wall));
+			RectCollider body = Services.Player.Character.Collider;
+			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(52, 40)), "a wall");
+			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(56, 47)), "the block");
+			Assert.True(CollisionManager.CanColliderBeHere(body, new Point(57, 47)), "the floor");
+
+			AnimatedTile[] tiles = Object.FindObjectsOfType(typeof(AnimatedTile)).Cast<AnimatedTile>().ToArray();
+			Assert.Equal(new[] { "Grass 54,44", "Grass 64,48" }, tiles.Select(t => t.Animation + " " + t.WorldPosition.ToTilePosition()).OrderBy(s => s));
+		}
+	}
+}
