@@ -12,7 +12,6 @@ namespace UnityEngine
 		[SerializeField] private bool _playOnAwake = true;
 
 		[NonSerialized] private bool _playing;
-		[NonSerialized] private bool _paused;
 		[NonSerialized] private float _startTime;
 		[NonSerialized] private float _position;
 
@@ -28,7 +27,6 @@ namespace UnityEngine
 			{
 				_clip = value;
 				_playing = false;
-				_paused = false;
 				_position = 0f;
 			}
 		}
@@ -118,7 +116,6 @@ namespace UnityEngine
 				_position = 0f;
 			}
 			_playing = true;
-			_paused = false;
 			_startTime = Now - _position;
 			_position = 0f;
 		}
@@ -126,7 +123,6 @@ namespace UnityEngine
 		public void Stop()
 		{
 			_playing = false;
-			_paused = false;
 			_position = 0f;
 		}
 
@@ -138,7 +134,6 @@ namespace UnityEngine
 			}
 			_position = time;
 			_playing = false;
-			_paused = true;
 		}
 
 		// A non-looping clip that has played to its end stops and goes back to its start.
