@@ -18,6 +18,8 @@ namespace Game.Tests
 			EngineHost.Reset();
 			UpdateManager.Reset();
 			EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+			Load.Path = null;
+			Scenes.Profiler = false;
 		}
 
 		public static void Frames(int count = 1)

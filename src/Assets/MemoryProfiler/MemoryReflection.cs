@@ -84,7 +84,7 @@ public class MemoryReflection
 
             foreach (var type in types)
             {
-                if (ignoreTypes.Contains(type))
+                if (ignoreTypes.Contains(type) || type.ContainsGenericParameters)
                     continue;
 
                 if (!type.IsClass && !IsTypeStruct(type))

@@ -8,6 +8,10 @@ using World.Settings;
 // prefabs the scenes hold, and registers them with the engine.
 public static class Scenes
 {
+	// A setting of the run: the World scene then holds the memory profiler (ProfileGameObjectStarter), a developer's
+	// object that the game itself never places.
+	public static bool Profiler { get; set; }
+
 	public static void Register()
 	{
 		Prefabs.Register();
@@ -66,6 +70,9 @@ public static class Scenes
 			"_settings", Settings(services),
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
+
+		if (Profiler)
+			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();
 	}
 
 	private static AudioManager AudioManager(GameObject services)
