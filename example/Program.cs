@@ -8,7 +8,7 @@ using UnityEngine;
 
 internal static class Program
 {
-	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME]";
+	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile]";
 
 	private static int Main(string[] args)
 	{
@@ -26,6 +26,14 @@ internal static class Program
 			else if (args[i] == "--platform" && i + 1 < args.Length)
 			{
 				platform = args[++i];
+			}
+			else if (args[i] == "--load" && i + 1 < args.Length)
+			{
+				Load.Path = args[++i];
+			}
+			else if (args[i] == "--profile")
+			{
+				Scenes.Profiler = true;
 			}
 			else
 			{

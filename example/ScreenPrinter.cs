@@ -33,6 +33,16 @@ internal static class ScreenPrinter
 			}
 			Console.WriteLine("walls: " + Counted(walls));
 			Console.WriteLine("objects: " + (objects.Count == 0 ? "none" : string.Join(", ", objects)));
+			List<string> meshes = new List<string>();
+			foreach (MeshFilter filter in Services.World.ActiveRoom.Transform.GetComponentsInChildren<MeshFilter>())
+			{
+				Mesh mesh = filter.sharedMesh;
+				if (mesh != null)
+				{
+					meshes.Add(filter.name + " " + mesh.vertices.Length + " vertices " + mesh.triangles.Length / 3 + " triangles");
+				}
+			}
+			Console.WriteLine("meshes: " + (meshes.Count == 0 ? "none" : string.Join(", ", meshes)));
 		}
 		List<string> sprites = new List<string>();
 		foreach (PackedSprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(PackedSprite)))
