@@ -11,12 +11,12 @@ namespace Game.Tests
 	// The World scene for tests, built by the game's own start (Scenes, Prefabs) from Resources/World.txt.
 	public static class WorldHarness
 	{
-		// Starts the World scene on its own, as the example does, with an empty data folder (a new game on slot 1),
-		// and runs frames until Ittle is set up.
-		public static void Start()
+		// Starts the World scene on its own, as the example does, with an empty data folder (a new game on slot 1) or
+		// the saves left by the last start, and runs frames until Ittle is set up.
+		public static void Start(bool keepSaves = false)
 		{
 			string data = Path.Combine(AppContext.BaseDirectory, "World Data");
-			if (Directory.Exists(data))
+			if (!keepSaves && Directory.Exists(data))
 				Directory.Delete(data, true);
 			Directory.CreateDirectory(data);
 			EngineHost.PersistentDataPath = data;

@@ -70,7 +70,6 @@ public static class Scenes
 			"_settings", Settings(services),
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
-		new GameObject("Progression Tracker").AddComponent<ProgressionTracker>();
 
 		if (Profiler)
 			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();

@@ -36,7 +36,7 @@ namespace Game.Tests
 			Harness.Reset();
 			EngineHost.PersistentDataPath = data;
 			EngineHost.Platform = platform;
-			Application.RegisterLogCallback((text, stack, type) => log.Add(text));
+			Application.RegisterLogCallback((text, stack, type) => log.Add(type + ": " + text));
 			coroutines = Harness.World().GetComponent<CoroutineManager>().Manager;
 			manager = new GameObject("Profile Manager").AddComponent<ProfileManager>();
 			ProfileManager.SelectedSaveIndex = 1;
@@ -139,30 +139,7 @@ namespace Game.Tests
 			Assert.Equal("World", Application.loadedLevelName);
 			Assert.False(manager.SuccessfulLoad);
 			Assert.Equal(0, manager.ActiveProfile.Gold);
-		}
-
-		[Fact]
-		public void CompletingTheGameUnlocksTheAchievementsOfItsToolsAndTimes()
-		{
-			Profile profile = NewGame(4 * 60 * 60);
-			profile.FireSwordUnlocked = new Profile.Progress(true, 0);
-			profile.PortalWandUnlocked = new Profile.Progress(true, 0);
-			profile.JennysKilled = 1;
-			manager.CompletedGame();
-			GlobalProfile global = manager.GlobalProfile;
-			Assert.Equal(new[] { Achivement.KeepYourCool }, global.Achivements);
-			Assert.Equal(14400f, global.FastestFirePortal);
-
-			profile = NewGame(10 * 60);
-			profile.FireSwordUnlocked = profile.PortalWandUnlocked = profile.IceWandUnlocked = new Profile.Progress(true, 0);
-			manager.CompletedGame();
-			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.ToolAssisted, Achivement.JustDewIt, Achivement.ThreeHoursDungeon, Achivement.KeepinItJenny }, global.Achivements);
-			Assert.Equal(new object[] { 600f, 0f }, new object[] { global.FastestAllItems, global.FastestFireIce });
-			Assert.Equal(600000, SteamStandIn.LeaderboardScores["AllItems"]);
-
-			typeof(Profile).GetProperty("SecondsPlayed").SetValue(profile, 700f);
-			manager.CompletedGame();
-			Assert.Equal(600f, global.FastestAllItems);
+			Assert.Equal(version == "18", log.Contains("Log: Tried to load old save file format. This isn't allowed during development."));
 		}
 
 		[Fact]

@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Core;
+using Core.Utility;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Saving and loading as the World scene joins ProfileManager, on the Steam build (the saves are encrypted).
+	public class WorldSaveTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public WorldSaveTests()
+		{
+			Harness.Reset();
+			SteamStandIn.Clear();
+		}
+
+		private void Start(bool keepSaves = false)
+		{
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text);
+			});
+			WorldHarness.Start(keepSaves);
+		}
+
+		private static string File(string name)
+		{
+			return Path.Combine(Application.persistentDataPath, "IttleDew", name);
+		}
+
+		private static XmlDocument Saved(string name)
+		{
+			XmlDocument document = new XmlDocument();
+			document.LoadXml(Encoding.UTF8.GetString(new SimpleEncryptor().Decrypt(System.IO.File.ReadAllBytes(File(name)))));
+			return document;
+		}
+
+		private static string Text(XmlDocument document, string path)
+		{
+			return document.SelectSingleNode(path).InnerText;
+		}
+
+		[Fact]
+		public void QuittingSavesTheRoomHealthAndTimeAndStartingAgainLoadsThem()
+		{
+			Start();
+			Services.Player.Character.Health = 3;
+			Harness.Frames(30);
+			EngineHost.Quit();
+			Harness.Frames();
+
+			XmlDocument save = Saved("save1.ittlesave");
+			Assert.Equal(new[] { "MAINPATH", "0", "3", "3", "59,45", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
+				Text(save, "//CurrentRoom/X"), Text(save, "//CurrentRoom/Y"), Text(save, "//CurrentRoom/Tile"), Text(save, "//CurrentHealth") });
+			float played = float.Parse(Text(save, "//SecondsPlayed"), Parsing.Culture);
+			Assert.InRange(played, 0.4f, 0.6f);
+			Assert.Equal("Version19", Text(Saved("global.ittlesave"), "//GlobalProfile/Version"));
+
+			// Rooms cannot be walked to yet: the save is moved to the room north of the start.
+			save.SelectSingleNode("//CurrentRoom/Y").InnerText = "2";
+			save.SelectSingleNode("//CurrentRoom/Tile").InnerText = "62,34";
+			System.IO.File.WriteAllBytes(File("save1.ittlesave"), new SimpleEncryptor().Encrypt(Encoding.UTF8.GetBytes(save.OuterXml)));
+
+			Harness.Reset();
+			Start(keepSaves: true);
+			Assert.True(Services.ProfileManager.SuccessfulLoad);
+			Assert.Equal(new Point(3, 2), Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal(new Point(62, 34), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(3, Services.Player.Health);
+			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed > played);
+			Assert.Empty(exceptions);
+		}
+
+		// What the profile gains while a save is being written waits in its buffer, and goes in once the save is done.
+		[Fact]
+		public void WhatChangesWhileSavingIsKeptUntilTheSaveIsDone()
+		{
+			Start();
+			ProfileManager manager = Services.ProfileManager;
+			Profile profile = manager.ActiveProfile;
+			manager.SaveActive();
+			Assert.True(manager.IsSaving);
+
+			profile.OpenChest("MAINPATH", 0, 3, 2);
+			profile.ActivateWarp(2);
+			Assert.False(profile.IsChestOpen("MAINPATH", 0, new Point(3, 2)));
+			Assert.False(profile.IsWarpActive(2));
+
+			for (int i = 0; i < 20 && manager.IsSaving; i++)
+				Harness.Frames();
+			Assert.False(manager.IsSaving);
+			Assert.Null(Saved("save1.ittlesave").SelectSingleNode("//Chests/Open"));
+			Harness.Frames();
+			Assert.True(profile.IsChestOpen("MAINPATH", 0, new Point(3, 2)));
+			Assert.True(profile.IsWarpActive(2));
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void CompletingTheGameUnlocksTheAchievementsOfItsToolsAndTimesAndSavesThem()
+		{
+			Start();
+			ProfileManager manager = Services.ProfileManager;
+			Profile profile = manager.ActiveProfile;
+			GlobalProfile global = manager.GlobalProfile;
+			profile.FireSwordUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true);
+			profile.JennysKilled = 1;
+			manager.CompletedGame();
+			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.JustDewIt, Achivement.ThreeHoursDungeon }, global.Achivements);
+			Assert.Equal(profile.SecondsPlayed, global.FastestFirePortal);
+			Harness.Frames(10);
+
+			profile.IceWandUnlocked = new Profile.Progress(true);
+			profile.JennysKilled = 0;
+			manager.CompletedGame();
+			float best = profile.SecondsPlayed;
+			Harness.Frames(10);
+			manager.CompletedGame();
+			Harness.Frames(10);
+
+			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.JustDewIt, Achivement.ThreeHoursDungeon, Achivement.ToolAssisted, Achivement.KeepinItJenny }, global.Achivements);
+			Assert.Equal(best, global.FastestAllItems);
+			Assert.True(global.FastestFirePortal < best);
+			XmlDocument saved = Saved("global.ittlesave");
+			Assert.Equal(best.ToString(Parsing.Culture), Text(saved, "//FastestAllItems"));
+			Assert.Equal(5, saved.SelectNodes("//Achivements/Achivement").Count);
+			Assert.Contains("ToolAssisted", SteamStandIn.Achievements);
+			Assert.Equal((int)(best * 1000), SteamStandIn.LeaderboardScores["AllItems"]);
+			Assert.Empty(exceptions);
+		}
+	}
+}
