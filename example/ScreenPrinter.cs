@@ -52,6 +52,7 @@ internal static class ScreenPrinter
 		{
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ittle: tile {0} health {1} coins {2}",
 				Core.Utility.Position.ToTilePosition(player.Character.FeetPosition), player.Health, player.Coins));
+			PrintIttleAndHUD(player);
 		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
@@ -76,6 +77,38 @@ internal static class ScreenPrinter
 				Console.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
 			}
 		}
+	}
+
+	// What Ittle does (her animation, facing, invincible, knocked back, dying, her portal block's tile) and the HUD: every
+	// part it shows (a heart with its quarters, a tool button's picture).
+	private static void PrintIttleAndHUD(Player player)
+	{
+		List<string> state = new List<string> { player.Animator.State + " " + player.Facing };
+		if (player.Character.IsInvincible)
+			state.Add("invincible");
+		if (player.Character.IsKnocked)
+			state.Add("knocked back");
+		if (player.IsDying)
+			state.Add("dying");
+		if (player.ActiveTeleportTarget != null)
+			state.Add("portal block at " + Core.Utility.Position.ToTilePosition(player.ActiveTeleportTarget.Position));
+		Console.WriteLine("ittle does: " + string.Join(", ", state));
+		foreach (Projectile shot in UnityEngine.Object.FindObjectsOfType(typeof(Projectile)))
+		{
+			// A shot in flight has its shadow; a removed one may linger for its particles.
+			if (shot.GetComponentInChildren<PackedSprite>() != null)
+				Console.WriteLine("shot: " + shot.name + " at " + Core.Utility.Position.ToTilePosition(shot.Collider.Center));
+		}
+
+		List<string> hud = new List<string>();
+		foreach (Renderer renderer in Services.HUD.GetComponentsInChildren<Renderer>())
+		{
+			if (!renderer.enabled || !renderer.gameObject.activeInHierarchy)
+				continue;
+			PackedSprite sprite = renderer.GetComponent<PackedSprite>();
+			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
+		}
+		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

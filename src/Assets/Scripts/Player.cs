@@ -46,7 +46,8 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 	public Direction Facing { get { return Animator.LookDirection; } }
 
 	public int Health { get { return Character.Health; } }
-	public int MaxHealth { get { return Character.StartingHealth; } }
+	// A heart more for every four paper pieces.
+	public int MaxHealth { get { return Character.StartingHealth * (1 + Services.ProfileManager.ActiveProfile.PaperPieces / 4); } }
 	public bool IsDying { get; private set; }
 	public bool IgnoreRestartRoom { get; set; }
 	public bool BossDied { get; set; }
@@ -142,6 +143,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		Character.DeathCallback += OnDeath;
 		Character.KnockbackStartCallback += OnKnockbackStart;
 		Character.KnockbackEndCallback += OnKnockbackEnd;
+		Character.Collider.CollisionCallback += OnBodyCollision;
 
 		foreach (Tool tool in Tools)
 		{
@@ -164,6 +166,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		Character.DeathCallback -= OnDeath;
 		Character.KnockbackStartCallback -= OnKnockbackStart;
 		Character.KnockbackEndCallback -= OnKnockbackEnd;
+		Character.Collider.CollisionCallback -= OnBodyCollision;
 	}
 
 	public void Tick()
@@ -196,6 +199,8 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		Animator.MoveDirection = move;
 
 		Character.Move(move.normalized, Character.MoveSpeed * Mathf.Min(1f, move.magnitude));
+		if (!CanAct)
+			return;
 
 		Pushable pushable = (move.x == 0 || move.y == 0) ? PushableInFront() : null;
 		if (pushable != null)
@@ -413,6 +418,13 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 				return pushable;
 		}
 		return null;
+	}
+
+	// Spikes hurt Ittle when she walks into them and throw her back.
+	private void OnBodyCollision(RectCollider self, RectCollider other)
+	{
+		if ((other.CollisionTags & CollisionTags.Spikes) != 0)
+			Character.TakeDamage(Constants.Player.SpikeDamage, -Facing.GetVectorFromDirection() * Constants.Player.SpikeKnockBack, DamageType.Misc);
 	}
 
 	private void OnKnockbackStart()

@@ -51,18 +51,32 @@ public static class Prefabs
 			});
 		});
 
+		IceBullet iceBullet = IceBullet();
+		TeleportBolt bolt = Shot<TeleportBolt>("Portal Bolt", CollisionTags.Thrown, CollisionTags.Wall | CollisionTags.Block | CollisionTags.Obstacle | CollisionTags.Enemy | CollisionTags.Boss | CollisionTags.Thrown);
+		TeleportTarget portalBlock = PortalBlock();
+		AudioSource[] placeSounds = Sounds("PortalBlockPlace");
+		AudioSource[] sandSounds = Sounds("PortalBlockSand");
+		SpeechBubble speechBubble = SpeechBubble();
 		Player player = Build("Ittle", go =>
 		{
-			RectCollider body = go.AddComponent<RectCollider>();
-			body.ChangeTags(CollisionTags.Player | CollisionTags.Character, CollisionTags.Wall | CollisionTags.Block);
+			// The body is a child: Character's knock-back counts its local position as an offset from Ittle's.
+			RectCollider body = Scenes.Add<RectCollider>(go, "Body");
+			body.ChangeTags(CollisionTags.Player | CollisionTags.Character, CollisionTags.Wall | CollisionTags.Block | CollisionTags.Spikes);
 			Scenes.Set(go.AddComponent<Character>(), "_bodyCollider", body);
+			IceWand iceWand = Scenes.Add<IceWand>(go, "Ice Wand");
+			Scenes.Set(iceWand, "_bulletPrefab", iceBullet);
+			TeleportWand teleportWand = Scenes.Add<TeleportWand>(go, "Portal Wand");
+			Scenes.Set(teleportWand, "_boltPrefab", bolt);
+			TeleportWandTarget teleportTarget = Scenes.Add<TeleportWandTarget>(go, "Portal Block");
+			Scenes.Set(teleportTarget, new object[] { "_targetPrefab", portalBlock, "_teleportHitFloor", placeSounds, "_teleportHitSand", sandSounds });
 			Scenes.Set(go.AddComponent<Player>(), new object[]
 			{
 				"_stick", Weapon<Stick>(go, "Stick"),
 				"_fireSword", Weapon<FireSword>(go, "Fire Sword"),
-				"_iceWand", Scenes.Add<IceWand>(go, "Ice Wand"),
-				"_teleportWand", Scenes.Add<TeleportWand>(go, "Portal Wand"),
-				"_teleportTarget", Scenes.Add<TeleportWandTarget>(go, "Portal Block"),
+				"_iceWand", iceWand,
+				"_teleportWand", teleportWand,
+				"_teleportTarget", teleportTarget,
+				"_speechBubblePrefab", speechBubble,
 			});
 		}).GetComponent<Player>();
 
@@ -81,6 +95,7 @@ public static class Prefabs
 			playerSpawn.GetComponent<PlayerSpawn>(),
 			animatedTile.GetComponent<AnimatedTile>(),
 			block.GetComponent<Block>(),
+			PushBlock(),
 		};
 	}
 
@@ -101,6 +116,121 @@ public static class Prefabs
 		return Build("Sparkle", go => Scenes.Set(go.AddComponent<Sparkle>(), "_sparksSounds", sounds)).GetComponent<Sparkle>();
 	}
 
+	// The heart that melted ice blocks and enemies drop.
+	internal static Heart Heart()
+	{
+		AudioSource[] pickupSounds = Sounds("HeartPickup");
+		AudioSource[] dropSounds = Sounds("HeartDrop");
+		return Build("Heart", go =>
+		{
+			RectCollider collider = Scenes.Add<RectCollider>(go, "Collider");
+			collider.transform.localPosition = new Vector3(-0.25f, 0.25f, 0f);
+			collider.Width = collider.Height = 0.5f;
+			collider.ChangeTags(CollisionTags.None, CollisionTags.Player | CollisionTags.PlayerWeapon);
+			Scenes.Set(go.AddComponent<Heart>(), new object[] { "_collider", collider, "_pickupSounds", pickupSounds, "_dropSounds", dropSounds });
+		}).GetComponent<Heart>();
+	}
+
+	public static SpeechBubble SpeechBubble()
+	{
+		return Build("Speech Bubble", go =>
+		{
+			ConfigText text = Scenes.Add<ConfigText>(go, "Text");
+			Scenes.Set(go.AddComponent<SpeechBubble>(), new object[] { "_text", text, "_tail", Scenes.Add<Transform>(go, "Tail") });
+		}).GetComponent<SpeechBubble>();
+	}
+
+	// The ice wand's shot, with the ice mirror it makes of the wall it hits.
+	private static IceBullet IceBullet()
+	{
+		AudioSource[] freezeSounds = Sounds("IceMirrorFreeze");
+		AudioSource[] breakSounds = Sounds("IceMirrorBreak");
+		IceMirror mirror = Build("Ice Mirror", go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.ChangeTags(CollisionTags.Ice, CollisionTags.Weapon);
+			Scenes.Set(go.AddComponent<IceMirror>(), new object[] { "_bodyCollider", body, "_iceFreezeSound", freezeSounds, "_iceBreakSound", breakSounds });
+		}).GetComponent<IceMirror>();
+
+		IceBullet bullet = Shot<IceBullet>("Ice Bullet", CollisionTags.Thrown | CollisionTags.Freeze | CollisionTags.Snow,
+			CollisionTags.Wall | CollisionTags.Block | CollisionTags.Obstacle | CollisionTags.Enemy | CollisionTags.Boss | CollisionTags.TeleportInflated);
+		Scenes.Set(bullet, new object[] { "_iceMirror", mirror, "_flySounds", Sounds("IceBulletFly"), "_iceShotDissapearSounds", Sounds("IceBulletDisappear") });
+		return bullet;
+	}
+
+	// A projectile of Ittle's with its collider (a quarter tile) and bounce sound.
+	private static T Shot<T>(string name, CollisionTags tags, CollisionTags collidesWith) where T : Projectile
+	{
+		AudioSource[] bounceSounds = Sounds("ShotBounce");
+		return Build(name, go =>
+		{
+			RectCollider collider = go.AddComponent<RectCollider>();
+			collider.Width = collider.Height = 0.25f;
+			collider.ChangeTags(tags, collidesWith);
+			Scenes.Set(go.AddComponent<T>(), new object[] { "_collider", collider, "_bounceSound", bounceSounds });
+		}).GetComponent<T>();
+	}
+
+	// The portal block that the portal wand's second button places under Ittle.
+	private static TeleportTarget PortalBlock()
+	{
+		GameObject container = Container();
+		object[] sounds =
+		{
+			"_disappearSound", Sounds("PortalBlockDisappear"), "_inflateSound", Sounds("PortalBlockInflate"),
+			"_iceBreakSound", Sounds("IceBreak"), "_launchEnemiesSounds", Sounds("EnemiesLaunched"),
+			"_freezeSound", Sounds("BlockFreeze"), "_iceBlockStopSounds", Sounds("IceBlockStop"),
+			"_icePushSound", Sounds("IceBlockPush"), "_pushSound", Sounds("BlockPush"), "_beamedSound", Sounds("PortalBlockBeamed"),
+		};
+		return Build("Teleport Target", go =>
+		{
+			RectCollider collider = go.AddComponent<RectCollider>();
+			collider.ChangeTags(CollisionTags.TeleportTarget, CollisionTags.Player | CollisionTags.Enemy | CollisionTags.BlockReserver | CollisionTags.PetSpawned | CollisionTags.Snow);
+			Pushable pushable = go.AddComponent<Pushable>();
+			Scenes.Set(pushable, "_containerPrefab", container);
+			TeleportTarget target = go.AddComponent<TeleportTarget>();
+			Scenes.Set(target, new object[] { "_collider", collider, "_pushable", pushable });
+			Scenes.Set(target, sounds);
+		}).GetComponent<TeleportTarget>();
+	}
+
+	// A push block of the world data: it freezes into an ice block and melts, sometimes leaving a heart.
+	private static PushBlock PushBlock()
+	{
+		GameObject container = Container();
+		Heart heart = Heart();
+		object[] sounds =
+		{
+			"_iceBreakSound", Sounds("IceBreak"), "_freezeSound", Sounds("BlockFreeze"), "_iceBlockStopSounds", Sounds("IceBlockStop"),
+			"_icePushSound", Sounds("IceBlockPush"), "_pushSound", Sounds("BlockPush"),
+		};
+		return Build("Push Block", go =>
+		{
+			RectCollider collider = Scenes.Add<RectCollider>(go, "Collider");
+			collider.ChangeTags(CollisionTags.Block, CollisionTags.Freeze);
+			Pushable pushable = go.AddComponent<Pushable>();
+			Scenes.Set(pushable, "_containerPrefab", container);
+			PushBlock block = go.AddComponent<PushBlock>();
+			Scenes.Set(block, new object[] { "_collider", collider, "_pushable", pushable, "_heartPrefab", heart });
+			Scenes.Set(block, sounds);
+		}).GetComponent<PushBlock>();
+	}
+
+	// What a Pushable puts on the tile it holds: its collider and the reserver of the tile it moves to.
+	private static GameObject Container()
+	{
+		return Build("Pushable Container", go =>
+		{
+			Scenes.Add<RectCollider>(go, "Collider");
+			Scenes.Add<RectCollider>(go, "Reserver");
+		});
+	}
+
+	private static AudioSource[] Sounds(string name)
+	{
+		return new AudioSource[] { Sound(name) };
+	}
+
 	private static GameObject Build(string name, System.Action<GameObject> build)
 	{
 		return EngineHost.BuildPrefab(name, build);
@@ -114,7 +244,7 @@ public static class Prefabs
 	}
 
 	// A renderer with its own blank material, as the prefab file gives it.
-	private static void Drawn(Renderer renderer)
+	internal static void Drawn(Renderer renderer)
 	{
 		renderer.sharedMaterial = new Material();
 		renderer.sharedMaterial.name = renderer.name;

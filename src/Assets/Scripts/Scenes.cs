@@ -93,7 +93,9 @@ public static class Scenes
 	private static ParticleSystemManager ParticleSystemManager(GameObject services)
 	{
 		ParticleSystemManager particleSystemManager = Add<ParticleSystemManager>(services, "Particle System Manager");
-		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger"));
+		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger",
+			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
+			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport"));
 		return particleSystemManager;
 	}
 
@@ -110,19 +112,19 @@ public static class Scenes
 		HUD hud = Add<HUD>(services, "HUD");
 		ToolButtons toolButtons = Add<ToolButtons>(hud.gameObject, "Tool Buttons");
 		GameObject weapon = Add<Transform>(toolButtons.gameObject, "Weapon").gameObject;
-		Add<MeshRenderer>(weapon, "Stick");
-		Add<MeshRenderer>(weapon, "Sword");
+		Prefabs.Drawn(Add<MeshRenderer>(weapon, "Stick"));
+		Prefabs.Drawn(Add<MeshRenderer>(weapon, "Sword"));
 		Set(toolButtons, new object[]
 		{
 			"_weapon", weapon,
-			"_icewand", Add<Transform>(toolButtons.gameObject, "Ice Wand").gameObject,
-			"_teleportWand", Add<Transform>(toolButtons.gameObject, "Portal Wand").gameObject,
-			"_teleportTarget", Add<Transform>(toolButtons.gameObject, "Portal Block").gameObject,
+			"_icewand", ToolButton(toolButtons, "Ice Wand", "IceWand"),
+			"_teleportWand", ToolButton(toolButtons, "Portal Wand", "PortalWand"),
+			"_teleportTarget", ToolButton(toolButtons, "Portal Block", "PortalBlock"),
 		});
 		GameObject coin = Add<Transform>(hud.gameObject, "Coin").gameObject;
 		Set(hud, new object[]
 		{
-			"_hearts", new PackedSprite[0],
+			"_hearts", Hearts(hud, 4),
 			"_coin", coin,
 			"_coinText", Add<TextMesh>(coin, "Coin Text"),
 			"_paper", Add<Transform>(hud.gameObject, "Paper").gameObject,
@@ -130,9 +132,37 @@ public static class Scenes
 			"_toolButtons", toolButtons,
 			"_tippsie", Add<Transform>(hud.gameObject, "Tippsie").gameObject,
 			"_mapIcon", Add<Transform>(hud.gameObject, "Map Icon").gameObject,
-			"_toolHints", new GameObject[0],
+			"_toolHints", new GameObject[]
+			{
+				Add<Transform>(hud.gameObject, "Fire Sword Hint").gameObject,
+				Add<Transform>(hud.gameObject, "Ice Wand Hint").gameObject,
+				Add<Transform>(hud.gameObject, "Portal Wand Hint").gameObject,
+			},
 		});
 		return hud;
+	}
+
+	// A tool button of the HUD: the tool's picture, or "Empty" while the tool is locked (ToolButtons shows one).
+	private static GameObject ToolButton(ToolButtons toolButtons, string name, string tool)
+	{
+		GameObject button = Add<Transform>(toolButtons.gameObject, name).gameObject;
+		Prefabs.Drawn(Add<MeshRenderer>(button, tool));
+		Prefabs.Drawn(Add<MeshRenderer>(button, "Empty"));
+		return button;
+	}
+
+	// The HUD's hearts: the HUDHeart sprite of Resources/Sprites.txt, whose animations are its quarters (0 to 4).
+	private static PackedSprite[] Hearts(HUD hud, int count)
+	{
+		PackedSprite prefab = (PackedSprite)Resources.Load(SpriteResource.Folder + "HUDHeart", typeof(PackedSprite));
+		PackedSprite[] hearts = new PackedSprite[count];
+		for (int i = 0; i < count; i++)
+		{
+			hearts[i] = (PackedSprite)Object.Instantiate(prefab);
+			hearts[i].name = "Heart " + (i + 1);
+			hearts[i].transform.parent = hud.transform;
+		}
+		return hearts;
 	}
 
 	internal static T Add<T>(GameObject parent, string name) where T : Component

@@ -108,6 +108,8 @@ namespace Core
 			public const float PushProbe = 0.1f;
 			public const float DeathTime = 1.5f;
 			public const float DeathFadeTime = 0.5f;
+			public const int SpikeDamage = 1;
+			public const float SpikeKnockBack = 1f;
 			public static readonly Vector3 SpeechBubbleOffset = new Vector3(0.5f, 1f, 0f);
 		}
 
@@ -224,7 +226,7 @@ namespace Core
 			public static readonly ConstantTypes.Projectile Bolt = new ConstantTypes.Projectile
 			{
 				Damage = 0,
-				MoveSpeed = 10f,
+				MoveSpeed = 16f,
 				LiveTime = 2f,
 				ShadowOffset = new Vector2(0f, -0.5f)
 			};
@@ -268,7 +270,7 @@ namespace Core
 		}
 
 		static readonly CollisionTags blockTags = CollisionTags.Pushable | CollisionTags.Block | CollisionTags.Solid | CollisionTags.Plate;
-		static readonly CollisionTags blockCollidesWithTags = CollisionTags.Wall | CollisionTags.Block | CollisionTags.Solid | CollisionTags.Obstacle | CollisionTags.BlockReserver | CollisionTags.Character | CollisionTags.Enemy | CollisionTags.Player | CollisionTags.Thrown;
+		static readonly CollisionTags blockCollidesWithTags = CollisionTags.Wall | CollisionTags.Block | CollisionTags.Solid | CollisionTags.Obstacle | CollisionTags.BlockReserver | CollisionTags.Character | CollisionTags.Enemy | CollisionTags.Player | CollisionTags.Thrown | CollisionTags.BladedWeapon;
 
 		public static readonly ConstantTypes.Pushables.PushBlock PushBlock = new ConstantTypes.Pushables.PushBlock
 		{
