@@ -99,6 +99,11 @@ internal static class ScreenPrinter
 			if (shot.GetComponentInChildren<PackedSprite>() != null)
 				Console.WriteLine("shot: " + shot.name + " at " + Core.Utility.Position.ToTilePosition(shot.Collider.Center));
 		}
+		foreach (IceMirror mirror in UnityEngine.Object.FindObjectsOfType(typeof(IceMirror)))
+		{
+			if (mirror.IsFrozen)
+				Console.WriteLine("ice mirror at " + Core.Utility.Position.ToTilePosition(mirror.Position));
+		}
 
 		List<string> hud = new List<string>();
 		foreach (Renderer renderer in Services.HUD.GetComponentsInChildren<Renderer>())

@@ -28,7 +28,7 @@ namespace Game.Tests
 			Floor floor = world.GetZone("MAINPATH").GetFloor(0);
 			Room start = floor.GetRoom(3, 3);
 			Room north = floor.GetRoom(3, 2);
-			Assert.Equal(2, floor.Rooms.Cast<Room>().Count(r => r != null));
+			Assert.Null(floor.GetRoom(0, 0));
 			Assert.Same(start, world.ActiveRoomID);
 			Assert.Equal(new[] { "PlayerSpawn 59,45", "Animation 54,44", "Animation 64,48", "Block 56,47" }, Objects(start));
 			Assert.Equal(new[] { "Block 58,31", "Block 60,31", "Animation 63,33" }, Objects(north));

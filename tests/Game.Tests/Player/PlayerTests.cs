@@ -1,0 +1,243 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using Core.Collision;
+using Core.Utility;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Ittle in the World scene's default room 3,3 (a new game: one heart, only the stick): its walls are at x 51 and 67
+	// and at y 39-40 and 51; she starts on tile 59,45 facing down.
+	public class PlayerTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public PlayerTests()
+		{
+			Harness.Reset();
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text);
+			});
+			WorldHarness.Start();
+			Harness.Frames(15);
+		}
+
+		private static Player Ittle { get { return Services.Player; } }
+		private static Point Tile { get { return Ittle.Character.FeetPosition.ToTilePosition(); } }
+
+		private static void Hold(int frames, params string[] names)
+		{
+			EngineHost.SetHeld(names);
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		// The tools unlocked in the profile, as a save that has them gives them.
+		private static void UnlockTools()
+		{
+			Profile profile = Services.ProfileManager.ActiveProfile;
+			profile.FireSwordUnlocked = profile.IceWandUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true, 0f);
+			Ittle.LostTools("FIRE", false);
+		}
+
+		private static T[] All<T>() where T : Object
+		{
+			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+		}
+
+		// The HUD part shown for that heart or tool button: a heart's animation, the picture of a button.
+		private static string HUD(string part)
+		{
+			Transform transform = Services.HUD.GetComponentsInChildren<Transform>(true).First(t => t.name == part);
+			PackedSprite heart = transform.GetComponent<PackedSprite>();
+			if (heart != null)
+				return heart.gameObject.activeInHierarchy ? heart.animations[heart.CurAnimIndex].name : "hidden";
+			return transform.GetComponentsInChildren<Renderer>().Single(r => r.enabled).name;
+		}
+
+		[Fact]
+		public void IttleWalksWhereSheIsToldAndStopsAtTheWalls()
+		{
+			Hold(200, "LeftArrow");
+			Assert.Equal(new Point(52, 45), Tile);
+			Assert.Equal(Direction.Left, Ittle.Facing);
+			Assert.Equal(PlayerAnimation.Walking, Ittle.Animator.State);
+
+			Hold(200, "UpArrow");
+			Harness.Frames(2);
+			Assert.Equal(new Point(52, 41), Tile);
+			Assert.Equal(Direction.Up, Ittle.Facing);
+			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheWeaponSwingsInFrontOfIttleAndOnlyTheFireSwordShattersAnIceMirror()
+		{
+			UnlockTools();
+			Ittle.LostTools("FIRE", true);
+			Hold(200, "LeftArrow");
+			Hold(1, "IceWand");
+			Harness.Frames(30);
+			IceMirror mirror = All<IceMirror>().Single();
+			Assert.Equal(new Vector2(51, 45), mirror.Position);
+
+			Hold(1, "Attack");
+			Harness.Frames(2);
+			Assert.Same(Ittle.Stick, Ittle.CurrentWeapon);
+			Assert.Equal(PlayerAnimation.StickUse, Ittle.Animator.State);
+			Assert.Equal(new Point(51, 45), Ittle.Stick.HitBox.Center.ToTilePosition());
+			Harness.Frames(30);
+			Assert.True(mirror.IsFrozen);
+
+			Ittle.LostTools("FIRE", false);
+			Hold(1, "Attack");
+			Harness.Frames(2);
+			Assert.Same(Ittle.FireSword, Ittle.CurrentWeapon);
+			Assert.Equal(PlayerAnimation.SwordUse, Ittle.Animator.State);
+			Harness.Frames(45);
+			Assert.False(mirror.IsFrozen);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheIceWandsShotFreezesTheWallItHitsIntoAnIceMirrorThatMelts()
+		{
+			UnlockTools();
+			Hold(1, "LeftArrow");
+			Hold(1, "IceWand");
+			Harness.Frames(2);
+			Assert.Equal(PlayerAnimation.IceWandUse, Ittle.Animator.State);
+			Assert.Single(All<IceBullet>());
+
+			Harness.Frames(60);
+			IceMirror mirror = All<IceMirror>().Single();
+			Assert.Equal(new Vector2(51, 45), mirror.Position);
+			Assert.True(mirror.IsFrozen);
+
+			Harness.Frames((int)(Constants.IceWand.WallFreezeTime * 60) + 40);
+			Assert.Empty(All<IceMirror>());
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void WhatThePortalWandsBoltHitsIsTeleportedOntoThePortalBlock()
+		{
+			UnlockTools();
+			Hold(1, "PortalBlock");
+			Harness.Frames(20);
+			TeleportTarget block = Ittle.ActiveTeleportTarget;
+			Assert.Equal(new Vector2(59, 45), block.Position);
+			Assert.False(block.CanTeleport);
+
+			// Off the block it rises; then a shot along row 43 is caught by the bolt.
+			Hold(24, "UpArrow");
+			Hold(60, "RightArrow");
+			Assert.True(block.CanTeleport);
+			Hold(1, "LeftArrow");
+			Hold(1, "IceWand");
+			Harness.Frames(18);
+			IceBullet bullet = All<IceBullet>().Single();
+			Assert.Equal(43, bullet.Collider.Center.ToTilePosition().Y);
+			Hold(1, "PortalWand");
+			Harness.Frames(25);
+
+			Assert.Null(Ittle.ActiveTeleportTarget);
+			Assert.Equal(45, bullet.Collider.Center.ToTilePosition().Y);
+			Harness.Frames(70);
+			Assert.Equal(new Vector2(51, 45), All<IceMirror>().Single().Position);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void SpikesHurtIttleThrowHerBackAndSheIsInvincibleForAWhile()
+		{
+			Harness.Box(59, 47, 1, 1, CollisionTags.Spikes);
+
+			Hold(15, "DownArrow");
+			Assert.Equal(3, Ittle.Health);
+			Assert.True(Ittle.Character.IsInvincible);
+			Assert.Equal("ThreeQuarters", HUD("Heart 1"));
+			Harness.Frames(15);
+			Assert.Equal(new Point(59, 45), Tile);
+
+			Hold(30, "DownArrow");
+			Assert.Equal(3, Ittle.Health);
+
+			Harness.Frames((int)(Ittle.Character.InvincibleTime * 60));
+			Assert.False(Ittle.Character.IsInvincible);
+			Hold(15, "DownArrow");
+			Assert.Equal(2, Ittle.Health);
+			Assert.Equal("Half", HUD("Heart 1"));
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void WhenIttleDiesTheRoomRestartsWithHerAtItsEntryAndHerHealthFull()
+		{
+			Harness.Box(59, 47, 1, 1, CollisionTags.Spikes);
+			Ittle.SetHealth(1);
+
+			Hold(15, "DownArrow");
+			Assert.Equal(0, Ittle.Health);
+			Assert.True(Ittle.IsDying);
+			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);
+			Hold(30, "LeftArrow");
+			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);
+
+			Harness.Frames(300);
+			Assert.False(Ittle.IsDying);
+			Assert.Equal(4, Ittle.Health);
+			Assert.Equal(new Point(59, 45), Tile);
+			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
+			Hold(12, "LeftArrow");
+			Assert.Equal(new Point(58, 45), Tile);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void HealthStaysBetweenNoneAndAHeartForEveryFourPaperPieces()
+		{
+			Ittle.SetHealth(99);
+			Assert.Equal(4, Ittle.Health);
+			Ittle.SetHealth(-2);
+			Assert.Equal(0, Ittle.Health);
+
+			Services.ProfileManager.ActiveProfile.PaperPieces = 7;
+			Ittle.SetHealth(99);
+			Harness.Frames();
+			Assert.Equal(8, Ittle.Health);
+			Assert.Equal("Full", HUD("Heart 2"));
+			Assert.Equal("hidden", HUD("Heart 3"));
+		}
+
+		[Fact]
+		public void ALockedToolDoesNothingAndItsButtonIsEmpty()
+		{
+			Hold(1, "IceWand");
+			Harness.Frames(5);
+			Hold(1, "PortalBlock");
+			Harness.Frames(20);
+			Assert.Empty(All<IceBullet>());
+			Assert.Null(Ittle.ActiveTeleportTarget);
+			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
+			Assert.Equal("Empty", HUD("Ice Wand"));
+			Assert.Equal("Stick", HUD("Weapon"));
+
+			UnlockTools();
+			Ittle.LostTools("ICE", true);
+			Harness.Frames();
+			Hold(1, "IceWand");
+			Harness.Frames(5);
+			Assert.Empty(All<IceBullet>());
+			Assert.Equal("Empty", HUD("Ice Wand"));
+			Assert.Equal("PortalWand", HUD("Portal Wand"));
+			Assert.Equal("Sword", HUD("Weapon"));
+			Assert.Empty(exceptions);
+		}
+	}
+}
