@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -42,15 +41,14 @@ namespace Game.Tests
 			ProfileManager.SelectedSaveIndex = 1;
 		}
 
-		private Profile NewGame(float secondsPlayed)
+		private void NewGame()
 		{
 			manager.ForceReset();
 			manager.Restart();
 			Profile profile = manager.ActiveProfile;
 			profile.CurrentRoom = new RoomVariable<Point>("MAINPATH", 0, 2, 1, new Point(40, 20));
 			profile.Gold = 42;
-			typeof(Profile).GetProperty("SecondsPlayed").SetValue(profile, secondsPlayed);
-			return profile;
+			typeof(Profile).GetProperty("SecondsPlayed").SetValue(profile, 100f);
 		}
 
 		// What ProfileManager's save coroutine hands to the profile interface.
@@ -70,7 +68,7 @@ namespace Game.Tests
 		// A run that leaves a time, a killed Jenny, the secret card and an achievement in global.ittlesave.
 		private void PlayAndSave()
 		{
-			NewGame(100f);
+			NewGame();
 			GlobalProfile global = manager.GlobalProfile;
 			global.FastestAllItems = 500f;
 			global.FastestFireIce = 2000f;
@@ -128,7 +126,7 @@ namespace Game.Tests
 		public void ASaveOfAnotherVersionStartsANewGame(string version)
 		{
 			Start(RuntimePlatform.Android);
-			NewGame(100f);
+			NewGame();
 			Save();
 			string save = System.IO.File.ReadAllText(File("save1.ittlesave"));
 			System.IO.File.WriteAllText(File("save1.ittlesave"), save.Replace("<Version>Version19</Version>", "<Version>" + version + "</Version>"));

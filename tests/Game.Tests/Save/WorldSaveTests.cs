@@ -52,27 +52,25 @@ namespace Game.Tests
 		{
 			Start();
 			Services.Player.Character.Health = 3;
-			Harness.Frames(30);
+			EngineHost.SetHeld(new[] { "UpArrow" });
+			for (int i = 0; i < 200 && (Services.World.ActiveRoomID.Data.Index.Y != 2 || Services.World.TransitionActive); i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
 			EngineHost.Quit();
 			Harness.Frames();
 
 			XmlDocument save = Saved("save1.ittlesave");
-			Assert.Equal(new[] { "MAINPATH", "0", "3", "3", "59,45", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
-				Text(save, "//CurrentRoom/X"), Text(save, "//CurrentRoom/Y"), Text(save, "//CurrentRoom/Tile"), Text(save, "//CurrentHealth") });
+			Assert.Equal(new[] { "MAINPATH", "0", "3", "2", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
+				Text(save, "//CurrentRoom/X"), Text(save, "//CurrentRoom/Y"), Text(save, "//CurrentHealth") });
 			float played = float.Parse(Text(save, "//SecondsPlayed"), Parsing.Culture);
-			Assert.InRange(played, 0.4f, 0.6f);
+			Assert.True(played > 1f);
 			Assert.Equal("Version19", Text(Saved("global.ittlesave"), "//GlobalProfile/Version"));
-
-			// Rooms cannot be walked to yet: the save is moved to the room north of the start.
-			save.SelectSingleNode("//CurrentRoom/Y").InnerText = "2";
-			save.SelectSingleNode("//CurrentRoom/Tile").InnerText = "62,34";
-			System.IO.File.WriteAllBytes(File("save1.ittlesave"), new SimpleEncryptor().Encrypt(Encoding.UTF8.GetBytes(save.OuterXml)));
 
 			Harness.Reset();
 			Start(keepSaves: true);
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
 			Assert.Equal(new Point(3, 2), Services.World.ActiveRoomID.Data.Index);
-			Assert.Equal(new Point(62, 34), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(Point.Parse(Text(save, "//CurrentRoom/Tile")), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(3, Services.Player.Health);
 			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed > played);
 			Assert.Empty(exceptions);
