@@ -80,6 +80,7 @@ internal static class ScreenPrinter
 		{
 			Console.WriteLine("screen: " + Input.Manager.CurrentLayer + (PauseMenuController.IsShowing ? " (pause menu)" : ""));
 		}
+		PrintMenus();
 		foreach (TextMesh text in UnityEngine.Object.FindObjectsOfType(typeof(TextMesh)))
 		{
 			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
@@ -124,6 +125,52 @@ internal static class ScreenPrinter
 			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
 		}
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
+	}
+
+	// The open menu layer: its items, the selected one in brackets, each with what it shows (a save slot's parts, a
+	// slider's value, a checkmark).
+	private static void PrintMenus()
+	{
+		foreach (MainMenuLayer layer in UnityEngine.Object.FindObjectsOfType(typeof(MainMenuLayer)))
+		{
+			if (!layer.gameObject.activeInHierarchy)
+				continue;
+			List<string> items = new List<string>();
+			foreach (MainMenuSelectable item in layer.GetComponentsInChildren<MainMenuSelectable>())
+				items.Add(MenuItem(item, item == layer.Selected));
+			Console.WriteLine("menu: " + layer.name + ": " + string.Join(", ", items));
+		}
+		PauseMenuController pause = (PauseMenuController)UnityEngine.Object.FindObjectOfType(typeof(PauseMenuController));
+		if (pause != null && pause.Layer != PauseMenuLayer.Layer._NUM && pause.ActualLayer.gameObject.activeInHierarchy)
+		{
+			List<string> items = new List<string>();
+			foreach (PauseMenuSelectable item in pause.ActualLayer.GetComponentsInChildren<PauseMenuSelectable>())
+				items.Add(MenuItem(item, item.X == pause.ActualLayer.X && item.Y == pause.ActualLayer.Y));
+			Console.WriteLine("menu: pause " + pause.Layer + ": " + string.Join(", ", items));
+		}
+	}
+
+	private static string MenuItem(Component item, bool selected)
+	{
+		List<string> parts = new List<string>();
+		foreach (Transform child in item.transform)
+		{
+			if (!child.gameObject.activeInHierarchy || child.name == "Selector")
+				continue;
+			TextMesh text = child.GetComponent<TextMesh>();
+			PauseMenuSlider slider = child.GetComponent<PauseMenuSlider>();
+			PauseMenuCheckmark checkmark = child.GetComponent<PauseMenuCheckmark>();
+			if (text != null)
+				parts.Add(child.name + " " + text.text);
+			else if (slider != null)
+				parts.Add(slider.value.ToString("0.0", CultureInfo.InvariantCulture));
+			else if (checkmark != null)
+				parts.Add(checkmark.GetComponent<Renderer>().enabled ? "on" : "off");
+			else
+				parts.Add(child.name);
+		}
+		string shown = item.name + (parts.Count > 0 ? " (" + string.Join(", ", parts) + ")" : "");
+		return selected ? "[" + shown + "]" : shown;
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

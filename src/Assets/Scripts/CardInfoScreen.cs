@@ -6,8 +6,8 @@ public class CardInfoScreen : MonoBehaviour
 {
 	public delegate void OnDoneFunc();
 
-	[SerializeField] private TextMesh _title;
-	[SerializeField] private TextMesh _text;
+	[SerializeField] private ConfigText _title;
+	[SerializeField] private ConfigText _text;
 
 	private List<CardItem> cards;
 	private CardItem card;
@@ -43,8 +43,8 @@ public class CardInfoScreen : MonoBehaviour
 	private void Show(CardItem card)
 	{
 		this.card = card;
-		_title.text = card.Title;
-		_text.text = card.Text;
+		_title.String = card.Title;
+		_text.String = card.Text;
 	}
 
 	private void Close()

@@ -10,6 +10,8 @@ public class MainMenuLayer : MonoBehaviour
 	private MainMenuSelectable currentSelectable;
 	private bool waitForNeutral;
 
+	public MainMenuSelectable Selected { get { return currentSelectable; } }
+
 	public virtual void Begin(MainMenuController controller)
 	{
 		selectables.Clear();

@@ -17,6 +17,7 @@ public static class Scenes
 		Prefabs.Register();
 		EngineHost.RegisterScene("Load", () => new GameObject("Load").AddComponent<Load>());
 		EngineHost.RegisterScene("World", World);
+		MenuScenes.Register();
 	}
 
 	private static void World()
@@ -68,8 +69,9 @@ public static class Scenes
 			"_postProcessCamera", postProcessCamera,
 			"_hudCamera", hudCamera,
 			"_settings", Settings(services),
-			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
+			"_cardHolder", MenuScenes.Cards(services),
 		});
+		MenuScenes.PauseMenu();
 
 		if (Profiler)
 			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();

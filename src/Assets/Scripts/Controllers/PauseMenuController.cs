@@ -292,9 +292,13 @@ public class PauseMenuController : MonoBehaviour
 			}
 		}
 		
-		TimeSpan playedTime = TimeSpan.FromSeconds(Services.ProfileManager.ActiveProfile.SecondsPlayed);
-		
-		_textMesh.text = string.Format("{0}:{1}:{2}", playedTime.Hours.ToString("00"), playedTime.Minutes.ToString("00"), playedTime.Seconds.ToString("00"));
+		// Services sets its ProfileManager at its Initialize, in the frame after the scene's load.
+		if (Services.ProfileManager != null)
+		{
+			TimeSpan playedTime = TimeSpan.FromSeconds(Services.ProfileManager.ActiveProfile.SecondsPlayed);
+			
+			_textMesh.text = string.Format("{0}:{1}:{2}", playedTime.Hours.ToString("00"), playedTime.Minutes.ToString("00"), playedTime.Seconds.ToString("00"));
+		}
 		
 		SteamOverlayPause = false;
 	}
