@@ -8,7 +8,7 @@ using UnityEngine;
 
 internal static class Program
 {
-	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile]";
+	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile] [--log URL] [--no-sign-in]";
 
 	private static int Main(string[] args)
 	{
@@ -34,6 +34,14 @@ internal static class Program
 			else if (args[i] == "--profile")
 			{
 				Scenes.Profiler = true;
+			}
+			else if (args[i] == "--log" && i + 1 < args.Length)
+			{
+				Scenes.LogUrl = args[++i];
+			}
+			else if (args[i] == "--no-sign-in")
+			{
+				Social.PlayerSignsIn = false;
 			}
 			else
 			{

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Social (Unity engine, Game Center on iOS): a local player who is not signed in; what the game reports is kept in Reported.
+// Stand-in for UnityEngine.Social (Unity engine, Game Center on iOS): a local player who signs in (or, when the run says
+// so, does not) one frame after the game asks, as Game Center answers later; no network. What the game reports is kept in Reported.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -11,6 +12,9 @@ namespace UnityEngine
 
 		// Every score and every UI request the game sent, in order ("score <board> <value>", "ui leaderboards", ...).
 		public static readonly List<string> Reported = new List<string>();
+
+		// Whether the player signs in when the game asks (a setting of the run).
+		public static bool PlayerSignsIn { get; set; } = true;
 
 		public static ILocalUser localUser
 		{
@@ -42,27 +46,55 @@ namespace UnityEngine
 			Debug.Log("Social: " + line + (_localUser.authenticated ? "" : " (not signed in)"));
 		}
 
+		// At the start of a frame: answers the sign-in asked for before it.
+		internal static void Answer()
+		{
+			_localUser.Answer();
+		}
+
+		internal static void Reset()
+		{
+			Reported.Clear();
+			PlayerSignsIn = true;
+			_localUser.Reset();
+		}
+
 		private class LocalUser : ILocalUser
 		{
+			private bool _authenticated;
+			private Action<bool> _pending;
+
 			public bool authenticated
 			{
-				get { return false; }
+				get { return _authenticated; }
 			}
 
 			public void Authenticate(Action<bool> callback)
 			{
-				if (callback != null)
-				{
-					callback(false);
-				}
+				_pending += callback;
 			}
 
 			public void Authenticate(Action<bool, string> callback)
 			{
-				if (callback != null)
+				Authenticate(success => callback(success, success ? "" : "not signed in"));
+			}
+
+			public void Answer()
+			{
+				Action<bool> pending = _pending;
+				_pending = null;
+				if (pending != null)
 				{
-					callback(false, "not signed in");
+					_authenticated = PlayerSignsIn;
+					Debug.Log("Social: " + (_authenticated ? "signed in" : "not signed in"));
+					pending(_authenticated);
 				}
+			}
+
+			public void Reset()
+			{
+				_authenticated = false;
+				_pending = null;
 			}
 		}
 	}

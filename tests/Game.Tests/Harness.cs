@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Core;
 using Core.Collision;
 using UnityEngine;
@@ -15,11 +16,23 @@ namespace Game.Tests
 		// Every test calls this first (from its class's constructor).
 		public static void Reset()
 		{
+			LogHandler.CloseLog();
 			EngineHost.Reset();
 			UpdateManager.Reset();
 			EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 			Load.Path = null;
 			Scenes.Profiler = false;
+			Scenes.LogUrl = null;
+			Statics(typeof(GameCenterLoggerInner), typeof(SteamLeaderboards));
+		}
+
+		// The game's static fields of these types back to their defaults, as a new start of the game has them.
+		private static void Statics(params Type[] types)
+		{
+			foreach (Type type in types)
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+					if (!field.IsInitOnly && !field.IsLiteral)
+						field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
 		}
 
 		public static void Frames(int count = 1)

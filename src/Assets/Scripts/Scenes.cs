@@ -12,11 +12,18 @@ public static class Scenes
 	// object that the game itself never places.
 	public static bool Profiler { get; set; }
 
+	// A setting of the run: the game's log (LogHandler) is kept in persistentDataPath/IttleDew/log.txt from the start and
+	// sent to this URL when the game quits; a developer's switch, as the game itself never sends its log.
+	public static string LogUrl { get; set; }
+
 	public static void Register()
 	{
 		Prefabs.Register();
 		EngineHost.RegisterScene("Load", () => new GameObject("Load").AddComponent<Load>());
 		EngineHost.RegisterScene("World", World);
+		EngineHost.RegisterScene("IOSStartup", IOSStartup);
+		if (LogUrl != null)
+			Log();
 	}
 
 	private static void World()
@@ -198,6 +205,34 @@ public static class Scenes
 		private IEnumerator Start()
 		{
 			yield return MainMenuController.PlaySlot(GameObject.Find("Profile Manager").GetComponent<ProfileManager>(), 1);
+		}
+	}
+
+	// The iOS build's first scene: waits for the Game Center login, then loads the start screen.
+	private static void IOSStartup()
+	{
+		Set(new GameObject("IOS Startup").AddComponent<IOSStartup>(), "_nextLevel", "Start");
+	}
+
+	// The log's object, kept from the first scene on, with the version the log names.
+	private static void Log()
+	{
+		GameObject log = new GameObject("Log");
+		Object.DontDestroyOnLoad(log);
+		Set(log.AddComponent<GameVersionObject>(), "_detailVersion", "Ittle Dew (engine stand-in)");
+		log.AddComponent<LogSender>();
+	}
+
+	private sealed class LogSender : MonoBehaviour
+	{
+		private void Awake()
+		{
+			LogHandler.EnableLog(System.IO.Path.Combine(Application.persistentDataPath, "IttleDew", "log.txt"), GetComponent<GameVersionObject>());
+		}
+
+		private void OnApplicationQuit()
+		{
+			LogHandler.SendCurrentLog(LogUrl);
 		}
 	}
 }
