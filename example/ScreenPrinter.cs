@@ -53,6 +53,13 @@ internal static class ScreenPrinter
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "ittle: tile {0} health {1} coins {2}",
 				Core.Utility.Position.ToTilePosition(player.Character.FeetPosition), player.Health, player.Coins));
 		}
+		if (Services.World != null && Services.WorldCamera != null && Services.World.ActiveFloor != null)
+		{
+			Curtains curtains = Services.WorldCamera.Curtains;
+			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "view: camera {0:0.##},{1:0.##}, curtains {2:0.##} wide, tileset {3}{4}",
+				Services.WorldCamera.Position.x, Services.WorldCamera.Position.y, curtains.Left.localScale.x,
+				Services.World.ActiveTilesetIndex, Services.World.TransitionActive ? ", in transition" : ""));
+		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
 			List<string> playing = new List<string>();

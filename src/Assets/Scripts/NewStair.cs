@@ -91,7 +91,7 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 
 	public void Tick()
 	{
-		if (Services.Player == null)
+		if (Services.Player == null || Services.Player.Character.Data == null)
 			return;
 
 		Vector2 feet = Services.Player.Character.FeetPosition;

@@ -81,7 +81,47 @@ public static class Prefabs
 			playerSpawn.GetComponent<PlayerSpawn>(),
 			animatedTile.GetComponent<AnimatedTile>(),
 			block.GetComponent<Block>(),
+			Door<NewDoor>("Door"),
+			Door<ZoneDoor>("Zone Door"),
+			Build("Stair", go => go.AddComponent<NewStair>()).GetComponent<NewStair>(),
+			Warp(),
+			PressurePad(),
 		};
+	}
+
+	private static T Door<T>(string name) where T : NewDoor
+	{
+		return Build(name, go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.CollisionTags = CollisionTags.Wall;
+			Scenes.Set(go.AddComponent<T>(), "_bodyCollider", body);
+		}).GetComponent<T>();
+	}
+
+	private static Warp Warp()
+	{
+		AudioSource[] sounds = { Sound("Warp") };
+		return Build("Warp", go => Scenes.Set(go.AddComponent<Warp>(), "_warpSounds", sounds)).GetComponent<Warp>();
+	}
+
+	private static PressurePad PressurePad()
+	{
+		AudioSource[] onSounds = { Sound("PressurePadOn") };
+		AudioSource[] offSounds = { Sound("PressurePadOff") };
+		return Build("Pressure Pad", go =>
+		{
+			RectCollider trigger = go.AddComponent<RectCollider>();
+			trigger.ChangeTags(CollisionTags.Plate, CollisionTags.Player | CollisionTags.Block);
+			go.AddComponent<Animation>();
+			Scenes.Set(go.AddComponent<PressurePad>(), new object[]
+			{
+				"_triggerCollider", trigger,
+				"_glowParent", Scenes.Add<Transform>(go, "Glow"),
+				"_stepOnSounds", onSounds,
+				"_stepOffSounds", offSounds,
+			});
+		}).GetComponent<PressurePad>();
 	}
 
 	// The particle systems ParticleSystemManager makes by name.
@@ -143,7 +183,8 @@ public static class Prefabs
 			for (int i = 0; i < animations.Length; i++)
 			{
 				string[] words = definition[i + 1];
-				int frameCount = int.Parse(words[2], CultureInfo.InvariantCulture);
+				int last = words.Length - 1;
+				int frameCount = int.Parse(words[last - 2], CultureInfo.InvariantCulture);
 				Rect[] frames = new Rect[frameCount];
 				for (int f = 0; f < frameCount; f++)
 				{
@@ -151,11 +192,11 @@ public static class Prefabs
 				}
 				animations[i] = new UVAnimation
 				{
-					name = words[1],
+					name = string.Join(" ", words, 1, last - 3),
 					index = i,
 					frames = frames,
-					framerate = Float(words[3]),
-					loopCycles = words[4] == "loop" ? -1 : 0
+					framerate = Float(words[last - 1]),
+					loopCycles = words[last] == "loop" ? -1 : 0
 				};
 			}
 			sprite.animations = animations;

@@ -93,7 +93,7 @@ public static class Scenes
 	private static ParticleSystemManager ParticleSystemManager(GameObject services)
 	{
 		ParticleSystemManager particleSystemManager = Add<ParticleSystemManager>(services, "Particle System Manager");
-		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger"));
+		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger", "WarpOutParticle"));
 		return particleSystemManager;
 	}
 

@@ -28,10 +28,10 @@ namespace Game.Tests
 			Floor floor = world.GetZone("MAINPATH").GetFloor(0);
 			Room start = floor.GetRoom(3, 3);
 			Room north = floor.GetRoom(3, 2);
-			Assert.Equal(2, floor.Rooms.Cast<Room>().Count(r => r != null));
+			Assert.Equal(3, floor.Rooms.Cast<Room>().Count(r => r != null));
 			Assert.Same(start, world.ActiveRoomID);
 			Assert.Equal(new[] { "PlayerSpawn 59,45", "Animation 54,44", "Animation 64,48", "Block 56,47" }, Objects(start));
-			Assert.Equal(new[] { "Block 58,31", "Block 60,31", "Animation 63,33" }, Objects(north));
+			Assert.Equal(new[] { "Block 58,31", "Block 60,31", "Animation 63,33", "PressurePad 64,33", "NewDoor 64,27", "ZoneDoor 54,27" }, Objects(north));
 
 			Assert.True(north.GetTriggerGroup(1).IsAllTriggersOn);
 			Assert.False(north.Data.MonsterTriggerGroup.IsAllTriggersOn);

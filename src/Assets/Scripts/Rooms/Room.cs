@@ -412,7 +412,7 @@ public class Room : PrefabListItem, IRoom
                     if (null != meshObject)
                     {
                         // this handles assets that might not have been loaded with Resources.Load if we loaded from a directory
-                        Destroy(meshObject.GetComponent<Renderer>().material);
+                        Object.Destroy(meshObject.GetComponent<Renderer>().material);
                     }
 
                     if (assets[y, x, z].Mesh != null)
@@ -429,7 +429,7 @@ public class Room : PrefabListItem, IRoom
                     }
                     if (assets[y, x, z].Particles != null)
                     {
-                        Destroy(assets[y, x, z].Particles);
+                        Object.Destroy(assets[y, x, z].Particles);
                     }
                 }
             }
@@ -437,8 +437,8 @@ public class Room : PrefabListItem, IRoom
 
         _lightMap.Destroy();
 
-        Destroy(floorObject.GetComponent<Renderer>().material);
-        Destroy(floorObject);
+        Object.Destroy(floorObject.GetComponent<Renderer>().material);
+        Object.Destroy(floorObject);
 
         foreach (IRoomObject io in objects)
             io.DestroyVisuals(this);

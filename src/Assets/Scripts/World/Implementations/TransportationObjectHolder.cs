@@ -30,7 +30,6 @@ namespace World.Implementations
 		public TransportationObjectHolder CreateReload()
 		{
 			TransportationObjectHolder reload = new TransportationObjectHolder(TransportationType, RoomID, PlayerPosition);
-			reload.Target = Target;
 			reload.Door = Door;
 			reload.Stair = Stair;
 			reload.IsReallyReload = true;

@@ -223,8 +223,6 @@ namespace World.Implementations
 
 			yield return PreTransition(triggeredObject, false, newRoom);
 
-			Vector2 startFeet = Services.Player.Character.FeetPosition;
-
 			ForEachObject(o => o.RoomTransitionBegin(triggeredObject));
 			oldRoom.ExitTransitionBegin(triggeredObject);
 
@@ -236,14 +234,12 @@ namespace World.Implementations
 			for (float t = 0; t < RoomScrollTime; t += Constants.Elapsed)
 			{
 				float f = t / RoomScrollTime;
-				Services.Player.Character.SetFeetPosition(Vector2.Lerp(startFeet, target.PlayerPosition, f));
 				ForEachObject(o => o.RoomTransitionTick(f));
 				oldRoom.ExitTransitionTick(f);
 				newRoom.EnterTransitionTick(f);
 				yield return null;
 			}
 
-			Services.Player.Character.SetFeetPosition(target.PlayerPosition);
 			ForEachObject(o => o.RoomTransitionEnd());
 			oldRoom.ExitTransitionEnd();
 			DestroyRoom(oldRoom, false);
@@ -283,7 +279,6 @@ namespace World.Implementations
 			newRoom.LoadAll();
 			ActiveRoom = newRoom;
 			LastUsedEntryObject = target;
-			Services.Player.Character.SetFeetPosition(target.PlayerPosition);
 
 			ForEachObject(o => o.ZoneTransitionFadeInBegin());
 			newRoom.EnterTransitionBegin(target);
