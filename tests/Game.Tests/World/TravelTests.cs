@@ -18,26 +18,46 @@ namespace Game.Tests
 			Harness.Reset();
 			Application.RegisterLogCallback((text, stackTrace, type) =>
 			{
-				// The music's own faults (a track faded out twice on a zone change) are issue 13's.
+				// The music's own faults on a zone change are issue 13's.
 				if (type == LogType.Exception && !stackTrace.Contains("at Tracks."))
 					exceptions.Add(text + "\n" + stackTrace);
 			});
 			WorldHarness.Start();
 		}
 
-		// Holds the key for that many frames, then runs frames until a transition it started has ended.
 		private static void Walk(string key, int frames)
 		{
 			EngineHost.SetHeld(new[] { key });
 			Harness.Frames(frames);
 			EngineHost.SetHeld(new string[0]);
-			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
-				Harness.Frames();
 		}
 
+		// Holds the key until a transition starts, then settles it.
+		private static float Enter(string key)
+		{
+			EngineHost.SetHeld(new[] { key });
+			for (int i = 0; i < 200 && !Services.World.TransitionActive; i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
+			return Settle();
+		}
+
+		// Runs frames until the transition has ended; the largest width the curtains had meanwhile.
+		private static float Settle()
+		{
+			float curtains = 0;
+			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
+			{
+				Harness.Frames();
+				curtains = Mathf.Max(curtains, Services.WorldCamera.Curtains.Left.localScale.x);
+			}
+			return curtains;
+		}
+
+		// Into room 3,2, then on that tile, as a save placed there starts her.
 		private static void GoNorthAndStandAt(float x, float y)
 		{
-			Walk("UpArrow", 90);
+			Enter("UpArrow");
 			Services.Player.Character.SetFeetPosition(new Vector2(x, y));
 		}
 
@@ -53,7 +73,7 @@ namespace Game.Tests
 		[Fact]
 		public void WalkingOffTheTopEdgeScrollsTheCameraIntoTheRoomNorth()
 		{
-			Walk("UpArrow", 90);
+			Assert.Equal(0, Enter("UpArrow"));
 
 			AssertIn("MAINPATH", 0, 3, 2, 59, 37);
 			Assert.Equal(TransportationObjectType.EdgeScroll, Services.World.LastUsedEntryObject.TransportationType);
@@ -71,7 +91,7 @@ namespace Game.Tests
 
 			Walk("DownArrow", 60);
 			Assert.True(Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, 3, 2));
-			Walk("UpArrow", 70);
+			Enter("UpArrow");
 
 			AssertIn("MAINPATH", 0, 3, 1, 64, 23);
 			Assert.Equal(TransportationObjectType.Door, Services.World.LastUsedEntryObject.TransportationType);
@@ -81,32 +101,42 @@ namespace Game.Tests
 		public void TheZoneDoorClosesTheCurtainsAndOpensThemOnTheCaveWithItsTileset()
 		{
 			GoNorthAndStandAt(54.5f, 30.5f);
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 50 && !Services.World.TransitionActive; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
-			float widest = 0;
-			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
-			{
-				Harness.Frames();
-				widest = Mathf.Max(widest, Services.WorldCamera.Curtains.Left.localScale.x);
-			}
+
+			Assert.True(Enter("UpArrow") > 10, "the curtains closed");
 
 			AssertIn("CAVE", 0, 0, 0, 8, 11);
-			Assert.True(widest > 10, "the curtains closed");
 			Assert.Equal(0, Services.WorldCamera.Curtains.Left.localScale.x);
 			Assert.Equal(1, Services.World.ActiveTilesetIndex);
 		}
 
 		[Fact]
+		public void TheStairsLeadToFloorOneWhoseWarpOpensWithTheProfilesActiveWarp()
+		{
+			GoNorthAndStandAt(64.5f, 33.5f);
+			Enter("UpArrow");
+			Enter("UpArrow");
+			AssertIn("MAINPATH", 1, 3, 1, 64, 19);
+
+			Walk("DownArrow", 40);
+			AssertIn("MAINPATH", 1, 3, 1, 64, 22);
+
+			Services.ProfileManager.ActiveProfile.ActivateWarp(1);
+			Services.World.RestartRoom();
+			Settle();
+			Enter("DownArrow");
+
+			AssertIn("MAINPATH", 0, 3, 2, 54, 31);
+		}
+
+		[Fact]
 		public void RestartRoomPutsIttleBackAtTheRoomsEntry()
 		{
-			Walk("UpArrow", 90);
+			Enter("UpArrow");
 			Walk("RightArrow", 30);
 
 			Services.World.RestartRoom();
 			Assert.True(Services.World.TransitionActive);
-			Walk("RightArrow", 0);
+			Settle();
 
 			AssertIn("MAINPATH", 0, 3, 2, 59, 37);
 		}
