@@ -109,7 +109,7 @@ public static class Scenes
 		ParticleSystemManager particleSystemManager = Add<ParticleSystemManager>(services, "Particle System Manager");
 		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger",
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
-			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport"));
+			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle"));
 		return particleSystemManager;
 	}
 

@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using Core;
+using Core.Utility;
+using UnityEngine;
+using World;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Ittle's travel in the world of Resources/World.txt: from the default room 3,3 north through the edge into 3,2,
+	// whose door north is locked by the pressure pad's group 1 and whose zone door leads to the CAVE.
+	public class TravelTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public TravelTests()
+		{
+			Harness.Reset();
+			Application.RegisterLogCallback((text, stackTrace, type) =>
+			{
+				// The music's own faults on a zone change are issue 13's.
+				if (type == LogType.Exception && !stackTrace.Contains("at Tracks."))
+					exceptions.Add(text + "\n" + stackTrace);
+			});
+			WorldHarness.Start();
+		}
+
+		private static void Walk(string key, int frames)
+		{
+			EngineHost.SetHeld(new[] { key });
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		// Holds the key until a transition starts, then settles it.
+		private static float Enter(string key)
+		{
+			EngineHost.SetHeld(new[] { key });
+			for (int i = 0; i < 200 && !Services.World.TransitionActive; i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
+			return Settle();
+		}
+
+		// Runs frames until the transition has ended; the largest width the curtains had meanwhile.
+		private static float Settle()
+		{
+			float curtains = 0;
+			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
+			{
+				Harness.Frames();
+				curtains = Mathf.Max(curtains, Services.WorldCamera.Curtains.Left.localScale.x);
+			}
+			return curtains;
+		}
+
+		// Into room 3,2, then on that tile, as a save placed there starts her.
+		private static void GoNorthAndStandAt(float x, float y)
+		{
+			Enter("UpArrow");
+			Services.Player.Character.SetFeetPosition(new Vector2(x, y));
+		}
+
+		private void AssertIn(string zone, int floor, int roomX, int roomY, int tileX, int tileY)
+		{
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.False(Services.World.TransitionActive);
+			Assert.Equal(zone + " " + floor + " " + new Point(roomX, roomY), Services.World.ActiveZone.Name + " " + Services.World.ActiveFloor.Index + " " + Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal(Services.World.ActiveRoomID, Services.World.ActiveRoom.RoomID);
+			Assert.Equal(new Point(tileX, tileY), Services.Player.Character.FeetPosition.ToTilePosition());
+		}
+
+		[Fact]
+		public void WalkingOffTheTopEdgeScrollsTheCameraIntoTheRoomNorth()
+		{
+			Assert.Equal(0, Enter("UpArrow"));
+
+			AssertIn("MAINPATH", 0, 3, 2, 59, 37);
+			Assert.Equal(TransportationObjectType.EdgeScroll, Services.World.LastUsedEntryObject.TransportationType);
+			Assert.Equal(39 - Services.WorldCamera.HeightInTiles / 2, Services.WorldCamera.Position.y, 2);
+			Assert.True(Services.ProfileManager.ActiveProfile.IsRoomExplored("MAINPATH", 0, 3, 2));
+		}
+
+		[Fact]
+		public void TheLockedDoorStaysShutUntilThePressurePadCompletesItsGroupThenLeadsNorth()
+		{
+			GoNorthAndStandAt(64.5f, 30.5f);
+
+			Walk("UpArrow", 50);
+			AssertIn("MAINPATH", 0, 3, 2, 64, 28);
+
+			Walk("DownArrow", 60);
+			Assert.True(Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, 3, 2));
+			Enter("UpArrow");
+
+			AssertIn("MAINPATH", 0, 3, 1, 64, 23);
+			Assert.Equal(TransportationObjectType.Door, Services.World.LastUsedEntryObject.TransportationType);
+		}
+
+		[Fact]
+		public void TheZoneDoorClosesTheCurtainsAndOpensThemOnTheCaveWithItsTileset()
+		{
+			GoNorthAndStandAt(54.5f, 30.5f);
+
+			Assert.True(Enter("UpArrow") > 10, "the curtains closed");
+
+			AssertIn("CAVE", 0, 0, 0, 8, 11);
+			Assert.Equal(0, Services.WorldCamera.Curtains.Left.localScale.x);
+			Assert.Equal(1, Services.World.ActiveTilesetIndex);
+		}
+
+		[Fact]
+		public void TheStairsLeadToFloorOneWhoseWarpOpensWithTheProfilesActiveWarp()
+		{
+			GoNorthAndStandAt(64.5f, 33.5f);
+			Enter("UpArrow");
+			Enter("UpArrow");
+			AssertIn("MAINPATH", 1, 3, 1, 64, 19);
+
+			Walk("DownArrow", 40);
+			AssertIn("MAINPATH", 1, 3, 1, 64, 22);
+
+			Services.ProfileManager.ActiveProfile.ActivateWarp(1);
+			Services.World.RestartRoom();
+			Settle();
+			Enter("DownArrow");
+
+			AssertIn("MAINPATH", 0, 3, 2, 54, 31);
+		}
+
+		[Fact]
+		public void RestartRoomPutsIttleBackAtTheRoomsEntry()
+		{
+			Enter("UpArrow");
+			Walk("RightArrow", 30);
+
+			Services.World.RestartRoom();
+			Assert.True(Services.World.TransitionActive);
+			Settle();
+
+			AssertIn("MAINPATH", 0, 3, 2, 59, 37);
+		}
+	}
+}
