@@ -12,8 +12,8 @@ namespace Game.Tests
 	public static class WorldHarness
 	{
 		// Starts the World scene on its own, as the example does, with an empty data folder (a new game on slot 1) or
-		// the saves left by the last start, and runs frames until Ittle is set up.
-		public static void Start(bool keepSaves = false)
+		// the saves left by the last start, and runs frames until Ittle is set up; or another scene ("Start": the main menu).
+		public static void Start(bool keepSaves = false, string scene = "World")
 		{
 			string data = Path.Combine(AppContext.BaseDirectory, "World Data");
 			if (!keepSaves && Directory.Exists(data))
@@ -22,8 +22,8 @@ namespace Game.Tests
 			EngineHost.PersistentDataPath = data;
 
 			Scenes.Register();
-			EngineHost.LoadScene("World");
-			for (int i = 0; i < 60 && (Services.Player == null || Services.Player.Character.Data == null); i++)
+			EngineHost.LoadScene(scene);
+			for (int i = 0; i < 60 && scene == "World" && (Services.Player == null || Services.Player.Character.Data == null); i++)
 				Harness.Frames();
 		}
 

@@ -95,7 +95,7 @@ public static class MenuScenes
 		Checkmark(PauseItem(options, "Show Time", -2, "time"));
 		PauseItem(options, "Back", -3, "goto Start");
 
-		ControlHelpScreen controlHelp = Scenes.Add<ControlHelpScreen>(menu, "Control Help");
+		ControlHelpScreen controlHelp = Scenes.Add<ControlHelpScreen>(menu, "Control Help Screen");
 		Scenes.Add<TextMesh>(controlHelp.gameObject, "Controls").text = "Arrows: walk\nAttack: stick or fire sword\nIceWand: ice wand\n"
 			+ "PortalWand: portal wand\nPortalBlock: portal block\nMap: map\nTippsie: ask Tippsie\nPause: pause";
 		Scenes.Set(controller, new object[]
