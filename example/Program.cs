@@ -8,7 +8,7 @@ using UnityEngine;
 
 internal static class Program
 {
-	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile] [--log URL] [--no-sign-in]";
+	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile] [--log URL] [--sign-in]";
 
 	private static int Main(string[] args)
 	{
@@ -39,9 +39,9 @@ internal static class Program
 			{
 				Scenes.LogUrl = args[++i];
 			}
-			else if (args[i] == "--no-sign-in")
+			else if (args[i] == "--sign-in")
 			{
-				Social.PlayerSignsIn = false;
+				Social.PlayerSignsIn = true;
 			}
 			else
 			{

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Social (Unity engine, Game Center on iOS): a local player who signs in (or, when the run says
-// so, does not) one frame after the game asks, as Game Center answers later; no network. What the game reports is kept in Reported.
+// Stand-in for UnityEngine.Social (Unity engine, Game Center on iOS): a local player who is not signed in (or, when the run
+// says so, signs in) one frame after the game asks, as Game Center answers later; no network. What the game reports is kept in Reported.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
@@ -14,7 +14,7 @@ namespace UnityEngine
 		public static readonly List<string> Reported = new List<string>();
 
 		// Whether the player signs in when the game asks (a setting of the run).
-		public static bool PlayerSignsIn { get; set; } = true;
+		public static bool PlayerSignsIn { get; set; }
 
 		public static ILocalUser localUser
 		{
@@ -55,7 +55,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			Reported.Clear();
-			PlayerSignsIn = true;
+			PlayerSignsIn = false;
 			_localUser.Reset();
 		}
 

@@ -68,6 +68,7 @@ namespace Game.Tests
 		public void BestTimesUploadedAtStart(RuntimePlatform platform, string allItems, string fireIce)
 		{
 			EngineHost.Platform = platform;
+			Social.PlayerSignsIn = true;
 			ProfileManager first = Harness.Make<ProfileManager>();
 			first.GlobalProfile.FastestAllItems = 3723.456f;
 			first.GlobalProfile.FastestFireIce = 1800.5f;
