@@ -1,5 +1,5 @@
 // Prints the screen of this project on `show`: frame, scene, room (its walls, objects and the sprites shown), Ittle,
-// music, the open screen and every active text.
+// music and sounds, the open screen and every active text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -73,15 +73,7 @@ internal static class ScreenPrinter
 		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
-			List<string> playing = new List<string>();
-			foreach (KeyValuePair<string, Tracks.Base> track in Services.AudioManager.MusicPlayer.Tracks)
-			{
-				if (track.Value.IsOngoing)
-				{
-					playing.Add(track.Key);
-				}
-			}
-			Console.WriteLine("music: " + (playing.Count == 0 ? "none" : string.Join(", ", playing)));
+			PrintAudio();
 		}
 		if (Input.Manager.IsValid)
 		{
@@ -131,6 +123,28 @@ internal static class ScreenPrinter
 			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
 		}
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
+	}
+
+	// The music: each track that sounds and how (a boss track keeps its state after its end); the reverb on the world camera;
+	// every sound source with its volume, and whether it plays (the music's are bg_<clip>).
+	private static void PrintAudio()
+	{
+		List<string> music = new List<string>();
+		foreach (KeyValuePair<string, Tracks.Base> track in Services.AudioManager.MusicPlayer.Tracks)
+		{
+			Tracks.Base.State state = track.Value.CurrentState;
+			if (state != Tracks.Base.State.Waiting && (track.Value.IsOngoing || !(track.Value is Tracks.Boss)))
+				music.Add(track.Key + (state == Tracks.Base.State.FadeIn ? " fading in" : state == Tracks.Base.State.FadeOut ? " fading out" : ""));
+		}
+		AudioReverbZone reverb = Services.WorldCamera == null ? null : Services.WorldCamera.GetComponentInChildren<AudioReverbZone>();
+		Console.WriteLine("music: " + (music.Count == 0 ? "none" : string.Join(", ", music)) + (reverb == null ? "" : "; reverb " + reverb.name.Replace("(Clone)", "")));
+		List<string> sources = new List<string>();
+		foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
+		{
+			sources.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1:0.##}{2}", source.name, source.volume, source.isPlaying ? "" : " (stopped)"));
+		}
+		sources.Sort(StringComparer.Ordinal);
+		Console.WriteLine("audio: " + (sources.Count == 0 ? "none" : string.Join(", ", sources)));
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

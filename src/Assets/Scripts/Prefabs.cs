@@ -277,7 +277,7 @@ public static class Prefabs
 	}
 
 	// A sound prefab playing Resources/Sounds/<name>.
-	private static AudioSource Sound(string name)
+	internal static AudioSource Sound(string name)
 	{
 		AudioClip clip = Resources.Load("Sounds/" + name, typeof(AudioClip)) as AudioClip;
 		return Build(name, go => go.AddComponent<AudioSource>().clip = clip).GetComponent<AudioSource>();

@@ -78,8 +78,32 @@ public static class Scenes
 	private static AudioManager AudioManager(GameObject services)
 	{
 		AudioManager audioManager = Add<AudioManager>(services, "Audio Manager");
-		Set(audioManager, "_reverbZones", new AudioManager.ReverbZoneData[0]);
+		Set(audioManager, "_reverbZones", new[] { Reverb("MAINPATH", "Plain"), Reverb("CAVE", "Cave"), Reverb("ICE", "Stoneroom", "StoneCorridor") });
+		MenuSounds(services);
 		return audioManager;
+	}
+
+	// A zone's reverb: the AudioReverbZone prefab of its first floor, then those of its other floors.
+	private static AudioManager.ReverbZoneData Reverb(string zone, params string[] presets)
+	{
+		AudioManager.ReverbZoneData data = new AudioManager.ReverbZoneData { name = zone, additionalFloors = new AudioReverbZone[presets.Length - 1] };
+		for (int i = 0; i < presets.Length; i++)
+		{
+			AudioReverbZone reverb = EngineHost.BuildPrefab(presets[i], go => go.AddComponent<AudioReverbZone>()).GetComponent<AudioReverbZone>();
+			if (i == 0)
+				data.zone = reverb;
+			else
+				data.additionalFloors[i - 1] = reverb;
+		}
+		return data;
+	}
+
+	// The menus' sounds (MenuSounds hands them on from its Awake).
+	internal static MenuSounds MenuSounds(GameObject parent)
+	{
+		MenuSounds menuSounds = Add<MenuSounds>(parent, "Menu Sounds");
+		Set(menuSounds, new object[] { "_backSound", Prefabs.Sound("MenuBack"), "_browseSound", Prefabs.Sound("MenuBrowse"), "_progressSound", Prefabs.Sound("MenuProgress") });
+		return menuSounds;
 	}
 
 	private static AnimationManager AnimationManager(GameObject services)

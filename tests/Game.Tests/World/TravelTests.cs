@@ -18,8 +18,7 @@ namespace Game.Tests
 			Harness.Reset();
 			Application.RegisterLogCallback((text, stackTrace, type) =>
 			{
-				// The music's own faults on a zone change are issue 13's.
-				if (type == LogType.Exception && !stackTrace.Contains("at Tracks."))
+				if (type == LogType.Exception)
 					exceptions.Add(text + "\n" + stackTrace);
 			});
 			WorldHarness.Start();

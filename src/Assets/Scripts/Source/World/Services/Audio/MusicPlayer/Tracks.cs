@@ -224,6 +224,7 @@ namespace Tracks
         {
             // Stop the fade in process
             fadeInCoroutine.Stop();
+            fadeOutCoroutine.Stop();
             // Start the fade out process
             fadeOutCoroutine = Services.CoroutineManager.StartCoroutine(FadeOut(), null, CoroutineLayer.Music);
         }
