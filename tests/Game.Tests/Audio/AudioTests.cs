@@ -1,0 +1,213 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The music of the zones, floors, rooms and bosses (MusicPlayer and its tracks), and the sounds (AudioManager,
+	// Pauser), on the World scene. A track fades in and out over a second; clips are placeholders of a length.
+	public class AudioTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public AudioTests()
+		{
+			Harness.Reset();
+			MusicPlayer.MusicMultiplier = 1f;
+			AudioManager.SoundMultiplier = 1f;
+			Application.RegisterLogCallback((text, stackTrace, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text + "\n" + stackTrace);
+			});
+			WorldHarness.Start();
+		}
+
+		private static MusicPlayer Music
+		{
+			get { return Services.AudioManager.MusicPlayer; }
+		}
+
+		// The tracks that sound, in the music player's order, with their states.
+		private static string Tracks()
+		{
+			return string.Join(", ", Music.Tracks.Where(t => t.Value.CurrentState != global::Tracks.Base.State.Waiting)
+				.Select(t => t.Key + " " + t.Value.CurrentState));
+		}
+
+		// The live sources of these names (music sources are bg_<clip>).
+		private static AudioSource[] Sources(string name)
+		{
+			return Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Where(s => s.name == name).ToArray();
+		}
+
+		private static AudioSource Source(string name)
+		{
+			return Sources(name).Single();
+		}
+
+		private static void Walk(string key, int frames)
+		{
+			EngineHost.SetHeld(new[] { key });
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		[Fact]
+		public void ThroughTheZoneDoorMainpathsMusicFadesOutAndTheCavesFadesInWithItsReverb()
+		{
+			Walk("UpArrow", 150);
+			Harness.Frames(60);
+			Assert.Equal("MAINPATH_AMB Playing, MAINPATH Playing", Tracks());
+			Assert.Equal("Plain(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
+
+			Services.Player.Character.SetFeetPosition(new Vector2(54.5f, 30.5f));
+			EngineHost.SetHeld(new[] { "UpArrow" });
+			for (int i = 0; i < 100 && !Services.World.TransitionActive; i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
+			Harness.Frames(20);
+			Assert.Equal("MAINPATH_AMB FadeOut, MAINPATH FadeOut, CAVE FadeIn", Tracks());
+			Assert.InRange(Source("bg_Overworld Main").volume, 0.05f, 0.35f);
+
+			Harness.Frames(70);
+			Assert.Equal("CAVE 0,0", Services.World.ActiveZone.Name + " " + Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal("CAVE Playing", Tracks());
+			Assert.Empty(Sources("bg_Overworld Main"));
+			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
+			Assert.Equal("Cave(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+		}
+
+		[Fact]
+		public void ATrackFadesInToItsVolumeTimesTheMusicSliderAndOutToNothing()
+		{
+			Music.ZoneChange("CAVE", 1, Point.Zero);
+			Harness.Frames(31);
+			Assert.InRange(Source("bg_Tutorial").volume, 0.35f, 0.48f);
+			Harness.Frames(40);
+			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
+
+			MusicPlayer.MusicMultiplier = 0.5f;
+			Assert.Equal(0.415f, Source("bg_Tutorial").volume, 3);
+			MusicPlayer.MusicMultiplier = 2f;
+			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
+
+			Music.ZoneChange("ICE", 1, Point.Zero);
+			Harness.Frames(30);
+			Assert.InRange(Source("bg_Tutorial").volume, 0.2f, 0.6f);
+			Harness.Frames(32);
+			Assert.Empty(Sources("bg_Tutorial"));
+			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
+		}
+
+		// Zone tracks go by the zone, floor tracks by the zone and floor (counted from 1, as MusicPlayer hands it on).
+		[Fact]
+		public void EachZoneAndFloorHasItsOwnTracks()
+		{
+			Music.ZoneChange("FIRE", 1, Point.Zero);
+			Harness.Frames(70);
+			Assert.Equal("VOLCANO_AMB Playing, VOLCANO Playing", Tracks());
+
+			Music.ZoneChange("ICE", 1, Point.Zero);
+			Harness.Frames(70);
+			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
+			Assert.Single(Sources("bg_Ice Tomb 2"));
+
+			Music.ZoneChange("ICE", 2, Point.Zero);
+			Harness.Frames(70);
+			Assert.Equal("ICE_AMB Playing, ICE2 Playing", Tracks());
+			Assert.Single(Sources("bg_Ice Tomb"));
+		}
+
+		// Leaving the main path or an overworld zone hands the music's position to the other overworld tracks.
+		[Fact]
+		public void TheOverworldTracksGoOnFromWhereTheLastOneLeftOff()
+		{
+			Services.ProfileManager.ActiveProfile.CompletedTutorial = new Profile.Progress(true);
+			Music.ZoneChange("MAINPATH", 1, new Point(3, 2));
+			Harness.Frames(120);
+			float left = Source("bg_Overworld Main").time;
+
+			Music.ZoneChange("EASTERN", 1, Point.Zero);
+			Harness.Frames(2);
+			Assert.InRange(Source("bg_Overworld Forest").time - left, 0f, 0.05f);
+
+			Harness.Frames(120);
+			left = Source("bg_Overworld Forest").time;
+			Music.ZoneChange("SWAMP", 1, Point.Zero);
+			Harness.Frames(2);
+			Assert.InRange(Source("bg_Overworld Swamp").time - left, 0f, 0.05f);
+		}
+
+		// As TheRuby does it: all music but the ambiance stops, the boss track fades in, and out at the boss's death.
+		[Fact]
+		public void ABossTrackPlaysFromTheBossesSpawnToItsDeath()
+		{
+			Music.ZoneChange("FIRE", 1, Point.Zero);
+			Harness.Frames(70);
+
+			Music.StopAllMusic();
+			Harness.Frames(70);
+			Music.BossSpawn("FIREBOSS");
+			Harness.Frames(70);
+			Assert.Equal("VOLCANO_AMB Playing, FIREBOSS Playing", Tracks());
+			Assert.Equal(0.6f, Source("bg_Fire Boss").volume, 3);
+			Music.BossSpawn("FIREBOSS");
+			Harness.Frames(2);
+			Assert.Single(Sources("bg_Fire Boss"));
+
+			Music.BossDied("FIREBOSS");
+			Assert.False(Music.Tracks["FIREBOSS"].IsOngoing);
+			Harness.Frames(62);
+			Assert.Empty(Sources("bg_Fire Boss"));
+			Assert.Single(Sources("bg_Volcano Ambiance"));
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+		}
+
+		// Two sparkles in a row (two enemies dying at once) make one sparkle sound, at the sound slider's volume.
+		[Fact]
+		public void ASoundInItsCooldownIsNotPlayedAgain()
+		{
+			AudioManager.SoundMultiplier = 0.5f;
+			Services.SparkleManager.CreateSingle(new Vector3(55, -40), new Vector3(60, -40), true);
+			Services.SparkleManager.CreateSingle(new Vector3(56, -40), new Vector3(60, -40), true);
+			Harness.Frames(3);
+			Assert.Equal(0.5f, Source("Sparkle").volume);
+
+			Harness.Frames(12);
+			Services.SparkleManager.CreateSingle(new Vector3(55, -40), new Vector3(60, -40), true);
+			Harness.Frames(3);
+			Assert.Equal(2, Sources("Sparkle").Length);
+		}
+
+		// The pause menu silences every source, the map all but the music (bg_); back in the game they go on.
+		[Fact]
+		public void ThePauseMenuPausesTheMusicAndTheSoundsTheMapOnlyTheSounds()
+		{
+			Music.ZoneChange("CAVE", 1, Point.Zero);
+			Harness.Frames(30);
+			AudioSource sound = Services.AudioManager.Play(Prefabs.Sound("Warp"));
+			Harness.Frames(12);
+			AudioSource music = Source("bg_Tutorial");
+
+			Pauser.PauseMenu();
+			float at = music.time;
+			Harness.Frames(30);
+			Assert.False(music.isPlaying || sound.isPlaying);
+			Pauser.Game();
+			Assert.True(music.isPlaying && sound.isPlaying);
+			Assert.Equal(at, music.time, 3);
+			Assert.Equal(0.2f, sound.time, 2);
+
+			Pauser.Map();
+			Harness.Frames(30);
+			Assert.True(music.isPlaying);
+			Assert.False(sound.isPlaying);
+			Pauser.Game();
+			Assert.True(sound.isPlaying);
+		}
+	}
+}
