@@ -16,7 +16,7 @@ public static class MenuScenes
 		new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
 
 		GameObject menu = new GameObject("Main Menu");
-		Sounds(menu);
+		Scenes.MenuSounds(menu);
 		MainMenuController controller = menu.AddComponent<MainMenuController>();
 
 		MainMenuLayer main = Scenes.Add<MainMenuLayer>(menu, "Main");
@@ -75,7 +75,6 @@ public static class MenuScenes
 	public static void PauseMenu()
 	{
 		GameObject menu = new GameObject("Pause Menu");
-		Sounds(menu);
 		PauseMenuController controller = menu.AddComponent<PauseMenuController>();
 
 		PauseMenuLayer start = PauseLayer(menu, "Start", "resume");
@@ -130,16 +129,6 @@ public static class MenuScenes
 			"_text", Scenes.Add<ConfigText>(screen.gameObject, "Card Text"),
 		});
 		return screen;
-	}
-
-	private static void Sounds(GameObject menu)
-	{
-		Scenes.Set(menu.AddComponent<MenuSounds>(), new object[]
-		{
-			"_backSound", Prefabs.Sound("MenuBack"),
-			"_browseSound", Prefabs.Sound("MenuBrowse"),
-			"_progressSound", Prefabs.Sound("MenuProgress"),
-		});
 	}
 
 	// A main menu item: its text, its place on the layer's grid (y grows upwards) and its command.
