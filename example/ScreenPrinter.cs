@@ -43,6 +43,7 @@ internal static class ScreenPrinter
 				}
 			}
 			Console.WriteLine("meshes: " + (meshes.Count == 0 ? "none" : string.Join(", ", meshes)));
+			PrintPuzzle();
 		}
 		List<string> sprites = new List<string>();
 		foreach (PackedSprite sprite in UnityEngine.Object.FindObjectsOfType(typeof(PackedSprite)))
@@ -131,6 +132,40 @@ internal static class ScreenPrinter
 			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
 		}
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
+	}
+
+	// The room's trigger groups (on or off) and its puzzle objects: triggers, doors, push blocks (where they are now),
+	// bombs and bomb blocks (standing while Ittle could not stand on their tile).
+	private static void PrintPuzzle()
+	{
+		World.RoomSetupData data = Services.World.ActiveRoomID.Data;
+		List<string> parts = new List<string>();
+		foreach (World.Interfaces.ITriggerGroup group in data.TriggerGroups)
+		{
+			if (group != data.MonsterTriggerGroup)
+				parts.Add("group " + group.GroupID + (group.IsAllTriggersOn ? " on" : " off"));
+		}
+		foreach (World.Interfaces.IStaticRoomObject staticObject in data.StaticObjects)
+		{
+			World.Implementations.StaticRoomObject created = staticObject as World.Implementations.StaticRoomObject;
+			object instance = created == null ? null : created.Instance;
+			string name = staticObject.Type + " " + (created == null ? null : created.Tile.ToString());
+			World.Interfaces.ITriggerObject trigger = instance as World.Interfaces.ITriggerObject;
+			if (trigger != null)
+				parts.Add(name + (trigger.Trigger.IsActivated ? " on" : " off"));
+			else if (instance is NewDoor door && door.DoorType != World.DoorType.Open)
+				parts.Add(name + " " + door.DoorType + (door.IsOpen ? " open" : " closed"));
+			else if (instance is PushBlock block)
+				parts.Add("PushBlock at " + Core.Utility.Position.ToTilePosition(block.Position2D.Position) + (block.GetComponent<Pushable>().IsFrozen ? " ice" : ""));
+			else if (instance is Bomb bomb)
+				parts.Add(name + " " + (bomb.IsDestroying ? "gone" : bomb.Sprite.PackedSprite.animations[bomb.Sprite.PackedSprite.CurAnimIndex].name));
+			else if (instance is BombBlock)
+				parts.Add(name + (Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, created.Tile) ? " gone" : " standing"));
+		}
+		if (parts.Count > 0)
+		{
+			Console.WriteLine("puzzle: " + string.Join(", ", parts));
+		}
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

@@ -1,12 +1,26 @@
 using System;
+using System.Collections;
 using Core;
+using Core.Collision;
+using Coroutines;
 using UnityEngine;
 using World;
 using World.Interfaces;
 using World.Settings;
 
+// A bomb of a room or of a boss: fire lights it, and after its fuse it explodes. The explosion collider (a child of the
+// bomb) hurts what it covers for a frame, and the room opens the bomb doors and blows the bomb blocks it reaches.
 public class Bomb : PrefabListItem, IRoomObject
 {
+	[SerializeField] private RectCollider _bodyCollider = null;
+	[SerializeField] private RectCollider _explosionCollider = null;
+	[SerializeField] private AudioSource[] _fuseSounds = null;
+	[SerializeField] private AudioSource[] _explosionSounds = null;
+
+	private Vector2 worldPosition;
+	private ICoroutineID fuseCoroutine;
+	private bool isActive;
+
 	public event Action<Bomb> OnExplode;
 
 	public override ObjectType Type { get { return ObjectType.Bomb; } }
@@ -18,71 +32,130 @@ public class Bomb : PrefabListItem, IRoomObject
 
 	public void CreateVisuals(Point tilePosition, IRoom owningRoom)
 	{
-		throw new NotImplementedException();
+		worldPosition = Core.Utility.Position.ToWorldPosition(tilePosition);
+		Position2D.Set2DPositionAutoDepth(transform, worldPosition);
+
+		Sprite = Services.AnimationManager.CreateAnimation("Bomb", transform);
+		Sprite.PlayLoop("Idle");
 	}
 
 	public void DestroyVisuals(IRoom owningRoom)
 	{
-		throw new NotImplementedException();
+		Sprite.Destroy();
 	}
 
 	public void Light()
 	{
-		throw new NotImplementedException();
+		if (fuseCoroutine != null || IsDestroying)
+			return;
+
+		Sprite.PlayLoop("Lit");
+		Services.AudioManager.PlayOneShot(_fuseSounds, transform.position, AudioManager.AudioLayer.World);
+		fuseCoroutine = Services.CoroutineManager.StartCoroutine(Fuse());
 	}
 
 	public void Eaten()
 	{
-		throw new NotImplementedException();
+		Deactivate();
+		IsDestroying = true;
+		Sprite.Visible = false;
+
+		if (SpawnedByBoss)
+			Destroy(gameObject);
 	}
 
 	public void BossDeactivate()
 	{
-		throw new NotImplementedException();
+		Deactivate();
+	}
+
+	private IEnumerator Fuse()
+	{
+		yield return Core.Utility.Coroutines.WaitForTime(Constants.Bomb.FuseTime);
+
+		fuseCoroutine = null;
+		Deactivate();
+		IsDestroying = true;
+		Sprite.Visible = false;
+
+		Transform explosion = Services.ParticleSystemManager.CreateParticleSystem("Explosion", transform);
+		explosion.localPosition = new Vector3(0.5f, -0.5f, 0f);
+		Services.AudioManager.PlayOneShot(_explosionSounds, transform.position, AudioManager.AudioLayer.World);
+
+		((Room)Services.World.ActiveRoom).CheckBombables(worldPosition);
+
+		_explosionCollider.Register();
+		yield return null;
+		_explosionCollider.Unregister();
+
+		if (OnExplode != null)
+			OnExplode(this);
+
+		if (SpawnedByBoss)
+			Destroy(gameObject, 2f);
+	}
+
+	private void Deactivate()
+	{
+		fuseCoroutine.Stop();
+		fuseCoroutine = null;
+
+		if (isActive)
+		{
+			isActive = false;
+			_bodyCollider.Unregister();
+			_bodyCollider.CollisionCallback -= Collided;
+		}
+	}
+
+	private void Collided(RectCollider self, RectCollider other)
+	{
+		MeleeWeapon weapon = other.Tag as MeleeWeapon;
+		if (weapon != null && weapon.IsBurning)
+			Light();
 	}
 
 	public void EnterTransitionBegin()
 	{
-		throw new NotImplementedException();
 	}
 
 	public void EnterTransitionTick(float f)
 	{
-		throw new NotImplementedException();
 	}
 
 	public void EnterTransitionEnd()
 	{
-		throw new NotImplementedException();
+		if (isActive || IsDestroying)
+			return;
+
+		isActive = true;
+		_bodyCollider.Tag = this;
+		_bodyCollider.CollisionCallback += Collided;
+		_bodyCollider.Register();
 	}
 
 	public void PreExitBegin()
 	{
-		throw new NotImplementedException();
+		Deactivate();
 	}
 
 	public void PreExitTick(float f)
 	{
-		throw new NotImplementedException();
 	}
 
 	public void PreExitEnd()
 	{
-		throw new NotImplementedException();
 	}
 
 	public void ExitTransitionBegin()
 	{
-		throw new NotImplementedException();
 	}
 
 	public void ExitTransitionTick(float f)
 	{
-		throw new NotImplementedException();
 	}
 
 	public void ExitTransitionEnd()
 	{
-		throw new NotImplementedException();
 	}
 }

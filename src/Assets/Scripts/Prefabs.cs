@@ -101,6 +101,15 @@ public static class Prefabs
 			Build("Stair", go => go.AddComponent<NewStair>()).GetComponent<NewStair>(),
 			Warp(),
 			PressurePad(),
+			Crystal(),
+			FireBasin(),
+			Bomb(),
+			Build("Bomb Block", go =>
+			{
+				RectCollider body = go.AddComponent<RectCollider>();
+				body.CollisionTags = CollisionTags.Block;
+				Scenes.Set(go.AddComponent<BombBlock>(), "_bodyCollider", body);
+			}).GetComponent<BombBlock>(),
 		};
 	}
 
@@ -127,7 +136,7 @@ public static class Prefabs
 		return Build("Pressure Pad", go =>
 		{
 			RectCollider trigger = go.AddComponent<RectCollider>();
-			trigger.ChangeTags(CollisionTags.Plate, CollisionTags.Player | CollisionTags.Block);
+			trigger.ChangeTags(CollisionTags.Plate, CollisionTags.Player | CollisionTags.Plate);
 			go.AddComponent<Animation>();
 			Scenes.Set(go.AddComponent<PressurePad>(), new object[]
 			{
@@ -137,6 +146,56 @@ public static class Prefabs
 				"_stepOffSounds", offSounds,
 			});
 		}).GetComponent<PressurePad>();
+	}
+
+	// A crystal: a block that a weapon or a shot wakes for its ActiveTime.
+	private static Crystal Crystal()
+	{
+		object[] sounds =
+		{
+			"_bobbingSound", Sound("CrystalBob"), "_sleepSound", Sound("CrystalSleep"), "_activateStickSound", Sounds("CrystalStick"),
+			"_activateSwordSound", Sounds("CrystalSword"), "_activateSpellSound", Sounds("CrystalSpell"),
+		};
+		return Build("Crystal", go =>
+		{
+			RectCollider trigger = go.AddComponent<RectCollider>();
+			trigger.ChangeTags(CollisionTags.Crystal | CollisionTags.Block, CollisionTags.PlayerWeapon | CollisionTags.Thrown);
+			Crystal crystal = go.AddComponent<Crystal>();
+			Scenes.Set(crystal, "_triggerCollider", trigger);
+			Scenes.Set(crystal, sounds);
+		}).GetComponent<Crystal>();
+	}
+
+	// A burning fire basin with its light: the fire sword puts it out.
+	private static FireBasin FireBasin()
+	{
+		AudioSource[] fireSounds = Sounds("FireBasinBurn");
+		AudioSource[] extinguishSounds = Sounds("FireBasinExtinguish");
+		return Build("Fire Basin", go =>
+		{
+			RectCollider trigger = go.AddComponent<RectCollider>();
+			trigger.ChangeTags(CollisionTags.None, CollisionTags.SwordSpin);
+			go.AddComponent<LightSource>();
+			go.AddComponent<Animation>();
+			Scenes.Set(go.AddComponent<FireBasin>(), new object[] { "_triggerCollider", trigger, "_fireSounds", fireSounds, "_fireExtinguishSound", extinguishSounds });
+		}).GetComponent<FireBasin>();
+	}
+
+	// A bomb: its body (a block that burning weapons light) and the 3 x 3 tiles its explosion covers for a frame.
+	private static Bomb Bomb()
+	{
+		AudioSource[] fuseSounds = Sounds("BombFuse");
+		AudioSource[] explosionSounds = Sounds("BombExplosion");
+		return Build("Bomb", go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.ChangeTags(CollisionTags.Bomb | CollisionTags.Block, CollisionTags.PlayerWeapon);
+			RectCollider explosion = Scenes.Add<RectCollider>(go, "Explosion");
+			explosion.transform.localPosition = new Vector3(-1f, 1f, 0f);
+			explosion.Width = explosion.Height = 3f;
+			explosion.ChangeTags(CollisionTags.Weapon | CollisionTags.PlayerWeapon | CollisionTags.Sword | CollisionTags.Ground, CollisionTags.None);
+			Scenes.Set(go.AddComponent<Bomb>(), new object[] { "_bodyCollider", body, "_explosionCollider", explosion, "_fuseSounds", fuseSounds, "_explosionSounds", explosionSounds });
+		}).GetComponent<Bomb>();
 	}
 
 	// The particle systems ParticleSystemManager makes by name.

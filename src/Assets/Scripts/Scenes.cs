@@ -102,7 +102,8 @@ public static class Scenes
 		ParticleSystemManager particleSystemManager = Add<ParticleSystemManager>(services, "Particle System Manager");
 		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger",
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
-			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle"));
+			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle",
+			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake"));
 		return particleSystemManager;
 	}
 

@@ -163,6 +163,7 @@ namespace Core
 			public const float EnemyExplosionKnockBackForce = 1.5f;
 			public const int ExplosionSizeX = 3;
 			public const int ExplosionSizeY = 3;
+			public const float FuseTime = 2f;
 		}
 
 		public static class Crystal
