@@ -27,6 +27,28 @@ namespace Game.Tests
 				Harness.Frames();
 		}
 
+		// Takes Ittle into room X,Y of the active floor onto that tile, as a zone door would (or a save placed there),
+		// and runs frames until the transition has ended.
+		public static void Enter(int roomX, int roomY, int tileX, int tileY)
+		{
+			World.Implementations.Floor floor = (World.Implementations.Floor)Services.World.ActiveFloor;
+			World.Implementations.TransportationObjectHolder exit = new World.Implementations.TransportationObjectHolder(
+				TransportationObjectType.AreaTransition, Services.World.ActiveRoomID, Services.Player.Character.FeetPosition);
+			exit.Target = new World.Implementations.TransportationObjectHolder(TransportationObjectType.AreaTransition,
+				floor.GetRoom(roomX, roomY), new Vector2(tileX + 0.5f, tileY + 0.5f));
+			Services.World.ChangeRoom(exit);
+			for (int i = 0; i < 200 && Services.World.TransitionActive; i++)
+				Harness.Frames();
+		}
+
+		// The fire sword, ice wand and portal wand unlocked in the profile, as a save that has them gives them.
+		public static void UnlockTools()
+		{
+			Profile profile = Services.ProfileManager.ActiveProfile;
+			profile.FireSwordUnlocked = profile.IceWandUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true, 0f);
+			Services.Player.LostTools("FIRE", false);
+		}
+
 		// What WorldFactory builds from Resources/World.txt with the start's prefabs, with these trigger groups unlocked.
 		public static World.Implementations.World Build(params ITriggerUnlocked[] unlocked)
 		{

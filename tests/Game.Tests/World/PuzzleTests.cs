@@ -1,0 +1,247 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using Core.Collision;
+using Core.Utility;
+using UnityEngine;
+using World.Implementations;
+using World.Interfaces;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The puzzle rooms of Resources/World.txt, joined by doors in column 42: 2,3 (a push block above the pressure pad
+	// 42,45, an ice block to be at 44,47), 2,2 (crystal 41,31 and fire basin 43,33 in one group), 2,1 (bomb 41,15 beside
+	// the bomb block 40,15 and the bomb door 42,14) and 2,0; each room's door north is opened by its group 1.
+	public class PuzzleTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public PuzzleTests()
+		{
+			Harness.Reset();
+			Start(false);
+		}
+
+		private void Start(bool keepSaves)
+		{
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text + "\n" + stack);
+			});
+			WorldHarness.Start(keepSaves);
+			WorldHarness.UnlockTools();
+		}
+
+		private static void Hold(int frames, params string[] names)
+		{
+			EngineHost.SetHeld(names);
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+			Harness.Frames(1);
+		}
+
+		// Turns Ittle (stopped by what is there) and swings her weapon.
+		private static void Swing(string direction)
+		{
+			Hold(2, direction);
+			Hold(1, "Attack");
+			Harness.Frames(30);
+		}
+
+		private static T[] Objects<T>()
+		{
+			return Services.World.ActiveRoomID.Data.StaticObjects.Select(o => ((StaticRoomObject)o).Instance).OfType<T>().ToArray();
+		}
+
+		private static ITriggerGroup Group { get { return Services.World.ActiveRoomID.Data.TriggerGroups.Single(g => g.GroupID == 1); } }
+		private static NewDoor Door { get { return Objects<NewDoor>().Single(d => d.DoorType != World.DoorType.Open); } }
+
+		private static Point Tile(PushBlock block)
+		{
+			return block.Position2D.Position.ToTilePosition();
+		}
+
+		private void AssertSolved(bool solved, int roomX, int roomY)
+		{
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Equal(new Point(roomX, roomY), Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal(solved, Group.IsAllTriggersOn);
+			Assert.Equal(solved, Door.IsOpen);
+			Assert.Equal(solved, Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, roomX, roomY));
+		}
+
+		// Pushes the block at 42,44 down onto the pad; the pad counts it only once it rests there.
+		private void PushBlockOntoPad()
+		{
+			WorldHarness.Enter(2, 3, 42, 42);
+			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(42, 44));
+			EngineHost.SetHeld(new[] { "DownArrow" });
+			for (int i = 0; i < 60 && !block.GetComponent<Pushable>().IsMoving; i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
+			while (block.GetComponent<Pushable>().IsMoving)
+			{
+				Assert.False(Group.IsAllTriggersOn);
+				Harness.Frames();
+			}
+			Harness.Frames(2);
+			Assert.Equal(new Point(42, 45), Tile(block));
+		}
+
+		[Fact]
+		public void ABlockPushedOntoThePadOpensTheDoorAndTheRoomStaysSolvedWhenIttleComesBack()
+		{
+			PushBlockOntoPad();
+			AssertSolved(true, 2, 3);
+
+			Hold(60, "UpArrow");
+			Harness.Frames(30);
+			AssertSolved(false, 2, 2);
+			Hold(30, "DownArrow");
+			Harness.Frames(30);
+
+			AssertSolved(true, 2, 3);
+			Assert.True(Objects<PressurePad>().Single().Trigger.IsGroupActivated);
+			Assert.Equal(new Point(42, 44), Tile(Objects<PushBlock>().First()));
+		}
+
+		[Fact]
+		public void TheSolvedGroupIsKeptAcrossASave()
+		{
+			PushBlockOntoPad();
+			EngineHost.Quit();
+			Harness.Frames();
+
+			Harness.Reset();
+			Start(true);
+			AssertSolved(true, 2, 3);
+		}
+
+		[Fact]
+		public void AFrozenPushBlockSlidesUntilTheWallStopsIt()
+		{
+			WorldHarness.Enter(2, 3, 46, 47);
+			Hold(3, "LeftArrow");
+			Hold(1, "IceWand");
+			Harness.Frames(40);
+			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(44, 47));
+			Assert.True(block.GetComponent<Pushable>().IsFrozen);
+
+			Hold(40, "LeftArrow");
+			for (int i = 0; i < 200 && block.GetComponent<Pushable>().IsMoving; i++)
+				Harness.Frames();
+
+			Assert.Equal(new Point(35, 47), Tile(block));
+			AssertSolved(false, 2, 3);
+		}
+
+		[Fact]
+		public void TheDoorOfACrystalAndAFireBasinOpensOnlyWhileTheCrystalIsAwakeAndTheFireIsOut()
+		{
+			WorldHarness.Enter(2, 2, 42, 35);
+			Crystal crystal = Objects<Crystal>().Single();
+			ITriggerObject basin = Objects<ITriggerObject>().Single(o => o != crystal);
+			Hold(48, "UpArrow");
+			Swing("LeftArrow");
+			Assert.True(crystal.Trigger.IsActivated);
+			AssertSolved(false, 2, 2);
+
+			for (int i = 0; i < 600 && crystal.Trigger.IsActivated; i++)
+				Harness.Frames();
+			Assert.False(crystal.Trigger.IsActivated);
+			Hold(24, "DownArrow");
+			Swing("RightArrow");
+			Assert.True(basin.Trigger.IsActivated);
+			AssertSolved(false, 2, 2);
+
+			Hold(24, "UpArrow");
+			Swing("LeftArrow");
+			AssertSolved(true, 2, 2);
+		}
+
+		[Fact]
+		public void OnlyFireLightsTheBombWhichBlowsTheBombBlockAndTheBombDoor()
+		{
+			WorldHarness.Enter(2, 1, 42, 22);
+			Bomb bomb = Objects<Bomb>().Single();
+			bool exploded = false;
+			bomb.OnExplode += b => exploded = true;
+			Services.Player.LostTools("FIRE", true);
+			Hold(96, "UpArrow");
+			Swing("LeftArrow");
+			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+			Assert.False(exploded);
+
+			Services.Player.LostTools("FIRE", false);
+			Swing("LeftArrow");
+			Assert.False(exploded);
+			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+
+			Assert.True(exploded && bomb.IsDestroying);
+			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(40, 15)));
+			AssertSolved(true, 2, 1);
+		}
+
+		[Fact]
+		public void AnEatenBombNeverExplodes()
+		{
+			WorldHarness.Enter(2, 1, 42, 22);
+			Bomb bomb = Objects<Bomb>().Single();
+			bomb.Light();
+			Harness.Frames(30);
+			bomb.Eaten();
+			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+
+			Assert.True(bomb.IsDestroying);
+			Assert.False(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(40, 15)));
+			AssertSolved(false, 2, 1);
+		}
+
+		[Fact]
+		public void AGroupIsOnOnceAllItsTriggersAreOnTogetherUntilItIsReset()
+		{
+			TriggerGroup group = new TriggerGroup(1, false);
+			int completed = 0;
+			group.AllTriggersActivated += g => completed++;
+			Trigger a = group.AddTrigger();
+			Trigger b = group.AddTrigger();
+
+			a.Activate();
+			a.Deactivate();
+			b.Activate();
+			Assert.False(group.IsAllTriggersOn);
+			a.Activate();
+			a.Deactivate();
+			a.Activate();
+			Assert.True(group.IsAllTriggersOn && b.IsGroupActivated);
+			Assert.Equal(1, completed);
+
+			group.Reset();
+			Assert.False(group.IsAllTriggersOn || a.IsActivated || b.IsActivated);
+			b.Activate();
+			Assert.False(group.IsAllTriggersOn);
+			a.Activate();
+			Assert.Equal(2, completed);
+		}
+
+		[Fact]
+		public void ABombOrTheLastEnemyTurnsAGroupOnWhateverItsTriggers()
+		{
+			TriggerGroup bombed = new TriggerGroup(1, false);
+			bombed.AddTrigger();
+			TriggerGroup monsters = new TriggerGroup(-1, false);
+			int completed = 0;
+			bombed.AllTriggersActivated += g => completed++;
+			monsters.AllTriggersActivated += g => completed++;
+
+			bombed.ActivateByBomb();
+			bombed.ActivateByBomb();
+			monsters.ActivateByJennycide();
+
+			Assert.True(bombed.IsAllTriggersOn && monsters.IsAllTriggersOn);
+			Assert.Equal(2, completed);
+		}
+	}
+}
