@@ -56,9 +56,7 @@ public class Bomb : PrefabListItem, IRoomObject
 
 	public void Eaten()
 	{
-		Deactivate();
-		IsDestroying = true;
-		Sprite.Visible = false;
+		Vanish();
 
 		if (SpawnedByBoss)
 			Destroy(gameObject);
@@ -74,9 +72,7 @@ public class Bomb : PrefabListItem, IRoomObject
 		yield return Core.Utility.Coroutines.WaitForTime(Constants.Bomb.FuseTime);
 
 		fuseCoroutine = null;
-		Deactivate();
-		IsDestroying = true;
-		Sprite.Visible = false;
+		Vanish();
 
 		Transform explosion = Services.ParticleSystemManager.CreateParticleSystem("Explosion", transform);
 		explosion.localPosition = new Vector3(0.5f, -0.5f, 0f);
@@ -84,6 +80,7 @@ public class Bomb : PrefabListItem, IRoomObject
 
 		((Room)Services.World.ActiveRoom).CheckBombables(worldPosition);
 
+		_explosionCollider.Tag = this;
 		_explosionCollider.Register();
 		yield return null;
 		_explosionCollider.Unregister();
@@ -93,6 +90,13 @@ public class Bomb : PrefabListItem, IRoomObject
 
 		if (SpawnedByBoss)
 			Destroy(gameObject, 2f);
+	}
+
+	private void Vanish()
+	{
+		Deactivate();
+		IsDestroying = true;
+		Sprite.Visible = false;
 	}
 
 	private void Deactivate()
