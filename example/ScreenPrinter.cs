@@ -64,6 +64,7 @@ internal static class ScreenPrinter
 				Core.Utility.Position.ToTilePosition(player.Character.FeetPosition), player.Health, player.Coins));
 			PrintIttleAndHUD(player);
 		}
+		PrintProfileAndMap();
 		if (Services.World != null && Services.WorldCamera != null && Services.World.ActiveFloor != null)
 		{
 			Curtains curtains = Services.WorldCamera.Curtains;
@@ -89,7 +90,8 @@ internal static class ScreenPrinter
 		}
 		foreach (TextMesh text in UnityEngine.Object.FindObjectsOfType(typeof(TextMesh)))
 		{
-			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
+			Renderer drawn = text.GetComponent<Renderer>();
+			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text) && (drawn == null || drawn.enabled))
 			{
 				Console.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " / "));
 			}
@@ -131,6 +133,49 @@ internal static class ScreenPrinter
 			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
 		}
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
+	}
+
+	// What Ittle has gained (paper pieces, maps, tools, the rooms whose chest is open) and, while it is shown, the map:
+	// its floor, whether it zooms in, the explored rooms of the 7 x 7 it shows and the room each marker is drawn on.
+	private static void PrintProfileAndMap()
+	{
+		Profile profile = Services.ProfileManager == null ? null : Services.ProfileManager.ActiveProfile;
+		if (profile == null || Services.World == null)
+			return;
+		List<string> gained = new List<string> { "paper pieces " + profile.PaperPieces, "maps " + profile.NumMaps };
+		if (profile.FireSwordUnlocked.Value)
+			gained.Add("fire sword");
+		if (profile.IceWandUnlocked.Value)
+			gained.Add("ice wand");
+		if (profile.PortalWandUnlocked.Value)
+			gained.Add("portal wand");
+		foreach (RoomVariable<bool> chest in profile.Chests)
+			gained.Add("chest open in " + chest.ZoneID + " " + chest.FloorIndex + " " + chest.RoomX + "," + chest.RoomY);
+		Console.WriteLine("profile: " + string.Join(", ", gained));
+
+		Map map = Services.HUD.Map;
+		Transform quad = map.transform.Find("Map Quad");
+		if (quad == null || map.IsHidden)
+			return;
+		List<string> explored = new List<string>();
+		foreach (Renderer hidden in quad.Find("Hide Objects").GetComponentsInChildren<Renderer>())
+		{
+			string[] index = hidden.name.Split('-');
+			if (!hidden.enabled)
+				explored.Add(index[1] + "," + (6 - int.Parse(index[2])));
+		}
+		float height = quad.GetComponent<MeshFilter>().mesh.vertices[2].y;
+		List<string> markers = new List<string>();
+		foreach (PackedSprite marker in quad.GetComponentsInChildren<PackedSprite>())
+		{
+			Vector3 at = marker.transform.localPosition;
+			markers.Add(marker.animations[marker.CurAnimIndex].name + " in room " + Mathf.FloorToInt(at.x * 7) + "," + Mathf.FloorToInt((1 - at.y / height) * 7));
+		}
+		Camera zoom = map.GetComponentInChildren<Camera>();
+		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "map: {0} floor {1}, {2}; explored rooms {3}; markers: {4}",
+			Services.World.ActiveZone.Name, Services.World.ActiveFloor.Index,
+			zoom.enabled ? string.Format(CultureInfo.InvariantCulture, "zoomed in at {0:0.##},{1:0.##}", zoom.transform.localPosition.x, zoom.transform.localPosition.y) : "whole floor",
+			string.Join(" ", explored), string.Join(", ", markers)));
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

@@ -1,4 +1,3 @@
-using System;
 using Core;
 using Core.Collision;
 using UnityEngine;
@@ -6,9 +5,13 @@ using World;
 using World.Interfaces;
 using World.Settings;
 
+// A chest of the room: Ittle opens it by walking into it from below. It gives its item to the profile, marks the room's
+// chest open (on the map too) and shows the info screen, which holds the game until Ittle has seen it.
 public class Chest : PrefabListItem, IRoomObject
 {
 	[SerializeField] private RectCollider _bodyCollider = null;
+
+	private bool opened;
 
 	public override ObjectType Type { get { return ObjectType.Chest; } }
 	public Transform Transform { get { return transform; } }
@@ -16,64 +19,105 @@ public class Chest : PrefabListItem, IRoomObject
 	public SpriteAnimation Sprite { get; private set; }
 	public IRoom Room { get; private set; }
 	public int CardIndex { get; set; }
+	public InfoScreen.Screen Item { get; set; }
 
 	public void CreateVisuals(Point tilePosition, IRoom owningRoom)
 	{
-		throw new NotImplementedException();
+		Room = owningRoom;
+		Position2D.Set2DPositionAutoDepth(transform, Core.Utility.Position.ToWorldPosition(tilePosition));
+		opened = Services.ProfileManager.ActiveProfile.IsChestOpen(owningRoom);
+		Sprite = Services.AnimationManager.CreateAnimation("Chest", transform);
+		Sprite.Play(opened ? "Open" : "Closed");
+		_bodyCollider.CollisionCallback += OnCollision;
 	}
 
 	public void DestroyVisuals(IRoom owningRoom)
 	{
-		throw new NotImplementedException();
+		_bodyCollider.CollisionCallback -= OnCollision;
+		_bodyCollider.Unregister();
+		Sprite.Destroy();
 	}
 
 	public void Activate()
 	{
-		throw new NotImplementedException();
+		Sprite.Visible = true;
+		_bodyCollider.Register();
+	}
+
+	private void OnCollision(RectCollider self, RectCollider other)
+	{
+		if (!opened && Services.Player.Facing == Direction.Up)
+			Open();
+	}
+
+	private void Open()
+	{
+		opened = true;
+		Sprite.Play("Open");
+
+		Profile profile = Services.ProfileManager.ActiveProfile;
+		profile.OpenChestInCurrentRoom();
+		switch (Item)
+		{
+			case InfoScreen.Screen.FireSword:
+				profile.FireSwordUnlocked = new Profile.Progress(true);
+				break;
+			case InfoScreen.Screen.IceWand:
+				profile.IceWandUnlocked = new Profile.Progress(true);
+				break;
+			case InfoScreen.Screen.PortalWand:
+				profile.PortalWandUnlocked = new Profile.Progress(true);
+				break;
+			case InfoScreen.Screen.Map:
+				profile.NumMaps++;
+				break;
+			case InfoScreen.Screen.Card:
+				profile.UnlockCard(CardIndex);
+				break;
+		}
+		Services.Player.RefreshTools();
+		Services.HUD.Map.OpenChest(this);
+
+		// The paper piece itself goes to the profile when it reaches the HUD (InfoScreen).
+		Services.Player.GainItem();
+		Services.WorldCamera.InfoScreen.Begin(Item, this);
 	}
 
 	public void EnterTransitionBegin()
 	{
-		throw new NotImplementedException();
 	}
 
 	public void EnterTransitionTick(float f)
 	{
-		throw new NotImplementedException();
 	}
 
 	public void EnterTransitionEnd()
 	{
-		throw new NotImplementedException();
+		Activate();
 	}
 
 	public void PreExitBegin()
 	{
-		throw new NotImplementedException();
 	}
 
 	public void PreExitTick(float f)
 	{
-		throw new NotImplementedException();
 	}
 
 	public void PreExitEnd()
 	{
-		throw new NotImplementedException();
 	}
 
 	public void ExitTransitionBegin()
 	{
-		throw new NotImplementedException();
+		_bodyCollider.Unregister();
 	}
 
 	public void ExitTransitionTick(float f)
 	{
-		throw new NotImplementedException();
 	}
 
 	public void ExitTransitionEnd()
 	{
-		throw new NotImplementedException();
 	}
 }

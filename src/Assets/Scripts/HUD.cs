@@ -48,6 +48,7 @@ public class HUD : MonoBehaviour
 	private bool blinkTippsie;
 	private int toolsSignature = -1;
 	private Vector3 coinScale;
+	private bool mapStarted;
 
 	public Map Map { get { return _map; } }
 
@@ -94,6 +95,13 @@ public class HUD : MonoBehaviour
 	{
 		if (Services.Player == null || Services.Player.Character.Data == null || Services.ProfileManager == null || Services.ProfileManager.ActiveProfile == null)
 			return;
+
+		// The map runs while the map pauses the game; it starts once Ittle is there, whom it marks.
+		if (!mapStarted)
+		{
+			UpdateManager.Add(_map, UpdateLayer.One);
+			mapStarted = true;
+		}
 
 		RefreshHearts();
 		RefreshPaper();

@@ -122,6 +122,8 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		Input.Manager.Unbind("PortalWand", OnTeleportWand);
 		Input.Manager.Unbind("PortalBlock", OnTeleportTarget);
 		Input.Manager.UnbindMovement(OnMovement);
+		Input.Manager.Unbind("Map", OnMap);
+		Input.Manager.Unbind("Tippsie", OnTippsie);
 		UpdateManager.Remove(this, UpdateLayer.Player);
 		UpdateManager.Remove(Character, UpdateLayer.Player);
 		if (Services.World != null)
@@ -156,6 +158,8 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		Input.Manager.Bind("PortalWand", OnTeleportWand, Input.Layer.World);
 		Input.Manager.Bind("PortalBlock", OnTeleportTarget, Input.Layer.World);
 		Input.Manager.BindMovement(OnMovement, Input.Layer.World);
+		Input.Manager.Bind("Map", OnMap, Input.Layer.World);
+		Input.Manager.Bind("Tippsie", OnTippsie, Input.Layer.World);
 
 		Services.World.AddObject(this);
 		isInitialized = true;
@@ -276,9 +280,17 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		RefreshTools();
 	}
 
+	// What a chest gave her: the game holds until the info screen ends it (EndGainItemAnimation).
+	public void GainItem()
+	{
+		StopFingMoving();
+		Pauser.Chest();
+	}
+
 	public void EndGainItemAnimation()
 	{
 		Animator.State = PlayerAnimation.Standing;
+		Pauser.Game();
 	}
 
 	public void ShowRemark(IRemarkable remarkable)
@@ -321,7 +333,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		yield return Services.PostProcessCamera.Fade(Constants.Player.DeathFadeTime, true);
 	}
 
-	private void RefreshTools()
+	public void RefreshTools()
 	{
 		Profile profile = Services.ProfileManager.ActiveProfile;
 		SetUnlocked(_stick, true);
@@ -397,6 +409,19 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 	{
 		if (action == Input.InputAction.Pressed)
 			UseTool(_teleportTarget);
+	}
+
+	private void OnMap(Input.InputAction action)
+	{
+		if (action == Input.InputAction.Pressed && CanAct && !Services.HUD.Map.IsLocked)
+			Services.HUD.Map.Show();
+	}
+
+	private void OnTippsie(Input.InputAction action)
+	{
+		TippsiesTips tips = Services.WorldCamera.InfoScreen.TippsiesTips;
+		if (action == Input.InputAction.Pressed && CanAct && !tips.IsLocked)
+			tips.Begin();
 	}
 
 	private void OnMovement(Vector2 direction, float strength)

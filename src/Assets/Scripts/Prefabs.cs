@@ -101,7 +101,31 @@ public static class Prefabs
 			Build("Stair", go => go.AddComponent<NewStair>()).GetComponent<NewStair>(),
 			Warp(),
 			PressurePad(),
+			Chest(),
+			Sign(speechBubble),
+			Build("Remarkable", go => go.AddComponent<Remarkable>()).GetComponent<Remarkable>(),
 		};
+	}
+
+	// A chest and a sign stand in Ittle's way; she opens the chest by walking into it.
+	private static Chest Chest()
+	{
+		return Build("Chest", go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.ChangeTags(CollisionTags.Block, CollisionTags.Player);
+			Scenes.Set(go.AddComponent<Chest>(), "_bodyCollider", body);
+		}).GetComponent<Chest>();
+	}
+
+	private static Sign Sign(SpeechBubble speechBubble)
+	{
+		return Build("Sign", go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.CollisionTags = CollisionTags.Block;
+			Scenes.Set(go.AddComponent<Sign>(), new object[] { "_bodyCollider", body, "_speechBubblePrefab", speechBubble });
+		}).GetComponent<Sign>();
 	}
 
 	private static T Door<T>(string name) where T : NewDoor
@@ -277,7 +301,7 @@ public static class Prefabs
 	}
 
 	// A sound prefab playing Resources/Sounds/<name>.
-	private static AudioSource Sound(string name)
+	internal static AudioSource Sound(string name)
 	{
 		AudioClip clip = Resources.Load("Sounds/" + name, typeof(AudioClip)) as AudioClip;
 		return Build(name, go => go.AddComponent<AudioSource>().clip = clip).GetComponent<AudioSource>();

@@ -71,6 +71,15 @@ public static class Scenes
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
 
+		// The HUD's map, the info screen of chests and Tippsie's tips, the menus' sounds, and Ittle's progress.
+		Set(services.GetComponentInChildren<HUD>(), "_map", Map(hudCamera));
+		Set(worldCamera, "_infoScreen", InfoScreen(worldCamera));
+		Set(new GameObject("Menu Sounds").AddComponent<MenuSounds>(), new object[]
+		{
+			"_backSound", Prefabs.Sound("MenuBack"), "_browseSound", Prefabs.Sound("MenuBrowse"), "_progressSound", Prefabs.Sound("MenuProgress"),
+		});
+		new GameObject("Progression Tracker").AddComponent<ProgressionTracker>();
+
 		if (Profiler)
 			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();
 	}
@@ -141,12 +150,111 @@ public static class Scenes
 			"_mapIcon", Add<Transform>(hud.gameObject, "Map Icon").gameObject,
 			"_toolHints", new GameObject[]
 			{
-				Add<Transform>(hud.gameObject, "Fire Sword Hint").gameObject,
-				Add<Transform>(hud.gameObject, "Ice Wand Hint").gameObject,
-				Add<Transform>(hud.gameObject, "Portal Wand Hint").gameObject,
+				Drawn(hud.gameObject, "Fire Sword Hint"),
+				Drawn(hud.gameObject, "Ice Wand Hint"),
+				Drawn(hud.gameObject, "Portal Wand Hint"),
 			},
 		});
 		return hud;
+	}
+
+	// The map under the HUD camera: the floor's map (its quad, the explored rooms and markers, made by the map itself),
+	// its frame, the paper and card counters, its title, and the camera that zooms in on it.
+	private static Map Map(HUDCamera hudCamera)
+	{
+		Map map = Add<Map>(hudCamera.gameObject, "Map");
+		ConfigText title = Text(map.gameObject, "Map Title");
+		Prefabs.Drawn(title.gameObject.AddComponent<MeshRenderer>());
+		Set(map, new object[]
+		{
+			"_material", new Material(),
+			"_border", Drawn(map.gameObject, "Border"),
+			"_background", Drawn(map.gameObject, "Background"),
+			"_instructions", Drawn(map.gameObject, "Instructions"),
+			"_instructionsOuya", Drawn(map.gameObject, "Instructions Ouya"),
+			"_instructionsKeyboard", Drawn(map.gameObject, "Instructions Keyboard"),
+			"_papers", Drawn(map.gameObject, "Papers"),
+			"_cards", Drawn(map.gameObject, "Cards"),
+			"_number1", Sprite("MapNumber", map.transform, "Papers Total"),
+			"_number2", Sprite("MapNumber", map.transform, "Papers Found"),
+			"_cardNumber1", Sprite("MapNumber", map.transform, "Cards Total"),
+			"_cardNumber2", Sprite("MapNumber", map.transform, "Cards Found"),
+			"_markerPrefab", Resources.Load(SpriteResource.Folder + "MapMarker", typeof(PackedSprite)),
+			"_cameraClampMin", new Vector2(0.2f, 0.15f),
+			"_cameraClampMax", new Vector2(0.64f, 0.55f),
+			"_mapShowSound", Prefabs.Sound("MapShow"),
+			"_mapHideSound", Prefabs.Sound("MapHide"),
+			"_zoomCamera", Add<Camera>(map.gameObject, "Zoom Camera"),
+			"_mapName", title.GetComponent<TextMesh>(),
+			"_zoomTouchBtn", Add<Transform>(map.gameObject, "Zoom Button").gameObject,
+			"_mapText", title,
+		});
+		return map;
+	}
+
+	// The info screen in front of the world camera: what a chest gave (a card has its own screen), and Tippsie's tips.
+	private static InfoScreen InfoScreen(WorldCamera worldCamera)
+	{
+		InfoScreen infoScreen = Add<InfoScreen>(worldCamera.gameObject, "Info Screen");
+		TippsiesTips tips = Add<TippsiesTips>(infoScreen.gameObject, "Tippsies Tips");
+		ConfigText tip = Text(tips.gameObject, "Tip Text");
+		Set(tips, new object[]
+		{
+			"_screen", Sprite("InfoScreen", tips.transform, "Screen"),
+			"_tippsie", Sprite("Tippsie", tips.transform, "Tippsie"),
+			"_title", Sprite("InfoTitle", tips.transform, "Title"),
+			"_textMesh", tip.GetComponent<TextMesh>(),
+			"_text", tip,
+		});
+		CardInfoScreen cardInfoScreen = Add<CardInfoScreen>(infoScreen.gameObject, "Card Info Screen");
+		Set(cardInfoScreen, new object[] { "_title", Add<TextMesh>(cardInfoScreen.gameObject, "Card Title"), "_text", Add<TextMesh>(cardInfoScreen.gameObject, "Card Text") });
+		ConfigText text = Text(infoScreen.gameObject, "Info Text");
+		Set(infoScreen, new object[]
+		{
+			"_screen", Sprite("InfoScreen", infoScreen.transform, "Screen"),
+			"_tippsie", Sprite("Tippsie", infoScreen.transform, "Tippsie"),
+			"_item", Sprite("InfoItem", infoScreen.transform, "Item"),
+			"_title", Sprite("InfoTitle", infoScreen.transform, "Title"),
+			"_textMesh", text.GetComponent<TextMesh>(),
+			"_configText", text,
+			"_tippsiesTips", tips,
+			"_cardInfoScreen", cardInfoScreen,
+			"_paperFlyingSound", Prefabs.Sound("PaperFlying"),
+			"_paperInstructionsPopUpSound", Prefabs.Sound("InfoScreenPopUp"),
+			"_paperFuseSound", Prefabs.Sound("PaperFuse"),
+			"_paperFromChestSound", Prefabs.Sound("ChestPaper"),
+			"_mapFromChestSound", Prefabs.Sound("ChestMap"),
+			"_fireSwordFromChestSound", Prefabs.Sound("ChestFireSword"),
+			"_iceWandFromChestSound", Prefabs.Sound("ChestIceWand"),
+			"_portalWandFromChestSound", Prefabs.Sound("ChestPortalWand"),
+			"_cardFromChestSound", Prefabs.Sound("ChestCard"),
+		});
+		return infoScreen;
+	}
+
+	// A text of the game's strings, with its font.
+	private static ConfigText Text(GameObject parent, string name)
+	{
+		ConfigText text = Add<ConfigText>(parent, name);
+		text.GetComponent<TextMesh>().font = new Font();
+		return text;
+	}
+
+	// An instance of a sprite of Resources/Sprites.txt.
+	private static PackedSprite Sprite(string sprite, Transform parent, string name)
+	{
+		PackedSprite instance = (PackedSprite)Object.Instantiate(Resources.Load(SpriteResource.Folder + sprite, typeof(PackedSprite)));
+		instance.name = name;
+		instance.transform.parent = parent;
+		return instance;
+	}
+
+	// A part that is only drawn.
+	private static GameObject Drawn(GameObject parent, string name)
+	{
+		MeshRenderer renderer = Add<MeshRenderer>(parent, name);
+		Prefabs.Drawn(renderer);
+		return renderer.gameObject;
 	}
 
 	// A tool button of the HUD: the tool's picture, or "Empty" while the tool is locked (ToolButtons shows one).

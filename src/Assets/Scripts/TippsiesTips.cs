@@ -124,7 +124,7 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
 
 		// Remove bindings
 
-		Input.Manager.Unbind("Attack", SkipInput);
+		Input.Manager.Unbind("Tippsie", SkipInput);
 		Input.Manager.UnbindMouse(MouseInput);
 
 		// Show other HUD elements.

@@ -17,6 +17,7 @@ namespace World.Construction
 	//   entry NAME TYPE X Y                         a TransportationObjectType endpoint of the room, the player's tile
 	//   link NAME NAME                              two endpoints that lead to each other
 	//   object TYPE X Y [Property=Value ...]        an ObjectType on the tile, its properties handed on
+	//   map TYPE X Y                                a MapTile that the floor's map shows on the tile (absolute)
 	public class Parser
 	{
 		private static readonly CultureInfo culture = CultureInfo.InvariantCulture;
@@ -130,6 +131,9 @@ namespace World.Construction
 					break;
 				case "object":
 					objects.Add(new FileTile { Line = lineNumber, Room = room, Type = args[0], X = Int(args[1]), Y = Int(args[2]), Variables = variableList.ToArray() });
+					break;
+				case "map":
+					floor.SetMapTile(new Point(Int(args[1]), Int(args[2])), (MapTile)Enum.Parse(typeof(MapTile), args[0]));
 					break;
 				default:
 					throw new FormatException("unknown statement " + words[0]);

@@ -13,12 +13,14 @@ namespace World.Implementations
 			Zone = zone;
 			Index = index;
 			Rooms = new Room[width, height];
+			MapTiles = new MapTile[9 * 17, 9 * 13];
 		}
 
 		public int Index { get; private set; }
 		public IZone Zone { get; private set; }
 		public Room[,] Rooms { get; private set; }
-		public MapTile[,] MapTiles { get; set; }
+		// What the floor's map shows on each tile of 9 x 9 room screens, as the map's texture: its rows run bottom-up.
+		public MapTile[,] MapTiles { get; private set; }
 		public int TilesetIndex { get; set; }
 
 		public Room GetRoom(int x, int y)
@@ -39,6 +41,11 @@ namespace World.Implementations
 		public void SetTileType(Point tile, TileType type)
 		{
 			tiles[tile] = type;
+		}
+
+		public void SetMapTile(Point tile, MapTile type)
+		{
+			MapTiles[tile.X, MapTiles.GetLength(1) - 1 - tile.Y] = type;
 		}
 
 		public TileType GetTileType(Point tile)

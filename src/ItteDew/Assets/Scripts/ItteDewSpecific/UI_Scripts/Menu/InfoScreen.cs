@@ -131,7 +131,7 @@ public class InfoScreen : MonoBehaviour
         this.showCoroutine = Services.CoroutineManager.StartCoroutine(this.Show(screen, chest));
         this.isPaper = screen == Screen.Paper;
         this.cooldown = 3.0f;
-        BackButton.PopBackAction(this.End);
+        BackButton.PushBackAction(this.End);
     }
     #endregion
 
