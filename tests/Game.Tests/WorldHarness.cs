@@ -27,6 +27,32 @@ namespace Game.Tests
 				Harness.Frames();
 		}
 
+		// Starts the World scene from a save on slot 1 (plain XML, which every build reads) that puts Ittle on that tile of
+		// MAINPATH floor 0, past the tutorial, with the stick only and no map.
+		public static void StartAt(int roomX, int roomY, int tileX, int tileY)
+		{
+			string folder = Path.Combine(AppContext.BaseDirectory, "World Data", "IttleDew");
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "save1.ittlesave"), string.Format(Save, roomX, roomY, tileX, tileY));
+			Start(keepSaves: true);
+		}
+
+		private const string Save = "<IttleSave><Profile><Number>1</Number><Version>Version19</Version><DateTime>01/01/2015 00:00:00</DateTime>" +
+			"<SecondsPlayed>600</SecondsPlayed></Profile><Timers /><Ittle><PaperPieces>0</PaperPieces><Gold>0</Gold><CurrentHealth>4</CurrentHealth>" +
+			"<CurrentRoom><Zone>MAINPATH</Zone><Floor>0</Floor><X>{0}</X><Y>{1}</Y><Tile>{2},{3}</Tile></CurrentRoom><JennysKilled>0</JennysKilled><Progression>" +
+			"<EnteredTutorial>True:0</EnteredTutorial><CompletedTutorial>True:0</CompletedTutorial><EnteredCastle>False:0</EnteredCastle>" +
+			"<VisitedItan>False:0</VisitedItan><UsedWarp>False:0</UsedWarp><ClearedFireTemple>False:0</ClearedFireTemple>" +
+			"<ClearedPortalTemple>False:0</ClearedPortalTemple><ClearedIceTemple>False:0</ClearedIceTemple><ReturnedFromFireTemple>False:0</ReturnedFromFireTemple>" +
+			"<ReturnedFromPortalTemple>False:0</ReturnedFromPortalTemple><ReturnedFromIceTemple>False:0</ReturnedFromIceTemple>" +
+			"<DefeatedCastleBoss>False:0</DefeatedCastleBoss><GotArtifact>False:0</GotArtifact><CompletedMaster>False:0</CompletedMaster><NumMaps>0</NumMaps>" +
+			"<WesternGateOpen>False:0</WesternGateOpen><EasternGateOpen>False:0</EasternGateOpen><SwampGateOpen>False:0</SwampGateOpen></Progression><Tools>" +
+			"<FireSwordBought>False:0</FireSwordBought><IceWandBought>False:0</IceWandBought><PortalWandBought>False:0</PortalWandBought>" +
+			"<FireSwordUnlocked>False:0</FireSwordUnlocked><IceWandUnlocked>False:0</IceWandUnlocked><PortalWandUnlocked>False:0</PortalWandUnlocked>" +
+			"<LostFireSword>False</LostFireSword><LostPortalWand>False</LostPortalWand><LostIceWand>False</LostIceWand></Tools></Ittle>" +
+			"<Chests /><Triggers /><Rooms /><Warps /></IttleSave>";
+
 		// What WorldFactory builds from Resources/World.txt with the start's prefabs, with these trigger groups unlocked.
 		public static World.Implementations.World Build(params ITriggerUnlocked[] unlocked)
 		{

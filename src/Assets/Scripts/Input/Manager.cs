@@ -6,7 +6,8 @@ namespace Input
 {
 	// Reads the engine's input once a frame (its Update) and calls the bindings of the current layer:
 	// named buttons on the press, the movement every frame, the left mouse button by priority
-	// (higher first, until one returns true). Bindings are kept while no Manager exists.
+	// (higher first, until one returns true). Bindings are kept while no Manager exists; the binding of an object
+	// that has been destroyed is dropped (the map never unbinds its own).
 	public class Manager : MonoBehaviour
 	{
 		private class Binding
@@ -69,6 +70,18 @@ namespace Input
 			}
 		}
 
+		private static bool Live(Binding binding)
+		{
+			UnityEngine.Object owner = binding.Callback.Target as UnityEngine.Object;
+			if ((object)owner != null && !owner && !binding.Removed)
+			{
+				Remove(actions, b => b == binding);
+				Remove(movements, b => b == binding);
+				Remove(mice, b => b == binding);
+			}
+			return !binding.Removed;
+		}
+
 		private static void Remove(List<Binding> list, Predicate<Binding> match)
 		{
 			foreach (Binding binding in list)
@@ -108,7 +121,7 @@ namespace Input
 				{
 					break;
 				}
-				if (!binding.Removed && binding.Layer == layer && UnityEngine.Input.GetButtonDown(binding.Name))
+				if (Live(binding) && binding.Layer == layer && UnityEngine.Input.GetButtonDown(binding.Name))
 				{
 					((Action<InputAction>)binding.Callback)(InputAction.Pressed);
 				}
@@ -124,7 +137,7 @@ namespace Input
 				{
 					break;
 				}
-				if (!binding.Removed && binding.Layer == layer)
+				if (Live(binding) && binding.Layer == layer)
 				{
 					((Action<Vector2, float>)binding.Callback)(direction, strength);
 				}
@@ -169,7 +182,7 @@ namespace Input
 				{
 					return;
 				}
-				if (!binding.Removed && binding.Layer == layer && ((Func<MouseMode, Vector2, bool>)binding.Callback)(mode, pointer))
+				if (Live(binding) && binding.Layer == layer && ((Func<MouseMode, Vector2, bool>)binding.Callback)(mode, pointer))
 				{
 					return;
 				}

@@ -1,0 +1,209 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The chests of Resources/World.txt, a row of rooms on MAINPATH floor 0 joined by gaps on rows 31-33: room 2,2 with
+	// the fire sword chest at 45,30, room 1,2 with the map chest at 28,30, room 0,2 with the paper chest at 8,30. The
+	// map shows them, the zone door and locked door of room 3,2 and the stairs of room 3,1.
+	public class ChestAndMapTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public ChestAndMapTests()
+		{
+			Harness.Reset();
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text + "\n" + stack);
+			});
+		}
+
+		private static Profile Profile { get { return Services.ProfileManager.ActiveProfile; } }
+
+		private static void Hold(int frames, params string[] keys)
+		{
+			EngineHost.SetHeld(keys);
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		internal static string Shown(string name)
+		{
+			TextMesh text = Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>().FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+			return text == null ? null : text.text;
+		}
+
+		// The string of Resources/Strings.txt that ConfigText shows for the key.
+		internal static string Says(string key)
+		{
+			ConfigText text = Harness.Make<ConfigText>();
+			text.String = key;
+			Assert.NotEqual(key, text.GetComponent<TextMesh>().text);
+			return text.GetComponent<TextMesh>().text;
+		}
+
+		// Walks Ittle up from where she is into what is above; the text the info screen then shows.
+		private static string Open()
+		{
+			EngineHost.SetHeld(new[] { "UpArrow" });
+			for (int i = 0; i < 60 && Input.Manager.CurrentLayer != Input.Layer.Chest; i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
+			for (int i = 0; i < 150 && Shown("Info Text") == null; i++)
+				Harness.Frames();
+			return Shown("Info Text");
+		}
+
+		private static void Close()
+		{
+			Hold(5, "Attack");
+			Harness.Frames(2);
+		}
+
+		// From the west end of row 32 of her room through the gap into the room west of it.
+		private static void GoWest()
+		{
+			Services.Player.Character.SetFeetPosition(new Vector2(Services.World.ActiveRoomID.Data.Index.X * 17 + 1.5f, 32.5f));
+			EngineHost.SetHeld(new[] { "LeftArrow" });
+			for (int i = 0; i < 60 && !Services.World.TransitionActive; i++)
+				Harness.Frames();
+			EngineHost.SetHeld(new string[0]);
+			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
+				Harness.Frames();
+		}
+
+		// The map's explored rooms and its markers (each with the room it is drawn on), read off the map as it is drawn.
+		private static string[] Map()
+		{
+			Transform quad = Services.HUD.Map.transform.Find("Map Quad");
+			List<string> seen = new List<string>();
+			foreach (Renderer hidden in quad.Find("Hide Objects").GetComponentsInChildren<Renderer>().Where(r => !r.enabled))
+			{
+				string[] index = hidden.name.Split('-');
+				seen.Add("explored " + index[1] + "," + (6 - int.Parse(index[2])));
+			}
+			float height = quad.GetComponent<MeshFilter>().mesh.vertices[2].y;
+			foreach (PackedSprite marker in quad.GetComponentsInChildren<PackedSprite>())
+			{
+				Vector3 at = marker.transform.localPosition;
+				seen.Add(marker.animations[marker.CurAnimIndex].name + " " + Mathf.FloorToInt(at.x * 7) + "," + Mathf.FloorToInt((1 - at.y / height) * 7));
+			}
+			seen.Sort(System.StringComparer.Ordinal);
+			return seen.ToArray();
+		}
+
+		private static Camera ZoomCamera { get { return Services.HUD.Map.GetComponentInChildren<Camera>(); } }
+
+		[Fact]
+		public void ChestsGiveTheFireSwordTheMapAndAPaperPieceAndTheInfoScreenSaysWhat()
+		{
+			WorldHarness.StartAt(2, 2, 45, 34);
+
+			Assert.Equal(Says("InfoScreenFireSword"), Open());
+			Assert.True(Profile.FireSwordUnlocked.Value);
+			Assert.Same(Services.Player.FireSword, Services.Player.CurrentWeapon);
+			Close();
+			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
+			Assert.Null(Shown("Info Text"));
+
+			GoWest();
+			Services.Player.Character.SetFeetPosition(new Vector2(28.5f, 32.5f));
+			Assert.Equal(Says("InfoScreenMap1"), Open());
+			Assert.Equal(1, Profile.NumMaps);
+			Close();
+
+			GoWest();
+			Services.Player.Character.SetFeetPosition(new Vector2(8.5f, 32.5f));
+			Assert.Equal(Says("InfoScreenPaper0"), Open());
+			Close();
+			Assert.Equal(0, Profile.PaperPieces);
+			Harness.Frames(160);
+			Assert.Equal(1, Profile.PaperPieces);
+
+			Assert.Equal(new[] { "MAINPATH 0 2,2", "MAINPATH 0 1,2", "MAINPATH 0 0,2" }, Profile.Chests.Select(c => c.ZoneID + " " + c.FloorIndex + " " + c.RoomX + "," + c.RoomY));
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+		}
+
+		// Walked into from the side it stays shut; opened, it stays open and gives nothing more.
+		[Fact]
+		public void AChestOpensOnlyFromBelowAndOnlyOnce()
+		{
+			WorldHarness.StartAt(2, 2, 47, 30);
+			Hold(30, "LeftArrow");
+			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
+			Assert.False(Profile.AnyChestOpen);
+
+			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 32.5f));
+			Open();
+			Close();
+			Services.World.RestartRoom();
+			Harness.Frames(120);
+			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 32.5f));
+			Hold(40, "UpArrow");
+
+			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
+			PackedSprite chest = Object.FindObjectsOfType(typeof(Chest)).Cast<Chest>().Single().Sprite.PackedSprite;
+			Assert.Equal("Open", chest.animations[chest.CurAnimIndex].name);
+			Assert.Single(Profile.Chests);
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+		}
+
+		[Fact]
+		public void TheMapShowsTheExploredRoomsAndTheirChestsZoomsInPansAndCloses()
+		{
+			WorldHarness.StartAt(2, 2, 45, 34);
+			Hold(1, "Map");
+			Harness.Frames(2);
+
+			Assert.Equal(Input.Layer.Map, Input.Manager.CurrentLayer);
+			Assert.Equal(new[] { "Chest 2,2", "Ittle 2,2", "explored 2,2" }, Map());
+			Assert.Equal("Main Path", Shown("Map Title"));
+			Assert.False(ZoomCamera.enabled);
+
+			Hold(1, "MapMode");
+			Assert.True(ZoomCamera.enabled);
+			float x = ZoomCamera.transform.localPosition.x;
+			Hold(10, "RightArrow");
+			Assert.True(ZoomCamera.transform.localPosition.x > x);
+			Hold(60, "RightArrow");
+			Assert.Equal(0.64f, ZoomCamera.transform.localPosition.x, 3);
+
+			Hold(1, "Map");
+			Harness.Frames(2);
+			Assert.True(Services.HUD.Map.IsHidden);
+			Assert.False(ZoomCamera.enabled);
+			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+		}
+
+		// Without a map the map marks only what lies in explored rooms; one map adds the chests of the floor, a second
+		// one its stairs and zone doors too. Locked doors show in explored rooms only.
+		[Fact]
+		public void EachMapShowsMoreMarkers()
+		{
+			WorldHarness.StartAt(3, 2, 59, 35);
+			string[][] seen = new string[3][];
+			for (int maps = 0; maps < 3; maps++)
+			{
+				Profile.NumMaps = maps;
+				Hold(1, "Map");
+				Harness.Frames(2);
+				seen[maps] = Map();
+				Hold(1, "Map");
+				Harness.Frames(2);
+			}
+
+			string[] explored = { "Ittle 3,2", "LockLocked 3,2", "Stairs 3,2", "explored 3,2" };
+			string[] chests = { "Chest 0,2", "Chest 1,2", "Chest 2,2" };
+			Assert.Equal(explored, seen[0]);
+			Assert.Equal(chests.Concat(explored).OrderBy(s => s, System.StringComparer.Ordinal), seen[1]);
+			Assert.Equal(chests.Concat(explored).Concat(new[] { "Stairs 3,1" }).OrderBy(s => s, System.StringComparer.Ordinal), seen[2]);
+			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+		}
+	}
+}
