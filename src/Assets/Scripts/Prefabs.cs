@@ -110,7 +110,31 @@ public static class Prefabs
 				body.CollisionTags = CollisionTags.Block;
 				Scenes.Set(go.AddComponent<BombBlock>(), "_bodyCollider", body);
 			}).GetComponent<BombBlock>(),
+			Chest(),
+			Sign(speechBubble),
+			Build("Remarkable", go => go.AddComponent<Remarkable>()).GetComponent<Remarkable>(),
 		};
+	}
+
+	// A chest and a sign stand in Ittle's way; she opens the chest by walking into it.
+	private static Chest Chest()
+	{
+		return Build("Chest", go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.ChangeTags(CollisionTags.Block, CollisionTags.Player);
+			Scenes.Set(go.AddComponent<Chest>(), "_bodyCollider", body);
+		}).GetComponent<Chest>();
+	}
+
+	private static Sign Sign(SpeechBubble speechBubble)
+	{
+		return Build("Sign", go =>
+		{
+			RectCollider body = go.AddComponent<RectCollider>();
+			body.CollisionTags = CollisionTags.Block;
+			Scenes.Set(go.AddComponent<Sign>(), new object[] { "_bodyCollider", body, "_speechBubblePrefab", speechBubble });
+		}).GetComponent<Sign>();
 	}
 
 	private static T Door<T>(string name) where T : NewDoor
