@@ -63,7 +63,7 @@ namespace Game.Tests
 			Assert.Equal("MAINPATH_AMB Playing, MAINPATH Playing", Tracks());
 			Assert.Equal("Plain(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
 
-			Services.Player.Character.SetFeetPosition(new Vector2(54.5f, 30.5f));
+			Services.Player.Character.SetFeetPosition(new Vector2(71.5f, 43.5f));
 			EngineHost.SetHeld(new[] { "UpArrow" });
 			for (int i = 0; i < 100 && !Services.World.TransitionActive; i++)
 				Harness.Frames();
@@ -172,13 +172,13 @@ namespace Game.Tests
 		public void ASoundInItsCooldownIsNotPlayedAgain()
 		{
 			AudioManager.SoundMultiplier = 0.5f;
-			Services.SparkleManager.CreateSingle(new Vector3(55, -40), new Vector3(60, -40), true);
-			Services.SparkleManager.CreateSingle(new Vector3(56, -40), new Vector3(60, -40), true);
+			Services.SparkleManager.CreateSingle(new Vector3(72, -53), new Vector3(77, -53), true);
+			Services.SparkleManager.CreateSingle(new Vector3(73, -53), new Vector3(77, -53), true);
 			Harness.Frames(3);
 			Assert.Equal(0.5f, Source("Sparkle").volume);
 
 			Harness.Frames(12);
-			Services.SparkleManager.CreateSingle(new Vector3(55, -40), new Vector3(60, -40), true);
+			Services.SparkleManager.CreateSingle(new Vector3(72, -53), new Vector3(77, -53), true);
 			Harness.Frames(3);
 			Assert.Equal(2, Sources("Sparkle").Length);
 		}

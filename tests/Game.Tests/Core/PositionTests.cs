@@ -28,13 +28,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ARoomScreenIs17By13Tiles()
+		public void ARoomScreenIs17By13TilesOneScreenIn()
 		{
 			Point room = new Point(1, -2);
 
-			Assert.Equal(new Vector2(17f, -26f), room.ToWorldPositionFromRoom());
-			Assert.Equal(room, Position.ToRoomIndex(new Vector2(17f, -26f)));
-			Assert.Equal(room, Position.ToRoomIndex(new Vector2(33.9f, -13.1f)));
+			Assert.Equal(new Vector2(34f, -13f), room.ToWorldPositionFromRoom());
+			Assert.Equal(room, Position.ToRoomIndex(new Vector2(34f, -13f)));
+			Assert.Equal(room, Position.ToRoomIndex(new Vector2(50.9f, -0.1f)));
 		}
 
 		[Fact]

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Ittle in the World scene's default room 3,3 (a new game: one heart, only the stick): its walls are at x 51 and 67
-	// and at y 39-40 and 51; she starts on tile 59,45 facing down.
+	// Ittle in the World scene's default room 3,3 (a new game: one heart, only the stick): its walls are at x 68 and 84
+	// and at y 52-53 and 64; she starts on tile 76,58 facing down.
 	public class PlayerTests
 	{
 		private readonly List<string> exceptions = new List<string>();
@@ -63,13 +63,13 @@ namespace Game.Tests
 		public void IttleWalksWhereSheIsToldAndStopsAtTheWalls()
 		{
 			Hold(200, "LeftArrow");
-			Assert.Equal(new Point(52, 45), Tile);
+			Assert.Equal(new Point(69, 58), Tile);
 			Assert.Equal(Direction.Left, Ittle.Facing);
 			Assert.Equal(PlayerAnimation.Walking, Ittle.Animator.State);
 
 			Hold(200, "UpArrow");
 			Harness.Frames(2);
-			Assert.Equal(new Point(52, 41), Tile);
+			Assert.Equal(new Point(69, 54), Tile);
 			Assert.Equal(Direction.Up, Ittle.Facing);
 			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
 			Assert.Empty(exceptions);
@@ -84,13 +84,13 @@ namespace Game.Tests
 			Hold(1, "IceWand");
 			Harness.Frames(30);
 			IceMirror mirror = All<IceMirror>().Single();
-			Assert.Equal(new Vector2(51, 45), mirror.Position);
+			Assert.Equal(new Vector2(68, 58), mirror.Position);
 
 			Hold(1, "Attack");
 			Harness.Frames(2);
 			Assert.Same(Ittle.Stick, Ittle.CurrentWeapon);
 			Assert.Equal(PlayerAnimation.StickUse, Ittle.Animator.State);
-			Assert.Equal(new Point(51, 45), Ittle.Stick.HitBox.Center.ToTilePosition());
+			Assert.Equal(new Point(68, 58), Ittle.Stick.HitBox.Center.ToTilePosition());
 			Harness.Frames(30);
 			Assert.True(mirror.IsFrozen);
 
@@ -116,7 +116,7 @@ namespace Game.Tests
 
 			Harness.Frames(60);
 			IceMirror mirror = All<IceMirror>().Single();
-			Assert.Equal(new Vector2(51, 45), mirror.Position);
+			Assert.Equal(new Vector2(68, 58), mirror.Position);
 			Assert.True(mirror.IsFrozen);
 
 			Harness.Frames((int)(Constants.IceWand.WallFreezeTime * 60) + 40);
@@ -131,10 +131,10 @@ namespace Game.Tests
 			Hold(1, "PortalBlock");
 			Harness.Frames(20);
 			TeleportTarget block = Ittle.ActiveTeleportTarget;
-			Assert.Equal(new Vector2(59, 45), block.Position);
+			Assert.Equal(new Vector2(76, 58), block.Position);
 			Assert.False(block.CanTeleport);
 
-			// Off the block it rises; then a shot along row 43 is caught by the bolt.
+			// Off the block it rises; then a shot along row 56 is caught by the bolt.
 			Hold(24, "UpArrow");
 			Hold(60, "RightArrow");
 			Assert.True(block.CanTeleport);
@@ -142,28 +142,28 @@ namespace Game.Tests
 			Hold(1, "IceWand");
 			Harness.Frames(18);
 			IceBullet bullet = All<IceBullet>().Single();
-			Assert.Equal(43, bullet.Collider.Center.ToTilePosition().Y);
+			Assert.Equal(56, bullet.Collider.Center.ToTilePosition().Y);
 			Hold(1, "PortalWand");
 			Harness.Frames(25);
 
 			Assert.Null(Ittle.ActiveTeleportTarget);
-			Assert.Equal(45, bullet.Collider.Center.ToTilePosition().Y);
+			Assert.Equal(58, bullet.Collider.Center.ToTilePosition().Y);
 			Harness.Frames(70);
-			Assert.Equal(new Vector2(51, 45), All<IceMirror>().Single().Position);
+			Assert.Equal(new Vector2(68, 58), All<IceMirror>().Single().Position);
 			Assert.Empty(exceptions);
 		}
 
 		[Fact]
 		public void SpikesHurtIttleThrowHerBackAndSheIsInvincibleForAWhile()
 		{
-			Harness.Box(59, 47, 1, 1, CollisionTags.Spikes);
+			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 
 			Hold(15, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
 			Assert.True(Ittle.Character.IsInvincible);
 			Assert.Equal("ThreeQuarters", HUD("Heart 1"));
 			Harness.Frames(15);
-			Assert.Equal(new Point(59, 45), Tile);
+			Assert.Equal(new Point(76, 58), Tile);
 
 			Hold(30, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
@@ -179,7 +179,7 @@ namespace Game.Tests
 		[Fact]
 		public void WhenIttleDiesTheRoomRestartsWithHerAtItsEntryAndHerHealthFull()
 		{
-			Harness.Box(59, 47, 1, 1, CollisionTags.Spikes);
+			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 			Ittle.SetHealth(1);
 
 			Hold(15, "DownArrow");
@@ -192,10 +192,10 @@ namespace Game.Tests
 			Harness.Frames(300);
 			Assert.False(Ittle.IsDying);
 			Assert.Equal(4, Ittle.Health);
-			Assert.Equal(new Point(59, 45), Tile);
+			Assert.Equal(new Point(76, 58), Tile);
 			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
 			Hold(12, "LeftArrow");
-			Assert.Equal(new Point(58, 45), Tile);
+			Assert.Equal(new Point(75, 58), Tile);
 			Assert.Empty(exceptions);
 		}
 

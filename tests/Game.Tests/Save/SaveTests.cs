@@ -46,7 +46,7 @@ namespace Game.Tests
 			manager.ForceReset();
 			manager.Restart();
 			Profile profile = manager.ActiveProfile;
-			profile.CurrentRoom = new RoomVariable<Point>("MAINPATH", 0, 2, 1, new Point(40, 20));
+			profile.CurrentRoom = new RoomVariable<Point>("MAINPATH", 0, 2, 1, new Point(57, 33));
 			profile.Gold = 42;
 			typeof(Profile).GetProperty("SecondsPlayed").SetValue(profile, 100f);
 		}
@@ -92,7 +92,7 @@ namespace Game.Tests
 			Harness.Frames(3);
 			Assert.True(manager.SuccessfulLoad);
 			Profile profile = manager.ActiveProfile;
-			Assert.Equal(new RoomVariable<Point>("MAINPATH", 0, 2, 1, new Point(40, 20)), profile.CurrentRoom);
+			Assert.Equal(new RoomVariable<Point>("MAINPATH", 0, 2, 1, new Point(57, 33)), profile.CurrentRoom);
 			Assert.Equal(new object[] { 42, 100f }, new object[] { profile.Gold, profile.SecondsPlayed });
 			GlobalProfile global = manager.GlobalProfile;
 			Assert.Equal(new object[] { 500f, 2000f, 3 }, new object[] { global.FastestAllItems, global.FastestFireIce, global.JennysKilled });

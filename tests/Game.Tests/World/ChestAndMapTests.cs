@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The chests of Resources/World.txt, a row of rooms on MAINPATH floor 0 joined by gaps on rows 57-59: room 2,4 with
-	// the fire sword chest at 45,56, room 1,4 with the map chest at 28,56, room 0,4 with the paper chest at 8,56. The
+	// The chests of Resources/World.txt, a row of rooms on MAINPATH floor 0 joined by gaps on rows 70-72: room 2,4 with
+	// the fire sword chest at 62,69, room 1,4 with the map chest at 45,69, room 0,4 with the paper chest at 25,69. The
 	// map shows them, the zone door and locked door of room 3,2 and the stairs of room 3,1.
 	public class ChestAndMapTests
 	{
@@ -65,10 +65,10 @@ namespace Game.Tests
 			Harness.Frames(2);
 		}
 
-		// From the west end of row 58 of her room through the gap into the room west of it.
+		// From the west end of row 71 of her room through the gap into the room west of it.
 		private static void GoWest()
 		{
-			Services.Player.Character.SetFeetPosition(new Vector2(Services.World.ActiveRoomID.Data.Index.X * 17 + 1.5f, 58.5f));
+			Services.Player.Character.SetFeetPosition(new Vector2((Services.World.ActiveRoomID.Data.Index.X + 1) * 17 + 1.5f, 71.5f));
 			EngineHost.SetHeld(new[] { "LeftArrow" });
 			for (int i = 0; i < 60 && !Services.World.TransitionActive; i++)
 				Harness.Frames();
@@ -102,7 +102,7 @@ namespace Game.Tests
 		[Fact]
 		public void ChestsGiveTheFireSwordTheMapAndAPaperPieceAndTheInfoScreenSaysWhat()
 		{
-			WorldHarness.StartAt(2, 4, 45, 60);
+			WorldHarness.StartAt(2, 4, 62, 73);
 
 			Assert.Equal(Says("InfoScreenFireSword"), Open());
 			Assert.True(Profile.FireSwordUnlocked.Value);
@@ -112,13 +112,13 @@ namespace Game.Tests
 			Assert.Null(Shown("Info Text"));
 
 			GoWest();
-			Services.Player.Character.SetFeetPosition(new Vector2(28.5f, 58.5f));
+			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 71.5f));
 			Assert.Equal(Says("InfoScreenMap1"), Open());
 			Assert.Equal(1, Profile.NumMaps);
 			Close();
 
 			GoWest();
-			Services.Player.Character.SetFeetPosition(new Vector2(8.5f, 58.5f));
+			Services.Player.Character.SetFeetPosition(new Vector2(25.5f, 71.5f));
 			Assert.Equal(Says("InfoScreenPaper0"), Open());
 			Close();
 			Assert.Equal(0, Profile.PaperPieces);
@@ -133,17 +133,17 @@ namespace Game.Tests
 		[Fact]
 		public void AChestOpensOnlyFromBelowAndOnlyOnce()
 		{
-			WorldHarness.StartAt(2, 4, 47, 56);
+			WorldHarness.StartAt(2, 4, 64, 69);
 			Hold(30, "LeftArrow");
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
 			Assert.False(Profile.AnyChestOpen);
 
-			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 58.5f));
+			Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 71.5f));
 			Open();
 			Close();
 			Services.World.RestartRoom();
 			Harness.Frames(120);
-			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 58.5f));
+			Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 71.5f));
 			Hold(40, "UpArrow");
 
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
@@ -156,7 +156,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheMapShowsTheExploredRoomsAndTheirChestsZoomsInPansAndCloses()
 		{
-			WorldHarness.StartAt(2, 4, 45, 60);
+			WorldHarness.StartAt(2, 4, 62, 73);
 			Hold(1, "Map");
 			Harness.Frames(2);
 
@@ -186,7 +186,7 @@ namespace Game.Tests
 		[Fact]
 		public void EachMapShowsMoreMarkers()
 		{
-			WorldHarness.StartAt(3, 2, 59, 35);
+			WorldHarness.StartAt(3, 2, 76, 48);
 			string[][] seen = new string[3][];
 			for (int maps = 0; maps < 3; maps++)
 			{

@@ -39,7 +39,7 @@ namespace Game.Tests
 			WorldHarness.Start();
 
 			Assert.Equal(new Point(0, 0), Services.World.ActiveRoomID.Data.Index);
-			Assert.Equal(new Point(8, 6), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(new Point(25, 19), Services.Player.Character.FeetPosition.ToTilePosition());
 			Mesh mesh = RoomPart("Mesh1-1").GetComponent<MeshFilter>().sharedMesh;
 			Assert.Equal(new[] { new Vector3(-17, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 13, 0), new Vector3(-17, 13, 0) }, mesh.vertices);
 			Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, mesh.triangles);
@@ -48,8 +48,8 @@ namespace Game.Tests
 
 			RectCollider body = Services.Player.Character.Collider;
 			Assert.Equal(5, Services.World.ActiveRoom.Transform.GetComponentsInChildren<RectCollider>().Count(w => w.CollisionTags == CollisionTags.Wall));
-			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(5, 6)), "the wall that col_room1-1.txt puts at 4,6");
-			Assert.True(CollisionManager.CanColliderBeHere(body, new Point(6, 6)), "the floor");
+			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(22, 19)), "the wall that col_room1-1.txt puts at 4,6 of the room");
+			Assert.True(CollisionManager.CanColliderBeHere(body, new Point(23, 19)), "the floor");
 		}
 
 		[Fact]

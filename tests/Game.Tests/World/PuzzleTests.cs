@@ -10,9 +10,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The puzzle rooms of Resources/World.txt, joined by doors in column 42: 2,3 (a push block above the pressure pad
-	// 42,45, an ice block to be at 44,47), 2,2 (crystal 41,31 and fire basin 43,33 in one group), 2,1 (bomb 41,15 beside
-	// the bomb block 40,15 and the bomb door 42,14) and 2,0; each room's door north is opened by its group 1.
+	// The puzzle rooms of Resources/World.txt, joined by doors in column 59: 2,3 (a push block above the pressure pad
+	// 59,58, an ice block to be at 61,60), 2,2 (crystal 58,44 and fire basin 60,46 in one group), 2,1 (bomb 58,28 beside
+	// the bomb block 57,28 and the bomb door 59,27) and 2,0; each room's door north is opened by its group 1.
 	public class PuzzleTests
 	{
 		private readonly List<string> exceptions = new List<string>();
@@ -72,11 +72,11 @@ namespace Game.Tests
 			Assert.Equal(solved, Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, roomX, roomY));
 		}
 
-		// Pushes the block at 42,44 down onto the pad; the pad counts it only once it rests there.
+		// Pushes the block at 59,57 down onto the pad; the pad counts it only once it rests there.
 		private void PushBlockOntoPad()
 		{
-			WorldHarness.Enter(2, 3, 42, 42);
-			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(42, 44));
+			WorldHarness.Enter(2, 3, 59, 55);
+			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(59, 57));
 			EngineHost.SetHeld(new[] { "DownArrow" });
 			for (int i = 0; i < 60 && !block.GetComponent<Pushable>().IsMoving; i++)
 				Harness.Frames();
@@ -87,7 +87,7 @@ namespace Game.Tests
 				Harness.Frames();
 			}
 			Harness.Frames(2);
-			Assert.Equal(new Point(42, 45), Tile(block));
+			Assert.Equal(new Point(59, 58), Tile(block));
 		}
 
 		[Fact]
@@ -104,7 +104,7 @@ namespace Game.Tests
 
 			AssertSolved(true, 2, 3);
 			Assert.True(Objects<PressurePad>().Single().Trigger.IsGroupActivated);
-			Assert.Equal(new Point(42, 44), Tile(Objects<PushBlock>().First()));
+			Assert.Equal(new Point(59, 57), Tile(Objects<PushBlock>().First()));
 		}
 
 		[Fact]
@@ -122,25 +122,25 @@ namespace Game.Tests
 		[Fact]
 		public void AFrozenPushBlockSlidesUntilTheWallStopsIt()
 		{
-			WorldHarness.Enter(2, 3, 46, 47);
+			WorldHarness.Enter(2, 3, 63, 60);
 			Hold(3, "LeftArrow");
 			Hold(1, "IceWand");
 			Harness.Frames(40);
-			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(44, 47));
+			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(61, 60));
 			Assert.True(block.GetComponent<Pushable>().IsFrozen);
 
 			Hold(40, "LeftArrow");
 			for (int i = 0; i < 200 && block.GetComponent<Pushable>().IsMoving; i++)
 				Harness.Frames();
 
-			Assert.Equal(new Point(35, 47), Tile(block));
+			Assert.Equal(new Point(52, 60), Tile(block));
 			AssertSolved(false, 2, 3);
 		}
 
 		[Fact]
 		public void TheDoorOfACrystalAndAFireBasinOpensOnlyWhileTheCrystalIsAwakeAndTheFireIsOut()
 		{
-			WorldHarness.Enter(2, 2, 42, 35);
+			WorldHarness.Enter(2, 2, 59, 48);
 			Crystal crystal = Objects<Crystal>().Single();
 			ITriggerObject basin = Objects<ITriggerObject>().Single(o => o != crystal);
 			Hold(48, "UpArrow");
@@ -164,7 +164,7 @@ namespace Game.Tests
 		[Fact]
 		public void OnlyFireLightsTheBombWhichBlowsTheBombBlockAndTheBombDoor()
 		{
-			WorldHarness.Enter(2, 1, 42, 22);
+			WorldHarness.Enter(2, 1, 59, 35);
 			Bomb bomb = Objects<Bomb>().Single();
 			bool exploded = false;
 			bomb.OnExplode += b => exploded = true;
@@ -180,14 +180,14 @@ namespace Game.Tests
 			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
 
 			Assert.True(exploded && bomb.IsDestroying);
-			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(40, 15)));
+			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));
 			AssertSolved(true, 2, 1);
 		}
 
 		[Fact]
 		public void AnEatenBombNeverExplodes()
 		{
-			WorldHarness.Enter(2, 1, 42, 22);
+			WorldHarness.Enter(2, 1, 59, 35);
 			Bomb bomb = Objects<Bomb>().Single();
 			bomb.Light();
 			Harness.Frames(30);
@@ -195,7 +195,7 @@ namespace Game.Tests
 			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
 
 			Assert.True(bomb.IsDestroying);
-			Assert.False(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(40, 15)));
+			Assert.False(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));
 			AssertSolved(false, 2, 1);
 		}
 

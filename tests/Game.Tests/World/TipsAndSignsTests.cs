@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Who speaks to Ittle: Tippsie, asked with the Tippsie button; the sign at 39,54 of room 2,4 (MAINPATH floor 0);
-	// the remarkable spot at 22,58 of room 1,4, on her way west along row 58.
+	// Who speaks to Ittle: Tippsie, asked with the Tippsie button; the sign at 56,67 of room 2,4 (MAINPATH floor 0);
+	// the remarkable spot at 39,71 of room 1,4, on her way west along row 71.
 	public class TipsAndSignsTests
 	{
 		private readonly List<string> exceptions = new List<string>();
@@ -50,7 +50,7 @@ namespace Game.Tests
 		[Fact]
 		public void TippsieGivesTheTipOfTheMainPathThenInTheCaveTheTipOfTheCave()
 		{
-			WorldHarness.StartAt(3, 2, 54, 31);
+			WorldHarness.StartAt(3, 2, 71, 44);
 			Assert.Equal(ChestAndMapTests.Says("TippsieAfterTutorial"), Ask());
 
 			EngineHost.SetHeld(new[] { "UpArrow" });
@@ -89,7 +89,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheSignSpeaksToIttleBelowItFacingItButNotBesideIt()
 		{
-			WorldHarness.StartAt(2, 4, 39, 59);
+			WorldHarness.StartAt(2, 4, 56, 72);
 			Hold(60, "UpArrow");
 			Assert.Equal(ChestAndMapTests.Says("SignChests"), Bubble);
 
@@ -98,7 +98,7 @@ namespace Game.Tests
 			Hold(24, "UpArrow");
 			Hold(12, "LeftArrow");
 			Harness.Frames(15);
-			Assert.Equal(new Point(40, 54), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(new Point(57, 67), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Null(Bubble);
 			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
 		}
@@ -107,13 +107,13 @@ namespace Game.Tests
 		[Fact]
 		public void TheSignSpeaksOnlyToIttleCloseBelowItAndFacingUp()
 		{
-			WorldHarness.StartAt(2, 4, 39, 59);
+			WorldHarness.StartAt(2, 4, 56, 72);
 			string[] heard = new string[4];
-			Vector2[] feet = { new Vector2(39.5f, 55.5f), new Vector2(39.5f, 55.5f), new Vector2(40.2f, 55.5f), new Vector2(39.5f, 56.5f) };
+			Vector2[] feet = { new Vector2(56.5f, 68.5f), new Vector2(56.5f, 68.5f), new Vector2(57.2f, 68.5f), new Vector2(56.5f, 69.5f) };
 			Direction[] facing = { Direction.Up, Direction.Down, Direction.Up, Direction.Up };
 			for (int i = 0; i < heard.Length; i++)
 			{
-				Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 60.5f));
+				Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 73.5f));
 				Harness.Frames(15);
 				Services.Player.Character.SetFeetPosition(feet[i]);
 				Services.Player.Animator.LookDirection = facing[i];
@@ -129,10 +129,10 @@ namespace Game.Tests
 		[Fact]
 		public void PassingTheRemarkableSpotIttleRemarksOnItThenLetsItBe()
 		{
-			WorldHarness.StartAt(1, 4, 27, 58);
+			WorldHarness.StartAt(1, 4, 44, 71);
 			string remark = null;
 			EngineHost.SetHeld(new[] { "LeftArrow" });
-			for (int i = 0; i < 120 && Services.Player.Character.FeetPosition.x > 20; i++)
+			for (int i = 0; i < 120 && Services.Player.Character.FeetPosition.x > 37; i++)
 			{
 				Harness.Frames();
 				remark = remark ?? Bubble;

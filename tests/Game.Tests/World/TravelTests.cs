@@ -74,36 +74,36 @@ namespace Game.Tests
 		{
 			Assert.Equal(0, Enter("UpArrow"));
 
-			AssertIn("MAINPATH", 0, 3, 2, 59, 37);
+			AssertIn("MAINPATH", 0, 3, 2, 76, 50);
 			Assert.Equal(TransportationObjectType.EdgeScroll, Services.World.LastUsedEntryObject.TransportationType);
-			Assert.Equal(39 - Services.WorldCamera.HeightInTiles / 2, Services.WorldCamera.Position.y, 2);
+			Assert.Equal(52 - Services.WorldCamera.HeightInTiles / 2, Services.WorldCamera.Position.y, 2);
 			Assert.True(Services.ProfileManager.ActiveProfile.IsRoomExplored("MAINPATH", 0, 3, 2));
 		}
 
 		[Fact]
 		public void TheLockedDoorStaysShutUntilThePressurePadCompletesItsGroupThenLeadsNorth()
 		{
-			GoNorthAndStandAt(64.5f, 30.5f);
+			GoNorthAndStandAt(81.5f, 43.5f);
 
 			Walk("UpArrow", 50);
-			AssertIn("MAINPATH", 0, 3, 2, 64, 28);
+			AssertIn("MAINPATH", 0, 3, 2, 81, 41);
 
 			Walk("DownArrow", 60);
 			Assert.True(Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, 3, 2));
 			Enter("UpArrow");
 
-			AssertIn("MAINPATH", 0, 3, 1, 64, 23);
+			AssertIn("MAINPATH", 0, 3, 1, 81, 36);
 			Assert.Equal(TransportationObjectType.Door, Services.World.LastUsedEntryObject.TransportationType);
 		}
 
 		[Fact]
 		public void TheZoneDoorClosesTheCurtainsAndOpensThemOnTheCaveWithItsTileset()
 		{
-			GoNorthAndStandAt(54.5f, 30.5f);
+			GoNorthAndStandAt(71.5f, 43.5f);
 
 			Assert.True(Enter("UpArrow") > 10, "the curtains closed");
 
-			AssertIn("CAVE", 0, 0, 0, 8, 11);
+			AssertIn("CAVE", 0, 0, 0, 25, 24);
 			Assert.Equal(0, Services.WorldCamera.Curtains.Left.localScale.x);
 			Assert.Equal(1, Services.World.ActiveTilesetIndex);
 		}
@@ -111,20 +111,20 @@ namespace Game.Tests
 		[Fact]
 		public void TheStairsLeadToFloorOneWhoseWarpOpensWithTheProfilesActiveWarp()
 		{
-			GoNorthAndStandAt(64.5f, 33.5f);
+			GoNorthAndStandAt(81.5f, 46.5f);
 			Enter("UpArrow");
 			Enter("UpArrow");
-			AssertIn("MAINPATH", 1, 3, 1, 64, 19);
+			AssertIn("MAINPATH", 1, 3, 1, 81, 32);
 
 			Walk("DownArrow", 40);
-			AssertIn("MAINPATH", 1, 3, 1, 64, 22);
+			AssertIn("MAINPATH", 1, 3, 1, 81, 35);
 
 			Services.ProfileManager.ActiveProfile.ActivateWarp(1);
 			Services.World.RestartRoom();
 			Settle();
 			Enter("DownArrow");
 
-			AssertIn("MAINPATH", 0, 3, 2, 54, 31);
+			AssertIn("MAINPATH", 0, 3, 2, 71, 44);
 		}
 
 		[Fact]
@@ -137,7 +137,7 @@ namespace Game.Tests
 			Assert.True(Services.World.TransitionActive);
 			Settle();
 
-			AssertIn("MAINPATH", 0, 3, 2, 59, 37);
+			AssertIn("MAINPATH", 0, 3, 2, 76, 50);
 		}
 	}
 }

@@ -30,8 +30,8 @@ namespace Game.Tests
 			Room north = floor.GetRoom(3, 2);
 			Assert.Null(floor.GetRoom(0, 0));
 			Assert.Same(start, world.ActiveRoomID);
-			Assert.Equal(new[] { "PlayerSpawn 59,45", "Animation 54,44", "Animation 64,48", "Block 56,47" }, Objects(start));
-			Assert.Equal(new[] { "Block 58,31", "Block 60,31", "Animation 63,33", "PressurePad 64,33", "NewDoor 64,27", "ZoneDoor 54,27" }, Objects(north));
+			Assert.Equal(new[] { "PlayerSpawn 76,58", "Animation 71,57", "Animation 81,61", "Block 73,60" }, Objects(start));
+			Assert.Equal(new[] { "Block 75,44", "Block 77,44", "Animation 80,46", "PressurePad 81,46", "NewDoor 81,40", "ZoneDoor 71,40" }, Objects(north));
 
 			Assert.True(north.GetTriggerGroup(1).IsAllTriggersOn);
 			Assert.False(north.Data.MonsterTriggerGroup.IsAllTriggersOn);
@@ -42,10 +42,10 @@ namespace Game.Tests
 		{
 			World world = WorldHarness.Build();
 
-			Assert.Equal(TileType.Wall, world.GetTileTypeAt(new Point(57, 40)));
-			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(58, 39)));
-			Assert.Equal(TileType.Sand, world.GetTileTypeAt(new Point(57, 31)));
-			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(59, 45)));
+			Assert.Equal(TileType.Wall, world.GetTileTypeAt(new Point(74, 53)));
+			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(75, 52)));
+			Assert.Equal(TileType.Sand, world.GetTileTypeAt(new Point(74, 44)));
+			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(76, 58)));
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Game.Tests
 
 			Assert.Equal("MAINPATH", Services.World.ActiveZone.Name);
 			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
-			Assert.Equal(new Point(59, 45), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(new Point(76, 58), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(4, Services.Player.Health);
 			PackedSprite ittle = Services.Player.Animator.Sprite.PackedSprite;
 			Assert.Equal(ittle.GetAnim("StandingDown").index, ittle.CurAnimIndex);
@@ -29,12 +29,12 @@ namespace Game.Tests
 			RectCollider[] walls = Services.World.ActiveRoom.Transform.GetComponentsInChildren<RectCollider>();
 			Assert.Equal(5, walls.Count(w => w.CollisionTags == CollisionTags.Wall));
 			RectCollider body = Services.Player.Character.Collider;
-			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(52, 40)), "a wall");
-			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(56, 47)), "the block");
-			Assert.True(CollisionManager.CanColliderBeHere(body, new Point(57, 47)), "the floor");
+			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(69, 53)), "a wall");
+			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(73, 60)), "the block");
+			Assert.True(CollisionManager.CanColliderBeHere(body, new Point(74, 60)), "the floor");
 
 			AnimatedTile[] tiles = Object.FindObjectsOfType(typeof(AnimatedTile)).Cast<AnimatedTile>().ToArray();
-			Assert.Equal(new[] { "Grass 54,44", "Grass 64,48" }, tiles.Select(t => t.Animation + " " + t.WorldPosition.ToTilePosition()).OrderBy(s => s));
+			Assert.Equal(new[] { "Grass 71,57", "Grass 81,61" }, tiles.Select(t => t.Animation + " " + t.WorldPosition.ToTilePosition()).OrderBy(s => s));
 		}
 	}
 }

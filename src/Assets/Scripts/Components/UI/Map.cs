@@ -471,7 +471,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     }
     void PlaceMarker(Marker marker)
     {
-        Vector2 normalizedPosition = new Vector2(marker.worldPosition.x / 119.0f, 1.0f - Mathf.Abs(marker.worldPosition.y) / 91.0f);
+        Vector2 normalizedPosition = new Vector2((marker.worldPosition.x - 17) / 119.0f, 1.0f - (Mathf.Abs(marker.worldPosition.y) - 13) / 91.0f);
         marker.SetVisible(true);
 
         float width = mesh.vertices[1].x - mesh.vertices[0].x;
@@ -493,7 +493,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
 
         if (RecommendedDestination.Value && RecommendedDestination.FloorIndex == currentFloorIndex && RecommendedDestination.RoomX >= 0 && RecommendedDestination.RoomY >= 0)
         {
-            recommendedMarker.worldPosition = new Vector2((RecommendedDestination.RoomX + 0.5f) * 17, (RecommendedDestination.RoomY + 0.5f) * 13);
+            recommendedMarker.worldPosition = new Vector2((RecommendedDestination.RoomX + 1.5f) * 17, (RecommendedDestination.RoomY + 1.5f) * 13);
             recommendedMarker.SetVisible(true);
         }
         else
@@ -715,7 +715,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     {
         Vector2 pos = Services.Player.transform.position;
         ittleMarker.worldPosition = pos;
-        playerUVPosition = new Vector2(pos.x / 119.0f, 1.0f - Mathf.Abs(pos.y) / 91.0f);
+        playerUVPosition = new Vector2((pos.x - 17) / 119.0f, 1.0f - (Mathf.Abs(pos.y) - 13) / 91.0f);
 
         Vector3 p = _zoomCamera.transform.localPosition;
         p.x = Core.Utility.Misc.LinearStep(_cameraClampMin.x, _cameraClampMax.x, playerUVPosition.x);
@@ -762,7 +762,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     bool IsRoomExplored(int mapX, int mapY, World.Interfaces.IFloor floor)
     {
         Core.Point p = Core.Utility.Position.ToRoomIndex(new Core.Point(mapX, mapY));
-        return Services.ProfileManager.ActiveProfile.IsRoomExplored(Services.World.ActiveZone.Name, floor.Index, p.X, 8 - p.Y);
+        return Services.ProfileManager.ActiveProfile.IsRoomExplored(Services.World.ActiveZone.Name, floor.Index, p.X, 6 - p.Y);
     }
 
     void ClearMap(World.Interfaces.ITransportationObject triggeredObject = null, bool useTarget = true)

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Core.Utility
 {
 	// Game space: one world unit per tile, x to the right, y down. A tile's world position is its top-left
-	// corner, its feet position its middle. A room index (x, y) is a screen of RoomWidth x RoomHeight tiles.
+	// corner, its feet position its middle. A room index (x, y) is a screen of RoomWidth x RoomHeight tiles; the world
+	// keeps one empty screen of border around the rooms, so room 0,0 starts at tile RoomWidth, RoomHeight.
 	public static class Position
 	{
 		private const int RoomWidth = 17;
@@ -34,7 +35,7 @@ namespace Core.Utility
 		// The top-left tile of a room screen.
 		public static Point ToTilePositionFromRoom(this Point roomIndex)
 		{
-			return new Point(roomIndex.X * RoomWidth, roomIndex.Y * RoomHeight);
+			return new Point((roomIndex.X + 1) * RoomWidth, (roomIndex.Y + 1) * RoomHeight);
 		}
 
 		// The room screen a world position lies in.
@@ -46,7 +47,7 @@ namespace Core.Utility
 		// The room screen a tile lies in.
 		public static Point ToRoomIndex(Point tile)
 		{
-			return new Point(FloorDiv(tile.X, RoomWidth), FloorDiv(tile.Y, RoomHeight));
+			return new Point(FloorDiv(tile.X, RoomWidth) - 1, FloorDiv(tile.Y, RoomHeight) - 1);
 		}
 
 		// A step of one unit in that direction (diagonals have length one too); zero for None.
