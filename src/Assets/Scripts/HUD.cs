@@ -368,6 +368,27 @@ public class HUD : MonoBehaviour
 			_toolButtons.Hide();
 	}
 
+	// The messages of the touch tool buttons (ClickMultiButton): each presses the button of its tool.
+	private void Attack()
+	{
+		Input.Manager.Press("Attack");
+	}
+
+	private void IceWand()
+	{
+		Input.Manager.Press("IceWand");
+	}
+
+	private void PortalWand()
+	{
+		Input.Manager.Press("PortalWand");
+	}
+
+	private void PortalBlock()
+	{
+		Input.Manager.Press("PortalBlock");
+	}
+
 	// A point of the HUD (seen by the HUD camera), moved by a viewport offset, as a point of the world camera's space.
 	private static Vector3 HUDToWorld(Vector3 hudPoint, Vector2 viewportOffset)
 	{

@@ -45,6 +45,7 @@ public class MainMenuController : MonoBehaviour
 		}
 		Misc.SetActiveRecursively(_cardScreen.gameObject, false);
 		Layer = _layers[0];
+		GetComponent<ClickObjectOwner>().Enable();
 	}
 
 	private void OnDestroy()

@@ -59,6 +59,7 @@ public static class MenuScenes
 		MainMenuCardScreen cards = Scenes.Add<MainMenuCardScreen>(menu, "Card Screen");
 		Scenes.Set(cards, new object[] { "_realCardScreen", CardScreen(cards.gameObject), "_holder", Cards(cards.gameObject) });
 		Scenes.Set(controller, new object[] { "_layers", new MainMenuLayer[] { main, save, times, options }, "_cardScreen", cards });
+		TouchScenes.Start();
 	}
 
 	// The last scene of the intro: a key press goes on to the main menu, whose scene makes the Profile Manager anew.

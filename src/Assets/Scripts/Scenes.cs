@@ -79,6 +79,7 @@ public static class Scenes
 			"_cardHolder", MenuScenes.Cards(services),
 		});
 		MenuScenes.PauseMenu();
+		TouchScenes.World();
 
 		if (Profiler)
 			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();

@@ -125,6 +125,7 @@ public class PauseMenuController : MonoBehaviour
 		deactivatePause.Clear();
 		
 		BackButton.PushBackAction(Show);
+		GetComponent<ClickObjectOwner>().Enable();
 	}
 	
 	void OnDestroy()

@@ -6,7 +6,9 @@ namespace Input
 {
 	// Reads the engine's input once a frame (its Update) and calls the bindings of the current layer:
 	// named buttons on the press, the movement every frame, the left mouse button by priority
-	// (higher first, until one returns true). Bindings are kept while no Manager exists.
+	// (higher first, until one returns true; a release reaches every binding of the layer the press began in).
+	// On a touch screen the engine gives each of the first three fingers a mouse button, all at the pointer.
+	// Bindings are kept while no Manager exists.
 	public class Manager : MonoBehaviour
 	{
 		private class Binding
@@ -24,6 +26,7 @@ namespace Input
 		private static readonly List<Binding> mice = new List<Binding>();
 		private static bool mouseHeld;
 		private static bool mouseCancelled;
+		private static Layer pressLayer;
 
 		public static Layer CurrentLayer { get; set; }
 
@@ -99,7 +102,13 @@ namespace Input
 			}
 		}
 
-		private void Update()
+		// A button of the screen (a touch button): the current layer's bindings of that name run as on its press.
+		public static void Press(string name)
+		{
+			SendActions(n => n == name);
+		}
+
+		private static void SendActions(Predicate<string> pressed)
 		{
 			Layer layer = CurrentLayer;
 			foreach (Binding binding in actions.ToArray())
@@ -108,16 +117,21 @@ namespace Input
 				{
 					break;
 				}
-				if (!binding.Removed && binding.Layer == layer && UnityEngine.Input.GetButtonDown(binding.Name))
+				if (!binding.Removed && binding.Layer == layer && pressed(binding.Name))
 				{
 					((Action<InputAction>)binding.Callback)(InputAction.Pressed);
 				}
 			}
+		}
+
+		private void Update()
+		{
+			SendActions(UnityEngine.Input.GetButtonDown);
 
 			Vector2 movement = ReadMovement();
 			float strength = Mathf.Min(1f, movement.magnitude);
 			Vector2 direction = strength > 0 ? movement.normalized : Vector2.zero;
-			layer = CurrentLayer;
+			Layer layer = CurrentLayer;
 			foreach (Binding binding in movements.ToArray())
 			{
 				if (CurrentLayer != layer)
@@ -131,27 +145,28 @@ namespace Input
 			}
 
 			Vector2 pointer = UnityEngine.Input.mousePosition;
-			if (UnityEngine.Input.GetMouseButtonDown(0))
+			bool down = false, up = false, held = false;
+			for (int i = 0; i < (Platform.HasTouch ? 3 : 1); i++)
 			{
-				mouseHeld = true;
+				down |= UnityEngine.Input.GetMouseButtonDown(i);
+				up |= UnityEngine.Input.GetMouseButtonUp(i);
+				held |= UnityEngine.Input.GetMouseButton(i);
+			}
+			if (up && mouseHeld)
+			{
+				SendMouse(MouseMode.LeftUp, pointer, pressLayer);
+			}
+			if (down)
+			{
 				mouseCancelled = false;
-				SendMouse(MouseMode.Left, pointer);
+				pressLayer = CurrentLayer;
+				SendMouse(MouseMode.Left, pointer, pressLayer);
 			}
-			else if (UnityEngine.Input.GetMouseButton(0))
+			else if (held && mouseHeld)
 			{
-				if (mouseHeld)
-				{
-					SendMouse(mouseCancelled ? MouseMode.Cancel : MouseMode.Drag, pointer);
-				}
+				SendMouse(mouseCancelled ? MouseMode.Cancel : MouseMode.Drag, pointer, CurrentLayer);
 			}
-			else if (mouseHeld)
-			{
-				mouseHeld = false;
-				if (!mouseCancelled)
-				{
-					SendMouse(MouseMode.LeftUp, pointer);
-				}
-			}
+			mouseHeld = held && (mouseHeld || down);
 		}
 
 		// Game space: x to the right, y down.
@@ -160,16 +175,16 @@ namespace Input
 			return new Vector2(UnityEngine.Input.GetAxisRaw("Horizontal"), -UnityEngine.Input.GetAxisRaw("Vertical"));
 		}
 
-		private static void SendMouse(MouseMode mode, Vector2 pointer)
+		private static void SendMouse(MouseMode mode, Vector2 pointer, Layer layer)
 		{
-			Layer layer = CurrentLayer;
+			Layer current = CurrentLayer;
 			foreach (Binding binding in mice.ToArray())
 			{
-				if (CurrentLayer != layer)
+				if (CurrentLayer != current)
 				{
 					return;
 				}
-				if (!binding.Removed && binding.Layer == layer && ((Func<MouseMode, Vector2, bool>)binding.Callback)(mode, pointer))
+				if (!binding.Removed && binding.Layer == layer && ((Func<MouseMode, Vector2, bool>)binding.Callback)(mode, pointer) && mode != MouseMode.LeftUp)
 				{
 					return;
 				}

@@ -1,7 +1,7 @@
 namespace Input
 {
-	// Left: the button went down. Drag: it is held. LeftUp: it was let go.
-	// Cancel: it is held, but the press began before the last Manager.Reset (it ends without a LeftUp).
+	// Left: the button (a finger) went down. Drag: it is held. LeftUp: one was let go.
+	// Cancel: it is held, but the press began before the last Manager.Reset (its LeftUp goes to the layer it began in).
 	public enum MouseMode
 	{
 		Left,
