@@ -23,15 +23,18 @@ namespace Game.Tests
 			Load.Path = null;
 			Scenes.Profiler = false;
 			Scenes.LogUrl = null;
-			Statics(typeof(GameCenterLoggerInner), typeof(SteamLeaderboards));
+			Statics(typeof(GameCenterLoggerInner), typeof(SteamLeaderboards), typeof(Input.Manager));
 		}
 
-		// The game's static fields of these types back to their defaults, as a new start of the game has them.
+		// The game's static fields of these types back to their defaults (read-only lists emptied), as a new start of the
+		// game has them.
 		private static void Statics(params Type[] types)
 		{
 			foreach (Type type in types)
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-					if (!field.IsInitOnly && !field.IsLiteral)
+					if (field.IsInitOnly && field.GetValue(null) is System.Collections.IList list && !list.IsFixedSize)
+						list.Clear();
+					else if (!field.IsInitOnly && !field.IsLiteral)
 						field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
 		}
 
