@@ -79,6 +79,7 @@ public static class Scenes
 			"_cardHolder", MenuScenes.Cards(services),
 		});
 		MenuScenes.PauseMenu();
+		TouchScenes.World();
 
 		// The HUD's map, the info screen of chests and Tippsie's tips, and Ittle's progress.
 		Set(services.GetComponentInChildren<HUD>(), "_map", Map(hudCamera));
