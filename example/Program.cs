@@ -8,7 +8,7 @@ using UnityEngine;
 
 internal static class Program
 {
-	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile] [--log URL] [--sign-in]";
+	private const string Usage = "usage: dotnet run --project example -- INPUT [SCENE] [--data DIR] [--platform NAME] [--load FILE] [--profile] [--log URL] [--sign-in] [--screen WxH]";
 
 	private static int Main(string[] args)
 	{
@@ -42,6 +42,11 @@ internal static class Program
 			else if (args[i] == "--sign-in")
 			{
 				Social.PlayerSignsIn = true;
+			}
+			else if (args[i] == "--screen" && i + 1 < args.Length)
+			{
+				string[] size = args[++i].Split('x');
+				Screen.SetResolution(int.Parse(size[0], CultureInfo.InvariantCulture), int.Parse(size[1], CultureInfo.InvariantCulture), true);
 			}
 			else
 			{

@@ -1,5 +1,5 @@
-// Prints the screen of this project on `show`: frame, scene, room (its walls, objects and the sprites shown), Ittle,
-// music and sounds, the open screen and every active text.
+// Prints the screen of this project on `show`: frame, scene, room (its walls, objects, light and the sprites shown),
+// Ittle, the cameras, music and sounds, the open screen and every active text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -71,6 +71,11 @@ internal static class ScreenPrinter
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "view: camera {0:0.##},{1:0.##}, curtains {2:0.##} wide, tileset {3}{4}",
 				Services.WorldCamera.Position.x, Services.WorldCamera.Position.y, curtains.Left.localScale.x,
 				Services.World.ActiveTilesetIndex, Services.World.TransitionActive ? ", in transition" : ""));
+		}
+		if (Services.HUDCamera != null && Services.PostProcessCamera != null)
+		{
+			PrintCameras();
+			PrintLight();
 		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
@@ -226,6 +231,59 @@ internal static class ScreenPrinter
 		if (parts.Count > 0)
 		{
 			Console.WriteLine("puzzle: " + string.Join(", ", parts));
+		}
+	}
+
+	// The cameras as the screen size sets them: the HUD camera's view (its orthographic size and width), the picture it
+	// shows (the render texture and the plane it is drawn on) and where the time display is anchored.
+	private static void PrintCameras()
+	{
+		HUDCamera hud = Services.HUDCamera;
+		Camera camera = hud.GetComponent<Camera>();
+		Vector3 plane = hud.transform.Find("Render Plane").localScale * 10f;
+		Vector3 time = hud.transform.Find("Time").position;
+		Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
+			"cameras: screen {0}x{1}, hud view {2:0.##} x {3:0.##}, picture {4}x{5} ({6}) on a plane {7:0.##} x {8:0.##}, time display {9} at {10:0.##},{11:0.##}",
+			Screen.width, Screen.height, camera.orthographicSize * 2f * camera.aspect, camera.orthographicSize * 2f, hud.RenderTexture.width,
+			hud.RenderTexture.height, hud.AspectRatio, plane.x, plane.z, hud.TimeDisplayer ? "on" : "off", time.x, time.y));
+	}
+
+	// The post-process overlay: the light camera's texture it draws, the room's lighting index and the mix the overlay
+	// took from it, its fade (1: fully shown) and flash. Then for each light source of the room (a fire basin's) whether it is on, its intensity
+	// and the light map around it: the red of each tile's colour x100, a row of tiles a line ("-": outside the room).
+	private static void PrintLight()
+	{
+		Core.Animation.Overlay overlay = Services.PostProcessCamera.Overlay;
+		bool inRoom = Services.World != null && Services.World.ActiveRoom != null;
+		LightMap lightMap = inRoom ? ((Room)Services.World.ActiveRoom).LightMap : null;
+		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "light: texture {0}, room lighting {1}, overlay mix {2}, fade {3:0.##}, flash {4:0.##}",
+			overlay.Texture == null ? "none" : overlay.Texture.width + "x" + overlay.Texture.height, inRoom ? lightMap.LightingIndex.ToString(CultureInfo.InvariantCulture) : "none",
+			overlay.Lighting == null ? "none" : overlay.Lighting.Mix.ToString(CultureInfo.InvariantCulture), overlay.Multiplier, overlay.FlashStrength));
+		if (!inRoom)
+			return;
+
+		World.RoomSetupData data = Services.World.ActiveRoomID.Data;
+		Core.Point room = Core.Utility.Position.ToTilePositionFromRoom(data.Index);
+		foreach (World.Interfaces.IStaticRoomObject staticObject in data.StaticObjects)
+		{
+			Component instance = (staticObject as World.Implementations.StaticRoomObject)?.Instance as Component;
+			LightSource source = instance == null ? null : instance.GetComponent<LightSource>();
+			if (source == null || !source.IsCreated)
+				continue;
+			int reach = source.Radius + 1;
+			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "light {0} {1},{2} {3}, intensity {4:0.##}; red x100 of tiles {5}..{6}, {7}..{8}:",
+				staticObject.Type, room.X + source.X, room.Y + source.Y, source.IsActive ? "on" : "off", source.Intensity,
+				room.X + source.X - reach, room.X + source.X + reach, room.Y + source.Y - reach, room.Y + source.Y + reach));
+			for (int y = source.Y - reach; y <= source.Y + reach; y++)
+			{
+				List<string> row = new List<string>();
+				for (int x = source.X - reach; x <= source.X + reach; x++)
+				{
+					bool inside = x >= 0 && y >= 0 && x < data.Width && y < data.Height;
+					row.Add(inside ? Math.Round(lightMap.GetColorAt(new Core.Point(x, y)).r * 100).ToString(CultureInfo.InvariantCulture).PadLeft(3) : "  -");
+				}
+				Console.WriteLine("  " + string.Join(" ", row));
+			}
 		}
 	}
 

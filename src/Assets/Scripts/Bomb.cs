@@ -8,8 +8,9 @@ using World;
 using World.Interfaces;
 using World.Settings;
 
-// A bomb of a room or of a boss: fire lights it, and after its fuse it explodes. The explosion collider (a child of the
-// bomb) hurts what it covers for a frame, and the room opens the bomb doors and blows the bomb blocks it reaches.
+// A bomb of a room or of a boss: fire lights it, and after its fuse it explodes, shaking the world camera. The explosion
+// collider (a child of the bomb) hurts what it covers for a frame, and the room opens the bomb doors and blows the bomb
+// blocks it reaches.
 public class Bomb : PrefabListItem, IRoomObject
 {
 	[SerializeField] private RectCollider _bodyCollider = null;
@@ -77,6 +78,7 @@ public class Bomb : PrefabListItem, IRoomObject
 		Transform explosion = Services.ParticleSystemManager.CreateParticleSystem("Explosion", transform);
 		explosion.localPosition = new Vector3(0.5f, -0.5f, 0f);
 		Services.AudioManager.PlayOneShot(_explosionSounds, transform.position, AudioManager.AudioLayer.World);
+		Services.CameraEffects.Impact(Constants.Bomb.ExplosionShakeStrength, Constants.Bomb.ExplosionShakeNegation);
 
 		((Room)Services.World.ActiveRoom).CheckBombables(worldPosition);
 

@@ -166,7 +166,7 @@ public static class Prefabs
 		}).GetComponent<Crystal>();
 	}
 
-	// A burning fire basin with its light: the fire sword puts it out.
+	// A burning fire basin with its light (orange, 4 tiles round): the fire sword puts it out.
 	private static FireBasin FireBasin()
 	{
 		AudioSource[] fireSounds = Sounds("FireBasinBurn");
@@ -175,7 +175,7 @@ public static class Prefabs
 		{
 			RectCollider trigger = go.AddComponent<RectCollider>();
 			trigger.ChangeTags(CollisionTags.None, CollisionTags.SwordSpin);
-			go.AddComponent<LightSource>();
+			Scenes.Set(go.AddComponent<LightSource>(), new object[] { "_radius", 4, "_color", new Color(1f, 0.6f, 0.2f, 1f) });
 			go.AddComponent<Animation>();
 			Scenes.Set(go.AddComponent<FireBasin>(), new object[] { "_triggerCollider", trigger, "_fireSounds", fireSounds, "_fireExtinguishSound", extinguishSounds });
 		}).GetComponent<FireBasin>();

@@ -45,10 +45,13 @@ public static class Scenes
 		PlayerCamera playerCamera = Add<PlayerCamera>(rendering, "Player Camera");
 		worldCamera.gameObject.tag = "MainCamera";
 
-		Set(hudCamera, "_renderPlane", new GameObject("Render Plane").transform);
+		Set(hudCamera, "_renderPlane", Add<Transform>(hudCamera.gameObject, "Render Plane"));
 		hudCamera.GetComponent<Camera>().orthographic = true;
 		TextMesh timeDisplayer = Add<TextMesh>(Add<Transform>(hudCamera.gameObject, "Time").gameObject, "Time Displayer");
 		Set(hudCamera, "_timeDisplayer", timeDisplayer);
+		// The time display keeps to the top-left corner of the HUD camera's view, whatever the screen's shape.
+		GuiAnchor timeAnchor = timeDisplayer.transform.parent.gameObject.AddComponent<GuiAnchor>();
+		Set(timeAnchor, new object[] { "_anchor", GuiAnchor.Anchor.Top, "_cam", hudCamera.GetComponent<Camera>() });
 		Set(hudCamera, "_postProcessCamera", postProcessCamera.GetComponent<Camera>());
 		Set(postProcessCamera, "_overlayShader", Add<Overlay>(postProcessCamera.gameObject, "Overlay"));
 		Set(lightCamera, "_hudCamera", hudCamera);

@@ -164,6 +164,8 @@ namespace Core
 			public const int ExplosionSizeX = 3;
 			public const int ExplosionSizeY = 3;
 			public const float FuseTime = 2f;
+			public const float ExplosionShakeStrength = 0.4f;
+			public const float ExplosionShakeNegation = 1.5f;
 		}
 
 		public static class Crystal

@@ -249,6 +249,8 @@ namespace World.Implementations
 			TransitionActive = false;
 		}
 
+		// A change of zone or floor fades the post-process overlay out and in again with the curtains; a restart of the
+		// room leaves the fade to what restarts it (Ittle's death fades on its own).
 		private IEnumerator ZoneTransition(ITransportationObject triggeredObject, ITransportationObject target, bool restartingRoom, bool instant)
 		{
 			IRoom oldRoom = ActiveRoom;
@@ -258,6 +260,8 @@ namespace World.Implementations
 
 			ForEachObject(o => o.ZoneTransitionBegin(triggeredObject, restartingRoom));
 			oldRoom.ExitTransitionBegin(triggeredObject);
+			if (!restartingRoom)
+				Services.PostProcessCamera.FadeOut(ZoneFadeTime);
 
 			if (!instant)
 			{
@@ -282,6 +286,8 @@ namespace World.Implementations
 
 			ForEachObject(o => o.ZoneTransitionFadeInBegin());
 			newRoom.EnterTransitionBegin(target);
+			if (!restartingRoom)
+				Services.PostProcessCamera.FadeIn(ZoneFadeTime);
 
 			for (float t = 0; t < ZoneFadeTime; t += Constants.Elapsed)
 			{
