@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using Core.Animation;
+using UnityEngine;
+using World.Implementations;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The dark room 4,1 of Resources/World.txt (lighting 2, so the mix widens each light by a tile: fire basins of radius
+	// 4 at 72,19 and 80,19, on either side of a wall over tiles 75..76), the HUD camera on the screen's size, the bomb's
+	// shake and the zone change's fade through the World scene; then the light map's rules on a map of its own.
+	public class LightAndCameraTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public LightAndCameraTests()
+		{
+			Harness.Reset();
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text + "\n" + stack);
+			});
+		}
+
+		private static void Hold(int frames, params string[] names)
+		{
+			EngineHost.SetHeld(names);
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		// The red of the colour at a tile of the active room (absolute tiles) or of a map of its own.
+		private static float Red(int x, int y)
+		{
+			Point room = Core.Utility.Position.ToTilePositionFromRoom(Services.World.ActiveRoomID.Data.Index);
+			return Red(((Room)Services.World.ActiveRoom).LightMap, x - room.X, y - room.Y);
+		}
+
+		private static float Red(LightMap map, int x, int y)
+		{
+			return (float)Math.Round(map.GetColorAt(new Point(x, y)).r, 3);
+		}
+
+		[Fact]
+		public void TheDarkRoomsFireBasinsLightTheirSideOfTheWallAndAFirePutOutFades()
+		{
+			WorldHarness.Start();
+			WorldHarness.UnlockTools();
+			WorldHarness.Enter(4, 1, 73, 19);
+
+			Assert.Same(Constants.Lightings.GetLighting(2), Services.PostProcessCamera.Overlay.Lighting);
+			Assert.Equal(new[] { 1f, 0.4f, 0.2f, 0.4f, 1f }, new[] { Red(72, 19), Red(75, 19), Red(76, 19), Red(77, 19), Red(80, 19) });
+
+			Hold(2, "LeftArrow");
+			Hold(1, "Attack");
+			Harness.Frames(10);
+			Assert.InRange(Red(72, 19), 0.1f, 0.9f);
+
+			Harness.Frames(60);
+			Assert.Equal(new[] { 0f, 0f, 0.2f, 0.4f, 1f }, new[] { Red(72, 19), Red(75, 19), Red(76, 19), Red(77, 19), Red(80, 19) });
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheHUDCameraFitsTheScreenWithItsTimeDisplayAndRefitsWhenTheScreenChanges()
+		{
+			Screen.SetResolution(1024, 768, true);
+			WorldHarness.Start();
+			Camera hud = Services.HUDCamera.GetComponent<Camera>();
+			Transform time = Services.HUDCamera.transform.Find("Time");
+			Assert.False(Services.HUDCamera.TimeDisplayer);
+
+			Services.HUDCamera.TimeDisplayer = true;
+			Harness.Frames(70);
+			Assert.Equal(2 / 3f, hud.orthographicSize, 3);
+			Assert.Equal(new[] { -0.889f, 0.667f }, new[] { (float)Math.Round(time.position.x, 3), (float)Math.Round(time.position.y, 3) });
+			Assert.Equal("00:00:01", time.GetComponentInChildren<TextMesh>().text);
+
+			RenderTexture lightTexture = Services.LightCamera.Texture;
+			Screen.SetResolution(1280, 800, true);
+			Harness.Frames(2);
+			Assert.Equal(5 / 9f, hud.orthographicSize, 3);
+			Assert.Equal(5 / 9f, time.position.y, 3);
+			Assert.Equal(AspectRatios._16_9, Services.HUDCamera.AspectRatio);
+			Assert.NotSame(lightTexture, Services.LightCamera.Texture);
+			Assert.Equal(new[] { 1280, 720 }, new[] { Services.LightCamera.Texture.width, Services.LightCamera.Texture.height });
+			Assert.Same(Services.LightCamera.Texture, Services.PostProcessCamera.Overlay.Texture);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void ABombsExplosionShakesTheWorldCameraUntilTheShakeDiesDown()
+		{
+			WorldHarness.Start();
+			WorldHarness.Enter(2, 1, 42, 22);
+			Harness.Frames(10);
+			Vector2 rest = Services.WorldCamera.Position;
+			Bomb bomb = Services.World.ActiveRoomID.Data.StaticObjects.Select(o => ((StaticRoomObject)o).Instance).OfType<Bomb>().Single();
+			bool exploded = false;
+			bomb.OnExplode += b => exploded = true;
+
+			bomb.Light();
+			float most = 0;
+			for (int i = 0; i < 240; i++)
+			{
+				Harness.Frames();
+				if (exploded)
+					most = Mathf.Max(most, (Services.WorldCamera.Position - rest).magnitude);
+			}
+
+			Assert.True(most > 0.1f, "the camera shook by " + most);
+			Assert.Equal(rest, Services.WorldCamera.Position);
+		}
+
+		[Fact]
+		public void AZoneDoorFadesThePostProcessOverlayOutAndInAndARestartLeavesTheFadeAlone()
+		{
+			WorldHarness.Start();
+			WorldHarness.Enter(3, 2, 54, 30);
+			Harness.Frames(2);
+			Overlay overlay = Services.PostProcessCamera.Overlay;
+			float least = overlay.Multiplier;
+			EngineHost.SetHeld(new[] { "UpArrow" });
+			for (int i = 0; i < 300 && (Services.World.ActiveZone.Name != "CAVE" || Services.World.TransitionActive); i++)
+			{
+				Harness.Frames();
+				least = Mathf.Min(least, overlay.Multiplier);
+			}
+			Hold(2);
+			Assert.Equal("CAVE", Services.World.ActiveZone.Name);
+			Assert.True(least < 0.1f, "the overlay faded to " + least);
+			Assert.Equal(1f, overlay.Multiplier);
+
+			overlay.Multiplier = 0f;
+			Services.World.RestartRoom(true);
+			Harness.Frames(60);
+			Assert.Equal(0f, overlay.Multiplier);
+		}
+
+		// A 9 x 9 light map of the lighting, with white lights of these radii at these tiles.
+		private static LightMap Map(int lighting, params (int x, int y, int radius)[] lights)
+		{
+			LightMap map = Harness.Make<MeshRenderer>("Light Map").gameObject.AddComponent<LightMap>();
+			Prefabs.Drawn(map.GetComponent<Renderer>());
+			map.Setup(9, 9, lighting);
+			foreach ((int x, int y, int radius) in lights)
+			{
+				LightSource source = Harness.Make<LightSource>();
+				source.X = x;
+				source.Y = y;
+				source.Radius = radius;
+				source.Color = Color.white;
+				map.Register(source);
+			}
+			map.Tick();
+			return map;
+		}
+
+		[Fact]
+		public void OneLightFallsOffWithDistanceToItsRadiusAndTheTextureHoldsTheMap()
+		{
+			LightMap map = Map(0, (4, 4, 4));
+
+			Assert.Equal(new[] { 1f, 0.75f, 0.5f, 0.646f, 0f }, new[] { Red(map, 4, 4), Red(map, 5, 4), Red(map, 4, 6), Red(map, 5, 5), Red(map, 8, 4) });
+			// Mirrored left to right, as the plane it is drawn on takes it.
+			Assert.Equal(map.GetColorAt(new Point(5, 4)), ((Texture2D)map.GetComponent<Renderer>().material.mainTexture).AppliedPixels[4 * 9 + 3]);
+		}
+
+		[Fact]
+		public void TwoLightsAddUp()
+		{
+			LightMap map = Map(0, (2, 4, 4), (6, 4, 4));
+
+			Assert.Equal(new[] { 1f, 1f, 0.882f }, new[] { Red(map, 4, 4), Red(map, 3, 4), Red(map, 4, 5) });
+		}
+
+		[Fact]
+		public void AWallTwoTilesThickIsLitOnItsFaceAndShadesWhatIsBehindIt()
+		{
+			LightMap map = Map(0, (3, 4, 6));
+			for (int y = 0; y < 18; y++)
+			{
+				Transform wall = new GameObject("Wall").transform;
+				wall.localPosition = new Vector3(5 + y % 2, -(y / 2), 0f);
+				map.Register(wall);
+			}
+			map.Tick();
+
+			Assert.Equal(new[] { 0.833f, 0.667f, 0f, 0f }, new[] { Red(map, 4, 4), Red(map, 5, 4), Red(map, 6, 4), Red(map, 7, 4) });
+		}
+
+		[Fact]
+		public void TheRoomsMixWidensTheRadiusAndASmallRadiusFallsOffFaster()
+		{
+			Assert.Equal(new[] { 0.375f, 0f }, new[] { Red(Map(1, (4, 4, 2)), 5, 4), Red(Map(1, (4, 4, 2)), 6, 4) });
+			Assert.Equal(new[] { 0.75f, 0.5f }, new[] { Red(Map(3, (4, 4, 2)), 5, 4), Red(Map(3, (4, 4, 2)), 6, 4) });
+		}
+	}
+}
