@@ -64,6 +64,10 @@ internal static class ScreenPrinter
 				Core.Utility.Position.ToTilePosition(player.Character.FeetPosition), player.Health, player.Coins));
 			PrintIttleAndHUD(player);
 		}
+		if (Services.World != null && Services.World.ActiveRoom is Room)
+		{
+			PrintEnemies((Room)Services.World.ActiveRoom);
+		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
 			List<string> playing = new List<string>();
@@ -124,6 +128,37 @@ internal static class ScreenPrinter
 			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
 		}
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
+	}
+
+	// Each enemy of the room (its tile, health, what it does and its sprite's animation), its hearts on the floor and
+	// whether its monster doors are open.
+	private static void PrintEnemies(Room room)
+	{
+		foreach (Enemy enemy in room.Enemies)
+		{
+			List<string> state = new List<string>();
+			if (enemy.Character.Data != null)
+				state.Add("health " + enemy.Character.Health);
+			state.Add(enemy.IsAlive ? "alive" : "dead");
+			if (enemy.IsFrozen)
+				state.Add("frozen");
+			if (enemy.Character.IsKnocked)
+				state.Add("knocked back");
+			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
+			if (sprite != null && sprite.gameObject.activeInHierarchy && sprite.CurAnimIndex >= 0)
+				state.Add("playing " + sprite.animations[sprite.CurAnimIndex].name);
+			Console.WriteLine("enemy: " + enemy.GetType().Name + " at " + Core.Utility.Position.ToTilePosition(enemy.Character.Collider.Center) + ", " + string.Join(", ", state));
+		}
+		foreach (MonoBehaviour heart in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
+		{
+			// Heart is internal to the game.
+			if (heart.GetType().Name == "Heart")
+				Console.WriteLine("heart at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(heart.transform.position)));
+		}
+		if (room.Enemies.Count > 0)
+		{
+			Console.WriteLine("monster doors: " + (room.MonsterTriggerGroup.IsAllTriggersOn ? "open" : "shut"));
+		}
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

@@ -6,7 +6,8 @@ using Core.Utility;
 using Coroutines;
 using UnityEngine;
 
-// A weapon swung in front of Ittle: its hit box is live while the use animation plays and hurts each enemy it meets once.
+// A weapon swung in front of Ittle: its hit box is live while the use animation plays and hurts each enemy it meets once;
+// an enemy that can block (IBlockableEnemy) blocks it instead.
 public abstract class MeleeWeapon : Weapon
 {
 	[SerializeField]
@@ -75,6 +76,13 @@ public abstract class MeleeWeapon : Weapon
 			return;
 
 		hitCharacters.Add(target);
+		IBlockableEnemy blockable = target.Owner as IBlockableEnemy;
+		if (blockable != null && blockable.CanBlock)
+		{
+			blockable.Block();
+			return;
+		}
+
 		Vector2 knock = (target.Center - Services.Player.Character.Center).normalized * KnockBackForce;
 		target.TakeDamage(Damage, knock, DamageType);
 	}

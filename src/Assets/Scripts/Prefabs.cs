@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using Core.Collision;
 using UnityEngine;
@@ -96,7 +97,185 @@ public static class Prefabs
 			animatedTile.GetComponent<AnimatedTile>(),
 			block.GetComponent<Block>(),
 			PushBlock(),
+		}.Concat(EnemyRoomObjects()).ToArray();
+	}
+
+	// What an enemy's body is stopped by: the room's solid parts.
+	private const CollisionTags Solid = CollisionTags.Wall | CollisionTags.Block | CollisionTags.BlockReserver | CollisionTags.Obstacle | CollisionTags.Pit;
+	// What an enemy's hurt box reacts to: weapons and explosions, and the ice wand's shot under each name its enemies
+	// freeze from.
+	private const CollisionTags HurtBy = CollisionTags.Weapon | CollisionTags.Ground | CollisionTags.Freeze | CollisionTags.Ice | CollisionTags.FreezeKill | CollisionTags.HookshotSolid;
+	// An explosion: what enemies and the old man take for a bomb's (or a weapon) when its parent carries the Bomb.
+	private const CollisionTags Explosion = CollisionTags.Weapon | CollisionTags.PlayerWeapon | CollisionTags.Sword | CollisionTags.Ground;
+	private const CollisionTags EnemyShotHits = CollisionTags.Wall | CollisionTags.Block | CollisionTags.Player;
+
+	// The enemies of the world data, each with what it shoots, and what their rooms hold for them: the monster door
+	// and the bomb that a Pancake eats.
+	private static PrefabListItem[] EnemyRoomObjects()
+	{
+		Heart heart = Heart();
+		object[] sounds =
+		{
+			"_freezeSound", Sounds("EnemyFreeze"), "_unfreezeSound", Sound("EnemyUnfreeze"), "_iceBreakSound", Sounds("IceBreak"),
+			"_damagedBySwordSound", Sounds("EnemyHitSword"), "_damagedByStickSound", Sounds("EnemyHitStick"),
+			"_damagedByExplosionSound", Sounds("EnemyHitExplosion"), "_spawnDespawnSmokeSounds", Sounds("EnemySmoke"), "_deathSounds", Sounds("EnemyDie"),
 		};
+		Thorn thorn = Shot<Thorn>("Thorn", CollisionTags.EnemyWeapon, EnemyShotHits);
+		Laser laser = Shot<Laser>("Laser", CollisionTags.EnemyWeapon, EnemyShotHits);
+		Scenes.Set(laser, "_hitSounds", Sounds("LaserHit"));
+		Axe axe = Shot<Axe>("Axe", CollisionTags.EnemyWeapon, EnemyShotHits);
+		Scenes.Set(axe, new object[] { "_loopSound", Sounds("AxeSpin"), "_impactSound", Sounds("AxeImpact"), "_impactCharacterSound", Sounds("AxeHitIttle") });
+		SpeechBubble speechBubble = SpeechBubble();
+		object[] deflectSounds = { "_stickDeflectSounds", Sounds("StickDeflect"), "_swordDeflectSounds", Sounds("SwordDeflect") };
+
+		return new PrefabListItem[]
+		{
+			Enemy<Cactus>("Cactus", Solid | CollisionTags.Player, heart, sounds, go => new object[]
+			{
+				"_constants", new Core.ConstantTypes.Enemies.Cactus(), "_thornPrefab", thorn,
+				"_shootingSounds", Sounds("CactusShoot"), "_movementSounds", Sounds("CactusHop"), "_wakeupSound", Sound("CactusWake"),
+			}),
+			Enemy<Titan>("Titan", Solid | CollisionTags.Player, heart, sounds, go => new object[]
+			{
+				"_pushable", Pushable(go), "_reserver", Reserver(go), "_hitGroundSounds", Sounds("TitanHitGround"), "_flyingSounds", Sounds("TitanFly"),
+				"_iceBlockStopSounds", Sounds("IceBlockStop"), "_icePushSound", Sounds("IceBlockPush"), "_pushSound", Sounds("BlockPush"),
+			}.Concat(deflectSounds).ToArray()),
+			Enemy<JennyRichBlue>("Jenny Rich Blue", Solid | CollisionTags.Player, heart, sounds, go => new object[]
+			{
+				"_laserPrefab", laser, "_chargeSounds", Sounds("JennyCharge"), "_dizzySounds", Sounds("JennyDizzy"),
+				"_shootsSounds", Sounds("JennyShoot"), "_startsChargingSounds", Sounds("JennyStartCharge"),
+			}),
+			Enemy<JennyRichGreen>("Jenny Rich Green", Solid | CollisionTags.Player, heart, sounds, go => new object[] { "_attackSounds", Sounds("JennyHit") }),
+			Enemy<JennyRichYellow>("Jenny Rich Yellow", Solid | CollisionTags.Player, heart, sounds, go => new object[] { "_axePrefab", axe, "_throwSounds", Sounds("JennyThrow") }),
+			Enemy<OldMan>("Old Man", CollisionTags.None, heart, sounds, go => new object[]
+			{
+				"_bodyCollider", Box(go, "Old Man Body", 1f, CollisionTags.Enemy | CollisionTags.Block, CollisionTags.Sword | CollisionTags.Freeze),
+				"_speechBubblePrefab", speechBubble, "_explosionCollider", Box(go, "Explosion", 3f, Explosion, CollisionTags.None),
+				"_oldManBurningSounds", Sounds("OldManBurn"), "_oldManExplodingSounds", Sounds("Explosion"), "_swingSounds", Sounds("OldManSwing"),
+				"_stickDeflectSounds", Sounds("StickDeflect"),
+			}),
+			Enemy<Pancake>("Pancake", Solid | CollisionTags.Player, heart, sounds, go => new object[]
+			{
+				"_reserver", Reserver(go), "_eatBombSounds", Sounds("PancakeEat"), "_moveSounds", Sounds("PancakeMove"),
+			}),
+			Enemy<PetalSlug>("Petal Slug", Solid | CollisionTags.Player, heart, sounds, go => new object[]
+			{
+				"_thornPrefab", thorn, "_chargingSounds", Sounds("PetalSlugCharge"), "_shootingSounds", Sounds("PetalSlugShoot"), "_movementSounds", Sounds("PetalSlugMove"),
+			}.Concat(deflectSounds).ToArray()),
+			Enemy<Fishbun>("Fishbun", Solid | CollisionTags.Character, heart, sounds, go => new object[]
+			{
+				"_reserver", Reserver(go), "_movesInsideSounds", Sounds("FishbunMove"), "_movesOutsideSounds", Sounds("FishbunMove"), "_movesVoiceSounds", Sounds("FishbunVoice"),
+			}),
+			Enemy<FlopFlop>("FlopFlop", Solid, heart, sounds, go => new object[]
+			{
+				"_constants", new Core.ConstantTypes.Enemies.FlopFlop(),
+				"_attackCollider", Box(go, "Attack", 1f, CollisionTags.EnemyWeapon, CollisionTags.Player | CollisionTags.PlayerWeapon | CollisionTags.HookshotSolid),
+				"_spinningSound", Sounds("FlopFlopSpin"), "_voiceSounds", Sounds("FlopFlopVoice"), "_minVoiceTime", 0.5f,
+			}),
+			Enemy<Ghost>("Ghost", CollisionTags.None, heart, sounds, go => new object[]
+			{
+				"_captureIttleSounds", Sounds("GhostCapture"), "_floatsDownSounds", Sounds("GhostFloatDown"), "_floatsSounds", Sounds("GhostFloat"),
+				"_floatsUpSounds", Sounds("GhostFloatUp"), "_flySounds", Sounds("GhostFly"), "_laughSound", Sounds("GhostLaugh"),
+			}),
+			Enemy<Turnip>("Turnip", Solid | CollisionTags.Crystal, heart, sounds, go => new object[]
+			{
+				"_attackCollider", Box(go, "Attack", 1f, CollisionTags.Hazard, CollisionTags.Player | CollisionTags.Ground),
+				"_reserver", Reserver(go), "_hitWallSound", Sounds("TurnipHitWall"), "_spinningSound", Sounds("TurnipSpin"),
+			}),
+			Enemy<Turdinacart>("Turdinacart", CollisionTags.Block, heart, sounds, go => new object[]
+			{
+				"_collider", go.GetComponent<Character>().Collider,
+				"_attackCollider", Box(go, "Attack", 1f, CollisionTags.EnemyWeapon, CollisionTags.Player),
+				"_explosionCollider", Box(go, "Explosion", 3f, Explosion, CollisionTags.None), "_magmaBallPrefab", MagmaBall(),
+				"_particleSystem1", Scenes.Add<UnityEngine.ParticleSystem>(go, "Sparks 1"), "_particleSystem2", Scenes.Add<UnityEngine.ParticleSystem>(go, "Sparks 2"),
+				"_explosionSound", Sound("Explosion"), "_crashesIntoWallSound", Sounds("CartCrash"), "_railingSounds", Sounds("CartRail"),
+				"_shootSounds", Sounds("CartShoot"), "_railTurningSounds", Sounds("CartTurn"),
+			}),
+			Enemy<Picerate>("Picerate", Solid | CollisionTags.Player, heart, sounds, go => new object[]
+			{
+				"_attackSound", Sounds("PicerateAttack"), "_moveSound", Sounds("PicerateMove"),
+				"_blockStickSounds", Sounds("StickDeflect"), "_blockSwordSounds", Sounds("SwordDeflect"),
+			}),
+			Bomb(),
+			Door(),
+		};
+	}
+
+	// An enemy as its prefab holds it: Character with its body collider (tagged Enemy, stopped by bodyCollidesWith),
+	// a hurt box over the body, the heart it may drop, its sounds and the fields of its own parts.
+	private static T Enemy<T>(string name, CollisionTags bodyCollidesWith, Heart heart, object[] sounds, System.Func<GameObject, object[]> parts) where T : Enemy
+	{
+		return Build(name, go =>
+		{
+			RectCollider body = Scenes.Add<RectCollider>(go, "Body");
+			body.ChangeTags(CollisionTags.Enemy, bodyCollidesWith);
+			Character character = go.AddComponent<Character>();
+			Scenes.Set(character, "_bodyCollider", body);
+			T enemy = go.AddComponent<T>();
+			Scenes.Set(enemy, new object[]
+			{
+				"_position2D", go.GetComponent<Position2D>(), "_character", character, "_heartPrefab", heart,
+				"_hurtBox", Box(go, "Hurt Box", 1f, CollisionTags.Enemy, HurtBy),
+			});
+			Scenes.Set(enemy, sounds);
+			Scenes.Set(enemy, parts(go));
+		}).GetComponent<T>();
+	}
+
+	// A child collider of size x size tiles, centred on the parent's tile.
+	private static RectCollider Box(GameObject parent, string name, float size, CollisionTags tags, CollisionTags collidesWith)
+	{
+		RectCollider box = Scenes.Add<RectCollider>(parent, name);
+		box.transform.localPosition = new Vector3((1f - size) / 2f, (size - 1f) / 2f, 0f);
+		box.Width = box.Height = size;
+		box.ChangeTags(tags, collidesWith);
+		return box;
+	}
+
+	// The collider with which a tile-by-tile mover keeps the tile it moves to.
+	private static RectCollider Reserver(GameObject parent)
+	{
+		return Box(parent, "Reserver", 1f, CollisionTags.BlockReserver, CollisionTags.None);
+	}
+
+	// What a Titan turns into when it freezes: an ice block to push.
+	private static Pushable Pushable(GameObject parent)
+	{
+		Pushable pushable = parent.AddComponent<Pushable>();
+		Scenes.Set(pushable, "_containerPrefab", Container());
+		return pushable;
+	}
+
+	// The Turdinacart's shot: it flies at Ittle's feet and bursts there.
+	private static MagmaBall MagmaBall()
+	{
+		return Build("Magma Ball", go =>
+		{
+			MagmaBall ball = go.AddComponent<MagmaBall>();
+			Scenes.Set(ball, new object[]
+			{
+				"_plane", Scenes.Add<Transform>(go, "Plane").gameObject, "_explosionCollider", Box(go, "Explosion", 1f, CollisionTags.EnemyWeapon, CollisionTags.None),
+				"_explosionSounds", Sounds("Explosion"), "_flyingSounds", Sounds("MagmaBallFly"),
+			});
+		}).GetComponent<MagmaBall>();
+	}
+
+	private static Bomb Bomb()
+	{
+		return Build("Bomb", go =>
+		{
+			Scenes.Set(go.AddComponent<Bomb>(), new object[]
+			{
+				"_bodyCollider", Box(go, "Body", 1f, CollisionTags.Bomb, CollisionTags.Weapon), "_explosionCollider", Box(go, "Explosion", 3f, Explosion, CollisionTags.None),
+				"_fuseSounds", Sounds("BombFuse"), "_explosionSounds", Sounds("Explosion"),
+			});
+		}).GetComponent<Bomb>();
+	}
+
+	// A door of the world data: its type, trigger group and way through come from the data; shut, it stops Ittle.
+	private static NewDoor Door()
+	{
+		return Build("Door", go => Scenes.Set(go.AddComponent<NewDoor>(), "_bodyCollider", Box(go, "Body", 1f, CollisionTags.Wall, CollisionTags.None))).GetComponent<NewDoor>();
 	}
 
 	// The particle systems ParticleSystemManager makes by name.

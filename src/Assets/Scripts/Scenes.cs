@@ -71,6 +71,8 @@ public static class Scenes
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
 
+		new GameObject("Progression Tracker").AddComponent<ProgressionTracker>();
+
 		if (Profiler)
 			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();
 	}
@@ -102,7 +104,8 @@ public static class Scenes
 		ParticleSystemManager particleSystemManager = Add<ParticleSystemManager>(services, "Particle System Manager");
 		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger",
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
-			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport"));
+			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport",
+			"EnemySpawn", "EnemyDie", "EnemyFlySmoke", "EnemyFrozen", "Explosion", "LaserHit", "Vapor", "TitanFallImpact", "AirSmokeTrail", "MagmaBall"));
 		return particleSystemManager;
 	}
 
@@ -139,6 +142,7 @@ public static class Scenes
 			"_toolButtons", toolButtons,
 			"_tippsie", Add<Transform>(hud.gameObject, "Tippsie").gameObject,
 			"_mapIcon", Add<Transform>(hud.gameObject, "Map Icon").gameObject,
+			"_map", HUDMap(hud),
 			"_toolHints", new GameObject[]
 			{
 				Add<Transform>(hud.gameObject, "Fire Sword Hint").gameObject,
@@ -147,6 +151,28 @@ public static class Scenes
 			},
 		});
 		return hud;
+	}
+
+	// The HUD's map, as far as its Start needs it: the parts it hides when it starts, and the map's name.
+	private static Map HUDMap(HUD hud)
+	{
+		Map map = Add<Map>(hud.gameObject, "Map");
+		foreach (string part in new[] { "_border", "_background", "_instructions", "_instructionsOuya", "_instructionsKeyboard", "_papers", "_cards" })
+		{
+			MeshRenderer renderer = Add<MeshRenderer>(map.gameObject, part.Substring(1));
+			Prefabs.Drawn(renderer);
+			Set(map, part, renderer.gameObject);
+		}
+		foreach (string number in new[] { "_number1", "_number2", "_cardNumber1", "_cardNumber2" })
+		{
+			PackedSprite sprite = Add<PackedSprite>(map.gameObject, number.Substring(1));
+			Prefabs.Drawn(sprite.GetComponent<Renderer>());
+			Set(map, number, sprite);
+		}
+		TextMesh mapName = Add<TextMesh>(map.gameObject, "Map Name");
+		Prefabs.Drawn(mapName.gameObject.AddComponent<MeshRenderer>());
+		Set(map, "_mapName", mapName);
+		return map;
 	}
 
 	// A tool button of the HUD: the tool's picture, or "Empty" while the tool is locked (ToolButtons shows one).

@@ -139,7 +139,7 @@ public class Turdinacart : Enemy, IBlockableEnemy {
           hit = true;
           do {
             if (--direction < 0) {
-              direction = Direction.Up;
+              direction = Direction.Down;
             }
             if (++numTries == 4) {
               Debug.LogError("Can't find any tracks to move to (not even the one I came from), how is this possible?");

@@ -153,7 +153,7 @@ public class Turnip : Enemy {
             }
           }
           if (--direction < 0) {
-            direction = Direction.Up;
+            direction = Direction.Down;
           }
           if (++numTries == 4) {
             break;

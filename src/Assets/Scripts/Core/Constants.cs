@@ -163,6 +163,7 @@ namespace Core
 			public const float EnemyExplosionKnockBackForce = 1.5f;
 			public const int ExplosionSizeX = 3;
 			public const int ExplosionSizeY = 3;
+			public const float FuseTime = 2f;
 		}
 
 		public static class Crystal
@@ -354,6 +355,14 @@ namespace Core
 			ShadowOffset = new Vector2(0f, -0.5f)
 		};
 
+		public static readonly ConstantTypes.Projectile Thorn = new ConstantTypes.Projectile
+		{
+			Damage = 1,
+			MoveSpeed = 6f,
+			LiveTime = 3f,
+			ShadowOffset = new Vector2(0f, -0.5f)
+		};
+
 		public static readonly ConstantTypes.Projectile FishbunjinDumbbell = new ConstantTypes.Projectile
 		{
 			Damage = 1,
@@ -422,6 +431,7 @@ namespace Core
 			MoveSpeed = 1.5f,
 			Damage = 1,
 			KnockBackForce = 1f,
+			FeetOffset = new Vector2(0.5f, 0.48f),
 			FireCooldown = 3f,
 			FireDistanceSquared = 49f
 		};

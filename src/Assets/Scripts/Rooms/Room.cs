@@ -371,18 +371,19 @@ public class Room : PrefabListItem, IRoom
     {
         switch (objectType)
         {
-            case ObjectType.COUNT:
-            case ObjectType.Blob:
-            case ObjectType.Keese:
-            case ObjectType.Wallmaster:
-            case ObjectType.Octorok:
-            case ObjectType.JrGhini:
-            case ObjectType.Zol:
-            case ObjectType.Lamannu:
-            case ObjectType.BadTektite:
-            case ObjectType.GoodTektite:
-            case ObjectType.LeeverSpawner:
-            case ObjectType.MovableBlock:
+            case ObjectType.Turnip:
+            case ObjectType.Ghost:
+            case ObjectType.FlopFlop:
+            case ObjectType.Fishbun:
+            case ObjectType.Titan:
+            case ObjectType.Turdinacart:
+            case ObjectType.PetalSlug:
+            case ObjectType.Pancake:
+            case ObjectType.Enemy_Picerate:
+            case ObjectType.BossEnemy3_MiniBoss:
+            case ObjectType.JennyRichBlue:
+            case ObjectType.JennyRichGreen:
+            case ObjectType.JennyRichYellow:
             case ObjectType.OldMan:
                 return true;
             default:

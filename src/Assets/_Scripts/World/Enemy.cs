@@ -555,14 +555,14 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 
 	public virtual void PreExitBegin()
 	{
+		Stop();
+
 		if (isInUpdateManager)
 		{
 			UpdateManager.Remove(this);
 			UpdateManager.Remove(Character);
 			isInUpdateManager = false;
 		}
-
-		Stop();
 
 		if (IsFrozen)
 		{

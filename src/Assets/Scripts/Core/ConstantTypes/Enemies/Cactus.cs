@@ -14,8 +14,6 @@ namespace Core.ConstantTypes.Enemies
 			StartingHealth = 6;
 			MoveSpeed = 1.5f;
 			IsKnockable = false;
-			CanFreeze = false;
-			FreezeTime = 0f;
 			Damage = 1;
 			KnockBackForce = 1.5f;
 			MinWalkTime = 1.5f;
