@@ -147,10 +147,9 @@ public static class Prefabs
 			}),
 			Enemy<JennyRichGreen>("Jenny Rich Green", Solid | CollisionTags.Player, heart, sounds, go => new object[] { "_attackSounds", Sounds("JennyHit") }),
 			Enemy<JennyRichYellow>("Jenny Rich Yellow", Solid | CollisionTags.Player, heart, sounds, go => new object[] { "_axePrefab", axe, "_throwSounds", Sounds("JennyThrow") }),
-			Enemy<OldMan>("Old Man", CollisionTags.None, heart, sounds, go => new object[]
+			Enemy<OldMan>("Old Man", CollisionTags.Sword | CollisionTags.Freeze, heart, sounds, go => new object[]
 			{
-				"_bodyCollider", Box(go, "Old Man Body", 1f, CollisionTags.Enemy | CollisionTags.Block, CollisionTags.Sword | CollisionTags.Freeze),
-				"_speechBubblePrefab", speechBubble, "_explosionCollider", Box(go, "Explosion", 3f, Explosion, CollisionTags.None),
+				"_bodyCollider", OldManBody(go), "_speechBubblePrefab", speechBubble, "_explosionCollider", Box(go, "Explosion", 3f, Explosion, CollisionTags.None, Vector2.zero),
 				"_oldManBurningSounds", Sounds("OldManBurn"), "_oldManExplodingSounds", Sounds("Explosion"), "_swingSounds", Sounds("OldManSwing"),
 				"_stickDeflectSounds", Sounds("StickDeflect"),
 			}),
@@ -222,14 +221,25 @@ public static class Prefabs
 		}).GetComponent<T>();
 	}
 
-	// A child collider of size x size tiles, centred on the parent's tile.
-	private static RectCollider Box(GameObject parent, string name, float size, CollisionTags tags, CollisionTags collidesWith)
+	// A child collider of size x size tiles, centred on the parent's tile (whose top-left corner is the parent's
+	// position) or on the point middle from the parent.
+	private static RectCollider Box(GameObject parent, string name, float size, CollisionTags tags, CollisionTags collidesWith, Vector2? middle = null)
 	{
 		RectCollider box = Scenes.Add<RectCollider>(parent, name);
-		box.transform.localPosition = new Vector3((1f - size) / 2f, (size - 1f) / 2f, 0f);
+		Vector2 centre = middle ?? new Vector2(0.5f, 0.5f);
+		box.transform.localPosition = new Vector3(centre.x - size / 2f, size / 2f - centre.y, 0f);
 		box.Width = box.Height = size;
 		box.ChangeTags(tags, collidesWith);
 		return box;
+	}
+
+	// The old man stands in the middle of his tile, and his body with him; it stops Ittle.
+	private static RectCollider OldManBody(GameObject oldMan)
+	{
+		RectCollider body = oldMan.GetComponent<Character>().Collider;
+		body.transform.localPosition = new Vector3(-0.5f, 0.5f, 0f);
+		body.CollisionTags |= CollisionTags.Block;
+		return body;
 	}
 
 	// The collider with which a tile-by-tile mover keeps the tile it moves to.
@@ -331,7 +341,8 @@ public static class Prefabs
 			Scenes.Set(go.AddComponent<IceMirror>(), new object[] { "_bodyCollider", body, "_iceFreezeSound", freezeSounds, "_iceBreakSound", breakSounds });
 		}).GetComponent<IceMirror>();
 
-		IceBullet bullet = Shot<IceBullet>("Ice Bullet", CollisionTags.Thrown | CollisionTags.Freeze | CollisionTags.Snow,
+		// It freezes under every name the enemies freeze from (Freeze, Ice, FreezeKill, HookshotSolid).
+		IceBullet bullet = Shot<IceBullet>("Ice Bullet", CollisionTags.Thrown | CollisionTags.Freeze | CollisionTags.Snow | CollisionTags.Ice | CollisionTags.FreezeKill | CollisionTags.HookshotSolid,
 			CollisionTags.Wall | CollisionTags.Block | CollisionTags.Obstacle | CollisionTags.Enemy | CollisionTags.Boss | CollisionTags.TeleportInflated);
 		Scenes.Set(bullet, new object[] { "_iceMirror", mirror, "_flySounds", Sounds("IceBulletFly"), "_iceShotDissapearSounds", Sounds("IceBulletDisappear") });
 		return bullet;

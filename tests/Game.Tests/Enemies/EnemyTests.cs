@@ -1,0 +1,387 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using Core.Collision;
+using Core.Utility;
+using UnityEngine;
+using World;
+using World.Implementations;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The enemies in their rooms of the World scene (floor 0 of MAINPATH, rows 5 to 7, each room walled in): Ittle, with
+	// every tool, sixteen health and the enemies' cutscenes watched, is put into a room as a restart would, at its tile
+	// 3,6 (counted from the room's top-left corner) unless a test says otherwise.
+	public class EnemyTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public EnemyTests()
+		{
+			Harness.Reset();
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text);
+			});
+			WorldHarness.Start();
+			Profile profile = Services.ProfileManager.ActiveProfile;
+			profile.FireSwordUnlocked = profile.IceWandUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true, 0f);
+			profile.PaperPieces = 12;
+			Ittle.LostTools("FIRE", false);
+			Ittle.SetHealth(16);
+			foreach (int cutscene in new[] { 7, 8, 9, 17, 18 })
+				profile.SetCutsceneWatched(cutscene - 1, true);
+		}
+
+		private static Player Ittle { get { return Services.Player; } }
+		private static Room ActiveRoom { get { return (Room)Services.World.ActiveRoom; } }
+
+		// Ittle enters room x,y at its tile tx,ty; atEntry runs when she can move, then the frames run until the enemies
+		// have come out of their spawn smoke.
+		private static T Enter<T>(int x, int y, int tx = 3, int ty = 6, System.Action atEntry = null) where T : Enemy
+		{
+			World.Implementations.Room room = ((World.Implementations.World)Services.World).GetZone("MAINPATH").GetFloor(0).GetRoom(x, y);
+			TransportationObjectHolder exit = new TransportationObjectHolder(TransportationObjectType.DropPort, Services.World.ActiveRoomID, Ittle.Character.FeetPosition);
+			exit.Target = new TransportationObjectHolder(TransportationObjectType.DropPort, room, new Vector2(17 * x + tx + 0.5f, 13 * y + ty + 0.5f));
+			Services.World.ChangeRoom(exit);
+			Until(() => !Services.World.TransitionActive, 120);
+			if (atEntry != null)
+				atEntry();
+			Harness.Frames(40);
+			return ActiveRoom.Enemies.OfType<T>().First();
+		}
+
+		private static void Hold(int frames, params string[] names)
+		{
+			EngineHost.SetHeld(names);
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		// Runs frames until the condition holds, at most max of them.
+		private static void Until(System.Func<bool> condition, int max = 600)
+		{
+			for (int i = 0; i < max && !condition(); i++)
+				Harness.Frames();
+			Assert.True(condition());
+		}
+
+		// Ittle walks towards the target, along the longer way or, for a while when that stops her, the other, until the
+		// condition holds.
+		private static void WalkTo(System.Func<Vector2> target, System.Func<bool> until, int max = 600)
+		{
+			int detour = 0;
+			for (int i = 0; i < max && !until(); i += 2)
+			{
+				Vector2 to = target() - Ittle.Character.Center;
+				Vector2 before = Ittle.Position;
+				Hold(2, Arrow((Mathf.Abs(to.x) > Mathf.Abs(to.y)) != detour > 0 ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
+				detour = Ittle.Position == before && detour == 0 ? 10 : Mathf.Max(0, detour - 1);
+			}
+			Assert.True(until());
+		}
+
+		private static string Arrow(Vector2 to)
+		{
+			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
+		}
+
+		// Ittle goes up to the enemy (near: within reach of her weapon; else in line with it, two to six tiles off), turns
+		// to it and uses the button, up to times times until the condition holds.
+		private static void Use(Enemy enemy, string button, System.Func<bool> until, bool near = true, int times = 10)
+		{
+			System.Func<Vector2> to = () => enemy.Character.Collider.Center - Ittle.Character.Center;
+			System.Func<Vector2> side = () => Mathf.Abs(to().x) < Mathf.Abs(to().y) ? new Vector2(0f, -Mathf.Sign(to().y) * 3f) : new Vector2(-Mathf.Sign(to().x) * 3f, 0f);
+			System.Func<bool> there = () => near ? to().magnitude < 1.2f : Mathf.Min(Mathf.Abs(to().x), Mathf.Abs(to().y)) < 0.3f && to().magnitude > 2f && to().magnitude < 6f;
+			for (int i = 0; i < times && !until(); i++)
+			{
+				WalkTo(() => enemy.Character.Collider.Center + (near ? Vector2.zero : side()), there, 300);
+				Hold(1, Arrow(to()));
+				Hold(1, button);
+				Harness.Frames(25);
+			}
+			Assert.True(until());
+		}
+
+		private static T[] All<T>() where T : Object
+		{
+			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+		}
+
+		private static bool Shows(string name)
+		{
+			return All<Transform>().Any(t => t.name == name);
+		}
+
+		// The animation the enemy's sprite plays.
+		private static string Playing(Enemy enemy)
+		{
+			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
+			return sprite.animations[sprite.CurAnimIndex].name;
+		}
+
+		private static bool Says(string text)
+		{
+			return All<TextMesh>().Any(t => t.gameObject.activeInHierarchy && t.text == text);
+		}
+
+		private static Point Tile(Enemy enemy)
+		{
+			return enemy.Character.Collider.Center.ToTilePosition();
+		}
+
+		[Fact]
+		public void TheCactusWakesWhenIttleComesNearHopsAtHerAndShootsThorns()
+		{
+			Cactus cactus = Enter<Cactus>(0, 5);
+			Assert.True(Shows("EnemySpawn"));
+			Harness.Frames(60);
+			Assert.Equal(new Point(12, 71), Tile(cactus));
+
+			Hold(62, "RightArrow");
+			Until(() => Tile(cactus).X < 12, 120);
+			Until(() => All<Thorn>().Length == 8);
+			Until(() => Ittle.Health < 16);
+
+			Use(cactus, "Attack", () => cactus.Character.Health < 6);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheTitanFliesWeaponsGlanceOffItAndFrozenItFallsAsAnIceBlockThatMelts()
+		{
+			Titan titan = Enter<Titan>(1, 5);
+			Point start = Tile(titan);
+			Until(() => Tile(titan) != start, 120);
+
+			Use(titan, "Attack", () => Shows("BlockSpark"));
+			Assert.Equal(3, titan.Character.Health);
+
+			Use(titan, "IceWand", () => titan.IsFrozen, false);
+			Until(() => titan.GetComponent<Pushable>().IsFrozen, 60);
+			Use(titan, "Attack", () => !titan.IsAlive);
+			Until(() => Shows("EnemyMelt"), 60);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void JennyRichBlueWalksShootsRoundsOfLasersAndIsDizzyAfter()
+		{
+			JennyRichBlue jenny = Enter<JennyRichBlue>(2, 5);
+			Until(() => jenny.Animator.State == JennyAnimation.Walk && jenny.Character.IsVisible);
+			Until(() => All<Laser>().Length >= 4, 300);
+			Until(() => jenny.Animator.State == JennyAnimation.Special, 600);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void JennyRichGreenHitsIttleWhenTheyTouch()
+		{
+			JennyRichGreen jenny = Enter<JennyRichGreen>(3, 5);
+			WalkTo(() => jenny.Character.Collider.Center, () => Ittle.Health < 16);
+			Assert.Equal(JennyAnimation.Attack, jenny.Animator.State);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void JennyRichYellowThrowsAnAxeAtIttleInLine()
+		{
+			JennyRichYellow jenny = Enter<JennyRichYellow>(4, 5);
+			WalkTo(() => jenny.Character.Collider.Center, () => All<Axe>().Any());
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheOldManTalksComplainsOfTheStickAndBurnsAndExplodesWithTheFireSword()
+		{
+			OldMan oldMan = Enter<OldMan>(0, 6);
+			Assert.True(Says("Turnips push what they run into. Mind your blocks!"));
+
+			Ittle.LostTools("FIRE", true);
+			Use(oldMan, "Attack", () => Says("Ouch! Put that stick away."));
+			Ittle.LostTools("FIRE", false);
+			Use(oldMan, "Attack", () => Playing(oldMan) == "Burning");
+			Until(() => !oldMan.IsAlive, 150);
+			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void APancakeEatsTheBombBesideItAndALitOneBlowsItUp()
+		{
+			Pancake pancake = Enter<Pancake>(1, 6, 8, 4);
+			Bomb bomb = All<Bomb>().Single();
+			Until(() => bomb.IsDestroying, 60);
+			Assert.True(pancake.IsAlive);
+
+			pancake = Enter<Pancake>(1, 6, 8, 4, () => Hold(1, "Attack"));
+			bomb = All<Bomb>().Single();
+			Until(() => !pancake.IsAlive, 60);
+			Assert.True(bomb.IsDestroying);
+			Assert.True(Shows("Explosion"));
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void ThePetalSlugShootsThornsAndWeaponsGlanceOffIt()
+		{
+			PetalSlug slug = Enter<PetalSlug>(2, 6);
+			Until(() => All<Thorn>().Length == 8);
+			Use(slug, "Attack", () => Shows("BlockSpark"));
+			Assert.Equal(3, slug.Character.Health);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void FishbunsHopFromTileToTileAndHurtIttleWhenTheyMeet()
+		{
+			Fishbun fishbun = Enter<Fishbun>(3, 6);
+			Point start = Tile(fishbun);
+			Until(() => Tile(fishbun) != start);
+			Assert.Equal(1, Mathf.Abs(Tile(fishbun).X - start.X) + Mathf.Abs(Tile(fishbun).Y - start.Y));
+
+			WalkTo(() => fishbun.Character.Collider.Center, () => Ittle.Health < 16);
+			Use(fishbun, "Attack", () => !fishbun.IsAlive);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheFlopFlopFlopsAboutAndHurtsIttle()
+		{
+			FlopFlop flopFlop = Enter<FlopFlop>(4, 6);
+			Until(() => Ittle.Health < 16, 900);
+			Use(flopFlop, "Attack", () => flopFlop.Character.Health < 2);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheGhostCatchesIttleAndTheRoomRestarts()
+		{
+			Ghost ghost = Enter<Ghost>(0, 7);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.Ignore);
+			Until(() => ghost == null, 300);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 300);
+			Assert.Equal(new Point(3, 97), Ittle.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(new Point(13, 97), Tile(ActiveRoom.Enemies.OfType<Ghost>().Single()));
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheTurnipSpinsAlongAndPushesTheBlockItRunsInto()
+		{
+			Turnip turnip = Enter<Turnip>(1, 7);
+			Transform block = All<PushBlock>().Single().transform;
+			Until(() => block.position.x < 25, 300);
+			Until(() => Tile(turnip).Y > 94, 600);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheTurdinacartRidesItsTrackFiresMagmaAndCrashesIntoABlock()
+		{
+			Turdinacart cart = Enter<Turdinacart>(2, 7, 8, 6);
+			for (int i = 0; i < 180; i++)
+			{
+				Harness.Frames();
+				Assert.Equal(TileType.Track, Services.World.GetTileTypeAt(Tile(cart)));
+			}
+			Until(() => All<MagmaBall>().Any());
+
+			Transform block = All<PushBlock>().Single().transform;
+			Hold(80, "UpArrow");
+			Assert.Equal(-94f, block.position.y);
+			Until(() => !cart.IsAlive, 1200);
+			Until(() => Shows("Explosion"), 60);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void ThePicerateStrikesWhenIttleTouchesIt()
+		{
+			Picerate picerate = Enter<Picerate>(3, 7);
+			WalkTo(() => picerate.Character.Collider.Center, () => picerate.IsAttacking);
+			Until(() => Ittle.Health < 16, 120);
+			Assert.Empty(exceptions);
+		}
+
+		// The sleeping Cactus stands in Ittle's row, nine tiles to her right.
+		private Cactus FrozenCactus()
+		{
+			Cactus cactus = Enter<Cactus>(0, 5);
+			Hold(1, "RightArrow");
+			Hold(1, "IceWand");
+			Until(() => cactus.IsFrozen, 90);
+			Assert.Equal("Frozen", Playing(cactus));
+			return cactus;
+		}
+
+		[Fact]
+		public void AFrozenEnemyStandsStillUntilItThawsAfterItsTime()
+		{
+			Cactus cactus = FrozenCactus();
+			Vector2 position = cactus.Position2D.Position;
+			Harness.Frames((int)(cactus.Data.FreezeTime * 60) - 20);
+			Assert.True(cactus.IsFrozen);
+			Assert.Equal(position, cactus.Position2D.Position);
+
+			Until(() => !cactus.IsFrozen, 30);
+			Until(() => Playing(cactus) == "Wakeup", 5);
+			Until(() => cactus.Position2D.Position != position, 200);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheStickHurtsAFrozenEnemyAndTheFireSwordMeltsItLeavingAHeart()
+		{
+			Cactus cactus = FrozenCactus();
+			Ittle.LostTools("FIRE", true);
+			Use(cactus, "Attack", () => cactus.Character.Health < 6);
+			Assert.True(cactus.IsFrozen);
+
+			Ittle.LostTools("FIRE", false);
+			Use(cactus, "Attack", () => !cactus.IsAlive);
+			Until(() => Shows("EnemyMelt"), 30);
+			Until(() => All<MonoBehaviour>().Any(b => b.GetType().Name == "Heart"), 90);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void AnEnemyOnAPortalBlockIsLaunchedWhenItRisesAndLeavesNoHeart()
+		{
+			Cactus cactus = FrozenCactus();
+			WalkTo(() => cactus.Character.Collider.Center, () => (cactus.Character.Collider.Center - Ittle.Character.Center).magnitude < 0.3f);
+			Hold(1, "PortalBlock");
+			Harness.Frames(20);
+			float y = cactus.Position2D.Position.y;
+			Hold(20, "LeftArrow");
+
+			Until(() => !cactus.IsAlive, 30);
+			Until(() => cactus.Position2D.Position.y < y - 5f, 60);
+			Assert.True(Shows("EnemyFlySmoke"));
+			Harness.Frames(60);
+			Assert.DoesNotContain(All<MonoBehaviour>(), b => b.GetType().Name == "Heart");
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheMonsterDoorOpensWhenTheRoomsLastEnemyDies()
+		{
+			Fishbun[] fishbuns = { Enter<Fishbun>(3, 6), ActiveRoom.Enemies.OfType<Fishbun>().Last() };
+			NewDoor door = All<NewDoor>().Single();
+			Assert.False(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
+
+			fishbuns[0].Character.Kill();
+			Until(() => All<Sparkle>().Any(), 90);
+			Harness.Frames(60);
+			Assert.False(door.IsOpen);
+
+			fishbuns[1].Character.Kill();
+			Until(() => door.IsOpen, 90);
+			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
+			Assert.True(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
+			Assert.Empty(exceptions);
+		}
+	}
+}
