@@ -130,8 +130,9 @@ internal static class ScreenPrinter
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
 	}
 
-	// Each enemy of the room (its tile, health, what it does and its sprite's animation), its hearts on the floor and
-	// whether its monster doors are open.
+	// Each enemy of the room (its tile, health, what it does and its sprite's animation), the hearts on the floor, the
+	// magma balls in flight, the push blocks, the bombs, whether the room's monster doors are open and the particle
+	// effects shown.
 	private static void PrintEnemies(Room room)
 	{
 		foreach (Enemy enemy in room.Enemies)
@@ -149,15 +150,38 @@ internal static class ScreenPrinter
 				state.Add("playing " + sprite.animations[sprite.CurAnimIndex].name);
 			Console.WriteLine("enemy: " + enemy.GetType().Name + " at " + Core.Utility.Position.ToTilePosition(enemy.Character.Collider.Center) + ", " + string.Join(", ", state));
 		}
-		foreach (MonoBehaviour heart in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
+		foreach (MonoBehaviour thing in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
 		{
-			// Heart is internal to the game.
-			if (heart.GetType().Name == "Heart")
-				Console.WriteLine("heart at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(heart.transform.position)));
+			// Heart and MagmaBall are internal to the game.
+			string name = thing.GetType().Name == "MagmaBall" ? "magma ball" : thing.GetType().Name == "Heart" ? "heart" : null;
+			if (name != null)
+				Console.WriteLine(name + " at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(thing.transform.position)));
+		}
+		foreach (PushBlock block in UnityEngine.Object.FindObjectsOfType(typeof(PushBlock)))
+		{
+			Console.WriteLine("push block at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(block.transform.position)));
+		}
+		foreach (Bomb bomb in UnityEngine.Object.FindObjectsOfType(typeof(Bomb)))
+		{
+			Console.WriteLine("bomb at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(bomb.transform.position)) + (bomb.IsDestroying ? ", gone" : bomb.IsLit ? ", lit" : ""));
 		}
 		if (room.Enemies.Count > 0)
 		{
 			Console.WriteLine("monster doors: " + (room.MonsterTriggerGroup.IsAllTriggersOn ? "open" : "shut"));
+		}
+		foreach (NewDoor door in UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)))
+		{
+			if (door.DoorType == World.DoorType.Monster)
+				Console.WriteLine("monster door at " + Core.Utility.Position.ToTilePosition(door.WorldPosition) + ": " + (door.IsOpen ? "open" : "shut"));
+		}
+		List<string> effects = new List<string>();
+		foreach (UnityEngine.ParticleSystem effect in UnityEngine.Object.FindObjectsOfType(typeof(UnityEngine.ParticleSystem)))
+		{
+			effects.Add(effect.name);
+		}
+		if (effects.Count > 0)
+		{
+			Console.WriteLine("effects: " + Counted(effects));
 		}
 	}
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Globalization;
+using System.Linq;
 using Core.Collision;
 using UnityEngine;
 using World.Settings;
@@ -105,7 +105,8 @@ public static class Prefabs
 	// What an enemy's hurt box reacts to: weapons and explosions, and the ice wand's shot under each name its enemies
 	// freeze from.
 	private const CollisionTags HurtBy = CollisionTags.Weapon | CollisionTags.Ground | CollisionTags.Freeze | CollisionTags.Ice | CollisionTags.FreezeKill | CollisionTags.HookshotSolid;
-	// An explosion: what enemies and the old man take for a bomb's (or a weapon) when its parent carries the Bomb.
+	// An explosion's tags: enemies take it for a weapon (a bomb's when its parent carries the Bomb), the old man for a
+	// sword, the Turnip for the ground.
 	private const CollisionTags Explosion = CollisionTags.Weapon | CollisionTags.PlayerWeapon | CollisionTags.Sword | CollisionTags.Ground;
 	private const CollisionTags EnemyShotHits = CollisionTags.Wall | CollisionTags.Block | CollisionTags.Player;
 
@@ -123,8 +124,7 @@ public static class Prefabs
 		Thorn thorn = Shot<Thorn>("Thorn", CollisionTags.EnemyWeapon, EnemyShotHits);
 		Laser laser = Shot<Laser>("Laser", CollisionTags.EnemyWeapon, EnemyShotHits);
 		Scenes.Set(laser, "_hitSounds", Sounds("LaserHit"));
-		Axe axe = Shot<Axe>("Axe", CollisionTags.EnemyWeapon, EnemyShotHits);
-		Scenes.Set(axe, new object[] { "_loopSound", Sounds("AxeSpin"), "_impactSound", Sounds("AxeImpact"), "_impactCharacterSound", Sounds("AxeHitIttle") });
+		Axe axe = Axe();
 		SpeechBubble speechBubble = SpeechBubble();
 		object[] deflectSounds = { "_stickDeflectSounds", Sounds("StickDeflect"), "_swordDeflectSounds", Sounds("SwordDeflect") };
 
@@ -254,6 +254,16 @@ public static class Prefabs
 		Pushable pushable = parent.AddComponent<Pushable>();
 		Scenes.Set(pushable, "_containerPrefab", Container());
 		return pushable;
+	}
+
+	// Jenny Rich Yellow's axe: thrown from her feet, it flies half a tile above the ground.
+	private static Axe Axe()
+	{
+		return Build("Axe", go => Scenes.Set(go.AddComponent<Axe>(), new object[]
+		{
+			"_collider", Box(go, "Collider", 0.25f, CollisionTags.EnemyWeapon, EnemyShotHits, new Vector2(0.125f, -0.375f)), "_bounceSound", Sounds("ShotBounce"),
+			"_loopSound", Sounds("AxeSpin"), "_impactSound", Sounds("AxeImpact"), "_impactCharacterSound", Sounds("AxeHitIttle"),
+		})).GetComponent<Axe>();
 	}
 
 	// The Turdinacart's shot: it flies at Ittle's feet and bursts there.
