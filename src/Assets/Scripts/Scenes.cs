@@ -71,6 +71,7 @@ public static class Scenes
 			"_cardHolder", Add<CardHolder>(services, "Card Holder"),
 		});
 
+		// Where Ittle is (the zone a Fishbun's sound depends on); it sets the map's recommended destination.
 		new GameObject("Progression Tracker").AddComponent<ProgressionTracker>();
 
 		if (Profiler)
