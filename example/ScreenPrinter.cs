@@ -78,6 +78,10 @@ internal static class ScreenPrinter
 			PrintCameras();
 			PrintLight();
 		}
+		if (Services.World != null && Services.World.ActiveRoom is Room)
+		{
+			PrintEnemies((Room)Services.World.ActiveRoom);
+		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
 			PrintAudio();
@@ -329,6 +333,52 @@ internal static class ScreenPrinter
 				}
 				Console.WriteLine("  " + string.Join(" ", row));
 			}
+		}
+	}
+
+	// Each enemy of the room (its tile, health, what it does and its sprite's animation), the hearts on the floor, the
+	// magma balls in flight, whether the room's monster doors are open and the particle effects shown.
+	private static void PrintEnemies(Room room)
+	{
+		foreach (Enemy enemy in room.Enemies)
+		{
+			List<string> state = new List<string>();
+			if (enemy.Character.Data != null)
+				state.Add("health " + enemy.Character.Health);
+			state.Add(enemy.IsAlive ? "alive" : "dead");
+			if (enemy.IsFrozen)
+				state.Add("frozen");
+			if (enemy.Character.IsKnocked)
+				state.Add("knocked back");
+			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
+			if (sprite != null && sprite.gameObject.activeInHierarchy && sprite.CurAnimIndex >= 0)
+				state.Add("playing " + sprite.animations[sprite.CurAnimIndex].name);
+			Console.WriteLine("enemy: " + enemy.GetType().Name + " at " + Core.Utility.Position.ToTilePosition(enemy.Character.Collider.Center) + ", " + string.Join(", ", state));
+		}
+		foreach (MonoBehaviour thing in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
+		{
+			// Heart and MagmaBall are internal to the game.
+			string name = thing.GetType().Name == "MagmaBall" ? "magma ball" : thing.GetType().Name == "Heart" ? "heart" : null;
+			if (name != null)
+				Console.WriteLine(name + " at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(thing.transform.position)));
+		}
+		if (room.Enemies.Count > 0)
+		{
+			Console.WriteLine("monster doors: " + (room.MonsterTriggerGroup.IsAllTriggersOn ? "open" : "shut"));
+		}
+		foreach (NewDoor door in UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)))
+		{
+			if (door.DoorType == World.DoorType.Monster)
+				Console.WriteLine("monster door at " + Core.Utility.Position.ToTilePosition(door.WorldPosition) + ": " + (door.IsOpen ? "open" : "shut"));
+		}
+		List<string> effects = new List<string>();
+		foreach (UnityEngine.ParticleSystem effect in UnityEngine.Object.FindObjectsOfType(typeof(UnityEngine.ParticleSystem)))
+		{
+			effects.Add(effect.name);
+		}
+		if (effects.Count > 0)
+		{
+			Console.WriteLine("effects: " + Counted(effects));
 		}
 	}
 

@@ -10,7 +10,7 @@ using World.Settings;
 
 // A bomb of a room or of a boss: fire lights it, and after its fuse it explodes, shaking the world camera. The explosion
 // collider (a child of the bomb) hurts what it covers for a frame, and the room opens the bomb doors and blows the bomb
-// blocks it reaches.
+// blocks it reaches. A Pancake may eat it: it is gone, and a lit one goes off inside the Pancake.
 public class Bomb : PrefabListItem, IRoomObject
 {
 	[SerializeField] private RectCollider _bodyCollider = null;
@@ -57,9 +57,12 @@ public class Bomb : PrefabListItem, IRoomObject
 
 	public void Eaten()
 	{
+		bool lit = fuseCoroutine != null;
 		Vanish();
 
-		if (SpawnedByBoss)
+		if (lit)
+			Services.CoroutineManager.StartCoroutine(Explode());
+		else if (SpawnedByBoss)
 			Destroy(gameObject);
 	}
 
@@ -74,7 +77,11 @@ public class Bomb : PrefabListItem, IRoomObject
 
 		fuseCoroutine = null;
 		Vanish();
+		yield return Explode();
+	}
 
+	private IEnumerator Explode()
+	{
 		Transform explosion = Services.ParticleSystemManager.CreateParticleSystem("Explosion", transform);
 		explosion.localPosition = new Vector3(0.5f, -0.5f, 0f);
 		Services.AudioManager.PlayOneShot(_explosionSounds, transform.position, AudioManager.AudioLayer.World);

@@ -145,7 +145,8 @@ public static class Scenes
 		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger",
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
 			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle",
-			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake"));
+			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake",
+			"EnemySpawn", "EnemyDie", "EnemyFlySmoke", "EnemyFrozen", "LaserHit", "Vapor", "TitanFallImpact", "AirSmokeTrail", "MagmaBall"));
 		return particleSystemManager;
 	}
 

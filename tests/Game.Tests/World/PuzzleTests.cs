@@ -185,18 +185,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnEatenBombNeverExplodes()
+		public void AnEatenLitBombGoesOffAtOnce()
 		{
 			WorldHarness.Enter(2, 1, 59, 35);
 			Bomb bomb = Objects<Bomb>().Single();
 			bomb.Light();
 			Harness.Frames(30);
 			bomb.Eaten();
-			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+			Harness.Frames(5);
 
 			Assert.True(bomb.IsDestroying);
-			Assert.False(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));
-			AssertSolved(false, 2, 1);
+			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));
+			AssertSolved(true, 2, 1);
 		}
 
 		[Fact]
