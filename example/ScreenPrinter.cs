@@ -81,6 +81,7 @@ internal static class ScreenPrinter
 		if (Services.World != null && Services.World.ActiveRoom is Room)
 		{
 			PrintEnemies((Room)Services.World.ActiveRoom);
+			PrintBoss();
 		}
 		if (Services.AudioManager != null && Services.AudioManager.MusicPlayer != null)
 		{
@@ -379,6 +380,32 @@ internal static class ScreenPrinter
 		if (effects.Count > 0)
 		{
 			Console.WriteLine("effects: " + Counted(effects));
+		}
+	}
+
+	// The boss of the room: whether its intro runs, MechaItan's phase, the orbs that burn round TheLichousTurnip; the enemies
+	// it brought into the room and its bombs.
+	private static void PrintBoss()
+	{
+		Enemy boss = Enemy.CurrentBoss as Enemy;
+		if (boss != null)
+		{
+			List<string> state = new List<string> { Enemy.CurrentBoss.IntroCutsceneDone ? "intro done" : "intro" };
+			if (boss is MechaItan)
+				state.Add("phase " + ((MechaItan)boss).CurrentPhase);
+			if (boss is TheLichousTurnip)
+				state.Add("orbs burning " + Array.FindAll(boss.GetComponentsInChildren<UnityEngine.ParticleSystem>(), p => p.name.StartsWith("Orb") && p.isPlaying).Length);
+			Console.WriteLine("boss: " + boss.GetType().Name + ", " + string.Join(", ", state));
+		}
+		foreach (Enemy enemy in UnityEngine.Object.FindObjectsOfType(typeof(Enemy)))
+		{
+			if (enemy.SpawnedByBoss)
+				Console.WriteLine("boss's enemy: " + enemy.GetType().Name + " at " + Core.Utility.Position.ToTilePosition(enemy.Character.Collider.Center) + (enemy.IsAlive ? ", alive" : ", dead"));
+		}
+		foreach (Bomb bomb in UnityEngine.Object.FindObjectsOfType(typeof(Bomb)))
+		{
+			if (bomb.Sprite != null && !bomb.IsDestroying && Services.World.ActiveRoom.RoomID.Data.StaticObjects.TrueForAll(o => (o as World.Implementations.StaticRoomObject).Instance != (object)bomb))
+				Console.WriteLine("boss's bomb at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(bomb.transform.position)) + ", " + bomb.Sprite.PackedSprite.animations[bomb.Sprite.PackedSprite.CurAnimIndex].name);
 		}
 	}
 

@@ -31,11 +31,21 @@ namespace Game.Tests
 		// progress is not checked), and runs frames until the transition has ended.
 		public static void Enter(int roomX, int roomY, int tileX, int tileY)
 		{
-			World.Implementations.Floor floor = (World.Implementations.Floor)Services.World.ActiveFloor;
+			Enter(((World.Implementations.Floor)Services.World.ActiveFloor).GetRoom(roomX, roomY), tileX, tileY);
+		}
+
+		// The same into a room of another zone or floor (a zone change).
+		public static void Enter(string zone, int floor, int roomX, int roomY, int tileX, int tileY)
+		{
+			Enter(((World.Implementations.World)Services.World).GetZone(zone).GetFloor(floor).GetRoom(roomX, roomY), tileX, tileY);
+		}
+
+		private static void Enter(World.Implementations.Room room, int tileX, int tileY)
+		{
 			World.Implementations.TransportationObjectHolder exit = new World.Implementations.TransportationObjectHolder(
 				TransportationObjectType.DropPort, Services.World.ActiveRoomID, Services.Player.Character.FeetPosition);
 			exit.Target = new World.Implementations.TransportationObjectHolder(TransportationObjectType.DropPort,
-				floor.GetRoom(roomX, roomY), new Vector2(tileX + 0.5f, tileY + 0.5f));
+				room, new Vector2(tileX + 0.5f, tileY + 0.5f));
 			Services.World.ChangeRoom(exit);
 			for (int i = 0; i < 200 && Services.World.TransitionActive; i++)
 				Harness.Frames();

@@ -20,6 +20,8 @@ public class Chest : PrefabListItem, IRoomObject
 	public IRoom Room { get; private set; }
 	public int CardIndex { get; set; }
 	public InfoScreen.Screen Item { get; set; }
+	// MechaItan's money chest: hidden until he drops it (MechaItan.Chest); once opened, the stairs follow.
+	public bool BossDrop { get; set; }
 
 	public void CreateVisuals(Point tilePosition, IRoom owningRoom)
 	{
@@ -29,6 +31,11 @@ public class Chest : PrefabListItem, IRoomObject
 		Sprite = Services.AnimationManager.CreateAnimation("Chest", transform);
 		Sprite.Play(opened ? "Open" : "Closed");
 		_bodyCollider.CollisionCallback += OnCollision;
+		if (BossDrop)
+		{
+			Sprite.Visible = false;
+			MechaItan.Chest = this;
+		}
 	}
 
 	public void DestroyVisuals(IRoom owningRoom)
@@ -57,6 +64,8 @@ public class Chest : PrefabListItem, IRoomObject
 
 		Profile profile = Services.ProfileManager.ActiveProfile;
 		profile.OpenChestInCurrentRoom();
+		if (BossDrop)
+			Services.Player.HasOpenedMoneyChestRecently = true;
 		switch (Item)
 		{
 			case InfoScreen.Screen.FireSword:
@@ -93,7 +102,8 @@ public class Chest : PrefabListItem, IRoomObject
 
 	public void EnterTransitionEnd()
 	{
-		Activate();
+		if (!BossDrop)
+			Activate();
 	}
 
 	public void PreExitBegin()

@@ -12,6 +12,8 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 	public override ObjectType Type { get { return ObjectType.NewStair; } }
 	public ITransportationObject Me { get; set; }
 	public ITransportationObject LinkedStair { get; set; }
+	// MechaItan's stairs: hidden until he drops them (MechaItan.Stairs).
+	public bool BossDrop { get; set; }
 
 	public Transform Transform { get { return transform; } }
 	public SpriteAnimation Sprite { get { return sprite; } }
@@ -26,6 +28,11 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 		Position2D.Set2DPosition(transform, WorldPosition, Constants.DepthOrder.BelowShadow);
 
 		sprite = Services.AnimationManager.CreateAnimation("Stair", transform);
+		if (BossDrop)
+		{
+			sprite.Visible = false;
+			MechaItan.Stairs = this;
+		}
 	}
 
 	public void DestroyVisuals(IRoom owningRoom)
@@ -33,9 +40,14 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 		sprite.Destroy();
 	}
 
+	// The stairs lead on from now.
 	public void Activate()
 	{
-		throw new System.NotImplementedException();
+		if (!isUpdating)
+		{
+			UpdateManager.Add(this);
+			isUpdating = true;
+		}
 	}
 
 	public void EnterTransitionBegin()
@@ -48,8 +60,8 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 
 	public void EnterTransitionEnd()
 	{
-		UpdateManager.Add(this);
-		isUpdating = true;
+		if (!BossDrop)
+			Activate();
 	}
 
 	public void PreExitBegin()

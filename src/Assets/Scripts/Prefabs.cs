@@ -90,7 +90,7 @@ public static class Prefabs
 			Scenes.Set(go.AddComponent<Block>(), "_bodyCollider", body);
 		});
 
-		return new PrefabListItem[]
+		PrefabListItem[] objects = new PrefabListItem[]
 		{
 			room.GetComponent<Room>(),
 			playerSpawn.GetComponent<PlayerSpawn>(),
@@ -115,6 +115,7 @@ public static class Prefabs
 			Sign(speechBubble),
 			Build("Remarkable", go => go.AddComponent<Remarkable>()).GetComponent<Remarkable>(),
 		}.Concat(EnemyRoomObjects()).ToArray();
+		return objects.Concat(BossRoomObjects(objects)).ToArray();
 	}
 
 	// What an enemy's body is stopped by: the room's solid parts.
@@ -131,12 +132,7 @@ public static class Prefabs
 	private static PrefabListItem[] EnemyRoomObjects()
 	{
 		Heart heart = Heart();
-		object[] sounds =
-		{
-			"_freezeSound", Sounds("EnemyFreeze"), "_unfreezeSound", Sound("EnemyUnfreeze"), "_iceBreakSound", Sounds("IceBreak"),
-			"_damagedBySwordSound", Sounds("EnemyHitSword"), "_damagedByStickSound", Sounds("EnemyHitStick"),
-			"_damagedByExplosionSound", Sounds("EnemyHitExplosion"), "_spawnDespawnSmokeSounds", Sounds("EnemySmoke"), "_deathSounds", Sounds("EnemyDie"),
-		};
+		object[] sounds = EnemySounds();
 		Thorn thorn = Shot<Thorn>("Thorn", CollisionTags.EnemyWeapon, EnemyShotHits);
 		Laser laser = Shot<Laser>("Laser", CollisionTags.EnemyWeapon, EnemyShotHits);
 		Scenes.Set(laser, "_hitSounds", Sounds("LaserHit"));
@@ -212,6 +208,148 @@ public static class Prefabs
 				"_blockStickSounds", Sounds("StickDeflect"), "_blockSwordSounds", Sounds("SwordDeflect"),
 			}),
 		};
+	}
+
+	private static object[] EnemySounds()
+	{
+		return new object[]
+		{
+			"_freezeSound", Sounds("EnemyFreeze"), "_unfreezeSound", Sound("EnemyUnfreeze"), "_iceBreakSound", Sounds("IceBreak"),
+			"_damagedBySwordSound", Sounds("EnemyHitSword"), "_damagedByStickSound", Sounds("EnemyHitStick"),
+			"_damagedByExplosionSound", Sounds("EnemyHitExplosion"), "_spawnDespawnSmokeSounds", Sounds("EnemySmoke"), "_deathSounds", Sounds("EnemyDie"),
+		};
+	}
+
+	// The bosses with what they shoot and drop, and the event that TheRuby's switches run. They take the enemies, bombs,
+	// blocks and fire basins of the other room objects.
+	private static PrefabListItem[] BossRoomObjects(PrefabListItem[] objects)
+	{
+		object[] sounds = EnemySounds();
+		object[] deflectSounds = { "_stickDeflectSounds", Sounds("StickDeflect"), "_swordDeflectSounds", Sounds("SwordDeflect") };
+		Bomb bomb = objects.OfType<Bomb>().First();
+		Fishbun fishbun = objects.OfType<Fishbun>().First();
+		Pancake pancake = objects.OfType<Pancake>().First();
+		AudioSource flash = Sound("BossFlash");
+		AudioSource fadeIn = Sound("BossFadeIn");
+		AudioSource dies = Sound("BossDies");
+		AudioSource[] lands = Sounds("BossLands");
+
+		return new PrefabListItem[]
+		{
+			Build("Triggered Event", go => go.AddComponent<TriggeredEvent>()).GetComponent<TriggeredEvent>(),
+			Boss<TheRuby>("The Ruby", CollisionTags.Weapon, sounds, go => new object[]
+			{
+				"_attackCollider", Box(go, "Attack", 2f, CollisionTags.EnemyWeapon, CollisionTags.Player, Vector2.one),
+				"_bombPrefab", bomb, "_fishbunPrefab", fishbun, "_pancakePrefab", pancake,
+				"_introFlashSound", flash, "_attackSound", Sounds("BossAttack"), "_diesSound", dies, "_enemiesLandSound", lands[0],
+				"_parrySound", Sounds("SwordDeflect"), "_startChargeSound", Sounds("BossCharge"), "_bombAppearsSound", Sound("BombAppears"),
+				"_landsSound", lands[0], "_movingSound", Sounds("BossMove"), "_chargeAlertSounds", Sounds("BossAlert"),
+			}),
+			Boss<DeerJenny>("Deer Jenny", HurtBy, sounds, go => new object[]
+			{
+				"_magicOrbPrefab", MagicOrb(), "_magicBulletPrefab", MagicBall<DeerJennyMagicBall>("Deer Jenny Ball", new object[]
+				{
+					"_hitPlayerSounds", Sounds("MagicBall"), "_hitBossSounds", Sounds("BossHurt"), "_despawnSound", Sound("MagicBall"),
+					"_loopSound", Sound("MagicBallLoop"), "_teleportSound", Sound("MagicBall"),
+				}), "_beamPrefab", Beam(),
+				"_staffParticle", Scenes.Add<UnityEngine.ParticleSystem>(go, "Staff"), "_ballParticle", Scenes.Add<UnityEngine.ParticleSystem>(go, "Ball"),
+				"_magicOffset", new[] { new Vector2(-5f, 1f), new Vector2(6f, 1f), new Vector2(-5f, -4f), new Vector2(6f, -4f), new Vector2(0.5f, -5f), new Vector2(-3f, 2f), new Vector2(4f, 2f) },
+				"_introFlashSound", flash, "_fadingInSound", fadeIn, "_beamSpawnSound", Sound("BeamSpawn"), "_beamSound", Sound("Beam"),
+				"_beamDissapearSound", Sound("BeamVanish"), "_summonOrbSound", Sounds("MagicOrb"), "_bulletChargeSound", Sounds("BossCharge"),
+				"_shootBulletSound", Sounds("BossShoot"), "_spawnStaticFireSound", Sound("MagicOrb"), "_diesSound", dies,
+			}.Concat(deflectSounds).ToArray()),
+			Boss<TheLichousTurnip>("The Lichous Turnip", HurtBy, sounds, go =>
+			{
+				MeshRenderer glow = Scenes.Add<MeshRenderer>(go, "Glow");
+				Drawn(glow);
+				glow.enabled = false;
+				glow.gameObject.AddComponent<Animation>();
+				GameObject orbs = Scenes.Add<Transform>(go, "Orbs").gameObject;
+				return new object[]
+				{
+					"_magicBallPrefab", MagicBall<TheLichousMagicBall>("Lichous Ball", new object[] { "_hitSounds", Sounds("MagicBall") }),
+					"_fireBallPrefab", Shot<TheLichousFireBall>("Lichous Fire Ball", CollisionTags.EnemyWeapon, EnemyShotHits),
+					"_leftHandParticles", Scenes.Add<UnityEngine.ParticleSystem>(go, "Left Hand"), "_rightHandParticles", Scenes.Add<UnityEngine.ParticleSystem>(go, "Right Hand"),
+					"_glowRenderer", glow, "_orbParent", orbs.transform,
+					"_orbs", new[] { Scenes.Add<UnityEngine.ParticleSystem>(orbs, "Orb 1"), Scenes.Add<UnityEngine.ParticleSystem>(orbs, "Orb 2"), Scenes.Add<UnityEngine.ParticleSystem>(orbs, "Orb 3") },
+					"_introFlashSound", flash, "_fadingInSound", fadeIn, "_diesSound", dies, "_chargingMagicBallSound", Sounds("BossCharge"),
+					"_shootingFireballsSound", Sounds("BossShoot"), "_takesDamageSound", Sounds("BossHurt"), "_burningLoopSounds", Sounds("OrbBurn"),
+					"_extinguishedSound", Sound("OrbOut"), "_chargeIntoBlowSound", Sound("BossCharge"), "_getsHitByIceWhenBurningSounds", Sounds("OrbOut"),
+					"_startsBurningSounds", Sounds("OrbBurn"),
+				}.Concat(deflectSounds).ToArray();
+			}),
+			Boss<MechaItan>("Mecha Itan", CollisionTags.Weapon, sounds, go => new object[]
+			{
+				"_damageBox", Box(go, "Damage", 2f, CollisionTags.EnemyWeapon, CollisionTags.Player, Vector2.one),
+				"_pancakePrefab", pancake, "_bombPrefab", bomb, "_fishbunPrefab", fishbun, "_oldmanPrefab", objects.OfType<OldMan>().First(),
+				"_titanPrefab", objects.OfType<Titan>().First(), "_petalSlugPrefab", objects.OfType<PetalSlug>().First(),
+				"_fireBasinPrefab", objects.OfType<FireBasin>().First(), "_pushBlockPrefab", objects.OfType<PushBlock>().First(),
+				"_blockPrefab", objects.OfType<Block>().First(), "_magmaBallPrefab", MagmaBall(),
+				"_shadowPrefab", Resources.Load(SpriteResource.Folder + "ShadowBlob"), "_speechBubblePrefab", SpeechBubble(),
+				"_introFlashSound", flash, "_fadingInSound", fadeIn, "_enemiesLandSounds", lands, "_fireLandsSounds", lands, "_titanLandsSounds", lands,
+				"_movingSounds", Sounds("BossMove"), "_shootSounds", Sounds("BossShoot"),
+			}),
+		};
+	}
+
+	// A boss: an enemy of 2 x 2 tiles, stopped by the room's solid parts and Ittle, whose hurt box (tagged Boss, what a
+	// shot sent back hurts) reacts to hurtBy. It drops no heart.
+	private static T Boss<T>(string name, CollisionTags hurtBy, object[] sounds, System.Func<GameObject, object[]> parts) where T : Enemy
+	{
+		return Enemy<T>(name, Solid | CollisionTags.Player, null, sounds, go =>
+		{
+			RectCollider body = go.GetComponent<Character>().Collider;
+			RectCollider hurtBox = go.transform.Find("Hurt Box").GetComponent<RectCollider>();
+			body.Width = body.Height = hurtBox.Width = hurtBox.Height = 2f;
+			hurtBox.ChangeTags(CollisionTags.Boss, hurtBy);
+			return parts(go);
+		});
+	}
+
+	// A magic ball that a weapon sends back: its collider, particles, bounce sound and the fields of its sounds.
+	private static T MagicBall<T>(string name, object[] sounds) where T : Projectile
+	{
+		AudioSource[] bounceSounds = Sounds("ShotBounce");
+		return Build(name, go =>
+		{
+			RectCollider collider = go.AddComponent<RectCollider>();
+			collider.Width = collider.Height = 0.5f;
+			collider.ChangeTags(CollisionTags.EnemyWeapon, EnemyShotHits | CollisionTags.PlayerWeapon);
+			Scenes.Add<UnityEngine.ParticleSystem>(go, "Particles");
+			T ball = go.AddComponent<T>();
+			Scenes.Set(ball, new object[] { "_collider", collider, "_bounceSound", bounceSounds });
+			Scenes.Set(ball, sounds);
+		}).GetComponent<T>();
+	}
+
+	// DeerJenny's orb: it shoots bullets at Ittle.
+	private static MagicOrb MagicOrb()
+	{
+		MagicOrbBullet bullet = Build("Magic Orb Bullet", go =>
+		{
+			RectCollider collider = go.AddComponent<RectCollider>();
+			collider.Width = collider.Height = 0.25f;
+			collider.ChangeTags(CollisionTags.EnemyWeapon, EnemyShotHits);
+			Scenes.Set(go.AddComponent<MagicOrbBullet>(), new object[] { "_collider", collider, "_particles", Scenes.Add<UnityEngine.ParticleSystem>(go, "Particles") });
+		}).GetComponent<MagicOrbBullet>();
+		return Build("Magic Orb", go =>
+		{
+			Scenes.Add<UnityEngine.ParticleSystem>(go, "Orb");
+			Scenes.Set(go.AddComponent<MagicOrb>(), "_bulletPrefab", bullet);
+		}).GetComponent<MagicOrb>();
+	}
+
+	// DeerJenny's beam: turned by its rotate object, drawn by its mesh as long as the scale object's x.
+	private static Beam Beam()
+	{
+		return Build("Beam", go =>
+		{
+			GameObject rotate = Scenes.Add<Transform>(go, "Rotate").gameObject;
+			GameObject scale = Scenes.Add<Transform>(rotate, "Scale").gameObject;
+			MeshFilter mesh = Scenes.Add<MeshFilter>(scale, "Mesh");
+			Drawn(mesh.gameObject.AddComponent<MeshRenderer>());
+			Scenes.Set(go.AddComponent<Beam>(), new object[] { "_material", new Material(), "_rotateObject", rotate, "_scaleObject", scale, "_meshFilter", mesh });
+		}).GetComponent<Beam>();
 	}
 
 	// An enemy as its prefab holds it: Character with its body collider (tagged Enemy, stopped by bodyCollidesWith),
@@ -409,6 +547,21 @@ public static class Prefabs
 			systems[i] = Build(names[i], go => go.AddComponent<UnityEngine.ParticleSystem>());
 		}
 		return systems;
+	}
+
+	// The bosses' effects; TheRuby's fire trail burns Ittle like spikes (its collider is the tile round the trail's middle).
+	public static GameObject[] BossParticleSystems()
+	{
+		return ParticleSystems("BossConfetti", "LoadMagicOrb", "EnemyDespawn").Concat(new[] { FireTrail("TheRubyFireTrail"), FireTrail("TheRubyFireTrailVert") }).ToArray();
+	}
+
+	private static GameObject FireTrail(string name)
+	{
+		return Build(name, go =>
+		{
+			go.AddComponent<UnityEngine.ParticleSystem>();
+			Box(go, "Fire", 1f, CollisionTags.Spikes, CollisionTags.None, Vector2.zero);
+		});
 	}
 
 	public static Sparkle Sparkle()

@@ -26,6 +26,8 @@ public abstract class Projectile : MonoBehaviour, IUpdatable, IRoomObjectTransit
 	protected float liveCounter;
 
 	private readonly List<RectCollider> collidedAgainst = new List<RectCollider>();
+	// The weapon that sent the shot back: it flies on through it until it is clear of it.
+	private RectCollider reflectedBy;
 
 	public int UpdateOrder { get { return Constants.UpdateOrder.Projectile; } }
 	public int StartOrder { get { return Constants.StartupOrder.Projectile; } }
@@ -101,6 +103,8 @@ public abstract class Projectile : MonoBehaviour, IUpdatable, IRoomObjectTransit
 
 		collidedAgainst.Clear();
 		if (CollisionManager.CanColliderBeHere(Collider, Collider.Position + directionVector, true, collidedAgainst))
+			reflectedBy = null;
+		if (collidedAgainst.TrueForAll(other => other == reflectedBy))
 		{
 			Position += directionVector;
 			return;
@@ -115,6 +119,7 @@ public abstract class Projectile : MonoBehaviour, IUpdatable, IRoomObjectTransit
 		{
 			if ((other.CollisionTags & CollisionTags.PlayerWeapon) != 0 && other.Tag is MeleeWeapon)
 			{
+				reflectedBy = other;
 				Reflect();
 				return;
 			}

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using Core.Animation;
 using Core.Collision;
 using UnityEngine;
@@ -88,6 +89,8 @@ public static class Scenes
 		Set(services.GetComponentInChildren<HUD>(), "_map", Map(hudCamera));
 		Set(worldCamera, "_infoScreen", InfoScreen(worldCamera));
 		new GameObject("Progression Tracker").AddComponent<ProgressionTracker>();
+		// The world's events that trigger groups run (TheRuby's "ruby_spawn_bomb"), a world object beside the services.
+		Add<EventManager>(services, "Event Manager");
 
 		if (Profiler)
 			new GameObject("Profiler").AddComponent<ProfileGameObjectStarter>();
@@ -146,7 +149,8 @@ public static class Scenes
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
 			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle",
 			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake",
-			"EnemySpawn", "EnemyDie", "EnemyFlySmoke", "EnemyFrozen", "LaserHit", "Vapor", "TitanFallImpact", "AirSmokeTrail", "MagmaBall"));
+			"EnemySpawn", "EnemyDie", "EnemyFlySmoke", "EnemyFrozen", "LaserHit", "Vapor", "TitanFallImpact", "AirSmokeTrail", "MagmaBall")
+			.Concat(Prefabs.BossParticleSystems()).ToArray());
 		return particleSystemManager;
 	}
 

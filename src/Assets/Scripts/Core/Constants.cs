@@ -357,6 +357,14 @@ namespace Core
 			ShadowOffset = new Vector2(0f, -0.5f)
 		};
 
+		public static readonly ConstantTypes.Projectile TheLichousFireBall = new ConstantTypes.Projectile
+		{
+			Damage = 1,
+			MoveSpeed = 3f,
+			LiveTime = 5f,
+			ShadowOffset = new Vector2(0f, -0.5f)
+		};
+
 		public static readonly ConstantTypes.Projectile Thorn = new ConstantTypes.Projectile
 		{
 			Damage = 1,
@@ -488,7 +496,7 @@ namespace Core
 		public static readonly ConstantTypes.Enemy TheRuby = new ConstantTypes.Enemy
 		{
 			StartingHealth = 4,
-			MoveSpeed = 4f,
+			MoveSpeed = 10.5f,
 			IsKnockable = false,
 			CanFreeze = false,
 			FreezeTime = 0f,
@@ -506,7 +514,7 @@ namespace Core
 			StartingHealth = 3,
 			MoveSpeed = 2f,
 			IsKnockable = false,
-			CanFreeze = false,
+			CanFreeze = true,
 			FreezeTime = 0f,
 			InvincibleTime = 1.5f,
 			Damage = 1,
@@ -519,7 +527,7 @@ namespace Core
 
 		public static readonly ConstantTypes.Enemy DeerJenny = new ConstantTypes.Enemy
 		{
-			StartingHealth = 6,
+			StartingHealth = 3,
 			MoveSpeed = 2.5f,
 			IsKnockable = false,
 			CanFreeze = false,

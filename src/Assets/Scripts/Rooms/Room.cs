@@ -385,6 +385,10 @@ public class Room : PrefabListItem, IRoom
             case ObjectType.JennyRichGreen:
             case ObjectType.JennyRichYellow:
             case ObjectType.OldMan:
+            case ObjectType.TheRuby:
+            case ObjectType.DeerJenny:
+            case ObjectType.TheLichousTurnip:
+            case ObjectType.MechaItan:
                 return true;
             default:
                 return false;

@@ -143,7 +143,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
       float t = counter / 1.6f;
       transform.position = Misc.QubicEaseIn(endPosition, startPosition, t);
       Character.ShadowSprite.Transform.localScale = Misc.QubicEaseIn(Vector3.zero, shadowEndScale, t);
-      Character.ShadowSprite.Transform.localPosition = Misc.QubicEaseIn(new Vector3(Constants.TheRuby.ShadowOffset.x, -10f - Constants.TheRuby.ShadowOffset.x, 0f), shadowPosition, t);
+      Character.ShadowSprite.Transform.localPosition = Misc.QubicEaseIn(new Vector3(Constants.TheRuby.ShadowOffset.x, -10f - Constants.TheRuby.ShadowOffset.y, 0f), shadowPosition, t);
       yield return null;
     }
     ParticleSystem particles = new ParticleSystem("TitanFallImpact");

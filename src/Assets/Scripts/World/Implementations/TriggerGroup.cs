@@ -52,6 +52,14 @@ namespace World.Implementations
 			IsAllTriggersOn = false;
 			foreach (Trigger trigger in Triggers)
 				trigger.Deactivate();
+
+			// The room's trigger objects are set again as on entering the room (a boss has them locked and reset).
+			foreach (ITriggerObject triggerObject in TriggerObjects.ToArray())
+			{
+				triggerObject.PreExitBegin();
+				triggerObject.EnterTransitionBegin();
+				triggerObject.EnterTransitionEnd();
+			}
 		}
 
 		public void CheckTriggers()

@@ -1,0 +1,285 @@
+using System.Collections.Generic;
+using System.Linq;
+using Core;
+using Core.Utility;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The bosses in their rooms of the World scene (World.txt: FIRE, PORTAL, ICE floor 0 room 0,1, CASTLE): Ittle, with
+	// sixteen health and the bosses' cutscenes watched (their scenes are not in this project yet), comes in at the room's
+	// door, the middle of its bottom wall.
+	public class BossTests
+	{
+		private readonly List<string> exceptions = new List<string>();
+
+		public BossTests()
+		{
+			Harness.Reset();
+			MechaItan.ResetPhase();
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					exceptions.Add(text);
+			});
+			WorldHarness.Start();
+			Profile profile = Services.ProfileManager.ActiveProfile;
+			profile.PaperPieces = 12;
+			Ittle.SetHealth(16);
+			foreach (int cutscene in new[] { 10, 11, Cutscene.BossHere, 16, 20, 21 })
+				profile.SetCutsceneWatched(cutscene - 1, true);
+		}
+
+		private static Player Ittle { get { return Services.Player; } }
+
+		// Ittle, with the tools named ("FIRE", "ICE", "PORTAL"), comes in at the door of room x,y of the zone's floor 0;
+		// the intro runs: the world camera goes to the boss, the screen flashes, the boss's music begins.
+		private static T Enter<T>(string zone, int x, int y, params string[] tools) where T : Enemy
+		{
+			Profile profile = Services.ProfileManager.ActiveProfile;
+			profile.FireSwordUnlocked = new Profile.Progress(tools.Contains("FIRE"), 0f);
+			profile.IceWandUnlocked = new Profile.Progress(tools.Contains("ICE"), 0f);
+			profile.PortalWandUnlocked = new Profile.Progress(tools.Contains("PORTAL"), 0f);
+			Ittle.RefreshTools();
+			Point origin = new Point(x, y).ToTilePositionFromRoom();
+			WorldHarness.Enter(zone, 0, x, y, origin.X + 8, origin.Y + 11);
+			T boss = ((Room)Services.World.ActiveRoom).Enemies.OfType<T>().Single();
+			Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
+			Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
+			Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
+			Assert.Contains(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
+			Until(() => !Services.WorldCamera.IsDetached, 200);
+			return boss;
+		}
+
+		// The boss dies: the world camera goes to it and back, its music ends and the room's monster door opens.
+		private static void Dies(Enemy boss)
+		{
+			Until(() => Services.WorldCamera.IsDetached, 60);
+			Until(() => !Services.WorldCamera.IsDetached, 900);
+			Assert.False(boss.IsAlive);
+			Assert.DoesNotContain(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
+			Until(() => All<NewDoor>().Single().IsOpen, 120);
+		}
+
+		private static void Hold(int frames, params string[] names)
+		{
+			EngineHost.SetHeld(names);
+			Harness.Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		private static void Until(System.Func<bool> condition, int max = 600)
+		{
+			for (int i = 0; i < max && !condition(); i++)
+				Harness.Frames();
+			Assert.True(condition());
+		}
+
+		// Ittle walks to the middle of the tile, along the longer way or, for a while when she gets no nearer (a wall, a fire
+		// that throws her back), the other.
+		private static void WalkTo(int x, int y, int max = 900)
+		{
+			int detour = 0;
+			System.Func<Vector2> to = () => new Vector2(x + 0.5f, y + 0.5f) - Ittle.Character.FeetPosition;
+			for (int i = 0; i < max && (Mathf.Abs(to().x) > 0.045f || Mathf.Abs(to().y) > 0.045f); i++)
+			{
+				float before = to().magnitude;
+				bool alongX = (Mathf.Abs(to().x) > Mathf.Abs(to().y) || Mathf.Abs(to().y) <= 0.045f) != detour > 0 && Mathf.Abs(to().x) > 0.045f;
+				float way = alongX ? to().x : to().y;
+				Hold(Mathf.Clamp((int)(Mathf.Abs(way) * 12f), 1, 6), Arrow(alongX ? new Vector2(way, 0f) : new Vector2(0f, way)));
+				detour = to().magnitude >= before && detour == 0 ? 20 : Mathf.Max(0, detour - 1);
+			}
+			Assert.True(Mathf.Abs(to().x) <= 0.045f && Mathf.Abs(to().y) <= 0.045f);
+		}
+
+		private static string Arrow(Vector2 to)
+		{
+			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
+		}
+
+		// Ittle turns that way and uses the button.
+		private static void Use(string arrow, string button)
+		{
+			Hold(1, arrow);
+			Hold(1, button);
+		}
+
+		// Ittle goes up to the boss and uses the button on it.
+		private static void Use(Enemy boss, string button)
+		{
+			System.Func<Vector2> to = () => boss.Character.Collider.Center - Ittle.Character.Center;
+			for (int i = 0; i < 300 && to().magnitude > 1.6f; i++)
+				Hold(1, Arrow(to()));
+			Use(Arrow(to()), button);
+		}
+
+		private static T[] All<T>() where T : Object
+		{
+			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+		}
+
+		// The shots in flight (with their shadow; a removed one may linger for its particles).
+		private static T[] Flying<T>() where T : Projectile
+		{
+			return All<T>().Where(shot => shot.GetComponentInChildren<PackedSprite>() != null).ToArray();
+		}
+
+		private static bool Shows(string name)
+		{
+			return All<Transform>().Any(t => t.name == name);
+		}
+
+		private static string Playing(Enemy enemy)
+		{
+			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
+			return sprite.animations[sprite.CurAnimIndex].name;
+		}
+
+		[Fact]
+		public void TheRubyChargesAndOnlyTheBombsItsPadDropsHurtIt()
+		{
+			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 0, "FIRE", "ICE");
+			Use(ruby, "Attack");
+			Until(() => Shows("BlockSpark"), 30);
+			Harness.Frames(30);
+			Use(ruby, "IceWand");
+			Harness.Frames(60);
+			Assert.Equal(4, ruby.Character.Health);
+
+			for (int health = 4; health > 0; health--)
+			{
+				// The pad drops a bomb; Ittle, beside it, lights it when the boss begins its charge at her.
+				WalkTo(20, 22);
+				Until(() => All<Bomb>().Any(b => !b.IsDestroying), 60);
+				WalkTo(24, 15);
+				Until(() => Playing(ruby) == "TellUp", 3000);
+				Use("RightArrow", "Attack");
+				Until(() => ruby.Character.Health < health, 200);
+				if (health == 1)
+					break;
+
+				// It jumps off, three enemies land in its place; when they are dead (as Ittle's sword kills them), it comes back.
+				Until(() => All<Enemy>().Count(e => e.SpawnedByBoss && e.IsAlive) == 3, 300);
+				Harness.Frames(120);
+				foreach (Enemy enemy in All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive))
+					enemy.Character.Kill();
+				Until(() => !ruby.IsJumping, 300);
+			}
+
+			Dies(ruby);
+			Assert.True(Shows("BossConfetti"));
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void DeerJennyIsHurtOnlyByHerOwnBallSentBack()
+		{
+			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 0, "FIRE", "ICE");
+			Use(jenny, "Attack");
+			Until(() => Shows("BlockSpark"), 30);
+			Until(() => All<MagicOrb>().Any(), 600);
+			Until(() => All<MagicOrbBullet>().Count() == 8, 200);
+			Assert.Equal(3, jenny.Character.Health);
+
+			// She shows the way her ball will fly; Ittle waits in its way and, as it comes, turns to it and swings.
+			Dictionary<string, Point> ways = new Dictionary<string, Point> { { "Right", new Point(29, 18) }, { "Left", new Point(21, 18) }, { "Up", new Point(25, 15) }, { "Down", new Point(25, 22) } };
+			System.Func<bool> near = () => Flying<DeerJennyMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
+			for (int round = 0; round < 6 && jenny.IsAlive; round++)
+			{
+				Until(() => Playing(jenny) == "Ultra", 1200);
+				Until(() => Playing(jenny) != "Ultra", 120);
+				Point way = ways[Playing(jenny)];
+				int health = jenny.Character.Health;
+				for (int i = 0; i < 300 && !near(); i++)
+				{
+					WalkTo(way.X, way.Y);
+					Harness.Frames();
+				}
+				Use(Arrow(jenny.Character.Collider.Center - Ittle.Character.Center), "Attack");
+				Until(() => jenny.Character.Health < health || !Flying<DeerJennyMagicBall>().Any(), 200);
+			}
+
+			Dies(jenny);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void TheLichousTurnipIsHurtByItsBallSentBackAndThenBurnsUntilIceHasPutOutItsOrbs()
+		{
+			TheLichousTurnip turnip = Enter<TheLichousTurnip>("ICE", 0, 1, "FIRE", "ICE");
+			System.Func<int> orbs = () => turnip.GetComponentsInChildren<UnityEngine.ParticleSystem>().Count(p => p.name.StartsWith("Orb") && p.isPlaying);
+			Use(turnip, "Attack");
+			Until(() => Shows("BlockSpark"), 30);
+			Use(turnip, "IceWand");
+			Harness.Frames(60);
+			Assert.Equal(3, turnip.Character.Health);
+
+			System.Func<bool> near = () => Flying<TheLichousMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
+			for (int round = 0; round < 10 && turnip.IsAlive; round++)
+			{
+				// Ittle keeps below the turnip, in line with where its ball comes from, and sends the ball back.
+				int health = turnip.Character.Health;
+				for (int i = 0; i < 600 && !near(); i++)
+				{
+					WalkTo(Mathf.FloorToInt(turnip.Position2D.Position.x + 0.25f), 36);
+					Harness.Frames();
+				}
+				Use(Arrow(Flying<TheLichousMagicBall>().First().Collider.Center - Ittle.Character.Center), "Attack");
+				Until(() => turnip.Character.Health < health || !Flying<TheLichousMagicBall>().Any(), 200);
+				if (turnip.Character.Health == health || !turnip.IsAlive)
+					continue;
+
+				// Hurt, it burns and chases her: in line with it, she puts out its three orbs with the ice wand.
+				Until(() => orbs() == 3, 120);
+				for (int i = 0; i < 900 && orbs() > 0; i++)
+				{
+					Vector2 to = turnip.Character.Collider.Center - Ittle.Character.Center;
+					if (Mathf.Min(Mathf.Abs(to.x), Mathf.Abs(to.y)) < 0.6f)
+						Use(Arrow(to), "IceWand");
+					else
+						Hold(2, Arrow(Mathf.Abs(to.x) < Mathf.Abs(to.y) ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
+				}
+				Assert.Equal(0, orbs());
+			}
+
+			Dies(turnip);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void MechaItanWithoutIttlesToolsSkipsEveryPhaseAndDropsTheMoneyChestAndThenTheStairs()
+		{
+			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2);
+			Use(itan, "Attack");
+			Harness.Frames(30);
+			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
+			Until(() => !itan.IsAlive, 600);
+			Dies(itan);
+
+			// Once Ittle has opened the chest he drops, the stairs up come down.
+			WalkTo(77, 47);
+			Hold(10, "UpArrow");
+			Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
+			Hold(5, "Attack");
+			Until(() => MechaItan.Stairs.Sprite.Visible, 300);
+			Harness.Frames(200);
+			WalkTo(75, 47);
+			Hold(20, "UpArrow");
+			Until(() => Services.World.ActiveFloor.Index == 1, 200);
+			Assert.Empty(exceptions);
+		}
+
+		[Fact]
+		public void MechaItanRunsThePhaseOfIttlesIceWandWhereHisOwnLitBombsHurtHim()
+		{
+			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2, "ICE");
+			Until(() => itan.CurrentPhase == MechaItan.Phases.Ice, 150);
+			Until(() => All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
+			Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);
+			Assert.Equal(MechaItan.Phases.Ice, itan.CurrentPhase);
+			Assert.Empty(exceptions);
+		}
+	}
+}
