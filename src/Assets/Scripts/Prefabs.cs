@@ -271,7 +271,7 @@ public static class Prefabs
 					"_fireBallPrefab", Shot<TheLichousFireBall>("Lichous Fire Ball", CollisionTags.EnemyWeapon, EnemyShotHits),
 					"_leftHandParticles", Scenes.Add<UnityEngine.ParticleSystem>(go, "Left Hand"), "_rightHandParticles", Scenes.Add<UnityEngine.ParticleSystem>(go, "Right Hand"),
 					"_glowRenderer", glow, "_orbParent", orbs.transform,
-					"_orbs", new[] { Scenes.Add<UnityEngine.ParticleSystem>(orbs, "Orb 1"), Scenes.Add<UnityEngine.ParticleSystem>(orbs, "Orb 2"), Scenes.Add<UnityEngine.ParticleSystem>(orbs, "Orb 3") },
+					"_orbs", new[] { Orb(orbs, "Orb 1"), Orb(orbs, "Orb 2"), Orb(orbs, "Orb 3") },
 					"_introFlashSound", flash, "_fadingInSound", fadeIn, "_diesSound", dies, "_chargingMagicBallSound", Sounds("BossCharge"),
 					"_shootingFireballsSound", Sounds("BossShoot"), "_takesDamageSound", Sounds("BossHurt"), "_burningLoopSounds", Sounds("OrbBurn"),
 					"_extinguishedSound", Sound("OrbOut"), "_chargeIntoBlowSound", Sound("BossCharge"), "_getsHitByIceWhenBurningSounds", Sounds("OrbOut"),
@@ -304,6 +304,14 @@ public static class Prefabs
 			hurtBox.ChangeTags(CollisionTags.Boss, hurtBy);
 			return parts(go);
 		});
+	}
+
+	// An orb that burns round TheLichousTurnip while it chases Ittle.
+	private static UnityEngine.ParticleSystem Orb(GameObject parent, string name)
+	{
+		UnityEngine.ParticleSystem orb = Scenes.Add<UnityEngine.ParticleSystem>(parent, name);
+		orb.playOnAwake = false;
+		return orb;
 	}
 
 	// A magic ball that a weapon sends back: its collider, particles, bounce sound and the fields of its sounds.

@@ -53,12 +53,14 @@ namespace Game.Tests
 			return boss;
 		}
 
-		// The boss dies: the world camera goes to it and back, its music ends and the room's monster door opens.
+		// The boss dies: the world camera goes to it and back, confetti flies (not for MechaItan, who fades away), its music
+		// ends and the room's monster door opens.
 		private static void Dies(Enemy boss)
 		{
 			Until(() => Services.WorldCamera.IsDetached, 60);
 			Until(() => !Services.WorldCamera.IsDetached, 900);
 			Assert.False(boss.IsAlive);
+			Assert.Equal(!(boss is MechaItan), Shows("BossConfetti"));
 			Assert.DoesNotContain(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
 			Until(() => All<NewDoor>().Single().IsOpen, 120);
 		}
@@ -169,7 +171,6 @@ namespace Game.Tests
 			}
 
 			Dies(ruby);
-			Assert.True(Shows("BossConfetti"));
 			Assert.Empty(exceptions);
 		}
 
