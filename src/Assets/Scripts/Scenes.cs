@@ -99,7 +99,8 @@ public static class Scenes
 	private static AudioManager AudioManager(GameObject services)
 	{
 		AudioManager audioManager = Add<AudioManager>(services, "Audio Manager");
-		Set(audioManager, "_reverbZones", new[] { Reverb("MAINPATH", "Plain"), Reverb("CAVE", "Cave"), Reverb("ICE", "Stoneroom", "StoneCorridor") });
+		Set(audioManager, "_reverbZones", new[] { Reverb("MAINPATH", "Plain"), Reverb("CAVE", "Cave"), Reverb("ICE", "Stoneroom", "StoneCorridor"),
+			Reverb("FIRE", "Cave"), Reverb("PORTAL", "Forest"), Reverb("CASTLE", "Hallway", "Room") });
 		MenuSounds(services);
 		return audioManager;
 	}
