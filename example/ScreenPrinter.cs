@@ -87,6 +87,7 @@ internal static class ScreenPrinter
 			Console.WriteLine("screen: " + Input.Manager.CurrentLayer + (PauseMenuController.IsShowing ? " (pause menu)" : ""));
 		}
 		PrintMenus();
+		PrintShopAndCutscene();
 		foreach (TextMesh text in UnityEngine.Object.FindObjectsOfType(typeof(TextMesh)))
 		{
 			Renderer drawn = text.GetComponent<Renderer>();
@@ -154,6 +155,40 @@ internal static class ScreenPrinter
 			foreach (PauseMenuSelectable item in pause.ActualLayer.GetComponentsInChildren<PauseMenuSelectable>())
 				items.Add(MenuItem(item, item.X == pause.ActualLayer.X && item.Y == pause.ActualLayer.Y));
 			Console.WriteLine("menu: pause " + pause.Layer + ": " + string.Join(", ", items));
+		}
+	}
+
+	// Itan's shop while Ittle is in it: where she stands, the tools (and raft) on their stands, the one she stands at (raised),
+	// whether the signs to accept or decline a sale are up, and the fly cutscene. A cutscene: its four portraits (left: Ittle's
+	// side, then who she meets) and who speaks.
+	private static void PrintShopAndCutscene()
+	{
+		ItansShoppe shop = Services.World == null ? null : Services.World.ItansShoppe as ItansShoppe;
+		if (shop != null && shop.IsInItan)
+		{
+			Transform container = shop.Ittle.transform.parent;
+			List<string> items = new List<string>();
+			foreach (Transform layer in container.Find("LayersScaler/Layers"))
+				if (layer.name.StartsWith("Layer2-") && layer.gameObject.activeInHierarchy)
+					items.Add(string.Format(CultureInfo.InvariantCulture, "{0} at {1:0.##}", layer.name.Substring(7), layer.position.x));
+			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "shop: ittle at {0:0.##}, on display: {1}; selected {2}{3}{4}",
+				shop.Ittle.transform.position.x, string.Join(", ", items), shop.SelectedItem,
+				container.Find("AcceptRoot").gameObject.activeInHierarchy ? "; accept or decline" : "",
+				container.Find("FlyCutscene/Ittle").gameObject.activeInHierarchy ? "; flying" : ""));
+		}
+		GameObject cutscene = GameObject.Find("Cutscene Camera");
+		if (cutscene != null)
+		{
+			List<string> portraits = new List<string>();
+			foreach (string side in new[] { "Left", "Left Back", "Right", "Right Back" })
+			{
+				PackedSprite portrait = cutscene.transform.Find(side).GetComponent<PackedSprite>();
+				portraits.Add(portrait.CurAnimIndex >= 0 ? portrait.animations[portrait.CurAnimIndex].name : "-");
+			}
+			Renderer pointer = cutscene.transform.Find("Pointer").GetComponent<Renderer>();
+			float x = pointer.transform.localPosition.x;
+			string speaks = pointer.material.color.a == 0f ? "nobody" : (x < 0 ? "left" : "right") + (Mathf.Abs(x) > 60f ? " back" : "");
+			Console.WriteLine("cutscene: " + portraits[0] + ", " + portraits[1] + " | " + portraits[2] + ", " + portraits[3] + "; " + speaks + " speaks");
 		}
 	}
 
@@ -250,6 +285,14 @@ internal static class ScreenPrinter
 			gained.Add("ice wand");
 		if (profile.PortalWandUnlocked.Value)
 			gained.Add("portal wand");
+		foreach (string tool in new[] { "FireSword", "PortalWand", "IceWand" })
+			if (((Profile.Progress)typeof(Profile).GetProperty(tool + "Bought").GetValue(profile)).Value)
+				gained.Add(tool + " bought");
+		if (profile.GotArtifact.Value)
+			gained.Add("artifact");
+		for (int i = 1; i <= 40; i++)
+			if (profile.IsCutsceneWatched(i - 1))
+				gained.Add("cutscene " + i + " seen");
 		foreach (RoomVariable<bool> chest in profile.Chests)
 			gained.Add("chest open in " + chest.ZoneID + " " + chest.FloorIndex + " " + chest.RoomX + "," + chest.RoomY);
 		Console.WriteLine("profile: " + string.Join(", ", gained));

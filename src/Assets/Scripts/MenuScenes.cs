@@ -12,7 +12,8 @@ public static class MenuScenes
 
 	private static void Start()
 	{
-		new GameObject("Profile Manager").AddComponent<ProfileManager>();
+		// Tagged as the start's: Restart, at the end of the game, clears it away before the start screen makes it anew.
+		new GameObject("Profile Manager").AddComponent<ProfileManager>().tag = "Startup";
 		new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
 
 		GameObject menu = new GameObject("Main Menu");

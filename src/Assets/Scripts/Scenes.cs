@@ -23,6 +23,8 @@ public static class Scenes
 		EngineHost.RegisterScene("World", World);
 		EngineHost.RegisterScene("IOSStartup", IOSStartup);
 		MenuScenes.Register();
+		CutsceneScenes.Register();
+		ShopPrefabs.Register();
 		if (LogUrl != null)
 			Log();
 	}
@@ -32,7 +34,7 @@ public static class Scenes
 		if (GameObject.Find("Profile Manager") == null)
 		{
 			// The World scene started on its own plays save slot 1, as the main menu would.
-			new GameObject("Profile Manager").AddComponent<ProfileManager>();
+			new GameObject("Profile Manager").AddComponent<ProfileManager>().tag = "Startup";
 			new GameObject("Play Slot").AddComponent<PlaySlot>();
 			return;
 		}
@@ -145,7 +147,8 @@ public static class Scenes
 		Set(particleSystemManager, "_particleSystems", Prefabs.ParticleSystems("BlockSpark", "SparkTrigger",
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
 			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle",
-			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake"));
+			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake",
+			"ItanCeilingDust", "ItanFlyCutsceneEject", "ItanFlyCutsceneLandForest", "ItanFlyCutsceneLandTemple", "ItanFlyCutsceneLandVolcano"));
 		return particleSystemManager;
 	}
 
@@ -267,7 +270,7 @@ public static class Scenes
 	}
 
 	// A text of the game's strings, with its font.
-	private static ConfigText Text(GameObject parent, string name)
+	internal static ConfigText Text(GameObject parent, string name)
 	{
 		ConfigText text = Add<ConfigText>(parent, name);
 		text.GetComponent<TextMesh>().font = new Font();
@@ -275,7 +278,7 @@ public static class Scenes
 	}
 
 	// An instance of a sprite of Resources/Sprites.txt.
-	private static PackedSprite Sprite(string sprite, Transform parent, string name)
+	internal static PackedSprite Sprite(string sprite, Transform parent, string name)
 	{
 		PackedSprite instance = (PackedSprite)Object.Instantiate(Resources.Load(SpriteResource.Folder + sprite, typeof(PackedSprite)));
 		instance.name = name;
@@ -284,7 +287,7 @@ public static class Scenes
 	}
 
 	// A part that is only drawn.
-	private static GameObject Drawn(GameObject parent, string name)
+	internal static GameObject Drawn(GameObject parent, string name)
 	{
 		MeshRenderer renderer = Add<MeshRenderer>(parent, name);
 		Prefabs.Drawn(renderer);

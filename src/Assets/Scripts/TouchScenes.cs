@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The game's start for the touch controls: the ClickObjectOwner of the HUD, the pause menu and the main menu, and on a
-// touch platform what is pressed on the screen: the HUD's pad, tool buttons and pause chord (two fingers on the top
-// corners), the menus' items and volume bars, and the control help, which a tap closes. The HUD camera shows 720 pixels
-// to a unit around the middle of the screen; the main menu's camera 180.
+// The game's start for the touch controls: the ClickObjectOwner of the HUD, the pause menu, the main menu and Itan's shop,
+// and on a touch platform what is pressed on the screen: the HUD's pad, tool buttons and pause chord (two fingers on the
+// top corners), the menus' items and volume bars, the control help, which a tap closes, and the shop's signs. The HUD
+// camera shows 720 pixels to a unit around the middle of the screen; the main menu's camera 180.
 public static class TouchScenes
 {
 	public static void World()
@@ -59,6 +59,24 @@ public static class TouchScenes
 		camera.transform.position = new Vector3(2f, -0.9f, -10f);
 		foreach (MainMenuSelectable item in menu.GetComponentsInChildren<MainMenuSelectable>())
 			Clickable(item);
+	}
+
+	// Itan's shop, seen by its ItanCamera: on a touch platform its signs to accept (over Itan's counter) and decline (to the
+	// right of it) a sale, which tell Ittle of the shop as her GUI_ buttons.
+	public static void Shop(GameObject container)
+	{
+		Owner(container, "ItanCamera", Input.Layer.HUD);
+		if (!Platform.HasTouch)
+			return;
+
+		GameObject ittle = container.transform.Find("ItanPlayer").gameObject;
+		foreach (string sign in new[] { "Accept", "Decline" })
+		{
+			GameObject root = container.transform.Find(sign + "Root").gameObject;
+			Box(root, Vector3.zero, new Vector3(1.5f, 1f, 1f));
+			root.AddComponent<ClickableObject>();
+			Scenes.Set(root.AddComponent<ClickMessage>(), new object[] { "_target", ittle, "_function", "GUI_Buy" + sign });
+		}
 	}
 
 	private static void Owner(GameObject parent, string camera, Input.Layer layer)

@@ -31,7 +31,7 @@ namespace Game.Tests
 			Assert.Null(floor.GetRoom(0, 0));
 			Assert.Same(start, world.ActiveRoomID);
 			Assert.Equal(new[] { "PlayerSpawn 76,58", "Animation 71,57", "Animation 81,61", "Block 73,60" }, Objects(start));
-			Assert.Equal(new[] { "Block 75,44", "Block 77,44", "Animation 80,46", "PressurePad 81,46", "NewDoor 81,40", "ZoneDoor 71,40" }, Objects(north));
+			Assert.Equal(new[] { "Block 75,44", "Block 77,44", "Animation 80,46", "PressurePad 81,46", "NewDoor 81,40", "ZoneDoor 71,40", "ZoneDoor 79,51" }, Objects(north));
 
 			Assert.True(north.GetTriggerGroup(1).IsAllTriggersOn);
 			Assert.False(north.Data.MonsterTriggerGroup.IsAllTriggersOn);

@@ -41,6 +41,10 @@ namespace World
 				TransportationObjectType type = (TransportationObjectType)Enum.Parse(typeof(TransportationObjectType), entry.Type);
 				Vector2 playerPosition = Core.Utility.Position.ToWorldPosition(new Point(entry.X, entry.Y)) + new Vector2(0.5f, 0.5f);
 				endpoints.Add(entry.Name, new TransportationObjectHolder(type, entry.Room, playerPosition));
+
+				ETeleportDestinations destination;
+				if (Enum.TryParse(entry.Name, out destination))
+					world.TeleportDestinations[destination] = endpoints[entry.Name];
 			}
 
 			foreach (Variable link in parser.Links)

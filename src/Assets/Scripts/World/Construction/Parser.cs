@@ -15,6 +15,7 @@ namespace World.Construction
 	//   group ID [Gates=true]                       a trigger group of the room
 	//   monsters ID                                 the id of the room's monster group (default -1)
 	//   entry NAME TYPE X Y                         a TransportationObjectType endpoint of the room, the player's tile
+	//                                               (named FireSword, PortalWand or IceWand: where Itan's spring lands Ittle)
 	//   link NAME NAME                              two endpoints that lead to each other
 	//   object TYPE X Y [Property=Value ...]        an ObjectType on the tile, its properties handed on
 	//   map TYPE X Y                                a MapTile that the floor's map shows on the tile (absolute)

@@ -22,6 +22,7 @@ namespace World.Implementations
 		public World(List<Zone> zones, global::Room roomPrefab, IProfile profile)
 		{
 			Zones = zones;
+			TeleportDestinations = new Dictionary<ETeleportDestinations, ITransportationObject>();
 			this.roomPrefab = roomPrefab;
 			this.profile = profile;
 		}
@@ -38,6 +39,9 @@ namespace World.Implementations
 		public bool TransitionActive { get; private set; }
 		public ITransportationObject LastUsedEntryObject { get; private set; }
 		public IItansShoppe ItansShoppe { get; set; }
+
+		// Where Itan's spring lands Ittle with a tool she bought: the world data's entries named after the destination.
+		public Dictionary<ETeleportDestinations, ITransportationObject> TeleportDestinations { get; private set; }
 
 		public Zone GetZone(string name)
 		{
@@ -175,14 +179,27 @@ namespace World.Implementations
 				return;
 
 			ITransportationObject target = triggeredObject.Target;
-			if (target == null)
-				throw new System.NotImplementedException();
-
 			TransitionActive = true;
-			if (target.RoomID.Data.Floor == ActiveFloor && (triggeredObject.TransportationType == TransportationObjectType.EdgeScroll || triggeredObject.TransportationType == TransportationObjectType.Door))
+			if (target == null)
+				// Itan's shop: for the world a restart of the room (the shop fades itself), with the shop in between.
+				Services.CoroutineManager.StartCoroutine(ZoneTransition(triggeredObject, null, true, false));
+			else if (target.RoomID.Data.Floor == ActiveFloor && (triggeredObject.TransportationType == TransportationObjectType.EdgeScroll || triggeredObject.TransportationType == TransportationObjectType.Door))
 				Services.CoroutineManager.StartCoroutine(RoomTransition(triggeredObject, target));
 			else
 				Services.CoroutineManager.StartCoroutine(ZoneTransition(triggeredObject, target, false, false));
+		}
+
+		private IEnumerator VisitItansShoppe()
+		{
+			ItansShoppe.Initialize();
+			ItansShoppe.Intro();
+			while (!ItansShoppe.Tick())
+				yield return null;
+
+			ItansShoppe.Outro();
+			while (ItansShoppe.IsAnimating)
+				yield return null;
+			ItansShoppe.Cleanup();
 		}
 
 		public void RestartRoom(bool instant = false)
@@ -250,11 +267,11 @@ namespace World.Implementations
 		}
 
 		// A change of zone or floor fades the post-process overlay out and in again with the curtains; a restart of the
-		// room leaves the fade to what restarts it (Ittle's death fades on its own).
+		// room leaves the fade to what restarts it (Ittle's death fades on its own). No target: Itan's shop is visited
+		// between the rooms, and where Ittle leaves it decides the room she comes back to.
 		private IEnumerator ZoneTransition(ITransportationObject triggeredObject, ITransportationObject target, bool restartingRoom, bool instant)
 		{
 			IRoom oldRoom = ActiveRoom;
-			Room targetRoom = (Room)target.RoomID;
 
 			yield return PreTransition(triggeredObject, restartingRoom, null);
 
@@ -276,6 +293,23 @@ namespace World.Implementations
 
 			ForEachObject(o => o.ZoneTransitionFadeOutEnd());
 			oldRoom.ExitTransitionEnd();
+
+			if (target == null)
+			{
+				yield return VisitItansShoppe();
+				if (ItansShoppe.QuitToOutro)
+					yield break;
+
+				if (!TeleportDestinations.TryGetValue(ItansShoppe.TeleportDestination, out target))
+					target = triggeredObject;
+				// The fly cutscene turns the HUD camera off for its flight.
+				Services.HUDCamera.gameObject.active = true;
+				RoomSetupData data = target.RoomID.Data;
+				Services.Player.Character.SetFeetPosition(target.PlayerPosition);
+				Services.AudioManager.MusicPlayer.PlayerStart(data.Floor.Zone.Name, data.Floor.Index, data.Index);
+			}
+
+			Room targetRoom = (Room)target.RoomID;
 			DestroyRoom(oldRoom, true);
 
 			SetActiveRoom(targetRoom);
