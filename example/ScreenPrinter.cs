@@ -285,9 +285,12 @@ internal static class ScreenPrinter
 			gained.Add("ice wand");
 		if (profile.PortalWandUnlocked.Value)
 			gained.Add("portal wand");
-		foreach (string tool in new[] { "FireSword", "PortalWand", "IceWand" })
-			if (((Profile.Progress)typeof(Profile).GetProperty(tool + "Bought").GetValue(profile)).Value)
-				gained.Add(tool + " bought");
+		if (profile.FireSwordBought.Value)
+			gained.Add("fire sword bought");
+		if (profile.PortalWandBought.Value)
+			gained.Add("portal wand bought");
+		if (profile.IceWandBought.Value)
+			gained.Add("ice wand bought");
 		if (profile.GotArtifact.Value)
 			gained.Add("artifact");
 		for (int i = 1; i <= 40; i++)
