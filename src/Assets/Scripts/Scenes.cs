@@ -24,6 +24,8 @@ public static class Scenes
 		EngineHost.RegisterScene("World", World);
 		EngineHost.RegisterScene("IOSStartup", IOSStartup);
 		MenuScenes.Register();
+		CutsceneScenes.Register();
+		ShopPrefabs.Register();
 		if (LogUrl != null)
 			Log();
 	}
@@ -33,7 +35,7 @@ public static class Scenes
 		if (GameObject.Find("Profile Manager") == null)
 		{
 			// The World scene started on its own plays save slot 1, as the main menu would.
-			new GameObject("Profile Manager").AddComponent<ProfileManager>();
+			new GameObject("Profile Manager").AddComponent<ProfileManager>().tag = "Startup";
 			new GameObject("Play Slot").AddComponent<PlaySlot>();
 			return;
 		}
@@ -150,7 +152,8 @@ public static class Scenes
 			"IceBullet", "IceMirror", "IceBreakSmall", "EnemyMelt", "BlockDustHorizontal", "BlockDustVertical", "SandBlast",
 			"TeleportTargetGlow", "TeleportTargetFrozen", "TeleportTargetTeleport", "WarpOutParticle",
 			"CrystalHit", "CrystalLock", "FireBasin", "Explosion", "StoneBrake",
-			"EnemySpawn", "EnemyDie", "EnemyFlySmoke", "EnemyFrozen", "LaserHit", "Vapor", "TitanFallImpact", "AirSmokeTrail", "MagmaBall")
+			"EnemySpawn", "EnemyDie", "EnemyFlySmoke", "EnemyFrozen", "LaserHit", "Vapor", "TitanFallImpact", "AirSmokeTrail", "MagmaBall",
+			"ItanCeilingDust", "ItanFlyCutsceneEject", "ItanFlyCutsceneLandForest", "ItanFlyCutsceneLandTemple", "ItanFlyCutsceneLandVolcano")
 			.Concat(Prefabs.BossParticleSystems()).ToArray());
 		return particleSystemManager;
 	}
@@ -273,7 +276,7 @@ public static class Scenes
 	}
 
 	// A text of the game's strings, with its font.
-	private static ConfigText Text(GameObject parent, string name)
+	internal static ConfigText Text(GameObject parent, string name)
 	{
 		ConfigText text = Add<ConfigText>(parent, name);
 		text.GetComponent<TextMesh>().font = new Font();
@@ -281,7 +284,7 @@ public static class Scenes
 	}
 
 	// An instance of a sprite of Resources/Sprites.txt.
-	private static PackedSprite Sprite(string sprite, Transform parent, string name)
+	internal static PackedSprite Sprite(string sprite, Transform parent, string name)
 	{
 		PackedSprite instance = (PackedSprite)Object.Instantiate(Resources.Load(SpriteResource.Folder + sprite, typeof(PackedSprite)));
 		instance.name = name;
@@ -290,7 +293,7 @@ public static class Scenes
 	}
 
 	// A part that is only drawn.
-	private static GameObject Drawn(GameObject parent, string name)
+	internal static GameObject Drawn(GameObject parent, string name)
 	{
 		MeshRenderer renderer = Add<MeshRenderer>(parent, name);
 		Prefabs.Drawn(renderer);

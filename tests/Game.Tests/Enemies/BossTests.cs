@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The bosses in their rooms of the World scene (World.txt: FIRE, PORTAL, ICE floor 0 room 0,1, CASTLE): Ittle, with
+	// The bosses in their rooms of the World scene (World.txt: room 0,1 of FIRE, PORTAL and ICE floor 0, CASTLE 3,2): Ittle, with
 	// sixteen health and the bosses' cutscenes watched (their scenes are not in this project yet), comes in at the room's
 	// door, the middle of its bottom wall.
 	public class BossTests
@@ -142,7 +142,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheRubyChargesAndOnlyTheBombsItsPadDropsHurtIt()
 		{
-			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 0, "FIRE", "ICE");
+			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 1, "FIRE", "ICE");
 			Use(ruby, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
 			Harness.Frames(30);
@@ -153,9 +153,9 @@ namespace Game.Tests
 			for (int health = 4; health > 0; health--)
 			{
 				// The pad drops a bomb; Ittle, beside it, lights it when the boss begins its charge at her.
-				WalkTo(20, 22);
+				WalkTo(20, 35);
 				Until(() => All<Bomb>().Any(b => !b.IsDestroying), 60);
-				WalkTo(24, 15);
+				WalkTo(24, 28);
 				Until(() => Playing(ruby) == "TellUp", 3000);
 				Use("RightArrow", "Attack");
 				Until(() => ruby.Character.Health < health, 200);
@@ -177,7 +177,7 @@ namespace Game.Tests
 		[Fact]
 		public void DeerJennyIsHurtOnlyByHerOwnBallSentBack()
 		{
-			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 0, "FIRE", "ICE");
+			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 1, "FIRE", "ICE");
 			Use(jenny, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
 			Until(() => All<MagicOrb>().Any(), 600);
@@ -185,7 +185,7 @@ namespace Game.Tests
 			Assert.Equal(3, jenny.Character.Health);
 
 			// She shows the way her ball will fly; Ittle waits in its way and, as it comes, turns to it and swings.
-			Dictionary<string, Point> ways = new Dictionary<string, Point> { { "Right", new Point(29, 18) }, { "Left", new Point(21, 18) }, { "Up", new Point(25, 15) }, { "Down", new Point(25, 22) } };
+			Dictionary<string, Point> ways = new Dictionary<string, Point> { { "Right", new Point(29, 31) }, { "Left", new Point(21, 31) }, { "Up", new Point(25, 28) }, { "Down", new Point(25, 35) } };
 			System.Func<bool> near = () => Flying<DeerJennyMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
 			for (int round = 0; round < 6 && jenny.IsAlive; round++)
 			{
