@@ -8,8 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The bosses in their rooms of the World scene (World.txt: room 0,1 of FIRE, PORTAL and ICE floor 0, CASTLE 3,2): Ittle, with
-	// sixteen health and the bosses' cutscenes watched (their scenes are not in this project yet), comes in at the room's
-	// door, the middle of its bottom wall.
+	// sixteen health and the cutscene of the first heart watched, comes in at the room's door, the middle of its bottom wall.
 	public class BossTests
 	{
 		private readonly List<string> exceptions = new List<string>();
@@ -27,14 +26,14 @@ namespace Game.Tests
 			Profile profile = Services.ProfileManager.ActiveProfile;
 			profile.PaperPieces = 12;
 			Ittle.SetHealth(16);
-			foreach (int cutscene in new[] { 10, 11, Cutscene.BossHere, 16, 20, 21 })
-				profile.SetCutsceneWatched(cutscene - 1, true);
+			profile.SetCutsceneWatched(15, true);
 		}
 
 		private static Player Ittle { get { return Services.Player; } }
 
 		// Ittle, with the tools named ("FIRE", "ICE", "PORTAL"), comes in at the door of room x,y of the zone's floor 0;
-		// the intro runs: the world camera goes to the boss, the screen flashes, the boss's music begins.
+		// the intro runs: the world camera goes to the boss, the screen flashes, its cutscene plays, the boss's music begins;
+		// then it fights.
 		private static T Enter<T>(string zone, int x, int y, params string[] tools) where T : Enemy
 		{
 			Profile profile = Services.ProfileManager.ActiveProfile;
@@ -47,22 +46,42 @@ namespace Game.Tests
 			T boss = ((Room)Services.World.ActiveRoom).Enemies.OfType<T>().Single();
 			Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
 			Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
+			PagesThroughCutscene(600);
 			Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
 			Assert.Contains(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
 			Until(() => !Services.WorldCamera.IsDetached, 200);
+			Harness.Frames(90);
 			return boss;
 		}
 
-		// The boss dies: the world camera goes to it and back, confetti flies (not for MechaItan, who fades away), its music
-		// ends and the room's monster door opens.
+		// The boss dies: the world camera goes to it (Ittle pages through the cutscene MechaItan's death plays) and back,
+		// confetti flies (not for MechaItan, who fades away), its music ends and the room's monster door opens.
 		private static void Dies(Enemy boss)
 		{
 			Until(() => Services.WorldCamera.IsDetached, 60);
-			Until(() => !Services.WorldCamera.IsDetached, 900);
+			for (int i = 0; i < 900 && Services.WorldCamera.IsDetached; i++)
+			{
+				if (Input.Manager.CurrentLayer == Input.Layer.Cutscene)
+					PagesThroughCutscene(0);
+				Harness.Frames();
+			}
 			Assert.False(boss.IsAlive);
 			Assert.Equal(!(boss is MechaItan), Shows("BossConfetti"));
 			Assert.DoesNotContain(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
-			Until(() => All<NewDoor>().Single().IsOpen, 120);
+			Until(() => All<NewDoor>().Single().IsOpen, 600);
+		}
+
+		// A cutscene begins within the frames; Ittle pages through it.
+		private static void PagesThroughCutscene(int within)
+		{
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.Cutscene, within);
+			for (int i = 0; i < 60 && Input.Manager.CurrentLayer == Input.Layer.Cutscene; i++)
+			{
+				Hold(1, "Attack");
+				Harness.Frames(20);
+			}
+			Assert.NotEqual(Input.Layer.Cutscene, Input.Manager.CurrentLayer);
+			Harness.Frames(30);
 		}
 
 		private static void Hold(int frames, params string[] names)
@@ -258,6 +277,7 @@ namespace Game.Tests
 			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
 			Until(() => !itan.IsAlive, 600);
 			Dies(itan);
+			Assert.True(Services.ProfileManager.ActiveProfile.IsCutsceneWatched(20));
 
 			// Once Ittle has opened the chest he drops, the stairs up come down.
 			WalkTo(77, 47);
