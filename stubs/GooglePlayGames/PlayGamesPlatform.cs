@@ -19,7 +19,7 @@ namespace GooglePlayGames
 		// Every score, achievement and UI request the game sent, in order ("score <board> <value>", "achievement <id>", ...).
 		public readonly List<string> Reported = new List<string>();
 
-		private PlayGamesPlatform(PlayGamesClientConfiguration configuration)
+		private PlayGamesPlatform()
 		{
 			_localUser = new LocalUser(this);
 			_savedGame = new SavedGameClient(this);
@@ -41,7 +41,7 @@ namespace GooglePlayGames
 
 		public static void InitializeInstance(PlayGamesClientConfiguration configuration)
 		{
-			_instance = new PlayGamesPlatform(configuration);
+			_instance = new PlayGamesPlatform();
 		}
 
 		public static PlayGamesPlatform Activate()

@@ -1,6 +1,5 @@
 // Stand-in for SpriteManager 2's PackedSprite: a sprite whose animations come from a packed atlas; holds its UVAnimations.
 using System;
-using UnityEngine;
 
 public class PackedSprite : SpriteBase
 {

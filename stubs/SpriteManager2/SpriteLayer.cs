@@ -7,6 +7,5 @@ public enum SpriteLayer
 	Two,
 	Three,
 	Four,
-	Five,
 	PostFive
 }

@@ -1,14 +1,12 @@
-// Stand-in for the Steam client API (Steamworks): keeps the achievements, stats and leaderboard scores the game sends, so a test can read them; no network.
+// Stand-in for the Steam client API (Steamworks): keeps the achievements and leaderboard scores the game sends, so a test can read them; stats go nowhere; no network.
 using System.Collections.Generic;
 
 public static class SteamStandIn
 {
 	private static readonly HashSet<string> achievements = new HashSet<string>();
-	private static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
 	private static readonly Dictionary<string, int> leaderboardScores = new Dictionary<string, int>();
 
 	public static IReadOnlyCollection<string> Achievements { get { return achievements; } }
-	public static IReadOnlyDictionary<string, int> Stats { get { return stats; } }
 	public static IReadOnlyDictionary<string, int> LeaderboardScores { get { return leaderboardScores; } }
 
 	public static void SetAchievement(string name)
@@ -18,7 +16,6 @@ public static class SteamStandIn
 
 	public static void SetStat(string name, int value)
 	{
-		stats[name] = value;
 	}
 
 	public static void UploadLeaderboardScore(string leaderboard, int score)
@@ -29,7 +26,6 @@ public static class SteamStandIn
 	public static void Clear()
 	{
 		achievements.Clear();
-		stats.Clear();
 		leaderboardScores.Clear();
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.AnimationClip (Unity engine): a keyframed animation's length and wrap mode, and the curves that
-// set a component's field or property of the animated object (or of a child by path) while it plays.
+// Stand-in for UnityEngine.AnimationClip (Unity engine): a keyframed animation's length, and the curves that set a component's
+// field of the animated object (or of a child by path) while it plays.
 using System;
 using System.Collections.Generic;
 
@@ -18,8 +18,6 @@ namespace UnityEngine
 		internal readonly List<Binding> bindings = new List<Binding>();
 
 		public float length { get; set; }
-
-		public WrapMode wrapMode { get; set; }
 
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
 		{

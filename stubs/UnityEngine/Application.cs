@@ -9,9 +9,9 @@ namespace UnityEngine
 
 		public static string loadedLevelName { get; internal set; } = "";
 
-		public static int targetFrameRate { get; set; } = -1;
+		public static int targetFrameRate { get; set; }
 
-		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
+		public static ThreadPriority backgroundLoadingPriority { get; set; }
 
 		public static bool isEditor
 		{
@@ -86,8 +86,6 @@ namespace UnityEngine
 		{
 			_logCallback = null;
 			loadedLevelName = "";
-			targetFrameRate = -1;
-			backgroundLoadingPriority = ThreadPriority.BelowNormal;
 		}
 	}
 }

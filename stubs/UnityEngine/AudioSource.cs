@@ -6,10 +6,9 @@ namespace UnityEngine
 {
 	public class AudioSource : Behaviour
 	{
-		[SerializeField] private AudioClip _clip;
-		[SerializeField] private float _volume = 1f;
-		[SerializeField] private bool _loop;
-		[SerializeField] private bool _playOnAwake = true;
+		private AudioClip _clip;
+		private float _volume = 1f;
+		private bool _loop;
 
 		[NonSerialized] private bool _playing;
 		[NonSerialized] private float _startTime;
@@ -45,12 +44,6 @@ namespace UnityEngine
 				Refresh();
 				_loop = value;
 			}
-		}
-
-		public bool playOnAwake
-		{
-			get { return _playOnAwake; }
-			set { _playOnAwake = value; }
 		}
 
 		public bool isPlaying
@@ -148,7 +141,7 @@ namespace UnityEngine
 
 		private void OnEnable()
 		{
-			if (_playOnAwake && !_playing)
+			if (!_playing)
 			{
 				Play();
 			}

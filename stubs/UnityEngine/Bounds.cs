@@ -18,19 +18,11 @@ namespace UnityEngine
 		public Vector3 center
 		{
 			get { return _center; }
-			set { _center = value; }
-		}
-
-		public Vector3 extents
-		{
-			get { return _extents; }
-			set { _extents = value; }
 		}
 
 		public Vector3 size
 		{
 			get { return _extents * 2f; }
-			set { _extents = value * 0.5f; }
 		}
 
 		public Vector3 min
@@ -85,11 +77,6 @@ namespace UnityEngine
 			}
 			distance = Mathf.Max(near, 0f);
 			return true;
-		}
-
-		public override string ToString()
-		{
-			return string.Format("Center: {0}, Extents: {1}", _center, _extents);
 		}
 	}
 }

@@ -3,24 +3,13 @@ namespace UnityEngine
 {
 	public class BoxCollider : Collider
 	{
-		[SerializeField] private Vector3 _center = Vector3.zero;
-		[SerializeField] private Vector3 _size = Vector3.one;
+		public Vector3 center { get; set; }
 
-		public Vector3 center
-		{
-			get { return _center; }
-			set { _center = value; }
-		}
-
-		public Vector3 size
-		{
-			get { return _size; }
-			set { _size = value; }
-		}
+		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override Bounds LocalBox
 		{
-			get { return new Bounds(_center, _size); }
+			get { return new Bounds(center, size); }
 		}
 	}
 }

@@ -5,12 +5,8 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		[SerializeField] private bool _orthographic;
-		[SerializeField] private float _orthographicSize = 5f;
-		[SerializeField] private float _fieldOfView = 60f;
-		[SerializeField] private float _nearClipPlane = 0.3f;
-		[SerializeField] private Rect _rect = new Rect(0f, 0f, 1f, 1f);
-		[SerializeField] private RenderTexture _targetTexture;
+		private const float FieldOfView = 60f;
+
 		[NonSerialized] private float _aspect;
 		[NonSerialized] private bool _aspectSet;
 
@@ -31,53 +27,27 @@ namespace UnityEngine
 			}
 		}
 
-		public bool orthographic
-		{
-			get { return _orthographic; }
-			set { _orthographic = value; }
-		}
+		public bool orthographic { get; set; }
 
-		public float orthographicSize
-		{
-			get { return _orthographicSize; }
-			set { _orthographicSize = value; }
-		}
+		public float orthographicSize { get; set; } = 5f;
 
-		public float fieldOfView
-		{
-			get { return _fieldOfView; }
-			set { _fieldOfView = value; }
-		}
-
-		public float nearClipPlane
-		{
-			get { return _nearClipPlane; }
-			set { _nearClipPlane = value; }
-		}
+		public float nearClipPlane { get; } = 0.3f;
 
 		// The part of the screen (or target texture) drawn into, from 0 to 1.
-		public Rect rect
-		{
-			get { return _rect; }
-			set { _rect = value; }
-		}
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-		public RenderTexture targetTexture
-		{
-			get { return _targetTexture; }
-			set { _targetTexture = value; }
-		}
+		public RenderTexture targetTexture { get; set; }
 
 		public Rect pixelRect
 		{
 			get
 			{
-				float w = _targetTexture != null ? _targetTexture.width : Screen.width;
-				float h = _targetTexture != null ? _targetTexture.height : Screen.height;
-				float xMin = Mathf.Clamp01(_rect.xMin) * w;
-				float yMin = Mathf.Clamp01(_rect.yMin) * h;
-				float xMax = Mathf.Clamp01(_rect.xMax) * w;
-				float yMax = Mathf.Clamp01(_rect.yMax) * h;
+				float w = targetTexture != null ? targetTexture.width : Screen.width;
+				float h = targetTexture != null ? targetTexture.height : Screen.height;
+				float xMin = Mathf.Clamp01(rect.xMin) * w;
+				float yMin = Mathf.Clamp01(rect.yMin) * h;
+				float xMax = Mathf.Clamp01(rect.xMax) * w;
+				float yMax = Mathf.Clamp01(rect.yMax) * h;
 				return new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
 			}
 		}
@@ -104,7 +74,7 @@ namespace UnityEngine
 		// Half the height of the view at the distance (in the camera's space).
 		private float HalfHeight(float distance)
 		{
-			return _orthographic ? _orthographicSize : distance * Mathf.Tan(_fieldOfView * 0.5f * Mathf.Deg2Rad);
+			return orthographic ? orthographicSize : distance * Mathf.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
 		}
 
 		private Vector3 ToCamera(Vector3 world)
@@ -141,12 +111,7 @@ namespace UnityEngine
 			return new Vector3(r.x + viewport.x * r.width, r.y + viewport.y * r.height, viewport.z);
 		}
 
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
+		private Vector3 ScreenToViewportPoint(Vector3 position)
 		{
 			Rect r = pixelRect;
 			return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
@@ -156,9 +121,9 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			Vector3 viewport = ScreenToViewportPoint(position);
-			viewport.z = _nearClipPlane;
+			viewport.z = nearClipPlane;
 			Vector3 origin = ViewportToWorldPoint(viewport);
-			Vector3 direction = _orthographic ? transform.rotation * Vector3.forward : origin - transform.position;
+			Vector3 direction = orthographic ? transform.rotation * Vector3.forward : origin - transform.position;
 			return new Ray(origin, direction);
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Instantiate: deep-copies a GameObject tree (or another object) and points references inside it at the copies.
+// Stand-in for the Unity engine's Instantiate: deep-copies a GameObject tree and points references inside it at the copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,22 +19,9 @@ namespace UnityEngine
 			{
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			}
-			GameObject sourceRoot = original as GameObject;
 			Component sourceComponent = original as Component;
-			if (sourceComponent != null)
-			{
-				sourceRoot = sourceComponent.gameObject;
-			}
-			if (sourceRoot == null)
-			{
-				Object copy = (Object)CreateInstance(original.GetType());
-				Dictionary<Object, Object> none = new Dictionary<Object, Object>();
-				CopyFields(original, copy, typeof(Object), none);
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
-
-			Dictionary<Object, Object> map = new Dictionary<Object, Object>(new ReferenceComparer());
+			GameObject sourceRoot = sourceComponent != null ? sourceComponent.gameObject : (GameObject)original;
+			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			EngineHost.BeginDefer();
 			try
 			{
@@ -44,7 +31,6 @@ namespace UnityEngine
 				Transform target = rootCopy.transform;
 				target.localPosition = position ?? source.position;
 				target.localRotation = rotation ?? source.rotation;
-				target.localScale = source.localScale;
 				foreach (KeyValuePair<Object, Object> pair in map)
 				{
 					if (pair.Key is Component && !(pair.Key is Transform))
@@ -82,11 +68,6 @@ namespace UnityEngine
 					continue;
 				}
 				Component componentCopy = (Component)CreateInstance(c.GetType());
-				Behaviour behaviour = c as Behaviour;
-				if (behaviour != null)
-				{
-					((Behaviour)componentCopy).SetEnabledSilently(behaviour.enabled);
-				}
 				copy.Attach(componentCopy);
 				map[c] = componentCopy;
 			}
@@ -194,16 +175,6 @@ namespace UnityEngine
 				}
 				return copy;
 			}
-			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
-			{
-				IDictionary source = (IDictionary)value;
-				IDictionary copy = (IDictionary)Activator.CreateInstance(type);
-				foreach (DictionaryEntry entry in source)
-				{
-					copy.Add(CopyValue(entry.Key, map), CopyValue(entry.Value, map));
-				}
-				return copy;
-			}
 			if (type.Assembly == _engine)
 			{
 				return value;
@@ -215,19 +186,6 @@ namespace UnityEngine
 				return copy;
 			}
 			return value;
-		}
-
-		private sealed class ReferenceComparer : IEqualityComparer<Object>
-		{
-			public bool Equals(Object a, Object b)
-			{
-				return ReferenceEquals(a, b);
-			}
-
-			public int GetHashCode(Object obj)
-			{
-				return RuntimeHelpers.GetHashCode(obj);
-			}
 		}
 	}
 }

@@ -1,17 +1,9 @@
 // Stand-in for UnityEngine.Collider (Unity engine): a box in the GameObject's space that rays can hit; no physics simulation.
-using System;
-
 namespace UnityEngine
 {
 	public class Collider : Component
 	{
-		[SerializeField] private bool _enabled = true;
-
-		public bool enabled
-		{
-			get { return _enabled; }
-			set { _enabled = value; }
-		}
+		public bool enabled { get; set; } = true;
 
 		// The collider's box in its GameObject's space.
 		internal virtual Bounds LocalBox
@@ -40,7 +32,7 @@ namespace UnityEngine
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = new RaycastHit();
-			if (!_enabled || !gameObject.activeInHierarchy)
+			if (!enabled || !gameObject.activeInHierarchy)
 			{
 				return false;
 			}
@@ -52,14 +44,11 @@ namespace UnityEngine
 				return false;
 			}
 			Vector3 point = transform.TransformPoint(localOrigin + localDirection.normalized * localDistance);
-			float distance = Vector3.Distance(ray.origin, point);
-			if (distance > maxDistance)
+			if (Vector3.Distance(ray.origin, point) > maxDistance)
 			{
 				return false;
 			}
 			hitInfo.point = point;
-			hitInfo.distance = distance;
-			hitInfo.collider = this;
 			return true;
 		}
 	}

@@ -8,32 +8,17 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
-		internal readonly string methodName;
 		internal bool done;
 
 		private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-		private double _resumeTime = double.NegativeInfinity;
 		private Coroutine _waitFor;
 		private AsyncOperation _waitForOperation;
 		private int _lastStepFrame = -1;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
-			this.methodName = methodName;
 			_stack.Push(routine);
-		}
-
-		internal bool Runs(IEnumerator routine)
-		{
-			foreach (IEnumerator e in _stack)
-			{
-				if (ReferenceEquals(e, routine))
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		internal bool Ready
@@ -48,11 +33,7 @@ namespace UnityEngine
 				{
 					return false;
 				}
-				if (_waitForOperation != null && !_waitForOperation.isDone)
-				{
-					return false;
-				}
-				return Time.now + Time.Epsilon >= _resumeTime;
+				return _waitForOperation == null || _waitForOperation.isDone;
 			}
 		}
 
@@ -62,7 +43,6 @@ namespace UnityEngine
 			_lastStepFrame = Time.frameCount;
 			_waitFor = null;
 			_waitForOperation = null;
-			_resumeTime = double.NegativeInfinity;
 			while (!done)
 			{
 				IEnumerator top = _stack.Peek();
@@ -91,13 +71,8 @@ namespace UnityEngine
 					continue;
 				}
 				object current = top.Current;
-				WaitForSeconds wait = current as WaitForSeconds;
 				IEnumerator nested = current as IEnumerator;
-				if (wait != null)
-				{
-					_resumeTime = Time.now + wait.seconds;
-				}
-				else if (current is Coroutine)
+				if (current is Coroutine)
 				{
 					_waitFor = (Coroutine)current;
 				}

@@ -16,10 +16,6 @@ namespace UnityEngine
 		private bool _activeSelf = true;
 		private string _tag = "Untagged";
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, new Type[0])
 		{
 		}
@@ -134,7 +130,7 @@ namespace UnityEngine
 			}
 			foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+				foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
 				{
 					if (required != null && GetComponent(required) == null)
 					{
@@ -243,19 +239,9 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
+		// The game only sends messages that need no receiver.
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			bool received = false;
 			Component[] receivers = activeInHierarchy ? components.ToArray() : new Component[0];
 			foreach (Component c in receivers)
 			{
@@ -264,17 +250,10 @@ namespace UnityEngine
 					continue;
 				}
 				MethodInfo method = Messages.Find(c.GetType(), methodName, value);
-				if (method == null)
+				if (method != null)
 				{
-					continue;
+					Messages.Invoke(c, method, method.GetParameters().Length == 0 ? null : new[] { value });
 				}
-				received = true;
-				object[] args = method.GetParameters().Length == 0 ? null : new[] { value };
-				Messages.Invoke(c, method, args);
-			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
 		}
 

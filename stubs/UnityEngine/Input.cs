@@ -45,26 +45,6 @@ namespace UnityEngine
 			return !_held.Contains(name) && _previous.Contains(name);
 		}
 
-		public static bool anyKey
-		{
-			get { return _held.Count > 0; }
-		}
-
-		public static bool anyKeyDown
-		{
-			get
-			{
-				foreach (string name in _held)
-				{
-					if (!_previous.Contains(name))
-					{
-						return true;
-					}
-				}
-				return false;
-			}
-		}
-
 		public static bool GetKey(KeyCode key)
 		{
 			return Held(key.ToString());
@@ -75,11 +55,6 @@ namespace UnityEngine
 			return Down(key.ToString());
 		}
 
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return Up(key.ToString());
-		}
-
 		public static bool GetButton(string buttonName)
 		{
 			return Held(buttonName);
@@ -88,11 +63,6 @@ namespace UnityEngine
 		public static bool GetButtonDown(string buttonName)
 		{
 			return Down(buttonName);
-		}
-
-		public static bool GetButtonUp(string buttonName)
-		{
-			return Up(buttonName);
 		}
 
 		public static bool GetMouseButton(int button)

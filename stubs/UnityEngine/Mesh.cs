@@ -6,7 +6,6 @@ namespace UnityEngine
 		private Vector3[] _vertices = new Vector3[0];
 		private Vector2[] _uv = new Vector2[0];
 		private int[] _triangles = new int[0];
-		private Bounds _bounds;
 
 		public Mesh()
 		{
@@ -18,17 +17,12 @@ namespace UnityEngine
 			_vertices = source.vertices;
 			_uv = source.uv;
 			_triangles = source.triangles;
-			_bounds = source._bounds;
 		}
 
 		public Vector3[] vertices
 		{
 			get { return (Vector3[])_vertices.Clone(); }
-			set
-			{
-				_vertices = (Vector3[])value.Clone();
-				RecalculateBounds();
-			}
+			set { _vertices = (Vector3[])value.Clone(); }
 		}
 
 		public Vector2[] uv
@@ -54,38 +48,11 @@ namespace UnityEngine
 			}
 		}
 
-		public Bounds bounds
-		{
-			get { return _bounds; }
-			set { _bounds = value; }
-		}
-
-		public void Clear()
-		{
-			Clear(true);
-		}
-
 		public void Clear(bool keepVertexLayout)
 		{
 			_vertices = new Vector3[0];
 			_uv = new Vector2[0];
 			_triangles = new int[0];
-			_bounds = new Bounds();
-		}
-
-		public void RecalculateBounds()
-		{
-			if (_vertices.Length == 0)
-			{
-				_bounds = new Bounds();
-				return;
-			}
-			Bounds b = new Bounds(_vertices[0], Vector3.zero);
-			foreach (Vector3 v in _vertices)
-			{
-				b.Encapsulate(v);
-			}
-			_bounds = b;
 		}
 	}
 }

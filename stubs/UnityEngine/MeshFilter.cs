@@ -5,17 +5,12 @@ namespace UnityEngine
 {
 	public class MeshFilter : Component
 	{
-		[SerializeField] private Mesh _sharedMesh;
+		private Mesh _sharedMesh;
 		[NonSerialized] private bool _ownsMesh;
 
 		public Mesh sharedMesh
 		{
 			get { return _sharedMesh; }
-			set
-			{
-				_sharedMesh = value;
-				_ownsMesh = false;
-			}
 		}
 
 		public Mesh mesh

@@ -71,11 +71,6 @@ namespace UnityEngine
 			return Invoke(target, method, null);
 		}
 
-		internal static bool Has(Component target, string name)
-		{
-			return Find(target.GetType(), name) != null;
-		}
-
 		internal static object Invoke(object target, MethodInfo method, object[] args)
 		{
 			try

@@ -48,11 +48,6 @@ namespace UnityEngine
 			return _instanceID;
 		}
 
-		public override string ToString()
-		{
-			return name + " (" + GetType().FullName + ")";
-		}
-
 		public override bool Equals(object other)
 		{
 			Object o = other as Object;
@@ -125,11 +120,6 @@ namespace UnityEngine
 		public static Object Instantiate(Object original)
 		{
 			return Cloner.Clone(original, null, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Clone(original, position, rotation);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object

@@ -3,19 +3,8 @@ namespace UnityEngine
 {
 	public class ParticleEmitter : Component
 	{
-		[SerializeField] private bool _emit = true;
-		[SerializeField] private float _maxEnergy = 3f;
+		public bool emit { get; set; }
 
-		public bool emit
-		{
-			get { return _emit; }
-			set { _emit = value; }
-		}
-
-		public float maxEnergy
-		{
-			get { return _maxEnergy; }
-			set { _maxEnergy = value; }
-		}
+		public float maxEnergy { get; } = 3f;
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random (Unity engine): the engine's seedable xorshift128 random numbers.
+// Stand-in for UnityEngine.Random (Unity engine): the engine's xorshift128 random numbers, from a fixed seed so that a run can be repeated.
 namespace UnityEngine
 {
 	public static class Random
@@ -9,23 +9,15 @@ namespace UnityEngine
 		private static uint _y;
 		private static uint _z;
 		private static uint _w;
-		private static int _seed;
 
 		static Random()
 		{
-			InitState(DefaultSeed);
+			Reset();
 		}
 
-		public static int seed
+		internal static void Reset()
 		{
-			get { return _seed; }
-			set { InitState(value); }
-		}
-
-		public static void InitState(int seed)
-		{
-			_seed = seed;
-			_x = (uint)seed;
+			_x = DefaultSeed;
 			_y = _x * 1812433253u + 1u;
 			_z = _y * 1812433253u + 1u;
 			_w = _z * 1812433253u + 1u;
@@ -91,11 +83,6 @@ namespace UnityEngine
 			float angle = Range(0f, 2f * Mathf.PI);
 			float r = Mathf.Sqrt(1f - z * z);
 			return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
-		}
-
-		internal static void Reset()
-		{
-			InitState(DefaultSeed);
 		}
 	}
 }

@@ -21,10 +21,5 @@ namespace UnityEngine
 		{
 			get { return _direction; }
 		}
-
-		public override string ToString()
-		{
-			return string.Format("Origin: {0}, Dir: {1}", _origin, _direction);
-		}
 	}
 }

@@ -4,7 +4,5 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point { get; set; }
-		public float distance { get; set; }
-		public Collider collider { get; set; }
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Rect (Unity engine): a 2D rectangle value (x, y, width, height).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -38,11 +37,6 @@ namespace UnityEngine
 		public float yMax
 		{
 			get { return y + height; }
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 		}
 	}
 }

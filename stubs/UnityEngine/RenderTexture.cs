@@ -1,10 +1,8 @@
-// Stand-in for UnityEngine.RenderTexture (Unity engine): a texture a camera renders into (its size and whether it is created).
+// Stand-in for UnityEngine.RenderTexture (Unity engine): a texture a camera renders into (its size, depth and format).
 namespace UnityEngine
 {
 	public class RenderTexture : Texture
 	{
-		private bool _created;
-
 		public RenderTexture(int width, int height, int depth)
 			: this(width, height, depth, RenderTextureFormat.Default)
 		{
@@ -18,24 +16,18 @@ namespace UnityEngine
 			this.format = format;
 		}
 
-		public int depth { get; set; }
+		public int depth { get; }
 
-		public RenderTextureFormat format { get; set; }
+		public RenderTextureFormat format { get; }
 
+		// There is no graphics device: nothing to create or release.
 		public bool Create()
 		{
-			_created = true;
 			return true;
-		}
-
-		public bool IsCreated()
-		{
-			return _created;
 		}
 
 		public void Release()
 		{
-			_created = false;
 		}
 	}
 }

@@ -5,15 +5,10 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		[SerializeField] private Material _sharedMaterial;
-		[SerializeField] private bool _enabled = true;
+		private Material _sharedMaterial;
 		[NonSerialized] private bool _ownsMaterial;
 
-		public bool enabled
-		{
-			get { return _enabled; }
-			set { _enabled = value; }
-		}
+		public bool enabled { get; set; } = true;
 
 		public Material sharedMaterial
 		{

@@ -12,30 +12,14 @@ namespace UnityEngine
 
 		private static readonly Dictionary<string, Type> _kinds = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
 		{
-			{ ".txt", typeof(TextAsset) }, { ".xml", typeof(TextAsset) }, { ".json", typeof(TextAsset) },
-			{ ".bytes", typeof(TextAsset) }, { ".csv", typeof(TextAsset) }, { ".html", typeof(TextAsset) },
-			{ ".htm", typeof(TextAsset) }, { ".yaml", typeof(TextAsset) }, { ".fnt", typeof(TextAsset) },
-			{ ".png", typeof(Texture2D) }, { ".jpg", typeof(Texture2D) }, { ".jpeg", typeof(Texture2D) },
-			{ ".tga", typeof(Texture2D) }, { ".psd", typeof(Texture2D) }, { ".bmp", typeof(Texture2D) },
-			{ ".gif", typeof(Texture2D) }, { ".tif", typeof(Texture2D) }, { ".tiff", typeof(Texture2D) },
-			{ ".wav", typeof(AudioClip) }, { ".ogg", typeof(AudioClip) }, { ".mp3", typeof(AudioClip) },
-			{ ".aif", typeof(AudioClip) }, { ".aiff", typeof(AudioClip) },
-			{ ".mat", typeof(Material) },
-			{ ".obj", typeof(Mesh) }, { ".fbx", typeof(Mesh) }, { ".mesh", typeof(Mesh) }, { ".asset", typeof(Mesh) }
+			{ ".txt", typeof(TextAsset) }, { ".png", typeof(Texture2D) }, { ".wav", typeof(AudioClip) }, { ".mat", typeof(Material) }, { ".obj", typeof(Mesh) }
 		};
-
-		private static readonly Type[] _placeholderKinds = { typeof(Material), typeof(Texture2D), typeof(Mesh), typeof(AudioClip) };
 
 		private static readonly Dictionary<string, Object> _loaded = new Dictionary<string, Object>();
 
 		public static Object Load(string path)
 		{
 			return Load(path, typeof(Object));
-		}
-
-		public static T Load<T>(string path) where T : Object
-		{
-			return (T)Load(path, typeof(T));
 		}
 
 		public static Object Load(string path, Type systemTypeInstance)
@@ -86,12 +70,8 @@ namespace UnityEngine
 			Array.Sort(files, StringComparer.Ordinal);
 			foreach (string file in files)
 			{
-				if (Path.GetFileNameWithoutExtension(file) != name || file.EndsWith(".meta", StringComparison.OrdinalIgnoreCase))
-				{
-					continue;
-				}
-				Type kind = KindOf(Path.GetExtension(file), type);
-				if (kind != null)
+				Type kind;
+				if (Path.GetFileNameWithoutExtension(file) == name && _kinds.TryGetValue(Path.GetExtension(file), out kind) && type.IsAssignableFrom(kind))
 				{
 					return Create(kind, name, file);
 				}
@@ -99,43 +79,26 @@ namespace UnityEngine
 			return null;
 		}
 
-		// What a file is loaded as: its extension tells, and a file of another extension is a placeholder of the asked type.
-		private static Type KindOf(string extension, Type asked)
-		{
-			Type kind;
-			if (_kinds.TryGetValue(extension, out kind))
-			{
-				return asked.IsAssignableFrom(kind) ? kind : null;
-			}
-			if (asked == typeof(Texture))
-			{
-				return typeof(Texture2D);
-			}
-			return Array.IndexOf(_placeholderKinds, asked) >= 0 || asked == typeof(TextAsset) ? asked : null;
-		}
-
 		private static Object Create(Type kind, string name, string file)
 		{
-			byte[] bytes = File.ReadAllBytes(file);
-			Object asset;
 			if (kind == typeof(TextAsset))
 			{
-				return new TextAsset(name, File.ReadAllText(file), bytes);
+				return new TextAsset(name, File.ReadAllText(file));
 			}
 			if (kind == typeof(AudioClip))
 			{
 				float seconds;
-				string text = File.ReadAllText(file).Trim();
-				if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+				if (!float.TryParse(File.ReadAllText(file).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
 				{
 					seconds = 1f;
 				}
-				return AudioClip.Create(name, (int)Math.Round(seconds * AudioFrequency), 1, AudioFrequency, false);
+				return new AudioClip(name, (int)Math.Round(seconds * AudioFrequency), AudioFrequency);
 			}
+			Object asset;
 			if (kind == typeof(Texture2D))
 			{
 				Texture2D texture = new Texture2D(0, 0);
-				texture.LoadImage(bytes);
+				texture.LoadImage(File.ReadAllBytes(file));
 				asset = texture;
 			}
 			else if (kind == typeof(Material))

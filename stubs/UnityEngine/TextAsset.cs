@@ -4,28 +4,16 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		private readonly string _text;
-		private readonly byte[] _bytes;
 
-		internal TextAsset(string name, string text, byte[] bytes)
+		internal TextAsset(string name, string text)
 		{
 			this.name = name;
 			_text = text;
-			_bytes = bytes;
 		}
 
 		public string text
 		{
 			get { return _text; }
-		}
-
-		public byte[] bytes
-		{
-			get { return _bytes; }
-		}
-
-		public override string ToString()
-		{
-			return _text;
 		}
 	}
 }

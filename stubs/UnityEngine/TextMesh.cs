@@ -3,8 +3,7 @@ namespace UnityEngine
 {
 	public class TextMesh : Component
 	{
-		[SerializeField] private string _text = "";
-		[SerializeField] private Font _font;
+		private string _text = "";
 
 		public string text
 		{
@@ -12,10 +11,6 @@ namespace UnityEngine
 			set { _text = value ?? ""; }
 		}
 
-		public Font font
-		{
-			get { return _font; }
-			set { _font = value; }
-		}
+		public Font font { get; set; }
 	}
 }

@@ -8,18 +8,15 @@ namespace UnityEngine
 		private Color[] _pixels;
 		private Color[] _applied;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+		public Texture2D(int width, int height)
 		{
+			Resize(width, height);
 		}
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
-			this.format = format;
 			Resize(width, height);
-			filterMode = FilterMode.Bilinear;
 		}
-
-		public TextureFormat format { get; private set; }
 
 		private void Resize(int width, int height)
 		{
@@ -27,11 +24,6 @@ namespace UnityEngine
 			this.height = height;
 			_pixels = new Color[width * height];
 			_applied = new Color[width * height];
-		}
-
-		public Color[] GetPixels()
-		{
-			return (Color[])_pixels.Clone();
 		}
 
 		// Block of pixels, row by row from the bottom-left corner (x, y).
@@ -79,7 +71,6 @@ namespace UnityEngine
 			int w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
 			int h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
 			Resize(w, h);
-			format = TextureFormat.RGBA32;
 			return true;
 		}
 	}

@@ -3,29 +3,21 @@ namespace UnityEngine
 {
 	public enum TextureWrapMode
 	{
-		Repeat,
-		Clamp
+		Clamp = 1
 	}
 
 	public enum FilterMode
 	{
-		Point,
-		Bilinear,
-		Trilinear
+		Trilinear = 2
 	}
 
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		RGB24 = 3,
-		RGBA32 = 4,
 		ARGB32 = 5
 	}
 
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0,
-		Depth = 1,
 		Default = 7
 	}
 }

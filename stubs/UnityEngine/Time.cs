@@ -15,7 +15,6 @@ namespace UnityEngine
 		private static double _realtime;
 		private static float _deltaTime = (float)FrameStep;
 		private static float _timeScale = 1f;
-		private static double _fixedDeltaTime = FrameStep;
 
 		public static float time
 		{
@@ -24,19 +23,13 @@ namespace UnityEngine
 
 		public static float deltaTime
 		{
-			get { return inFixedStep ? (float)_fixedDeltaTime : _deltaTime; }
+			get { return inFixedStep ? (float)FrameStep : _deltaTime; }
 		}
 
 		public static float timeScale
 		{
 			get { return _timeScale; }
 			set { _timeScale = value; }
-		}
-
-		public static float fixedDeltaTime
-		{
-			get { return (float)_fixedDeltaTime; }
-			set { _fixedDeltaTime = value; }
 		}
 
 		public static float realtimeSinceStartup
@@ -57,11 +50,11 @@ namespace UnityEngine
 		// True while one more fixed step fits into the game time that has passed.
 		internal static bool NextFixedStep()
 		{
-			if (_fixedDeltaTime <= 0 || _fixedNow + _fixedDeltaTime > now + Epsilon)
+			if (_fixedNow + FrameStep > now + Epsilon)
 			{
 				return false;
 			}
-			_fixedNow += _fixedDeltaTime;
+			_fixedNow += FrameStep;
 			return true;
 		}
 
@@ -73,7 +66,6 @@ namespace UnityEngine
 			_realtime = 0;
 			_deltaTime = (float)FrameStep;
 			_timeScale = 1f;
-			_fixedDeltaTime = FrameStep;
 			frameCount = 0;
 		}
 	}

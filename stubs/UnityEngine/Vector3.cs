@@ -55,39 +55,18 @@ namespace UnityEngine
 			get { return Mathf.Sqrt(x * x + y * y + z * z); }
 		}
 
-		public float sqrMagnitude
-		{
-			get { return x * x + y * y + z * z; }
-		}
-
 		public Vector3 normalized
 		{
-			get { return Normalize(this); }
-		}
-
-		public void Normalize()
-		{
-			this = Normalize(this);
-		}
-
-		public static Vector3 Normalize(Vector3 value)
-		{
-			float m = value.magnitude;
-			if (m > 1e-5f)
+			get
 			{
-				return value / m;
+				float m = magnitude;
+				return m > 1e-5f ? this / m : zero;
 			}
-			return zero;
 		}
 
 		public static float Distance(Vector3 a, Vector3 b)
 		{
 			return (a - b).magnitude;
-		}
-
-		public static float Dot(Vector3 a, Vector3 b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z;
 		}
 
 		public static Vector3 Cross(Vector3 a, Vector3 b)
@@ -119,11 +98,6 @@ namespace UnityEngine
 		public static Vector3 operator -(Vector3 a, Vector3 b)
 		{
 			return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		}
-
-		public static Vector3 operator -(Vector3 a)
-		{
-			return new Vector3(-a.x, -a.y, -a.z);
 		}
 
 		public static Vector3 operator *(Vector3 a, float d)
