@@ -14,23 +14,14 @@ namespace UnityEngine
 
 		private readonly Transform _transform;
 		private bool _activeSelf = true;
-		private string _tag = "Untagged";
 
-		public GameObject(string name) : this(name, new Type[0])
-		{
-		}
-
-		public GameObject(string name, params Type[] components)
+		public GameObject(string name)
 		{
 			this.name = name;
 			isAsset = EngineHost.BuildingPrefab;
 			_transform = new Transform();
 			Attach(_transform);
 			EngineHost.Register(this);
-			foreach (Type type in components)
-			{
-				AddComponent(type);
-			}
 		}
 
 		public Transform transform
@@ -45,15 +36,11 @@ namespace UnityEngine
 
 		public int layer { get; set; }
 
-		public string tag
-		{
-			get { return _tag; }
-			set { _tag = value; }
-		}
+		public string tag { get; set; } = "Untagged";
 
 		public bool CompareTag(string tag)
 		{
-			return _tag == tag;
+			return this.tag == tag;
 		}
 
 		public bool activeSelf
@@ -83,11 +70,7 @@ namespace UnityEngine
 				return;
 			}
 			List<GameObject> tree = EngineHost.Subtree(this);
-			bool[] before = new bool[tree.Count];
-			for (int i = 0; i < tree.Count; i++)
-			{
-				before[i] = tree[i].activeInHierarchy;
-			}
+			bool[] before = EngineHost.ActiveStates(tree);
 			_activeSelf = value;
 			EngineHost.ActivityChanged(tree, before);
 		}
@@ -95,11 +78,7 @@ namespace UnityEngine
 		public void SetActiveRecursively(bool state)
 		{
 			List<GameObject> tree = EngineHost.Subtree(this);
-			bool[] before = new bool[tree.Count];
-			for (int i = 0; i < tree.Count; i++)
-			{
-				before[i] = tree[i].activeInHierarchy;
-			}
+			bool[] before = EngineHost.ActiveStates(tree);
 			foreach (GameObject go in tree)
 			{
 				go._activeSelf = state;
@@ -119,15 +98,6 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
-			if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
-			{
-				Debug.LogError("AddComponent asking for invalid type " + componentType.Name);
-				return null;
-			}
-			if (componentType == typeof(Transform))
-			{
-				return _transform;
-			}
 			foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
 				foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
@@ -274,7 +244,7 @@ namespace UnityEngine
 			List<GameObject> found = new List<GameObject>();
 			foreach (GameObject go in EngineHost.SceneObjects())
 			{
-				if (go._tag == tag && go.activeInHierarchy)
+				if (go.tag == tag && go.activeInHierarchy)
 				{
 					found.Add(go);
 				}

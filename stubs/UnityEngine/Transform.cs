@@ -109,11 +109,7 @@ namespace UnityEngine
 			Quaternion worldRotation = rotation;
 			Vector3 worldScale = lossyScale;
 			List<GameObject> tree = EngineHost.Subtree(gameObject);
-			bool[] before = new bool[tree.Count];
-			for (int i = 0; i < tree.Count; i++)
-			{
-				before[i] = tree[i].activeInHierarchy;
-			}
+			bool[] before = EngineHost.ActiveStates(tree);
 			if (_parent != null)
 			{
 				_parent.children.Remove(this);
