@@ -26,7 +26,7 @@ public class Chest : PrefabListItem, IRoomObject
 	public void CreateVisuals(Point tilePosition, IRoom owningRoom)
 	{
 		Room = owningRoom;
-		Position2D.Set2DPositionAutoDepth(transform, Core.Utility.Position.ToWorldPosition(tilePosition));
+		Position2D.Set2DPositionAutoDepth(transform, tilePosition);
 		opened = Services.ProfileManager.ActiveProfile.IsChestOpen(owningRoom);
 		Sprite = Services.AnimationManager.CreateAnimation("Chest", transform);
 		Sprite.Play(opened ? "Open" : "Closed");

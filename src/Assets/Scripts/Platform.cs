@@ -48,6 +48,6 @@ public static class Platform
 		get { return Application.platform == RuntimePlatform.Android && SystemInfo.deviceModel.ToUpperInvariant().Contains("OUYA"); }
 	}
 
-	// Whether the full game was bought: false (unpaid). Only a test sets it.
-	public static bool BoughtFullgame { get; internal set; }
+	// Whether the full game was bought: false (unpaid).
+	public static bool BoughtFullgame { get; }
 }

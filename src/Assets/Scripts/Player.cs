@@ -181,14 +181,12 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		if (!CanAct || ToolInUse())
 		{
 			pushCounter = 0;
-			Animator.MoveDirection = Vector2.zero;
 			return;
 		}
 
 		if (move == Vector2.zero)
 		{
 			pushCounter = 0;
-			Animator.MoveDirection = Vector2.zero;
 			if (Animator.State == PlayerAnimation.Walking || Animator.State == PlayerAnimation.Pushing)
 			{
 				Animator.State = PlayerAnimation.Standing;
@@ -200,7 +198,6 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		{
 			Animator.LookDirection = Core.Utility.Position.GeneralDirectionFromVector(move);
 		}
-		Animator.MoveDirection = move;
 
 		Character.Move(move.normalized, Character.MoveSpeed * Mathf.Min(1f, move.magnitude));
 		if (!CanAct)
@@ -238,7 +235,6 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		moveInput = Vector2.zero;
 		touchMoveInput = Vector2.zero;
 		pushCounter = 0;
-		Animator.MoveDirection = Vector2.zero;
 		if (Animator.State == PlayerAnimation.Walking || Animator.State == PlayerAnimation.Pushing)
 		{
 			Animator.State = PlayerAnimation.Standing;
@@ -383,7 +379,6 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		}
 
 		pushCounter = 0;
-		Animator.MoveDirection = Vector2.zero;
 		tool.Use(Facing);
 	}
 

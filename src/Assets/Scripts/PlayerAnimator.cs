@@ -10,7 +10,6 @@ public class PlayerAnimator
 
 	public GameObject GameObject { get { return sprite.GameObject; } }
 	public SpriteAnimation Sprite { get { return sprite; } }
-	public bool IsDone { get { return sprite.IsDone; } }
 	public Vector2 MoveDirection { get; set; }
 
 	public PlayerAnimation State
@@ -48,11 +47,6 @@ public class PlayerAnimator
 	{
 		sprite = Services.AnimationManager.CreateAnimation(spriteName, parent);
 		Restart();
-	}
-
-	public void Destroy()
-	{
-		sprite.Destroy();
 	}
 
 	public void Restart()

@@ -9,6 +9,6 @@ public class WallShadowMap : MonoBehaviour
 	{
 		WallShadow shadow = Instantiate(_shadowPrefab);
 		shadow.transform.parent = transform;
-		Position2D.Set2DPosition(shadow.transform, Core.Utility.Position.ToWorldPosition(tile), Constants.DepthOrder.Shadow);
+		Position2D.Set2DPosition(shadow.transform, tile, Constants.DepthOrder.Shadow);
 	}
 }

@@ -1,11 +1,10 @@
-using System;
 using UnityEngine;
 
 namespace Core
 {
 	// An axis-aligned box in game space (y down): Top is its smallest y. Contains includes the top and left edges
 	// and excludes the bottom and right ones.
-	public struct Rectangle : IEquatable<Rectangle>
+	public struct Rectangle
 	{
 		private readonly float x;
 		private readonly float y;
@@ -46,11 +45,6 @@ namespace Core
 		public static bool operator !=(Rectangle a, Rectangle b)
 		{
 			return !(a == b);
-		}
-
-		public bool Equals(Rectangle other)
-		{
-			return this == other;
 		}
 
 		public override bool Equals(object obj)

@@ -20,17 +20,6 @@ namespace World
 		PressurePad,
 		FireBasin,
 		TriggeredEvent,
-		Blob,
-		Keese,
-		Wallmaster,
-		Octorok,
-		JrGhini,
-		Zol,
-		Lamannu,
-		BadTektite,
-		GoodTektite,
-		LeeverSpawner,
-		MovableBlock,
 		OldMan,
 		Turnip,
 		Ghost,
@@ -48,7 +37,6 @@ namespace World
 		DeerJenny,
 		TheRuby,
 		TheLichousTurnip,
-		MechaItan,
-		COUNT
+		MechaItan
 	}
 }

@@ -39,7 +39,7 @@ namespace World
 			foreach (FileTile entry in parser.Entries)
 			{
 				TransportationObjectType type = (TransportationObjectType)Enum.Parse(typeof(TransportationObjectType), entry.Type);
-				Vector2 playerPosition = Core.Utility.Position.ToWorldPosition(new Point(entry.X, entry.Y)) + new Vector2(0.5f, 0.5f);
+				Vector2 playerPosition = Core.Utility.Position.ToWorldFeetPosition(new Point(entry.X, entry.Y));
 				endpoints.Add(entry.Name, new TransportationObjectHolder(type, entry.Room, playerPosition));
 
 				ETeleportDestinations destination;

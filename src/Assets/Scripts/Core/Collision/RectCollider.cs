@@ -54,11 +54,6 @@ namespace Core.Collision
 		// The object this collider belongs to, for the callbacks of others.
 		public object Tag { get; set; }
 
-		public Transform Transform
-		{
-			get { return transform; }
-		}
-
 		public Vector2 Position
 		{
 			get { return Position2D.FromVector3(transform.position); }
@@ -76,11 +71,6 @@ namespace Core.Collision
 		public Vector3 UnityCenter
 		{
 			get { return Position2D.ToVector3(Center, transform.position.z); }
-		}
-
-		internal bool IsRegistered
-		{
-			get { return manager != null; }
 		}
 
 		// Taking part in collisions: registered, enabled and active.

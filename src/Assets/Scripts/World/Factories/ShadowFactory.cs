@@ -13,7 +13,7 @@ namespace World.Factories
 		{
 			RoomSetupData data = roomID.Data;
 			Floor floor = (Floor)data.Floor;
-			Point topLeft = Core.Utility.Position.ToTilePosition(Core.Utility.Position.ToWorldPositionFromRoom(data.Index));
+			Point topLeft = Core.Utility.Position.ToTilePositionFromRoom(data.Index);
 
 			for (int x = 0; x < data.Width; x++)
 			{

@@ -132,7 +132,7 @@ namespace World.Implementations
 			playerSpawn.SpawnPlayer(tile, instance);
 
 			TransportationObjectHolder entry = new TransportationObjectHolder(TransportationObjectType.DropPort, room,
-				Core.Utility.Position.ToWorldPosition(tile) + new Vector2(0.5f, 0.5f));
+				Core.Utility.Position.ToWorldFeetPosition(tile));
 			LastUsedEntryObject = entry;
 
 			instance.EnterTransitionBegin(entry);
