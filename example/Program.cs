@@ -12,10 +12,7 @@ internal static class Program
 
 	private static int Main(string[] args)
 	{
-		string input = null;
-		string scene = "Start";
 		string data = null;
-		string platform = null;
 		List<string> positional = new List<string>();
 		for (int i = 0; i < args.Length; i++)
 		{
@@ -25,7 +22,7 @@ internal static class Program
 			}
 			else if (args[i] == "--platform" && i + 1 < args.Length)
 			{
-				platform = args[++i];
+				EngineHost.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i], true);
 			}
 			else if (args[i] == "--load" && i + 1 < args.Length)
 			{
@@ -58,19 +55,12 @@ internal static class Program
 			Console.Error.WriteLine(Usage);
 			return 2;
 		}
-		input = positional[0];
-		if (positional.Count == 2)
-		{
-			scene = positional[1];
-		}
+		string input = positional[0];
+		string scene = positional.Count == 2 ? positional[1] : "Start";
 
 		EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		EngineHost.PersistentDataPath = data ?? Path.Combine(Path.GetTempPath(), "ittledew-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(EngineHost.PersistentDataPath);
-		if (platform != null)
-		{
-			EngineHost.Platform = ParsePlatform(platform);
-		}
 
 		Scenes.Register();
 		EngineHost.LoadScene(scene);
@@ -116,25 +106,5 @@ internal static class Program
 			}
 		}
 		return 0;
-	}
-
-	private static RuntimePlatform ParsePlatform(string name)
-	{
-		switch (name.ToLowerInvariant())
-		{
-			case "steam":
-			case "desktop":
-			case "windows":
-				return RuntimePlatform.WindowsPlayer;
-			case "iphone":
-			case "ios":
-				return RuntimePlatform.IPhonePlayer;
-			case "android":
-				return RuntimePlatform.Android;
-			case "wiiu":
-			case "wii":
-				return RuntimePlatform.WiiU;
-		}
-		return (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), name, true);
 	}
 }

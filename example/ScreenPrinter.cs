@@ -409,10 +409,6 @@ internal static class ScreenPrinter
 			if (name != null)
 				Console.WriteLine(name + " at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(thing.transform.position)));
 		}
-		if (room.Enemies.Count > 0)
-		{
-			Console.WriteLine("monster doors: " + (room.MonsterTriggerGroup.IsAllTriggersOn ? "open" : "shut"));
-		}
 		foreach (NewDoor door in UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)))
 		{
 			if (door.DoorType == World.DoorType.Monster)

@@ -34,7 +34,7 @@ public static class MenuScenes
 			slots[i] = Item(save, "Slot " + (i + 1), 0, -i, "play " + (i + 1)).gameObject;
 			foreach (string part in new[] { "Ittle", "Fire", "Ice", "Portal", "Heart1", "Heart2", "Heart3", "Heart4" })
 			{
-				Prefabs.Drawn(Scenes.Add<MeshRenderer>(slots[i], part));
+				Scenes.Drawn(slots[i], part);
 			}
 			Scenes.Add<TextMesh>(slots[i], "Time");
 		}
@@ -122,7 +122,7 @@ public static class MenuScenes
 		return holder;
 	}
 
-	private static CardInfoScreen CardScreen(GameObject parent)
+	internal static CardInfoScreen CardScreen(GameObject parent)
 	{
 		CardInfoScreen screen = Scenes.Add<CardInfoScreen>(parent, "Card Info");
 		Scenes.Set(screen, new object[]
@@ -161,7 +161,7 @@ public static class MenuScenes
 		PauseMenuSelectable item = Label(layer.gameObject, label, 0, y).gameObject.AddComponent<PauseMenuSelectable>();
 		Scenes.Set(item, "_y", y);
 		item._command = command;
-		Prefabs.Drawn(Scenes.Add<MeshRenderer>(item.gameObject, "Selector"));
+		Scenes.Drawn(item.gameObject, "Selector");
 		return item;
 	}
 
@@ -181,8 +181,6 @@ public static class MenuScenes
 
 	private static void Checkmark(Component item)
 	{
-		PauseMenuCheckmark checkmark = Scenes.Add<PauseMenuCheckmark>(item.gameObject, "Checkmark");
-		Prefabs.Drawn(checkmark.gameObject.AddComponent<MeshRenderer>());
-		Scenes.Set(checkmark, "_type", PauseMenuCheckmark.Type.DisplayText);
+		Scenes.Set(Scenes.Drawn(item.gameObject, "Checkmark").AddComponent<PauseMenuCheckmark>(), "_type", PauseMenuCheckmark.Type.DisplayText);
 	}
 }

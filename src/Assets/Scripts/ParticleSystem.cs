@@ -7,7 +7,6 @@ using UnityEngine;
 public class ParticleSystem
 {
 	private readonly bool isSelfContained;
-	private bool emit = true;
 	private ICoroutineID endCoroutine;
 
 	public Transform Transform { get; private set; }
@@ -20,10 +19,8 @@ public class ParticleSystem
 
 	public bool Emit
 	{
-		get { return emit; }
 		set
 		{
-			emit = value;
 			if (Transform == null)
 				return;
 

@@ -83,34 +83,23 @@ public static class Prefabs
 
 		GameObject playerSpawn = Build("Player Spawn", go => Scenes.Set(go.AddComponent<PlayerSpawn>(), "_playerPrefab", player));
 		GameObject animatedTile = Build("Animated Tile", go => go.AddComponent<AnimatedTile>());
-		GameObject block = Build("Block", go =>
-		{
-			RectCollider body = go.AddComponent<RectCollider>();
-			body.CollisionTags = CollisionTags.Block;
-			Scenes.Set(go.AddComponent<Block>(), "_bodyCollider", body);
-		});
 
 		PrefabListItem[] objects = new PrefabListItem[]
 		{
 			room.GetComponent<Room>(),
 			playerSpawn.GetComponent<PlayerSpawn>(),
 			animatedTile.GetComponent<AnimatedTile>(),
-			block.GetComponent<Block>(),
+			Bodied<Block>("Block", CollisionTags.Block),
 			PushBlock(),
-			Door<NewDoor>("Door"),
-			Door<ZoneDoor>("Zone Door"),
+			Bodied<NewDoor>("Door", CollisionTags.Wall),
+			Bodied<ZoneDoor>("Zone Door", CollisionTags.Wall),
 			Build("Stair", go => go.AddComponent<NewStair>()).GetComponent<NewStair>(),
 			Warp(),
 			PressurePad(),
 			Crystal(),
 			FireBasin(),
 			Bomb(),
-			Build("Bomb Block", go =>
-			{
-				RectCollider body = go.AddComponent<RectCollider>();
-				body.CollisionTags = CollisionTags.Block;
-				Scenes.Set(go.AddComponent<BombBlock>(), "_bodyCollider", body);
-			}).GetComponent<BombBlock>(),
+			Bodied<BombBlock>("Bomb Block", CollisionTags.Block),
 			Chest(),
 			Sign(speechBubble),
 			Build("Remarkable", go => go.AddComponent<Remarkable>()).GetComponent<Remarkable>(),
@@ -461,12 +450,13 @@ public static class Prefabs
 		}).GetComponent<Sign>();
 	}
 
-	private static T Door<T>(string name) where T : NewDoor
+	// A room object with its body collider, tagged tags.
+	private static T Bodied<T>(string name, CollisionTags tags) where T : PrefabListItem
 	{
 		return Build(name, go =>
 		{
 			RectCollider body = go.AddComponent<RectCollider>();
-			body.CollisionTags = CollisionTags.Wall;
+			body.CollisionTags = tags;
 			Scenes.Set(go.AddComponent<T>(), "_bodyCollider", body);
 		}).GetComponent<T>();
 	}
@@ -538,10 +528,7 @@ public static class Prefabs
 		{
 			RectCollider body = go.AddComponent<RectCollider>();
 			body.ChangeTags(CollisionTags.Bomb | CollisionTags.Block, CollisionTags.PlayerWeapon);
-			RectCollider explosion = Scenes.Add<RectCollider>(go, "Explosion");
-			explosion.transform.localPosition = new Vector3(-1f, 1f, 0f);
-			explosion.Width = explosion.Height = 3f;
-			explosion.ChangeTags(CollisionTags.Weapon | CollisionTags.PlayerWeapon | CollisionTags.Sword | CollisionTags.Ground, CollisionTags.None);
+			RectCollider explosion = Box(go, "Explosion", 3f, Explosion, CollisionTags.None);
 			Scenes.Set(go.AddComponent<Bomb>(), new object[] { "_bodyCollider", body, "_explosionCollider", explosion, "_fuseSounds", fuseSounds, "_explosionSounds", explosionSounds });
 		}).GetComponent<Bomb>();
 	}
@@ -585,10 +572,7 @@ public static class Prefabs
 		AudioSource[] dropSounds = Sounds("HeartDrop");
 		return Build("Heart", go =>
 		{
-			RectCollider collider = Scenes.Add<RectCollider>(go, "Collider");
-			collider.transform.localPosition = new Vector3(-0.25f, 0.25f, 0f);
-			collider.Width = collider.Height = 0.5f;
-			collider.ChangeTags(CollisionTags.None, CollisionTags.Player | CollisionTags.PlayerWeapon);
+			RectCollider collider = Box(go, "Collider", 0.5f, CollisionTags.None, CollisionTags.Player | CollisionTags.PlayerWeapon, Vector2.zero);
 			Scenes.Set(go.AddComponent<Heart>(), new object[] { "_collider", collider, "_pickupSounds", pickupSounds, "_dropSounds", dropSounds });
 		}).GetComponent<Heart>();
 	}

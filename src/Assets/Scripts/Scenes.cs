@@ -171,8 +171,8 @@ public static class Scenes
 		HUD hud = Add<HUD>(services, "HUD");
 		ToolButtons toolButtons = Add<ToolButtons>(hud.gameObject, "Tool Buttons");
 		GameObject weapon = Add<Transform>(toolButtons.gameObject, "Weapon").gameObject;
-		Prefabs.Drawn(Add<MeshRenderer>(weapon, "Stick"));
-		Prefabs.Drawn(Add<MeshRenderer>(weapon, "Sword"));
+		Drawn(weapon, "Stick");
+		Drawn(weapon, "Sword");
 		Set(toolButtons, new object[]
 		{
 			"_weapon", weapon,
@@ -249,8 +249,6 @@ public static class Scenes
 			"_textMesh", tip.GetComponent<TextMesh>(),
 			"_text", tip,
 		});
-		CardInfoScreen cardInfoScreen = Add<CardInfoScreen>(infoScreen.gameObject, "Card Info Screen");
-		Set(cardInfoScreen, new object[] { "_title", Text(cardInfoScreen.gameObject, "Card Title"), "_text", Text(cardInfoScreen.gameObject, "Card Text") });
 		ConfigText text = Text(infoScreen.gameObject, "Info Text");
 		Set(infoScreen, new object[]
 		{
@@ -261,7 +259,7 @@ public static class Scenes
 			"_textMesh", text.GetComponent<TextMesh>(),
 			"_configText", text,
 			"_tippsiesTips", tips,
-			"_cardInfoScreen", cardInfoScreen,
+			"_cardInfoScreen", MenuScenes.CardScreen(infoScreen.gameObject),
 			"_paperFlyingSound", Prefabs.Sound("PaperFlying"),
 			"_paperInstructionsPopUpSound", Prefabs.Sound("InfoScreenPopUp"),
 			"_paperFuseSound", Prefabs.Sound("PaperFuse"),
@@ -304,21 +302,18 @@ public static class Scenes
 	private static GameObject ToolButton(ToolButtons toolButtons, string name, string tool)
 	{
 		GameObject button = Add<Transform>(toolButtons.gameObject, name).gameObject;
-		Prefabs.Drawn(Add<MeshRenderer>(button, tool));
-		Prefabs.Drawn(Add<MeshRenderer>(button, "Empty"));
+		Drawn(button, tool);
+		Drawn(button, "Empty");
 		return button;
 	}
 
 	// The HUD's hearts: the HUDHeart sprite of Resources/Sprites.txt, whose animations are its quarters (0 to 4).
 	private static PackedSprite[] Hearts(HUD hud, int count)
 	{
-		PackedSprite prefab = (PackedSprite)Resources.Load(SpriteResource.Folder + "HUDHeart", typeof(PackedSprite));
 		PackedSprite[] hearts = new PackedSprite[count];
 		for (int i = 0; i < count; i++)
 		{
-			hearts[i] = (PackedSprite)Object.Instantiate(prefab);
-			hearts[i].name = "Heart " + (i + 1);
-			hearts[i].transform.parent = hud.transform;
+			hearts[i] = Sprite("HUDHeart", hud.transform, "Heart " + (i + 1));
 		}
 		return hearts;
 	}

@@ -32,12 +32,7 @@ public class SpeechBubble : MonoBehaviour
 		Activate(messageID, animate);
 	}
 
-	public void Activate(string messageID)
-	{
-		Activate(messageID, true);
-	}
-
-	private void Activate(string messageID, bool animate)
+	public void Activate(string messageID, bool animate = true)
 	{
 		_text.String = messageID;
 		gameObject.SetActive(true);

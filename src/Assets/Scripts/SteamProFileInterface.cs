@@ -25,10 +25,6 @@ internal class SteamProFileInterface : IProFileInterface
 
 	public IEnumerator Save(Profile profile, GlobalProfile globalProfile)
 	{
-		if (!Directory.Exists(savePath))
-		{
-			Directory.CreateDirectory(savePath);
-		}
 		SaveGlobal(globalProfile);
 		yield return null;
 		yield return profile.CompileXML();
@@ -37,10 +33,7 @@ internal class SteamProFileInterface : IProFileInterface
 
 	public void SaveGlobal(GlobalProfile globalProfile)
 	{
-		if (!Directory.Exists(savePath))
-		{
-			Directory.CreateDirectory(savePath);
-		}
+		Directory.CreateDirectory(savePath);
 		globalProfile.CompileXML();
 		Write(globalProfile.File, globalProfile.XML);
 	}

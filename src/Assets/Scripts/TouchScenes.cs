@@ -108,9 +108,7 @@ public static class TouchScenes
 
 	private static GameObject Drawn(GameObject hud, string name, float x, float y, float size)
 	{
-		MeshRenderer renderer = Scenes.Add<MeshRenderer>(hud, name);
-		Prefabs.Drawn(renderer);
-		return OnScreen(renderer.gameObject, x, y, size);
+		return OnScreen(Scenes.Drawn(hud, name), x, y, size);
 	}
 
 	// A square of the HUD at that screen point (its middle), that many pixels wide.

@@ -264,7 +264,7 @@ namespace Core
 
 			static readonly float[] paralaxAmounts = { 0.5f, 1f, 1.5f, 2f, 2.5f, 3f, 3.5f };
 
-			public static GameObject ContainerPrefab { get; set; }
+			public static GameObject ContainerPrefab { get; }
 
 			public static float GetParalaxAmount(int layer)
 			{
