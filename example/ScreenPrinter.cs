@@ -135,7 +135,7 @@ internal static class ScreenPrinter
 			if (!renderer.enabled || !renderer.gameObject.activeInHierarchy)
 				continue;
 			PackedSprite sprite = renderer.GetComponent<PackedSprite>();
-			hud.Add(sprite != null ? renderer.name + " " + sprite.animations[sprite.CurAnimIndex].name : renderer.transform.parent.name + ": " + renderer.name);
+			hud.Add(sprite != null ? renderer.name + " " + Playing(sprite) : renderer.transform.parent.name + ": " + renderer.name);
 		}
 		Console.WriteLine("hud: " + (hud.Count == 0 ? "none" : string.Join(", ", hud)));
 	}
@@ -188,7 +188,7 @@ internal static class ScreenPrinter
 			foreach (string side in new[] { "Left", "Left Back", "Right", "Right Back" })
 			{
 				PackedSprite portrait = cutscene.transform.Find(side).GetComponent<PackedSprite>();
-				portraits.Add(portrait.CurAnimIndex >= 0 ? portrait.animations[portrait.CurAnimIndex].name : "-");
+				portraits.Add(portrait.CurAnimIndex >= 0 ? Playing(portrait) : "-");
 			}
 			Renderer pointer = cutscene.transform.Find("Pointer").GetComponent<Renderer>();
 			float x = pointer.transform.localPosition.x;
@@ -266,7 +266,7 @@ internal static class ScreenPrinter
 			else if (instance is PushBlock block)
 				parts.Add("PushBlock at " + Core.Utility.Position.ToTilePosition(block.Position2D.Position) + (block.GetComponent<Pushable>().IsFrozen ? " ice" : ""));
 			else if (instance is Bomb bomb)
-				parts.Add(name + " " + (bomb.IsDestroying ? "gone" : bomb.Sprite.PackedSprite.animations[bomb.Sprite.PackedSprite.CurAnimIndex].name));
+				parts.Add(name + " " + (bomb.IsDestroying ? "gone" : Playing(bomb.Sprite.PackedSprite)));
 			else if (instance is BombBlock)
 				parts.Add(name + (Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, created.Tile) ? " gone" : " standing"));
 		}
@@ -321,7 +321,7 @@ internal static class ScreenPrinter
 		foreach (PackedSprite marker in quad.GetComponentsInChildren<PackedSprite>())
 		{
 			Vector3 at = marker.transform.localPosition;
-			markers.Add(marker.animations[marker.CurAnimIndex].name + " in room " + Mathf.FloorToInt(at.x * 7) + "," + Mathf.FloorToInt((1 - at.y / height) * 7));
+			markers.Add(Playing(marker) + " in room " + Mathf.FloorToInt(at.x * 7) + "," + Mathf.FloorToInt((1 - at.y / height) * 7));
 		}
 		Camera zoom = map.GetComponentInChildren<Camera>();
 		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "map: {0} floor {1}, {2}; explored rooms {3}; markers: {4}",
@@ -399,7 +399,7 @@ internal static class ScreenPrinter
 				state.Add("knocked back");
 			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
 			if (sprite != null && sprite.gameObject.activeInHierarchy && sprite.CurAnimIndex >= 0)
-				state.Add("playing " + sprite.animations[sprite.CurAnimIndex].name);
+				state.Add("playing " + Playing(sprite));
 			Console.WriteLine("enemy: " + enemy.GetType().Name + " at " + Core.Utility.Position.ToTilePosition(enemy.Character.Collider.Center) + ", " + string.Join(", ", state));
 		}
 		foreach (MonoBehaviour thing in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
@@ -447,8 +447,13 @@ internal static class ScreenPrinter
 		foreach (Bomb bomb in UnityEngine.Object.FindObjectsOfType(typeof(Bomb)))
 		{
 			if (bomb.Sprite != null && !bomb.IsDestroying && Services.World.ActiveRoom.RoomID.Data.StaticObjects.TrueForAll(o => (o as World.Implementations.StaticRoomObject).Instance != (object)bomb))
-				Console.WriteLine("boss's bomb at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(bomb.transform.position)) + ", " + bomb.Sprite.PackedSprite.animations[bomb.Sprite.PackedSprite.CurAnimIndex].name);
+				Console.WriteLine("boss's bomb at " + Core.Utility.Position.ToTilePosition(Position2D.FromVector3(bomb.transform.position)) + ", " + Playing(bomb.Sprite.PackedSprite));
 		}
+	}
+
+	private static string Playing(PackedSprite sprite)
+	{
+		return sprite.animations[sprite.CurAnimIndex].name;
 	}
 
 	// "A x2, B" for the names A, B, A, in name order.

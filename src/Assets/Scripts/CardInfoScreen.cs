@@ -97,10 +97,6 @@ public class CardInfoScreen : MonoBehaviour
 	private void Page(int step)
 	{
 		waitForNeutral = true;
-		if (cards == null)
-		{
-			return;
-		}
 		int index = cards.IndexOf(card) + step;
 		if (index >= 0 && index < cards.Count)
 		{

@@ -64,7 +64,7 @@ public class SpeechBubble : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		if (_tail != null && tailTarget != null)
+		if (tailTarget != null)
 			_tail.position = new Vector3(tailTarget.position.x, _tail.position.y, _tail.position.z);
 	}
 
