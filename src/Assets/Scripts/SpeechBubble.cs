@@ -32,12 +32,7 @@ public class SpeechBubble : MonoBehaviour
 		Activate(messageID, animate);
 	}
 
-	public void Activate(string messageID)
-	{
-		Activate(messageID, true);
-	}
-
-	private void Activate(string messageID, bool animate)
+	public void Activate(string messageID, bool animate = true)
 	{
 		_text.String = messageID;
 		gameObject.SetActive(true);
@@ -69,7 +64,7 @@ public class SpeechBubble : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		if (_tail != null && tailTarget != null)
+		if (tailTarget != null)
 			_tail.position = new Vector3(tailTarget.position.x, _tail.position.y, _tail.position.z);
 	}
 
