@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Core;
 using Core.Collision;
@@ -18,6 +20,12 @@ namespace Game.Tests
 		{
 			LogHandler.CloseLog();
 			EngineHost.Reset();
+			Exceptions.Clear();
+			Application.RegisterLogCallback((text, stack, type) =>
+			{
+				if (type == LogType.Exception)
+					Exceptions.Add(text + "\n" + stack);
+			});
 			UpdateManager.Reset();
 			EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 			Load.Path = null;
@@ -25,6 +33,9 @@ namespace Game.Tests
 			Scenes.LogUrl = null;
 			Statics(typeof(GameCenterLoggerInner), typeof(SteamLeaderboards), typeof(Input.Manager));
 		}
+
+		// The exceptions the game logged since Reset.
+		public static readonly List<string> Exceptions = new List<string>();
 
 		// The game's static fields of these types back to their defaults (read-only lists emptied), as a new start of the
 		// game has them.
@@ -42,6 +53,64 @@ namespace Game.Tests
 		{
 			for (int i = 0; i < count; i++)
 				EngineHost.Frame();
+		}
+
+		// Holds the keys (input names) for that many frames, then lets go.
+		public static void Hold(int frames, params string[] keys)
+		{
+			EngineHost.SetHeld(keys);
+			Frames(frames);
+			EngineHost.SetHeld(new string[0]);
+		}
+
+		// Runs frames, holding the keys, until the condition holds (at most max frames); it must hold.
+		public static void Until(Func<bool> condition, int max = 600, params string[] keys)
+		{
+			EngineHost.SetHeld(keys);
+			for (int i = 0; i < max && !condition(); i++)
+				Frames();
+			EngineHost.SetHeld(new string[0]);
+			Assert.True(condition());
+		}
+
+		// The arrow key of the main way of that vector (game space, y down).
+		public static string Arrow(Vector2 to)
+		{
+			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
+		}
+
+		public static T[] All<T>() where T : UnityEngine.Object
+		{
+			return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+		}
+
+		// Whether an object of that name is there.
+		public static bool Shows(string name)
+		{
+			return All<Transform>().Any(t => t.name == name);
+		}
+
+		// The animation that the first sprite in the object plays.
+		public static string Playing(Component component)
+		{
+			PackedSprite sprite = component.GetComponentInChildren<PackedSprite>();
+			return sprite.animations[sprite.CurAnimIndex].name;
+		}
+
+		// The text of the active TextMesh of that name, or null.
+		public static string Shown(string name)
+		{
+			TextMesh text = All<TextMesh>().FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+			return text == null ? null : text.text;
+		}
+
+		// The string of Resources/Strings.txt that ConfigText shows for the key.
+		public static string Says(string key)
+		{
+			ConfigText text = Make<ConfigText>();
+			text.String = key;
+			Assert.NotEqual(key, text.GetComponent<TextMesh>().text);
+			return text.GetComponent<TextMesh>().text;
 		}
 
 		public static T Make<T>(string name = null) where T : Component
@@ -74,8 +143,7 @@ namespace Game.Tests
 
 		// A character set up as the game does (Character.Set), with a registered 1 x 1 body collider (tag Character,
 		// stopped by walls) on its object, its top-left corner at position. Its shadow is a bare sprite handed in
-		// beforehand: Character.CreateShadow needs Services.AnimationManager and Services.World, which only the World
-		// scene sets, and a ShadowBlob sprite that Resources/Sprites.txt does not define yet.
+		// beforehand: Character.CreateShadow needs Services.AnimationManager, which only the World scene sets.
 		public static Character Character(Vector2 position, Core.ConstantTypes.Character data)
 		{
 			GameObject go = new GameObject("Character");

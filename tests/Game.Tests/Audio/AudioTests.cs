@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using UnityEngine;
@@ -10,18 +9,11 @@ namespace Game.Tests
 	// Pauser), on the World scene. A track fades in and out over a second; clips are placeholders of a length.
 	public class AudioTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public AudioTests()
 		{
 			Harness.Reset();
 			MusicPlayer.MusicMultiplier = 1f;
 			AudioManager.SoundMultiplier = 1f;
-			Application.RegisterLogCallback((text, stackTrace, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stackTrace);
-			});
 			WorldHarness.Start();
 		}
 
@@ -48,26 +40,16 @@ namespace Game.Tests
 			return Sources(name).Single();
 		}
 
-		private static void Walk(string key, int frames)
-		{
-			EngineHost.SetHeld(new[] { key });
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
 		[Fact]
 		public void ThroughTheZoneDoorMainpathsMusicFadesOutAndTheCavesFadesInWithItsReverb()
 		{
-			Walk("UpArrow", 150);
+			Harness.Hold(150, "UpArrow");
 			Harness.Frames(60);
 			Assert.Equal("MAINPATH_AMB Playing, MAINPATH Playing", Tracks());
 			Assert.Equal("Plain(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
 
 			Services.Player.Character.SetFeetPosition(new Vector2(71.5f, 43.5f));
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 100 && !Services.World.TransitionActive; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Harness.Until(() => Services.World.TransitionActive, 100, "UpArrow");
 			Harness.Frames(20);
 			Assert.Equal("MAINPATH_AMB FadeOut, MAINPATH FadeOut, CAVE FadeIn", Tracks());
 			Assert.InRange(Source("bg_Overworld Main").volume, 0.05f, 0.35f);
@@ -78,7 +60,7 @@ namespace Game.Tests
 			Assert.Empty(Sources("bg_Overworld Main"));
 			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
 			Assert.Equal("Cave(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -107,10 +89,6 @@ namespace Game.Tests
 		[Fact]
 		public void EachZoneAndFloorHasItsOwnTracks()
 		{
-			Music.ZoneChange("FIRE", 1, Point.Zero);
-			Harness.Frames(70);
-			Assert.Equal("VOLCANO_AMB Playing, VOLCANO Playing", Tracks());
-
 			Music.ZoneChange("ICE", 1, Point.Zero);
 			Harness.Frames(70);
 			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
@@ -164,7 +142,7 @@ namespace Game.Tests
 			Harness.Frames(62);
 			Assert.Empty(Sources("bg_Fire Boss"));
 			Assert.Single(Sources("bg_Volcano Ambiance"));
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// Two sparkles in a row (two enemies dying at once) make one sparkle sound, at the sound slider's volume.

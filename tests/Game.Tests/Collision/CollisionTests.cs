@@ -33,18 +33,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ACharacterStopsAtAWall()
-		{
-			Character character = Harness.Character(Vector2.zero, Walker);
-			Harness.Box(2f, 0f, 1f, 1f, CollisionTags.Wall);
-
-			Push(character, Vector2.right, 20);
-
-			AssertStoppedAt(1f, character.Position.x);
-			Assert.Equal(0f, character.Position.y);
-		}
-
-		[Fact]
 		public void ACharacterSlidesAlongAWall()
 		{
 			Character character = Harness.Character(Vector2.zero, Walker);
@@ -77,7 +65,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ACharacterIsStoppedOnlyByTheTagsItCollidesWith()
+		public void ACharacterStopsAtAWallButPassesWhatItDoesNotCollideWith()
 		{
 			Character character = Harness.Character(Vector2.zero, Walker);
 			Harness.Box(2f, 0f, 1f, 1f, CollisionTags.Spikes | CollisionTags.Enemy);
@@ -86,6 +74,7 @@ namespace Game.Tests
 			Push(character, Vector2.right, 50);
 
 			AssertStoppedAt(4f, character.Position.x);
+			Assert.Equal(0f, character.Position.y);
 		}
 
 		[Fact]

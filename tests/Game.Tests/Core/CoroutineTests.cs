@@ -19,7 +19,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ANestedCoroutineRunsInsideItsParent()
+		public void ANestedCoroutineRunsInsideItsParentAndOnDoneIsCalledOnceAtTheEnd()
 		{
 			IEnumerator Child()
 			{
@@ -33,13 +33,16 @@ namespace Game.Tests
 				yield return Child();
 				log.Add("parent 2");
 			}
-			manager.StartCoroutine(Parent());
+			var done = new List<ICoroutineID>();
+			ICoroutineID id = manager.StartCoroutine(Parent(), done.Add);
 
 			Harness.Frames();
 			Assert.Equal(new[] { "parent 1", "child 1" }, log);
+			Assert.Empty(done);
 
-			Harness.Frames();
+			Harness.Frames(3);
 			Assert.Equal(new[] { "parent 1", "child 1", "child 2", "parent 2" }, log);
+			Assert.Equal(new[] { id }, done);
 		}
 
 		[Fact]
@@ -67,24 +70,6 @@ namespace Game.Tests
 			Assert.Equal(1, done);
 			Assert.False(id.Active);
 			Assert.Equal(0, manager.RunningCount);
-		}
-
-		[Fact]
-		public void OnDoneIsCalledOnceWithTheIdWhenTheCoroutineEnds()
-		{
-			IEnumerator TwoFrames()
-			{
-				yield return null;
-				yield return null;
-			}
-			var done = new List<ICoroutineID>();
-			ICoroutineID id = manager.StartCoroutine(TwoFrames(), done.Add);
-
-			Harness.Frames(2);
-			Assert.Empty(done);
-
-			Harness.Frames(3);
-			Assert.Equal(new[] { id }, done);
 		}
 
 		[Fact]

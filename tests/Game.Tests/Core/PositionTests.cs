@@ -9,19 +9,12 @@ namespace Game.Tests
 	public class PositionTests
 	{
 		[Fact]
-		public void ATileIsAtItsTopLeftCornerWithItsFeetInTheMiddle()
+		public void ATileIsAtItsTopLeftCornerWithItsFeetInTheMiddleAndHoldsEveryPositionInIt()
 		{
 			Point tile = new Point(3, -2);
 
 			Assert.Equal(new Vector2(3f, -2f), tile.ToWorldPosition());
 			Assert.Equal(new Vector2(3.5f, -1.5f), tile.ToWorldFeetPosition());
-		}
-
-		[Fact]
-		public void AWorldPositionIsInTheTileItLiesIn()
-		{
-			Point tile = new Point(3, -2);
-
 			Assert.Equal(tile, tile.ToWorldPosition().ToTilePosition());
 			Assert.Equal(tile, tile.ToWorldFeetPosition().ToTilePosition());
 			Assert.Equal(tile, new Vector2(3.99f, -1.01f).ToTilePosition());

@@ -11,17 +11,10 @@ namespace Game.Tests
 	// sixteen health and the cutscene of the first heart watched, comes in at the room's door, the middle of its bottom wall.
 	public class BossTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public BossTests()
 		{
 			Harness.Reset();
 			MechaItan.ResetPhase();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start();
 			Profile profile = Services.ProfileManager.ActiveProfile;
 			profile.PaperPieces = 12;
@@ -44,12 +37,12 @@ namespace Game.Tests
 			Point origin = new Point(x, y).ToTilePositionFromRoom();
 			WorldHarness.Enter(zone, 0, x, y, origin.X + 8, origin.Y + 11);
 			T boss = ((Room)Services.World.ActiveRoom).Enemies.OfType<T>().Single();
-			Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
-			Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
+			Harness.Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
+			Harness.Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
 			PagesThroughCutscene(600);
-			Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
+			Harness.Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
 			Assert.Contains(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
-			Until(() => !Services.WorldCamera.IsDetached, 200);
+			Harness.Until(() => !Services.WorldCamera.IsDetached, 200);
 			Harness.Frames(90);
 			return boss;
 		}
@@ -58,7 +51,7 @@ namespace Game.Tests
 		// confetti flies (not for MechaItan, who fades away), its music ends and the room's monster door opens.
 		private static void Dies(Enemy boss)
 		{
-			Until(() => Services.WorldCamera.IsDetached, 60);
+			Harness.Until(() => Services.WorldCamera.IsDetached, 60);
 			for (int i = 0; i < 900 && Services.WorldCamera.IsDetached; i++)
 			{
 				if (Input.Manager.CurrentLayer == Input.Layer.Cutscene)
@@ -66,36 +59,22 @@ namespace Game.Tests
 				Harness.Frames();
 			}
 			Assert.False(boss.IsAlive);
-			Assert.Equal(!(boss is MechaItan), Shows("BossConfetti"));
+			Assert.Equal(!(boss is MechaItan), Harness.Shows("BossConfetti"));
 			Assert.DoesNotContain(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
-			Until(() => All<NewDoor>().Single().IsOpen, 600);
+			Harness.Until(() => Harness.All<NewDoor>().Single().IsOpen, 600);
 		}
 
 		// A cutscene begins within the frames; Ittle pages through it.
 		private static void PagesThroughCutscene(int within)
 		{
-			Until(() => Input.Manager.CurrentLayer == Input.Layer.Cutscene, within);
+			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.Cutscene, within);
 			for (int i = 0; i < 60 && Input.Manager.CurrentLayer == Input.Layer.Cutscene; i++)
 			{
-				Hold(1, "Attack");
+				Harness.Hold(1, "Attack");
 				Harness.Frames(20);
 			}
 			Assert.NotEqual(Input.Layer.Cutscene, Input.Manager.CurrentLayer);
 			Harness.Frames(30);
-		}
-
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		private static void Until(System.Func<bool> condition, int max = 600)
-		{
-			for (int i = 0; i < max && !condition(); i++)
-				Harness.Frames();
-			Assert.True(condition());
 		}
 
 		// Ittle walks to the middle of the tile, along the longer way or, for a while when she gets no nearer (a wall, a fire
@@ -109,22 +88,17 @@ namespace Game.Tests
 				float before = to().magnitude;
 				bool alongX = (Mathf.Abs(to().x) > Mathf.Abs(to().y) || Mathf.Abs(to().y) <= 0.045f) != detour > 0 && Mathf.Abs(to().x) > 0.045f;
 				float way = alongX ? to().x : to().y;
-				Hold(Mathf.Clamp((int)(Mathf.Abs(way) * 12f), 1, 6), Arrow(alongX ? new Vector2(way, 0f) : new Vector2(0f, way)));
+				Harness.Hold(Mathf.Clamp((int)(Mathf.Abs(way) * 12f), 1, 6), Harness.Arrow(alongX ? new Vector2(way, 0f) : new Vector2(0f, way)));
 				detour = to().magnitude >= before && detour == 0 ? 20 : Mathf.Max(0, detour - 1);
 			}
 			Assert.True(Mathf.Abs(to().x) <= 0.045f && Mathf.Abs(to().y) <= 0.045f);
 		}
 
-		private static string Arrow(Vector2 to)
-		{
-			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
-		}
-
 		// Ittle turns that way and uses the button.
 		private static void Use(string arrow, string button)
 		{
-			Hold(1, arrow);
-			Hold(1, button);
+			Harness.Hold(1, arrow);
+			Harness.Hold(1, button);
 		}
 
 		// Ittle goes up to the boss and uses the button on it.
@@ -132,30 +106,14 @@ namespace Game.Tests
 		{
 			System.Func<Vector2> to = () => boss.Character.Collider.Center - Ittle.Character.Center;
 			for (int i = 0; i < 300 && to().magnitude > 1.6f; i++)
-				Hold(1, Arrow(to()));
-			Use(Arrow(to()), button);
-		}
-
-		private static T[] All<T>() where T : Object
-		{
-			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+				Harness.Hold(1, Harness.Arrow(to()));
+			Use(Harness.Arrow(to()), button);
 		}
 
 		// The shots in flight (with their shadow; a removed one may linger for its particles).
 		private static T[] Flying<T>() where T : Projectile
 		{
-			return All<T>().Where(shot => shot.GetComponentInChildren<PackedSprite>() != null).ToArray();
-		}
-
-		private static bool Shows(string name)
-		{
-			return All<Transform>().Any(t => t.name == name);
-		}
-
-		private static string Playing(Enemy enemy)
-		{
-			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
-			return sprite.animations[sprite.CurAnimIndex].name;
+			return Harness.All<T>().Where(shot => shot.GetComponentInChildren<PackedSprite>() != null).ToArray();
 		}
 
 		[Fact]
@@ -163,7 +121,7 @@ namespace Game.Tests
 		{
 			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 1, "FIRE", "ICE");
 			Use(ruby, "Attack");
-			Until(() => Shows("BlockSpark"), 30);
+			Harness.Until(() => Harness.Shows("BlockSpark"), 30);
 			Harness.Frames(30);
 			Use(ruby, "IceWand");
 			Harness.Frames(60);
@@ -173,24 +131,24 @@ namespace Game.Tests
 			{
 				// The pad drops a bomb; Ittle, beside it, lights it when the boss begins its charge at her.
 				WalkTo(20, 35);
-				Until(() => All<Bomb>().Any(b => !b.IsDestroying), 60);
+				Harness.Until(() => Harness.All<Bomb>().Any(b => !b.IsDestroying), 60);
 				WalkTo(24, 28);
-				Until(() => Playing(ruby) == "TellUp", 3000);
+				Harness.Until(() => Harness.Playing(ruby) == "TellUp", 3000);
 				Use("RightArrow", "Attack");
-				Until(() => ruby.Character.Health < health, 200);
+				Harness.Until(() => ruby.Character.Health < health, 200);
 				if (health == 1)
 					break;
 
 				// It jumps off, three enemies land in its place; when they are dead (as Ittle's sword kills them), it comes back.
-				Until(() => All<Enemy>().Count(e => e.SpawnedByBoss && e.IsAlive) == 3, 300);
+				Harness.Until(() => Harness.All<Enemy>().Count(e => e.SpawnedByBoss && e.IsAlive) == 3, 300);
 				Harness.Frames(120);
-				foreach (Enemy enemy in All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive))
+				foreach (Enemy enemy in Harness.All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive))
 					enemy.Character.Kill();
-				Until(() => !ruby.IsJumping, 300);
+				Harness.Until(() => !ruby.IsJumping, 300);
 			}
 
 			Dies(ruby);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -198,9 +156,9 @@ namespace Game.Tests
 		{
 			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 1, "FIRE", "ICE");
 			Use(jenny, "Attack");
-			Until(() => Shows("BlockSpark"), 30);
-			Until(() => All<MagicOrb>().Any(), 600);
-			Until(() => All<MagicOrbBullet>().Count() == 8, 200);
+			Harness.Until(() => Harness.Shows("BlockSpark"), 30);
+			Harness.Until(() => Harness.All<MagicOrb>().Any(), 600);
+			Harness.Until(() => Harness.All<MagicOrbBullet>().Count() == 8, 200);
 			Assert.Equal(3, jenny.Character.Health);
 
 			// She shows the way her ball will fly; Ittle waits in its way and, as it comes, turns to it and swings.
@@ -208,21 +166,21 @@ namespace Game.Tests
 			System.Func<bool> near = () => Flying<DeerJennyMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
 			for (int round = 0; round < 6 && jenny.IsAlive; round++)
 			{
-				Until(() => Playing(jenny) == "Ultra", 1200);
-				Until(() => Playing(jenny) != "Ultra", 120);
-				Point way = ways[Playing(jenny)];
+				Harness.Until(() => Harness.Playing(jenny) == "Ultra", 1200);
+				Harness.Until(() => Harness.Playing(jenny) != "Ultra", 120);
+				Point way = ways[Harness.Playing(jenny)];
 				int health = jenny.Character.Health;
 				for (int i = 0; i < 300 && !near(); i++)
 				{
 					WalkTo(way.X, way.Y);
 					Harness.Frames();
 				}
-				Use(Arrow(jenny.Character.Collider.Center - Ittle.Character.Center), "Attack");
-				Until(() => jenny.Character.Health < health || !Flying<DeerJennyMagicBall>().Any(), 200);
+				Use(Harness.Arrow(jenny.Character.Collider.Center - Ittle.Character.Center), "Attack");
+				Harness.Until(() => jenny.Character.Health < health || !Flying<DeerJennyMagicBall>().Any(), 200);
 			}
 
 			Dies(jenny);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -231,7 +189,7 @@ namespace Game.Tests
 			TheLichousTurnip turnip = Enter<TheLichousTurnip>("ICE", 0, 1, "FIRE", "ICE");
 			System.Func<int> orbs = () => turnip.GetComponentsInChildren<UnityEngine.ParticleSystem>().Count(p => p.name.StartsWith("Orb") && p.isPlaying);
 			Use(turnip, "Attack");
-			Until(() => Shows("BlockSpark"), 30);
+			Harness.Until(() => Harness.Shows("BlockSpark"), 30);
 			Use(turnip, "IceWand");
 			Harness.Frames(60);
 			Assert.Equal(3, turnip.Character.Health);
@@ -246,26 +204,26 @@ namespace Game.Tests
 					WalkTo(Mathf.FloorToInt(turnip.Position2D.Position.x + 0.25f), 36);
 					Harness.Frames();
 				}
-				Use(Arrow(Flying<TheLichousMagicBall>().First().Collider.Center - Ittle.Character.Center), "Attack");
-				Until(() => turnip.Character.Health < health || !Flying<TheLichousMagicBall>().Any(), 200);
+				Use(Harness.Arrow(Flying<TheLichousMagicBall>().First().Collider.Center - Ittle.Character.Center), "Attack");
+				Harness.Until(() => turnip.Character.Health < health || !Flying<TheLichousMagicBall>().Any(), 200);
 				if (turnip.Character.Health == health || !turnip.IsAlive)
 					continue;
 
 				// Hurt, it burns and chases her: in line with it, she puts out its three orbs with the ice wand.
-				Until(() => orbs() == 3, 120);
+				Harness.Until(() => orbs() == 3, 120);
 				for (int i = 0; i < 900 && orbs() > 0; i++)
 				{
 					Vector2 to = turnip.Character.Collider.Center - Ittle.Character.Center;
 					if (Mathf.Min(Mathf.Abs(to.x), Mathf.Abs(to.y)) < 0.6f)
-						Use(Arrow(to), "IceWand");
+						Use(Harness.Arrow(to), "IceWand");
 					else
-						Hold(2, Arrow(Mathf.Abs(to.x) < Mathf.Abs(to.y) ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
+						Harness.Hold(2, Harness.Arrow(Mathf.Abs(to.x) < Mathf.Abs(to.y) ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
 				}
 				Assert.Equal(0, orbs());
 			}
 
 			Dies(turnip);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -275,32 +233,32 @@ namespace Game.Tests
 			Use(itan, "Attack");
 			Harness.Frames(30);
 			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
-			Until(() => !itan.IsAlive, 600);
+			Harness.Until(() => !itan.IsAlive, 600);
 			Dies(itan);
 			Assert.True(Services.ProfileManager.ActiveProfile.IsCutsceneWatched(20));
 
 			// Once Ittle has opened the chest he drops, the stairs up come down.
 			WalkTo(77, 47);
-			Hold(10, "UpArrow");
-			Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
-			Hold(5, "Attack");
-			Until(() => MechaItan.Stairs.Sprite.Visible, 300);
+			Harness.Hold(10, "UpArrow");
+			Harness.Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
+			Harness.Hold(5, "Attack");
+			Harness.Until(() => MechaItan.Stairs.Sprite.Visible, 300);
 			Harness.Frames(200);
 			WalkTo(75, 47);
-			Hold(20, "UpArrow");
-			Until(() => Services.World.ActiveFloor.Index == 1, 200);
-			Assert.Empty(exceptions);
+			Harness.Hold(20, "UpArrow");
+			Harness.Until(() => Services.World.ActiveFloor.Index == 1, 200);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void MechaItanRunsThePhaseOfIttlesIceWandWhereHisOwnLitBombsHurtHim()
 		{
 			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2, "ICE");
-			Until(() => itan.CurrentPhase == MechaItan.Phases.Ice, 150);
-			Until(() => All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
-			Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);
+			Harness.Until(() => itan.CurrentPhase == MechaItan.Phases.Ice, 150);
+			Harness.Until(() => Harness.All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
+			Harness.Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);
 			Assert.Equal(MechaItan.Phases.Ice, itan.CurrentPhase);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Collision;
@@ -14,21 +13,13 @@ namespace Game.Tests
 	// 3,6 (counted from the room's top-left corner) unless a test says otherwise.
 	public class EnemyTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public EnemyTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start();
+			WorldHarness.UnlockTools();
 			Profile profile = Services.ProfileManager.ActiveProfile;
-			profile.FireSwordUnlocked = profile.IceWandUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true, 0f);
 			profile.PaperPieces = 12;
-			Ittle.LostTools("FIRE", false);
 			Ittle.SetHealth(16);
 			foreach (int cutscene in new[] { 7, 8, 9, 17, 18 })
 				profile.SetCutsceneWatched(cutscene - 1, true);
@@ -49,21 +40,6 @@ namespace Game.Tests
 			return ActiveRoom.Enemies.OfType<T>().First();
 		}
 
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		// Runs frames until the condition holds, at most max of them.
-		private static void Until(System.Func<bool> condition, int max = 600)
-		{
-			for (int i = 0; i < max && !condition(); i++)
-				Harness.Frames();
-			Assert.True(condition());
-		}
-
 		// Ittle walks towards the target, along the longer way or, for a while when that stops her, the other, until the
 		// condition holds.
 		private static void WalkTo(System.Func<Vector2> target, System.Func<bool> until, int max = 600)
@@ -73,15 +49,10 @@ namespace Game.Tests
 			{
 				Vector2 to = target() - Ittle.Character.Center;
 				Vector2 before = Ittle.Position;
-				Hold(2, Arrow((Mathf.Abs(to.x) > Mathf.Abs(to.y)) != detour > 0 ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
+				Harness.Hold(2, Harness.Arrow((Mathf.Abs(to.x) > Mathf.Abs(to.y)) != detour > 0 ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
 				detour = Ittle.Position == before && detour == 0 ? 10 : Mathf.Max(0, detour - 1);
 			}
 			Assert.True(until());
-		}
-
-		private static string Arrow(Vector2 to)
-		{
-			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
 		}
 
 		// Ittle goes up to the enemy (near: within reach of her weapon; else in line with it, two to six tiles off), turns
@@ -94,33 +65,16 @@ namespace Game.Tests
 			for (int i = 0; i < times && !until(); i++)
 			{
 				WalkTo(() => enemy.Character.Collider.Center + (near ? Vector2.zero : side()), there, 300);
-				Hold(1, Arrow(to()));
-				Hold(1, button);
+				Harness.Hold(1, Harness.Arrow(to()));
+				Harness.Hold(1, button);
 				Harness.Frames(25);
 			}
 			Assert.True(until());
 		}
 
-		private static T[] All<T>() where T : Object
-		{
-			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-		}
-
-		private static bool Shows(string name)
-		{
-			return All<Transform>().Any(t => t.name == name);
-		}
-
-		// The animation the enemy's sprite plays.
-		private static string Playing(Enemy enemy)
-		{
-			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
-			return sprite.animations[sprite.CurAnimIndex].name;
-		}
-
 		private static bool Says(string text)
 		{
-			return All<TextMesh>().Any(t => t.gameObject.activeInHierarchy && t.text == text);
+			return Harness.All<TextMesh>().Any(t => t.gameObject.activeInHierarchy && t.text == text);
 		}
 
 		private static Point Tile(Enemy enemy)
@@ -132,17 +86,17 @@ namespace Game.Tests
 		public void TheCactusWakesWhenIttleComesNearHopsAtHerAndShootsThorns()
 		{
 			Cactus cactus = Enter<Cactus>(0, 5);
-			Assert.True(Shows("EnemySpawn"));
+			Assert.True(Harness.Shows("EnemySpawn"));
 			Harness.Frames(60);
 			Assert.Equal(new Point(29, 84), Tile(cactus));
 
-			Hold(62, "RightArrow");
-			Until(() => Tile(cactus).X < 29, 120);
-			Until(() => All<Thorn>().Length == 8);
-			Until(() => Ittle.Health < 16);
+			Harness.Hold(62, "RightArrow");
+			Harness.Until(() => Tile(cactus).X < 29, 120);
+			Harness.Until(() => Harness.All<Thorn>().Length == 8);
+			Harness.Until(() => Ittle.Health < 16);
 
 			Use(cactus, "Attack", () => cactus.Character.Health < 6);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -150,26 +104,26 @@ namespace Game.Tests
 		{
 			Titan titan = Enter<Titan>(1, 5);
 			Point start = Tile(titan);
-			Until(() => Tile(titan) != start, 120);
+			Harness.Until(() => Tile(titan) != start, 120);
 
-			Use(titan, "Attack", () => Shows("BlockSpark"));
+			Use(titan, "Attack", () => Harness.Shows("BlockSpark"));
 			Assert.Equal(3, titan.Character.Health);
 
 			Use(titan, "IceWand", () => titan.IsFrozen, false);
-			Until(() => titan.GetComponent<Pushable>().IsFrozen, 60);
+			Harness.Until(() => titan.GetComponent<Pushable>().IsFrozen, 60);
 			Use(titan, "Attack", () => !titan.IsAlive);
-			Until(() => Shows("EnemyMelt"), 60);
-			Assert.Empty(exceptions);
+			Harness.Until(() => Harness.Shows("EnemyMelt"), 60);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void JennyRichBlueWalksShootsRoundsOfLasersAndIsDizzyAfter()
 		{
 			JennyRichBlue jenny = Enter<JennyRichBlue>(2, 5);
-			Until(() => jenny.Animator.State == JennyAnimation.Walk && jenny.Character.IsVisible);
-			Until(() => All<Laser>().Length >= 4, 300);
-			Until(() => jenny.Animator.State == JennyAnimation.Special, 600);
-			Assert.Empty(exceptions);
+			Harness.Until(() => jenny.Animator.State == JennyAnimation.Walk && jenny.Character.IsVisible);
+			Harness.Until(() => Harness.All<Laser>().Length >= 4, 300);
+			Harness.Until(() => jenny.Animator.State == JennyAnimation.Special, 600);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -178,15 +132,15 @@ namespace Game.Tests
 			JennyRichGreen jenny = Enter<JennyRichGreen>(3, 5);
 			WalkTo(() => jenny.Character.Collider.Center, () => Ittle.Health < 16);
 			Assert.Equal(JennyAnimation.Attack, jenny.Animator.State);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void JennyRichYellowThrowsAnAxeAtIttleInLine()
 		{
 			JennyRichYellow jenny = Enter<JennyRichYellow>(4, 5);
-			WalkTo(() => jenny.Character.Collider.Center, () => All<Axe>().Any());
-			Assert.Empty(exceptions);
+			WalkTo(() => jenny.Character.Collider.Center, () => Harness.All<Axe>().Any());
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -198,36 +152,36 @@ namespace Game.Tests
 			Ittle.LostTools("FIRE", true);
 			Use(oldMan, "Attack", () => Says("Ouch! Put that stick away."));
 			Ittle.LostTools("FIRE", false);
-			Use(oldMan, "Attack", () => Playing(oldMan) == "Burning");
-			Until(() => !oldMan.IsAlive, 150);
+			Use(oldMan, "Attack", () => Harness.Playing(oldMan) == "Burning");
+			Harness.Until(() => !oldMan.IsAlive, 150);
 			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void APancakeEatsTheBombBesideItAndALitOneBlowsItUp()
 		{
 			Pancake pancake = Enter<Pancake>(1, 6, 8, 4);
-			Bomb bomb = All<Bomb>().Single();
-			Until(() => bomb.IsDestroying, 60);
+			Bomb bomb = Harness.All<Bomb>().Single();
+			Harness.Until(() => bomb.IsDestroying, 60);
 			Assert.True(pancake.IsAlive);
 
-			pancake = Enter<Pancake>(1, 6, 8, 4, () => Hold(1, "Attack"));
-			bomb = All<Bomb>().Single();
-			Until(() => !pancake.IsAlive, 60);
+			pancake = Enter<Pancake>(1, 6, 8, 4, () => Harness.Hold(1, "Attack"));
+			bomb = Harness.All<Bomb>().Single();
+			Harness.Until(() => !pancake.IsAlive, 60);
 			Assert.True(bomb.IsDestroying);
-			Assert.True(Shows("Explosion"));
-			Assert.Empty(exceptions);
+			Assert.True(Harness.Shows("Explosion"));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void ThePetalSlugShootsThornsAndWeaponsGlanceOffIt()
 		{
 			PetalSlug slug = Enter<PetalSlug>(2, 6);
-			Until(() => All<Thorn>().Length == 8);
-			Use(slug, "Attack", () => Shows("BlockSpark"));
+			Harness.Until(() => Harness.All<Thorn>().Length == 8);
+			Use(slug, "Attack", () => Harness.Shows("BlockSpark"));
 			Assert.Equal(3, slug.Character.Health);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -235,43 +189,43 @@ namespace Game.Tests
 		{
 			Fishbun fishbun = Enter<Fishbun>(3, 6);
 			Point start = Tile(fishbun);
-			Until(() => Tile(fishbun) != start);
+			Harness.Until(() => Tile(fishbun) != start);
 			Assert.Equal(1, Mathf.Abs(Tile(fishbun).X - start.X) + Mathf.Abs(Tile(fishbun).Y - start.Y));
 
 			WalkTo(() => fishbun.Character.Collider.Center, () => Ittle.Health < 16);
 			Use(fishbun, "Attack", () => !fishbun.IsAlive);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheFlopFlopFlopsAboutAndHurtsIttle()
 		{
 			FlopFlop flopFlop = Enter<FlopFlop>(4, 6);
-			Until(() => Ittle.Health < 16, 900);
+			Harness.Until(() => Ittle.Health < 16, 900);
 			Use(flopFlop, "Attack", () => flopFlop.Character.Health < 2);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheGhostCatchesIttleAndTheRoomRestarts()
 		{
 			Ghost ghost = Enter<Ghost>(5, 5);
-			Until(() => Input.Manager.CurrentLayer == Input.Layer.Ignore);
-			Until(() => ghost == null, 300);
-			Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 300);
+			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.Ignore);
+			Harness.Until(() => ghost == null, 300);
+			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 300);
 			Assert.Equal(new Point(105, 84), Ittle.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(new Point(115, 84), Tile(ActiveRoom.Enemies.OfType<Ghost>().Single()));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheTurnipSpinsAlongAndPushesTheBlockItRunsInto()
 		{
 			Turnip turnip = Enter<Turnip>(6, 5);
-			Transform block = All<PushBlock>().Single().transform;
-			Until(() => block.position.x < 127, 300);
-			Until(() => Tile(turnip).Y > 81, 600);
-			Assert.Empty(exceptions);
+			Transform block = Harness.All<PushBlock>().Single().transform;
+			Harness.Until(() => block.position.x < 127, 300);
+			Harness.Until(() => Tile(turnip).Y > 81, 600);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -283,14 +237,14 @@ namespace Game.Tests
 				Harness.Frames();
 				Assert.Equal(TileType.Track, Services.World.GetTileTypeAt(Tile(cart)));
 			}
-			Until(() => All<MagmaBall>().Any());
+			Harness.Until(() => Harness.All<MagmaBall>().Any());
 
-			Transform block = All<PushBlock>().Single().transform;
-			Hold(80, "UpArrow");
+			Transform block = Harness.All<PushBlock>().Single().transform;
+			Harness.Hold(80, "UpArrow");
 			Assert.Equal(-94f, block.position.y);
-			Until(() => !cart.IsAlive, 1200);
-			Until(() => Shows("Explosion"), 60);
-			Assert.Empty(exceptions);
+			Harness.Until(() => !cart.IsAlive, 1200);
+			Harness.Until(() => Harness.Shows("Explosion"), 60);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -298,18 +252,18 @@ namespace Game.Tests
 		{
 			Picerate picerate = Enter<Picerate>(6, 6);
 			WalkTo(() => picerate.Character.Collider.Center, () => picerate.IsAttacking);
-			Until(() => Ittle.Health < 16, 120);
-			Assert.Empty(exceptions);
+			Harness.Until(() => Ittle.Health < 16, 120);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// The sleeping Cactus stands in Ittle's row, nine tiles to her right.
 		private Cactus FrozenCactus()
 		{
 			Cactus cactus = Enter<Cactus>(0, 5);
-			Hold(1, "RightArrow");
-			Hold(1, "IceWand");
-			Until(() => cactus.IsFrozen, 90);
-			Assert.Equal("Frozen", Playing(cactus));
+			Harness.Hold(1, "RightArrow");
+			Harness.Hold(1, "IceWand");
+			Harness.Until(() => cactus.IsFrozen, 90);
+			Assert.Equal("Frozen", Harness.Playing(cactus));
 			return cactus;
 		}
 
@@ -322,10 +276,10 @@ namespace Game.Tests
 			Assert.True(cactus.IsFrozen);
 			Assert.Equal(position, cactus.Position2D.Position);
 
-			Until(() => !cactus.IsFrozen, 30);
-			Until(() => Playing(cactus) == "Wakeup", 5);
-			Until(() => cactus.Position2D.Position != position, 200);
-			Assert.Empty(exceptions);
+			Harness.Until(() => !cactus.IsFrozen, 30);
+			Harness.Until(() => Harness.Playing(cactus) == "Wakeup", 5);
+			Harness.Until(() => cactus.Position2D.Position != position, 200);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -338,9 +292,9 @@ namespace Game.Tests
 
 			Ittle.LostTools("FIRE", false);
 			Use(cactus, "Attack", () => !cactus.IsAlive);
-			Until(() => Shows("EnemyMelt"), 30);
-			Until(() => All<MonoBehaviour>().Any(b => b.GetType().Name == "Heart"), 90);
-			Assert.Empty(exceptions);
+			Harness.Until(() => Harness.Shows("EnemyMelt"), 30);
+			Harness.Until(() => Harness.All<MonoBehaviour>().Any(b => b.GetType().Name == "Heart"), 90);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -348,36 +302,36 @@ namespace Game.Tests
 		{
 			Cactus cactus = FrozenCactus();
 			WalkTo(() => cactus.Character.Collider.Center, () => (cactus.Character.Collider.Center - Ittle.Character.Center).magnitude < 0.3f);
-			Hold(1, "PortalBlock");
+			Harness.Hold(1, "PortalBlock");
 			Harness.Frames(20);
 			float y = cactus.Position2D.Position.y;
-			Hold(20, "LeftArrow");
+			Harness.Hold(20, "LeftArrow");
 
-			Until(() => !cactus.IsAlive, 30);
-			Until(() => cactus.Position2D.Position.y < y - 5f, 60);
-			Assert.True(Shows("EnemyFlySmoke"));
+			Harness.Until(() => !cactus.IsAlive, 30);
+			Harness.Until(() => cactus.Position2D.Position.y < y - 5f, 60);
+			Assert.True(Harness.Shows("EnemyFlySmoke"));
 			Harness.Frames(60);
-			Assert.DoesNotContain(All<MonoBehaviour>(), b => b.GetType().Name == "Heart");
-			Assert.Empty(exceptions);
+			Assert.DoesNotContain(Harness.All<MonoBehaviour>(), b => b.GetType().Name == "Heart");
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheMonsterDoorOpensWhenTheRoomsLastEnemyDies()
 		{
 			Fishbun[] fishbuns = { Enter<Fishbun>(3, 6), ActiveRoom.Enemies.OfType<Fishbun>().Last() };
-			NewDoor door = All<NewDoor>().Single();
+			NewDoor door = Harness.All<NewDoor>().Single();
 			Assert.False(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
 
 			fishbuns[0].Character.Kill();
-			Until(() => All<Sparkle>().Any(), 90);
+			Harness.Until(() => Harness.All<Sparkle>().Any(), 90);
 			Harness.Frames(60);
 			Assert.False(door.IsOpen);
 
 			fishbuns[1].Character.Kill();
-			Until(() => door.IsOpen, 90);
+			Harness.Until(() => door.IsOpen, 90);
 			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
 			Assert.True(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -9,18 +8,11 @@ namespace Game.Tests
 	// volume bars from x 560 to 800; the main menu's rows at x 280 from y 522 down by 108.
 	public class TouchTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public TouchTests()
 		{
 			Harness.Reset();
 			EngineHost.Platform = RuntimePlatform.Android;
 			MusicPlayer.MusicMultiplier = 1f;
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 		}
 
 		private static Vector2 Feet { get { return Services.Player.Character.FeetPosition; } }
@@ -58,7 +50,7 @@ namespace Game.Tests
 			Vector2 stopped = Feet;
 			Harness.Frames(20);
 			Assert.Equal(stopped, Feet);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// A press on the pad's middle moves nothing; a finger slid onto it keeps the way it went, one slid off the pad
@@ -82,7 +74,7 @@ namespace Game.Tests
 
 			Press(250, 250, 20);
 			Assert.True(Feet.x > slid.x + 0.5f && Feet.y < slid.y - 0.5f);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -93,7 +85,7 @@ namespace Game.Tests
 			Assert.Equal(PlayerAnimation.Standing, Services.Player.Animator.State);
 			Press(1180, 100, 1, false);
 			Assert.Equal(PlayerAnimation.StickUse, Services.Player.Animator.State);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// The pause chord fires only while both corners are held; a release lets go of both, also when the chord took
@@ -113,7 +105,7 @@ namespace Game.Tests
 			Assert.False(PauseMenuController.IsShowing);
 			Press(1220, 660);
 			Assert.False(PauseMenuController.IsShowing);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// A volume bar sets the percent where it is pressed (rounded to a tenth); a press elsewhere in the menu changes nothing.
@@ -131,7 +123,7 @@ namespace Game.Tests
 			Assert.Equal(0f, MusicPlayer.MusicMultiplier, 3);
 			Press(1000, 540);
 			Assert.Equal(0f, MusicPlayer.MusicMultiplier, 3);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 			PauseMenuController.Hide();
 		}
 
@@ -144,6 +136,7 @@ namespace Game.Tests
 			Start("Start");
 			Press(280, 414);
 			Assert.True(GameObject.Find("Start Game").activeInHierarchy);
+			Assert.Empty(Harness.Exceptions);
 
 			Harness.Reset();
 			EngineHost.Platform = RuntimePlatform.IPhonePlayer;
@@ -153,7 +146,7 @@ namespace Game.Tests
 			Assert.True(GameObject.Find("Start Game").activeInHierarchy);
 			Press(280, 414);
 			Assert.NotNull(GameObject.Find("Music"));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

@@ -10,30 +10,21 @@ namespace Game.Tests
 	// The main menu (the Start scene) and the World scene's pause menu, as the game's start builds them.
 	public class MenuTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public MenuTests()
 		{
 			Harness.Reset();
 			MusicPlayer.MusicMultiplier = AudioManager.SoundMultiplier = 1f;
 		}
 
-		private void Start(string scene, bool keepSaves = false)
+		private static void Start(string scene, bool keepSaves = false)
 		{
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start(keepSaves, scene);
 			Harness.Frames(2);
 		}
 
 		private static void Press(params string[] names)
 		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(3);
-			EngineHost.SetHeld(new string[0]);
+			Harness.Hold(3, names);
 			Harness.Frames(3);
 		}
 
@@ -89,6 +80,7 @@ namespace Game.Tests
 			Harness.Frames(120);
 			EngineHost.Quit();
 			Harness.Frames();
+			Assert.Empty(Harness.Exceptions);
 
 			Harness.Reset();
 			Start("Start", keepSaves: true);
@@ -101,7 +93,7 @@ namespace Game.Tests
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
 			Assert.Equal(2, Services.ProfileManager.ActiveProfile.Number);
 			Assert.True(Services.ProfileManager.ActiveProfile.FireSwordUnlocked.Value);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -158,7 +150,7 @@ namespace Game.Tests
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "IttleDew", "save1.ittlesave")));
 			Press("Attack");
 			Assert.Equal("Main: Start Game", Menu());
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// A slider moves a tenth a step and stays between 0 and 1; a set percent is rounded to a tenth. The main menu's
@@ -203,7 +195,7 @@ namespace Game.Tests
 			MainMenuController.RunCommand("back", null);
 			Assert.Equal("Main: Times", Menu());
 			Assert.Throws<ArgumentException>(() => MainMenuController.RunCommand("goto Nowhere", null));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// The card screen shows the owned cards in order, pages to the next and the one before, stops at both ends, and
@@ -226,7 +218,7 @@ namespace Game.Tests
 			Press("MenuAccept");
 			Assert.Null(GameObject.Find("Card Title"));
 			Assert.Equal("Main: Start Game", Menu());
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// Pausing waits for every lock to be lifted and for the world's input layer.
@@ -248,7 +240,7 @@ namespace Game.Tests
 			Press("Pause");
 			Assert.True(PauseMenuController.IsShowing);
 			Assert.True(UpdateManager.GetPause(UpdateLayer.Zero));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 			PauseMenuController.Hide();
 		}
 
@@ -275,7 +267,7 @@ namespace Game.Tests
 			Assert.False(PauseMenuController.IsShowing);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
 			Assert.Equal(1f, Time.timeScale);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Collision;
@@ -12,42 +11,15 @@ namespace Game.Tests
 	// and at y 52-53 and 64; she starts on tile 76,58 facing down.
 	public class PlayerTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public PlayerTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start();
 			Harness.Frames(15);
 		}
 
 		private static Player Ittle { get { return Services.Player; } }
 		private static Point Tile { get { return Ittle.Character.FeetPosition.ToTilePosition(); } }
-
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		// The tools unlocked in the profile, as a save that has them gives them.
-		private static void UnlockTools()
-		{
-			Profile profile = Services.ProfileManager.ActiveProfile;
-			profile.FireSwordUnlocked = profile.IceWandUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true, 0f);
-			Ittle.LostTools("FIRE", false);
-		}
-
-		private static T[] All<T>() where T : Object
-		{
-			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-		}
 
 		// The HUD part shown for that heart or tool button: a heart's animation, the picture of a button.
 		private static string HUD(string part)
@@ -62,31 +34,31 @@ namespace Game.Tests
 		[Fact]
 		public void IttleWalksWhereSheIsToldAndStopsAtTheWalls()
 		{
-			Hold(200, "LeftArrow");
+			Harness.Hold(200, "LeftArrow");
 			Assert.Equal(new Point(69, 58), Tile);
 			Assert.Equal(Direction.Left, Ittle.Facing);
 			Assert.Equal(PlayerAnimation.Walking, Ittle.Animator.State);
 
-			Hold(200, "UpArrow");
+			Harness.Hold(200, "UpArrow");
 			Harness.Frames(2);
 			Assert.Equal(new Point(69, 54), Tile);
 			Assert.Equal(Direction.Up, Ittle.Facing);
 			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheWeaponSwingsInFrontOfIttleAndOnlyTheFireSwordShattersAnIceMirror()
 		{
-			UnlockTools();
+			WorldHarness.UnlockTools();
 			Ittle.LostTools("FIRE", true);
-			Hold(200, "LeftArrow");
-			Hold(1, "IceWand");
+			Harness.Hold(200, "LeftArrow");
+			Harness.Hold(1, "IceWand");
 			Harness.Frames(30);
-			IceMirror mirror = All<IceMirror>().Single();
+			IceMirror mirror = Harness.All<IceMirror>().Single();
 			Assert.Equal(new Vector2(68, 58), mirror.Position);
 
-			Hold(1, "Attack");
+			Harness.Hold(1, "Attack");
 			Harness.Frames(2);
 			Assert.Same(Ittle.Stick, Ittle.CurrentWeapon);
 			Assert.Equal(PlayerAnimation.StickUse, Ittle.Animator.State);
@@ -95,62 +67,62 @@ namespace Game.Tests
 			Assert.True(mirror.IsFrozen);
 
 			Ittle.LostTools("FIRE", false);
-			Hold(1, "Attack");
+			Harness.Hold(1, "Attack");
 			Harness.Frames(2);
 			Assert.Same(Ittle.FireSword, Ittle.CurrentWeapon);
 			Assert.Equal(PlayerAnimation.SwordUse, Ittle.Animator.State);
 			Harness.Frames(45);
 			Assert.False(mirror.IsFrozen);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheIceWandsShotFreezesTheWallItHitsIntoAnIceMirrorThatMelts()
 		{
-			UnlockTools();
-			Hold(1, "LeftArrow");
-			Hold(1, "IceWand");
+			WorldHarness.UnlockTools();
+			Harness.Hold(1, "LeftArrow");
+			Harness.Hold(1, "IceWand");
 			Harness.Frames(2);
 			Assert.Equal(PlayerAnimation.IceWandUse, Ittle.Animator.State);
-			Assert.Single(All<IceBullet>());
+			Assert.Single(Harness.All<IceBullet>());
 
 			Harness.Frames(60);
-			IceMirror mirror = All<IceMirror>().Single();
+			IceMirror mirror = Harness.All<IceMirror>().Single();
 			Assert.Equal(new Vector2(68, 58), mirror.Position);
 			Assert.True(mirror.IsFrozen);
 
 			Harness.Frames((int)(Constants.IceWand.WallFreezeTime * 60) + 40);
-			Assert.Empty(All<IceMirror>());
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.All<IceMirror>());
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void WhatThePortalWandsBoltHitsIsTeleportedOntoThePortalBlock()
 		{
-			UnlockTools();
-			Hold(1, "PortalBlock");
+			WorldHarness.UnlockTools();
+			Harness.Hold(1, "PortalBlock");
 			Harness.Frames(20);
 			TeleportTarget block = Ittle.ActiveTeleportTarget;
 			Assert.Equal(new Vector2(76, 58), block.Position);
 			Assert.False(block.CanTeleport);
 
 			// Off the block it rises; then a shot along row 56 is caught by the bolt.
-			Hold(24, "UpArrow");
-			Hold(60, "RightArrow");
+			Harness.Hold(24, "UpArrow");
+			Harness.Hold(60, "RightArrow");
 			Assert.True(block.CanTeleport);
-			Hold(1, "LeftArrow");
-			Hold(1, "IceWand");
+			Harness.Hold(1, "LeftArrow");
+			Harness.Hold(1, "IceWand");
 			Harness.Frames(18);
-			IceBullet bullet = All<IceBullet>().Single();
+			IceBullet bullet = Harness.All<IceBullet>().Single();
 			Assert.Equal(56, bullet.Collider.Center.ToTilePosition().Y);
-			Hold(1, "PortalWand");
+			Harness.Hold(1, "PortalWand");
 			Harness.Frames(25);
 
 			Assert.Null(Ittle.ActiveTeleportTarget);
 			Assert.Equal(58, bullet.Collider.Center.ToTilePosition().Y);
 			Harness.Frames(70);
-			Assert.Equal(new Vector2(68, 58), All<IceMirror>().Single().Position);
-			Assert.Empty(exceptions);
+			Assert.Equal(new Vector2(68, 58), Harness.All<IceMirror>().Single().Position);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -158,22 +130,22 @@ namespace Game.Tests
 		{
 			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 
-			Hold(15, "DownArrow");
+			Harness.Hold(15, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
 			Assert.True(Ittle.Character.IsInvincible);
 			Assert.Equal("ThreeQuarters", HUD("Heart 1"));
 			Harness.Frames(15);
 			Assert.Equal(new Point(76, 58), Tile);
 
-			Hold(30, "DownArrow");
+			Harness.Hold(30, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
 
 			Harness.Frames((int)(Ittle.Character.InvincibleTime * 60));
 			Assert.False(Ittle.Character.IsInvincible);
-			Hold(15, "DownArrow");
+			Harness.Hold(15, "DownArrow");
 			Assert.Equal(2, Ittle.Health);
 			Assert.Equal("Half", HUD("Heart 1"));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -182,11 +154,11 @@ namespace Game.Tests
 			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 			Ittle.SetHealth(1);
 
-			Hold(15, "DownArrow");
+			Harness.Hold(15, "DownArrow");
 			Assert.Equal(0, Ittle.Health);
 			Assert.True(Ittle.IsDying);
 			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);
-			Hold(30, "LeftArrow");
+			Harness.Hold(30, "LeftArrow");
 			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);
 
 			Harness.Frames(300);
@@ -194,9 +166,9 @@ namespace Game.Tests
 			Assert.Equal(4, Ittle.Health);
 			Assert.Equal(new Point(76, 58), Tile);
 			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
-			Hold(12, "LeftArrow");
+			Harness.Hold(12, "LeftArrow");
 			Assert.Equal(new Point(75, 58), Tile);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -218,26 +190,26 @@ namespace Game.Tests
 		[Fact]
 		public void ALockedToolDoesNothingAndItsButtonIsEmpty()
 		{
-			Hold(1, "IceWand");
+			Harness.Hold(1, "IceWand");
 			Harness.Frames(5);
-			Hold(1, "PortalBlock");
+			Harness.Hold(1, "PortalBlock");
 			Harness.Frames(20);
-			Assert.Empty(All<IceBullet>());
+			Assert.Empty(Harness.All<IceBullet>());
 			Assert.Null(Ittle.ActiveTeleportTarget);
 			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
 			Assert.Equal("Empty", HUD("Ice Wand"));
 			Assert.Equal("Stick", HUD("Weapon"));
 
-			UnlockTools();
+			WorldHarness.UnlockTools();
 			Ittle.LostTools("ICE", true);
 			Harness.Frames();
-			Hold(1, "IceWand");
+			Harness.Hold(1, "IceWand");
 			Harness.Frames(5);
-			Assert.Empty(All<IceBullet>());
+			Assert.Empty(Harness.All<IceBullet>());
 			Assert.Equal("Empty", HUD("Ice Wand"));
 			Assert.Equal("PortalWand", HUD("Portal Wand"));
 			Assert.Equal("Sword", HUD("Weapon"));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -12,22 +11,10 @@ namespace Game.Tests
 	// Saving and loading as the World scene joins ProfileManager, on the Steam build (the saves are encrypted).
 	public class WorldSaveTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public WorldSaveTests()
 		{
 			Harness.Reset();
 			SteamStandIn.Clear();
-		}
-
-		private void Start(bool keepSaves = false)
-		{
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
-			WorldHarness.Start(keepSaves);
 		}
 
 		private static string File(string name)
@@ -50,12 +37,9 @@ namespace Game.Tests
 		[Fact]
 		public void QuittingSavesTheRoomHealthAndTimeAndStartingAgainLoadsThem()
 		{
-			Start();
+			WorldHarness.Start();
 			Services.Player.Character.Health = 3;
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 200 && (Services.World.ActiveRoomID.Data.Index.Y != 2 || Services.World.TransitionActive); i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Harness.Until(() => Services.World.ActiveRoomID.Data.Index.Y == 2 && !Services.World.TransitionActive, 200, "UpArrow");
 			EngineHost.Quit();
 			Harness.Frames();
 
@@ -66,21 +50,22 @@ namespace Game.Tests
 			Assert.True(played > 1f);
 			Assert.Equal("Version19", Text(Saved("global.ittlesave"), "//GlobalProfile/Version"));
 
+			Assert.Empty(Harness.Exceptions);
 			Harness.Reset();
-			Start(keepSaves: true);
+			WorldHarness.Start(keepSaves: true);
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
 			Assert.Equal(new Point(3, 2), Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(Point.Parse(Text(save, "//CurrentRoom/Tile")), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(3, Services.Player.Health);
 			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed > played);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// What the profile gains while a save is being written waits in its buffer, and goes in once the save is done.
 		[Fact]
 		public void WhatChangesWhileSavingIsKeptUntilTheSaveIsDone()
 		{
-			Start();
+			WorldHarness.Start();
 			ProfileManager manager = Services.ProfileManager;
 			Profile profile = manager.ActiveProfile;
 			manager.SaveActive();
@@ -98,13 +83,13 @@ namespace Game.Tests
 			Harness.Frames();
 			Assert.True(profile.IsChestOpen("MAINPATH", 0, new Point(3, 2)));
 			Assert.True(profile.IsWarpActive(2));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void CompletingTheGameUnlocksTheAchievementsOfItsToolsAndTimesAndSavesThem()
 		{
-			Start();
+			WorldHarness.Start();
 			ProfileManager manager = Services.ProfileManager;
 			Profile profile = manager.ActiveProfile;
 			GlobalProfile global = manager.GlobalProfile;
@@ -131,7 +116,7 @@ namespace Game.Tests
 			Assert.Equal(5, saved.SelectNodes("//Achivements/Achivement").Count);
 			Assert.Contains("ToolAssisted", SteamStandIn.Achievements);
 			Assert.Equal((int)(best * 1000), SteamStandIn.LeaderboardScores["AllItems"]);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

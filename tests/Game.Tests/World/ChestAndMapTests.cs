@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Core;
 using UnityEngine;
 using Xunit;
 
@@ -11,57 +10,24 @@ namespace Game.Tests
 	// map shows them, the zone door and locked door of room 3,2 and the stairs of room 3,1.
 	public class ChestAndMapTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public ChestAndMapTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stack);
-			});
 		}
 
 		private static Profile Profile { get { return Services.ProfileManager.ActiveProfile; } }
 
-		private static void Hold(int frames, params string[] keys)
-		{
-			EngineHost.SetHeld(keys);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		internal static string Shown(string name)
-		{
-			TextMesh text = Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>().FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
-			return text == null ? null : text.text;
-		}
-
-		// The string of Resources/Strings.txt that ConfigText shows for the key.
-		internal static string Says(string key)
-		{
-			ConfigText text = Harness.Make<ConfigText>();
-			text.String = key;
-			Assert.NotEqual(key, text.GetComponent<TextMesh>().text);
-			return text.GetComponent<TextMesh>().text;
-		}
-
 		// Walks Ittle up from where she is into what is above; the text the info screen then shows.
 		private static string Open()
 		{
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 60 && Input.Manager.CurrentLayer != Input.Layer.Chest; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
-			for (int i = 0; i < 150 && Shown("Info Text") == null; i++)
-				Harness.Frames();
-			return Shown("Info Text");
+			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.Chest, 60, "UpArrow");
+			Harness.Until(() => Harness.Shown("Info Text") != null, 150);
+			return Harness.Shown("Info Text");
 		}
 
 		private static void Close()
 		{
-			Hold(5, "Attack");
+			Harness.Hold(5, "Attack");
 			Harness.Frames(2);
 		}
 
@@ -69,12 +35,8 @@ namespace Game.Tests
 		private static void GoWest()
 		{
 			Services.Player.Character.SetFeetPosition(new Vector2((Services.World.ActiveRoomID.Data.Index.X + 1) * 17 + 1.5f, 71.5f));
-			EngineHost.SetHeld(new[] { "LeftArrow" });
-			for (int i = 0; i < 60 && !Services.World.TransitionActive; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
-			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
-				Harness.Frames();
+			Harness.Until(() => Services.World.TransitionActive, 60, "LeftArrow");
+			Harness.Until(() => !Services.World.TransitionActive, 120);
 		}
 
 		// The map's explored rooms and its markers (each with the room it is drawn on), read off the map as it is drawn.
@@ -104,29 +66,29 @@ namespace Game.Tests
 		{
 			WorldHarness.StartAt(2, 4, 62, 73);
 
-			Assert.Equal(Says("InfoScreenFireSword"), Open());
+			Assert.Equal(Harness.Says("InfoScreenFireSword"), Open());
 			Assert.True(Profile.FireSwordUnlocked.Value);
 			Assert.Same(Services.Player.FireSword, Services.Player.CurrentWeapon);
 			Close();
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.Null(Shown("Info Text"));
+			Assert.Null(Harness.Shown("Info Text"));
 
 			GoWest();
 			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 71.5f));
-			Assert.Equal(Says("InfoScreenMap1"), Open());
+			Assert.Equal(Harness.Says("InfoScreenMap1"), Open());
 			Assert.Equal(1, Profile.NumMaps);
 			Close();
 
 			GoWest();
 			Services.Player.Character.SetFeetPosition(new Vector2(25.5f, 71.5f));
-			Assert.Equal(Says("InfoScreenPaper0"), Open());
+			Assert.Equal(Harness.Says("InfoScreenPaper0"), Open());
 			Close();
 			Assert.Equal(0, Profile.PaperPieces);
 			Harness.Frames(160);
 			Assert.Equal(1, Profile.PaperPieces);
 
 			Assert.Equal(new[] { "MAINPATH 0 2,4", "MAINPATH 0 1,4", "MAINPATH 0 0,4" }, Profile.Chests.Select(c => c.ZoneID + " " + c.FloorIndex + " " + c.RoomX + "," + c.RoomY));
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// Walked into from the side it stays shut; opened, it stays open and gives nothing more.
@@ -134,7 +96,7 @@ namespace Game.Tests
 		public void AChestOpensOnlyFromBelowAndOnlyOnce()
 		{
 			WorldHarness.StartAt(2, 4, 64, 69);
-			Hold(30, "LeftArrow");
+			Harness.Hold(30, "LeftArrow");
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
 			Assert.False(Profile.AnyChestOpen);
 
@@ -144,41 +106,40 @@ namespace Game.Tests
 			Services.World.RestartRoom();
 			Harness.Frames(120);
 			Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 71.5f));
-			Hold(40, "UpArrow");
+			Harness.Hold(40, "UpArrow");
 
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			PackedSprite chest = Object.FindObjectsOfType(typeof(Chest)).Cast<Chest>().Single().Sprite.PackedSprite;
-			Assert.Equal("Open", chest.animations[chest.CurAnimIndex].name);
+			Assert.Equal("Open", Harness.Playing(Harness.All<Chest>().Single()));
 			Assert.Single(Profile.Chests);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheMapShowsTheExploredRoomsAndTheirChestsZoomsInPansAndCloses()
 		{
 			WorldHarness.StartAt(2, 4, 62, 73);
-			Hold(1, "Map");
+			Harness.Hold(1, "Map");
 			Harness.Frames(2);
 
 			Assert.Equal(Input.Layer.Map, Input.Manager.CurrentLayer);
 			Assert.Equal(new[] { "Chest 2,4", "Ittle 2,4", "explored 2,4" }, Map());
-			Assert.Equal("Main Path", Shown("Map Title"));
+			Assert.Equal("Main Path", Harness.Shown("Map Title"));
 			Assert.False(ZoomCamera.enabled);
 
-			Hold(1, "MapMode");
+			Harness.Hold(1, "MapMode");
 			Assert.True(ZoomCamera.enabled);
 			float x = ZoomCamera.transform.localPosition.x;
-			Hold(10, "RightArrow");
+			Harness.Hold(10, "RightArrow");
 			Assert.True(ZoomCamera.transform.localPosition.x > x);
-			Hold(60, "RightArrow");
+			Harness.Hold(60, "RightArrow");
 			Assert.Equal(0.64f, ZoomCamera.transform.localPosition.x, 3);
 
-			Hold(1, "Map");
+			Harness.Hold(1, "Map");
 			Harness.Frames(2);
 			Assert.True(Services.HUD.Map.IsHidden);
 			Assert.False(ZoomCamera.enabled);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// Without a map the map marks only what lies in explored rooms; one map adds the chests of the floor, a second
@@ -191,10 +152,10 @@ namespace Game.Tests
 			for (int maps = 0; maps < 3; maps++)
 			{
 				Profile.NumMaps = maps;
-				Hold(1, "Map");
+				Harness.Hold(1, "Map");
 				Harness.Frames(2);
 				seen[maps] = Map();
-				Hold(1, "Map");
+				Harness.Hold(1, "Map");
 				Harness.Frames(2);
 			}
 
@@ -203,7 +164,7 @@ namespace Game.Tests
 			Assert.Equal(explored, seen[0]);
 			Assert.Equal(chests.Concat(explored).OrderBy(s => s, System.StringComparer.Ordinal), seen[1]);
 			Assert.Equal(chests.Concat(explored).Concat(new[] { "Stairs 3,1" }).OrderBy(s => s, System.StringComparer.Ordinal), seen[2]);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

@@ -10,17 +10,10 @@ namespace Game.Tests
 	// (MAINPATH floor 0): the fire sword, portal wand and ice wand on their stands at x -0.5, 1.5 and 3.5.
 	public class CutsceneAndShopTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public CutsceneAndShopTests()
 		{
 			Harness.Reset();
 			SteamStandIn.Clear();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stack);
-			});
 		}
 
 		private static Profile Profile { get { return Services.ProfileManager.ActiveProfile; } }
@@ -29,37 +22,20 @@ namespace Game.Tests
 
 		private static bool InCutscene { get { return GameObject.Find("Cutscene Camera") != null; } }
 
-		private static void Hold(int frames, params string[] keys)
-		{
-			EngineHost.SetHeld(keys);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		// Runs frames (holding the keys) until the condition holds, at most that many.
-		private static void Until(Func<bool> condition, int frames, params string[] keys)
-		{
-			EngineHost.SetHeld(keys);
-			for (int i = 0; i < frames && !condition(); i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
-			Assert.True(condition());
-		}
-
 		// Waits for the cutscene, then pages through its steps with Attack: the texts it showed, until the game goes on.
 		private static List<string> PageThroughCutscene()
 		{
-			Until(() => !string.IsNullOrEmpty(ChestAndMapTests.Shown("Cutscene Text")), 200);
+			Harness.Until(() => !string.IsNullOrEmpty(Harness.Shown("Cutscene Text")), 200);
 			List<string> texts = new List<string>();
 			while (InCutscene)
 			{
-				string text = ChestAndMapTests.Shown("Cutscene Text");
+				string text = Harness.Shown("Cutscene Text");
 				if (!string.IsNullOrEmpty(text) && !texts.Contains(text))
 					texts.Add(text);
-				Hold(1, "Attack");
+				Harness.Hold(1, "Attack");
 				Harness.Frames(40);
 			}
-			Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 200);
+			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 200);
 			return texts;
 		}
 
@@ -78,13 +54,13 @@ namespace Game.Tests
 			Services.Player.Coins = coins;
 			if (profile != null)
 				profile(Profile);
-			Until(() => Shop.IsInItan, 120, "DownArrow");
+			Harness.Until(() => Shop.IsInItan, 120, "DownArrow");
 			Harness.Frames(120);
 		}
 
 		private static void WalkTo(ItansShoppe.EItemSelected item)
 		{
-			Until(() => Shop.SelectedItem == item, 150, "RightArrow");
+			Harness.Until(() => Shop.SelectedItem == item, 150, "RightArrow");
 			Harness.Frames(30);
 		}
 
@@ -93,20 +69,20 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			DropHeart();
-			Hold(20, "LeftArrow");
+			Harness.Hold(20, "LeftArrow");
 
 			Assert.Equal(new[] { "A heart! It fills up your health.", "Hearts are the best." }, PageThroughCutscene());
 			Assert.True(Profile.IsCutsceneWatched(15));
 			Assert.Null(GameObject.Find("Steps"));
-			Hold(10, "RightArrow");
+			Harness.Hold(10, "RightArrow");
 			Assert.Equal("Walking Right", Services.Player.Animator.State + " " + Services.Player.Facing);
 
 			DropHeart();
-			Hold(20, "LeftArrow");
+			Harness.Hold(20, "LeftArrow");
 			Harness.Frames(60);
 			Assert.False(InCutscene);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// CutsceneManager.Trigger plays a cutscene unless it was watched, Ittle is dying, or its spot is within 3 tiles
@@ -131,11 +107,11 @@ namespace Game.Tests
 
 			Harness.Box(76, 60, 1, 1, Core.Collision.CollisionTags.Spikes);
 			Services.Player.SetHealth(1);
-			Hold(15, "DownArrow");
+			Harness.Hold(15, "DownArrow");
 			Assert.True(Services.Player.IsDying);
 			Services.CutsceneManager.Trigger(8, ittle + new Vector2(4f, 0f));
 			Assert.False(Profile.IsCutsceneWatched(7));
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -146,12 +122,12 @@ namespace Game.Tests
 			Assert.Equal(Tracks.Base.State.Playing, Services.AudioManager.MusicPlayer.Tracks["ITAN"].CurrentState);
 
 			WalkTo(ItansShoppe.EItemSelected.Fire);
-			Assert.Equal(ChestAndMapTests.Says("ItanTriesToSellTheSword0"), ChestAndMapTests.Shown("Itan Text"));
-			Hold(1, "Attack");
-			Until(() => Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
+			Assert.Equal(Harness.Says("ItanTriesToSellTheSword0"), Harness.Shown("Itan Text"));
+			Harness.Hold(1, "Attack");
+			Harness.Until(() => Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
 			Harness.Frames(5);
-			Hold(1, "Attack");
-			Until(() => !Services.World.TransitionActive, 1500);
+			Harness.Hold(1, "Attack");
+			Harness.Until(() => !Services.World.TransitionActive, 1500);
 
 			Assert.Equal(50, Services.Player.Coins);
 			Assert.True(Profile.FireSwordBought.Value);
@@ -159,7 +135,7 @@ namespace Game.Tests
 			Assert.Equal("FIRE", Services.World.ActiveZone.Name);
 			Assert.Equal(new Core.Point(25, 19), Core.Utility.Position.ToTilePosition(Services.Player.Character.FeetPosition));
 			Assert.True(Services.Player.enabled && Services.HUDCamera.gameObject.activeSelf);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// Too few coins: Itan says so and sells nothing; out of the shop Ittle is in front of its door with the main path's
@@ -170,21 +146,21 @@ namespace Game.Tests
 			EnterShop(199);
 			PageThroughCutscene();
 			WalkTo(ItansShoppe.EItemSelected.Fire);
-			Hold(1, "Attack");
+			Harness.Hold(1, "Attack");
 			Harness.Frames(60);
-			Assert.Equal(ChestAndMapTests.Says("ItanNotEnoughMoney"), ChestAndMapTests.Shown("Itan Text"));
+			Assert.Equal(Harness.Says("ItanNotEnoughMoney"), Harness.Shown("Itan Text"));
 			Assert.False(Shop.IsDecidingToBuy);
 			Assert.Equal(199, Services.Player.Coins);
 			Assert.False(Profile.FireSwordBought.Value);
 
-			Until(() => !Services.World.TransitionActive, 300, "LeftArrow");
+			Harness.Until(() => !Services.World.TransitionActive, 300, "LeftArrow");
 			Assert.Equal(new Core.Point(79, 50), Core.Utility.Position.ToTilePosition(Services.Player.Character.FeetPosition));
 			Assert.NotEqual(Tracks.Base.State.Waiting, Services.AudioManager.MusicPlayer.Tracks["MAINPATH"].CurrentState);
 
-			Until(() => Shop.IsInItan, 60, "DownArrow");
+			Harness.Until(() => Shop.IsInItan, 60, "DownArrow");
 			Harness.Frames(200);
 			Assert.False(InCutscene);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// Each tool has its price; the raft stands on the first stand emptied and is sold for the artifact, whatever the coins.
@@ -207,15 +183,15 @@ namespace Game.Tests
 
 			Services.Player.Coins = 1000;
 			WalkTo(ItansShoppe.EItemSelected.Raft);
-			Assert.Equal(ChestAndMapTests.Says("ItanTalksAboutTheRaft"), ChestAndMapTests.Shown("Itan Text"));
-			Hold(1, "Attack");
+			Assert.Equal(Harness.Says("ItanTalksAboutTheRaft"), Harness.Shown("Itan Text"));
+			Harness.Hold(1, "Attack");
 			Harness.Frames(60);
-			Assert.Equal(ChestAndMapTests.Says("ItanTriesToSellTheRaftWithoutArtifact0"), ChestAndMapTests.Shown("Itan Text"));
+			Assert.Equal(Harness.Says("ItanTriesToSellTheRaftWithoutArtifact0"), Harness.Shown("Itan Text"));
 			Assert.False(Shop.IsDecidingToBuy);
 
 			Profile.GotArtifact = new Profile.Progress(true);
 			Assert.True(Shop.Itan.HasEnoughMoneyToBuySelectedItem);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// The raft completes the game: its times and achievements go into global.ittlesave, Outro01 plays through and
@@ -230,23 +206,23 @@ namespace Game.Tests
 			});
 			PageThroughCutscene();
 			WalkTo(ItansShoppe.EItemSelected.Raft);
-			Hold(1, "Attack");
-			Until(() => Shop.IsDecidingToBuy && Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
+			Harness.Hold(1, "Attack");
+			Harness.Until(() => Shop.IsDecidingToBuy && Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
 			Harness.Frames(5);
-			Hold(1, "Attack");
+			Harness.Hold(1, "Attack");
 
-			Until(() => Application.loadedLevelName == "Outro01", 300);
+			Harness.Until(() => Application.loadedLevelName == "Outro01", 300);
 			Assert.Contains("ToolAssisted", SteamStandIn.Achievements);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "IttleDew", "global.ittlesave")));
 			Harness.Frames(60);
 			Assert.Equal("Outro01", Application.loadedLevelName);
 
-			Until(() => Application.loadedLevelName == "Start", 600);
+			Harness.Until(() => Application.loadedLevelName == "Start", 600);
 			Harness.Frames(5);
 			UnityEngine.Object[] managers = UnityEngine.Object.FindObjectsOfType(typeof(ProfileManager));
 			Assert.Single(managers);
 			Assert.True(((ProfileManager)managers[0]).GlobalProfile.FastestAllItems > 0f);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

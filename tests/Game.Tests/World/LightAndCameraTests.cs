@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Animation;
 using UnityEngine;
-using World.Implementations;
 using Xunit;
 
 namespace Game.Tests
@@ -14,23 +12,9 @@ namespace Game.Tests
 	// shake and the zone change's fade through the World scene; then the light map's rules on a map of its own.
 	public class LightAndCameraTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public LightAndCameraTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stack);
-			});
-		}
-
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
 		}
 
 		// The red of the colour at a tile of the active room (absolute tiles) or of a map of its own.
@@ -55,14 +39,14 @@ namespace Game.Tests
 			Assert.Same(Constants.Lightings.GetLighting(2), Services.PostProcessCamera.Overlay.Lighting);
 			Assert.Equal(new[] { 1f, 0.4f, 0.2f, 0.4f, 1f }, new[] { Red(89, 32), Red(92, 32), Red(93, 32), Red(94, 32), Red(97, 32) });
 
-			Hold(2, "LeftArrow");
-			Hold(1, "Attack");
+			Harness.Hold(2, "LeftArrow");
+			Harness.Hold(1, "Attack");
 			Harness.Frames(10);
 			Assert.InRange(Red(89, 32), 0.1f, 0.9f);
 
 			Harness.Frames(60);
 			Assert.Equal(new[] { 0f, 0f, 0.2f, 0.4f, 1f }, new[] { Red(89, 32), Red(92, 32), Red(93, 32), Red(94, 32), Red(97, 32) });
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -89,7 +73,7 @@ namespace Game.Tests
 			Assert.NotSame(lightTexture, Services.LightCamera.Texture);
 			Assert.Equal(new[] { 1280, 720 }, new[] { Services.LightCamera.Texture.width, Services.LightCamera.Texture.height });
 			Assert.Same(Services.LightCamera.Texture, Services.PostProcessCamera.Overlay.Texture);
-			Assert.Empty(exceptions);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -99,7 +83,7 @@ namespace Game.Tests
 			WorldHarness.Enter(2, 1, 59, 35);
 			Harness.Frames(10);
 			Vector2 rest = Services.WorldCamera.Position;
-			Bomb bomb = Services.World.ActiveRoomID.Data.StaticObjects.Select(o => ((StaticRoomObject)o).Instance).OfType<Bomb>().Single();
+			Bomb bomb = Harness.All<Bomb>().Single();
 			bool exploded = false;
 			bomb.OnExplode += b => exploded = true;
 
@@ -130,7 +114,7 @@ namespace Game.Tests
 				Harness.Frames();
 				least = Mathf.Min(least, overlay.Multiplier);
 			}
-			Hold(2);
+			Harness.Hold(2);
 			Assert.Equal("CAVE", Services.World.ActiveZone.Name);
 			Assert.True(least < 0.1f, "the overlay faded to " + least);
 			Assert.Equal(1f, overlay.Multiplier);
@@ -196,8 +180,9 @@ namespace Game.Tests
 		[Fact]
 		public void TheRoomsMixWidensTheRadiusAndASmallRadiusFallsOffFaster()
 		{
-			Assert.Equal(new[] { 0.375f, 0f }, new[] { Red(Map(1, (4, 4, 2)), 5, 4), Red(Map(1, (4, 4, 2)), 6, 4) });
-			Assert.Equal(new[] { 0.75f, 0.5f }, new[] { Red(Map(3, (4, 4, 2)), 5, 4), Red(Map(3, (4, 4, 2)), 6, 4) });
+			LightMap small = Map(1, (4, 4, 2));
+			LightMap mixed = Map(3, (4, 4, 2));
+			Assert.Equal(new[] { 0.375f, 0f, 0.75f, 0.5f }, new[] { Red(small, 5, 4), Red(small, 6, 4), Red(mixed, 5, 4), Red(mixed, 6, 4) });
 		}
 	}
 }

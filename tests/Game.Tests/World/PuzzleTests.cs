@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Collision;
@@ -15,30 +14,21 @@ namespace Game.Tests
 	// the bomb block 57,28 and the bomb door 59,27) and 2,0; each room's door north is opened by its group 1.
 	public class PuzzleTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public PuzzleTests()
 		{
 			Harness.Reset();
 			Start(false);
 		}
 
-		private void Start(bool keepSaves)
+		private static void Start(bool keepSaves)
 		{
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stack);
-			});
 			WorldHarness.Start(keepSaves);
 			WorldHarness.UnlockTools();
 		}
 
 		private static void Hold(int frames, params string[] names)
 		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
+			Harness.Hold(frames, names);
 			Harness.Frames(1);
 		}
 
@@ -63,9 +53,9 @@ namespace Game.Tests
 			return block.Position2D.Position.ToTilePosition();
 		}
 
-		private void AssertSolved(bool solved, int roomX, int roomY)
+		private static void AssertSolved(bool solved, int roomX, int roomY)
 		{
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 			Assert.Equal(new Point(roomX, roomY), Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(solved, Group.IsAllTriggersOn);
 			Assert.Equal(solved, Door.IsOpen);
@@ -73,14 +63,11 @@ namespace Game.Tests
 		}
 
 		// Pushes the block at 59,57 down onto the pad; the pad counts it only once it rests there.
-		private void PushBlockOntoPad()
+		private static void PushBlockOntoPad()
 		{
 			WorldHarness.Enter(2, 3, 59, 55);
 			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(59, 57));
-			EngineHost.SetHeld(new[] { "DownArrow" });
-			for (int i = 0; i < 60 && !block.GetComponent<Pushable>().IsMoving; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Harness.Until(() => block.GetComponent<Pushable>().IsMoving, 60, "DownArrow");
 			while (block.GetComponent<Pushable>().IsMoving)
 			{
 				Assert.False(Group.IsAllTriggersOn);
@@ -113,6 +100,7 @@ namespace Game.Tests
 			PushBlockOntoPad();
 			EngineHost.Quit();
 			Harness.Frames();
+			Assert.Empty(Harness.Exceptions);
 
 			Harness.Reset();
 			Start(true);

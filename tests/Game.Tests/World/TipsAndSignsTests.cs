@@ -11,55 +11,37 @@ namespace Game.Tests
 	// the remarkable spot at 39,71 of room 1,4, on her way west along row 71.
 	public class TipsAndSignsTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public TipsAndSignsTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				// The music's own faults on a zone change are issue 13's.
-				if (type == LogType.Exception && !stack.Contains("at Tracks."))
-					exceptions.Add(text + "\n" + stack);
-			});
 		}
 
 		private static Profile Profile { get { return Services.ProfileManager.ActiveProfile; } }
 
-		private static void Hold(int frames, params string[] keys)
-		{
-			EngineHost.SetHeld(keys);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
 		// Asks Tippsie: the tip she gives, which the next press puts away.
 		private static string Ask()
 		{
-			Hold(1, "Tippsie");
+			Harness.Hold(1, "Tippsie");
 			Harness.Frames(2);
-			string tip = ChestAndMapTests.Shown("Tip Text");
-			Hold(1, "Tippsie");
+			string tip = Harness.Shown("Tip Text");
+			Harness.Hold(1, "Tippsie");
 			Harness.Frames(2);
-			Assert.Null(ChestAndMapTests.Shown("Tip Text"));
+			Assert.Null(Harness.Shown("Tip Text"));
 			return tip;
 		}
 
-		private static string Bubble { get { return ChestAndMapTests.Shown("Text"); } }
+		private static string Bubble { get { return Harness.Shown("Text"); } }
 
 		[Fact]
 		public void TippsieGivesTheTipOfTheMainPathThenInTheCaveTheTipOfTheCave()
 		{
 			WorldHarness.StartAt(3, 2, 71, 44);
-			Assert.Equal(ChestAndMapTests.Says("TippsieAfterTutorial"), Ask());
+			Assert.Equal(Harness.Says("TippsieAfterTutorial"), Ask());
 
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 300 && (Services.World.ActiveZone.Name != "CAVE" || Services.World.TransitionActive); i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Harness.Until(() => Services.World.ActiveZone.Name == "CAVE" && !Services.World.TransitionActive, 300, "UpArrow");
 			Harness.Frames(20);
-			Assert.Equal(ChestAndMapTests.Says("TippsieCave"), Ask());
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Equal(Harness.Says("TippsieCave"), Ask());
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// What Ittle has done so far comes before where she is.
@@ -82,25 +64,25 @@ namespace Game.Tests
 			tips.Add(Ask());
 
 			Assert.Equal(new[] { "TippsieBeforeTutorial", "TippsieBeforeTutorial", "TippsieDuringTutorial", "TippsieCave", "TippsieAfterTutorial",
-				"TippsieGetBackInCastle", "TippsieDefeatedCastleBossBeforeArtifact" }.Select(ChestAndMapTests.Says), tips);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+				"TippsieGetBackInCastle", "TippsieDefeatedCastleBossBeforeArtifact" }.Select(Harness.Says), tips);
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
 		public void TheSignSpeaksToIttleBelowItFacingItButNotBesideIt()
 		{
 			WorldHarness.StartAt(2, 4, 56, 72);
-			Hold(60, "UpArrow");
-			Assert.Equal(ChestAndMapTests.Says("SignChests"), Bubble);
+			Harness.Hold(60, "UpArrow");
+			Assert.Equal(Harness.Says("SignChests"), Bubble);
 
-			Hold(12, "DownArrow");
-			Hold(15, "RightArrow");
-			Hold(24, "UpArrow");
-			Hold(12, "LeftArrow");
+			Harness.Hold(12, "DownArrow");
+			Harness.Hold(15, "RightArrow");
+			Harness.Hold(24, "UpArrow");
+			Harness.Hold(12, "LeftArrow");
 			Harness.Frames(15);
 			Assert.Equal(new Point(57, 67), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Null(Bubble);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		// It speaks within a tile and a half below it, to Ittle facing up and not too far to the side.
@@ -121,9 +103,9 @@ namespace Game.Tests
 				heard[i] = Bubble;
 			}
 
-			string says = ChestAndMapTests.Says("SignChests");
+			string says = Harness.Says("SignChests");
 			Assert.Equal(new[] { says, null, says, null }, heard);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 
 		[Fact]
@@ -140,9 +122,9 @@ namespace Game.Tests
 			EngineHost.SetHeld(new string[0]);
 			Harness.Frames(15);
 
-			Assert.Equal(ChestAndMapTests.Says("RemarkOddTile"), remark);
+			Assert.Equal(Harness.Says("RemarkOddTile"), remark);
 			Assert.Null(Bubble);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 		}
 	}
 }

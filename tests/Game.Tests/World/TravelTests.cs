@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Core;
 using Core.Utility;
 using UnityEngine;
@@ -11,33 +10,16 @@ namespace Game.Tests
 	// whose door north is locked by the pressure pad's group 1 and whose zone door leads to the CAVE.
 	public class TravelTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public TravelTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stackTrace, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stackTrace);
-			});
 			WorldHarness.Start();
-		}
-
-		private static void Walk(string key, int frames)
-		{
-			EngineHost.SetHeld(new[] { key });
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
 		}
 
 		// Holds the key until a transition starts, then settles it.
 		private static float Enter(string key)
 		{
-			EngineHost.SetHeld(new[] { key });
-			for (int i = 0; i < 200 && !Services.World.TransitionActive; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Harness.Until(() => Services.World.TransitionActive, 200, key);
 			return Settle();
 		}
 
@@ -60,9 +42,9 @@ namespace Game.Tests
 			Services.Player.Character.SetFeetPosition(new Vector2(x, y));
 		}
 
-		private void AssertIn(string zone, int floor, int roomX, int roomY, int tileX, int tileY)
+		private static void AssertIn(string zone, int floor, int roomX, int roomY, int tileX, int tileY)
 		{
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Harness.Exceptions);
 			Assert.False(Services.World.TransitionActive);
 			Assert.Equal(zone + " " + floor + " " + new Point(roomX, roomY), Services.World.ActiveZone.Name + " " + Services.World.ActiveFloor.Index + " " + Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(Services.World.ActiveRoomID, Services.World.ActiveRoom.RoomID);
@@ -85,10 +67,10 @@ namespace Game.Tests
 		{
 			GoNorthAndStandAt(81.5f, 43.5f);
 
-			Walk("UpArrow", 50);
+			Harness.Hold(50, "UpArrow");
 			AssertIn("MAINPATH", 0, 3, 2, 81, 41);
 
-			Walk("DownArrow", 60);
+			Harness.Hold(60, "DownArrow");
 			Assert.True(Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, 3, 2));
 			Enter("UpArrow");
 
@@ -116,7 +98,7 @@ namespace Game.Tests
 			Enter("UpArrow");
 			AssertIn("MAINPATH", 1, 3, 1, 81, 32);
 
-			Walk("DownArrow", 40);
+			Harness.Hold(40, "DownArrow");
 			AssertIn("MAINPATH", 1, 3, 1, 81, 35);
 
 			Services.ProfileManager.ActiveProfile.ActivateWarp(1);
@@ -131,7 +113,7 @@ namespace Game.Tests
 		public void RestartRoomPutsIttleBackAtTheRoomsEntry()
 		{
 			Enter("UpArrow");
-			Walk("RightArrow", 30);
+			Harness.Hold(30, "RightArrow");
 
 			Services.World.RestartRoom();
 			Assert.True(Services.World.TransitionActive);

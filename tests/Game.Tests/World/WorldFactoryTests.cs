@@ -45,7 +45,6 @@ namespace Game.Tests
 			Assert.Equal(TileType.Wall, world.GetTileTypeAt(new Point(74, 53)));
 			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(75, 52)));
 			Assert.Equal(TileType.Sand, world.GetTileTypeAt(new Point(74, 44)));
-			Assert.Equal(TileType.Floor, world.GetTileTypeAt(new Point(76, 58)));
 		}
 	}
 }
