@@ -2,6 +2,7 @@ using System.Linq;
 using Core;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -43,33 +44,33 @@ namespace Game.Tests
 		[Fact]
 		public void ThroughTheZoneDoorMainpathsMusicFadesOutAndTheCavesFadesInWithItsReverb()
 		{
-			Harness.Hold(150, "UpArrow");
-			Harness.Frames(60);
+			Hold(150, "UpArrow");
+			Frames(60);
 			Assert.Equal("MAINPATH_AMB Playing, MAINPATH Playing", Tracks());
 			Assert.Equal("Plain(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
 
 			Services.Player.Character.SetFeetPosition(new Vector2(71.5f, 43.5f));
-			Harness.Until(() => Services.World.TransitionActive, 100, "UpArrow");
-			Harness.Frames(20);
+			Until(() => Services.World.TransitionActive, 100, "UpArrow");
+			Frames(20);
 			Assert.Equal("MAINPATH_AMB FadeOut, MAINPATH FadeOut, CAVE FadeIn", Tracks());
 			Assert.InRange(Source("bg_Overworld Main").volume, 0.05f, 0.35f);
 
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal("CAVE 0,0", Services.World.ActiveZone.Name + " " + Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal("CAVE Playing", Tracks());
 			Assert.Empty(Sources("bg_Overworld Main"));
 			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
 			Assert.Equal("Cave(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void ATrackFadesInToItsVolumeTimesTheMusicSliderAndOutToNothing()
 		{
 			Music.ZoneChange("CAVE", 1, Point.Zero);
-			Harness.Frames(31);
+			Frames(31);
 			Assert.InRange(Source("bg_Tutorial").volume, 0.35f, 0.48f);
-			Harness.Frames(40);
+			Frames(40);
 			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
 
 			MusicPlayer.MusicMultiplier = 0.5f;
@@ -78,9 +79,9 @@ namespace Game.Tests
 			Assert.Equal(0.83f, Source("bg_Tutorial").volume, 3);
 
 			Music.ZoneChange("ICE", 1, Point.Zero);
-			Harness.Frames(30);
+			Frames(30);
 			Assert.InRange(Source("bg_Tutorial").volume, 0.2f, 0.6f);
-			Harness.Frames(32);
+			Frames(32);
 			Assert.Empty(Sources("bg_Tutorial"));
 			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
 		}
@@ -90,12 +91,12 @@ namespace Game.Tests
 		public void EachZoneAndFloorHasItsOwnTracks()
 		{
 			Music.ZoneChange("ICE", 1, Point.Zero);
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
 			Assert.Single(Sources("bg_Ice Tomb 2"));
 
 			Music.ZoneChange("ICE", 2, Point.Zero);
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal("ICE_AMB Playing, ICE2 Playing", Tracks());
 			Assert.Single(Sources("bg_Ice Tomb"));
 		}
@@ -106,17 +107,17 @@ namespace Game.Tests
 		{
 			Services.ProfileManager.ActiveProfile.CompletedTutorial = new Profile.Progress(true);
 			Music.ZoneChange("MAINPATH", 1, new Point(3, 2));
-			Harness.Frames(120);
+			Frames(120);
 			float left = Source("bg_Overworld Main").time;
 
 			Music.ZoneChange("EASTERN", 1, Point.Zero);
-			Harness.Frames(2);
+			Frames(2);
 			Assert.InRange(Source("bg_Overworld Forest").time - left, 0f, 0.05f);
 
-			Harness.Frames(120);
+			Frames(120);
 			left = Source("bg_Overworld Forest").time;
 			Music.ZoneChange("SWAMP", 1, Point.Zero);
-			Harness.Frames(2);
+			Frames(2);
 			Assert.InRange(Source("bg_Overworld Swamp").time - left, 0f, 0.05f);
 		}
 
@@ -125,24 +126,24 @@ namespace Game.Tests
 		public void ABossTrackPlaysFromTheBossesSpawnToItsDeath()
 		{
 			Music.ZoneChange("FIRE", 1, Point.Zero);
-			Harness.Frames(70);
+			Frames(70);
 
 			Music.StopAllMusic();
-			Harness.Frames(70);
+			Frames(70);
 			Music.BossSpawn("FIREBOSS");
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal("VOLCANO_AMB Playing, FIREBOSS Playing", Tracks());
 			Assert.Equal(0.6f, Source("bg_Fire Boss").volume, 3);
 			Music.BossSpawn("FIREBOSS");
-			Harness.Frames(2);
+			Frames(2);
 			Assert.Single(Sources("bg_Fire Boss"));
 
 			Music.BossDied("FIREBOSS");
 			Assert.False(Music.Tracks["FIREBOSS"].IsOngoing);
-			Harness.Frames(62);
+			Frames(62);
 			Assert.Empty(Sources("bg_Fire Boss"));
 			Assert.Single(Sources("bg_Volcano Ambiance"));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Two sparkles in a row (two enemies dying at once) make one sparkle sound, at the sound slider's volume.
@@ -152,12 +153,12 @@ namespace Game.Tests
 			AudioManager.SoundMultiplier = 0.5f;
 			Services.SparkleManager.CreateSingle(new Vector3(72, -53), new Vector3(77, -53), true);
 			Services.SparkleManager.CreateSingle(new Vector3(73, -53), new Vector3(77, -53), true);
-			Harness.Frames(3);
+			Frames(3);
 			Assert.Equal(0.5f, Source("Sparkle").volume);
 
-			Harness.Frames(12);
+			Frames(12);
 			Services.SparkleManager.CreateSingle(new Vector3(72, -53), new Vector3(77, -53), true);
-			Harness.Frames(3);
+			Frames(3);
 			Assert.Equal(2, Sources("Sparkle").Length);
 		}
 
@@ -166,14 +167,14 @@ namespace Game.Tests
 		public void ThePauseMenuPausesTheMusicAndTheSoundsTheMapOnlyTheSounds()
 		{
 			Music.ZoneChange("CAVE", 1, Point.Zero);
-			Harness.Frames(30);
+			Frames(30);
 			AudioSource sound = Services.AudioManager.Play(Prefabs.Sound("Warp"));
-			Harness.Frames(12);
+			Frames(12);
 			AudioSource music = Source("bg_Tutorial");
 
 			Pauser.PauseMenu();
 			float at = music.time;
-			Harness.Frames(30);
+			Frames(30);
 			Assert.False(music.isPlaying || sound.isPlaying);
 			Pauser.Game();
 			Assert.True(music.isPlaying && sound.isPlaying);
@@ -181,7 +182,7 @@ namespace Game.Tests
 			Assert.Equal(0.2f, sound.time, 2);
 
 			Pauser.Map();
-			Harness.Frames(30);
+			Frames(30);
 			Assert.True(music.isPlaying);
 			Assert.False(sound.isPlaying);
 			Pauser.Game();

@@ -4,6 +4,7 @@ using Core;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -37,13 +38,13 @@ namespace Game.Tests
 			Point origin = new Point(x, y).ToTilePositionFromRoom();
 			WorldHarness.Enter(zone, 0, x, y, origin.X + 8, origin.Y + 11);
 			T boss = ((Room)Services.World.ActiveRoom).Enemies.OfType<T>().Single();
-			Harness.Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
-			Harness.Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
+			Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
+			Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
 			PagesThroughCutscene(600);
-			Harness.Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
+			Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
 			Assert.Contains(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
-			Harness.Until(() => !Services.WorldCamera.IsDetached, 200);
-			Harness.Frames(90);
+			Until(() => !Services.WorldCamera.IsDetached, 200);
+			Frames(90);
 			return boss;
 		}
 
@@ -51,30 +52,30 @@ namespace Game.Tests
 		// confetti flies (not for MechaItan, who fades away), its music ends and the room's monster door opens.
 		private static void Dies(Enemy boss)
 		{
-			Harness.Until(() => Services.WorldCamera.IsDetached, 60);
+			Until(() => Services.WorldCamera.IsDetached, 60);
 			for (int i = 0; i < 900 && Services.WorldCamera.IsDetached; i++)
 			{
 				if (Input.Manager.CurrentLayer == Input.Layer.Cutscene)
 					PagesThroughCutscene(0);
-				Harness.Frames();
+				Frames();
 			}
 			Assert.False(boss.IsAlive);
-			Assert.Equal(!(boss is MechaItan), Harness.Shows("BossConfetti"));
+			Assert.Equal(!(boss is MechaItan), Shows("BossConfetti"));
 			Assert.DoesNotContain(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
-			Harness.Until(() => Harness.All<NewDoor>().Single().IsOpen, 600);
+			Until(() => All<NewDoor>().Single().IsOpen, 600);
 		}
 
 		// A cutscene begins within the frames; Ittle pages through it.
 		private static void PagesThroughCutscene(int within)
 		{
-			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.Cutscene, within);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.Cutscene, within);
 			for (int i = 0; i < 60 && Input.Manager.CurrentLayer == Input.Layer.Cutscene; i++)
 			{
-				Harness.Hold(1, "Attack");
-				Harness.Frames(20);
+				Hold(1, "Attack");
+				Frames(20);
 			}
 			Assert.NotEqual(Input.Layer.Cutscene, Input.Manager.CurrentLayer);
-			Harness.Frames(30);
+			Frames(30);
 		}
 
 		// Ittle walks to the middle of the tile, along the longer way or, for a while when she gets no nearer (a wall, a fire
@@ -88,7 +89,7 @@ namespace Game.Tests
 				float before = to().magnitude;
 				bool alongX = (Mathf.Abs(to().x) > Mathf.Abs(to().y) || Mathf.Abs(to().y) <= 0.045f) != detour > 0 && Mathf.Abs(to().x) > 0.045f;
 				float way = alongX ? to().x : to().y;
-				Harness.Hold(Mathf.Clamp((int)(Mathf.Abs(way) * 12f), 1, 6), Harness.Arrow(alongX ? new Vector2(way, 0f) : new Vector2(0f, way)));
+				Hold(Mathf.Clamp((int)(Mathf.Abs(way) * 12f), 1, 6), Arrow(alongX ? new Vector2(way, 0f) : new Vector2(0f, way)));
 				detour = to().magnitude >= before && detour == 0 ? 20 : Mathf.Max(0, detour - 1);
 			}
 			Assert.True(Mathf.Abs(to().x) <= 0.045f && Mathf.Abs(to().y) <= 0.045f);
@@ -97,8 +98,8 @@ namespace Game.Tests
 		// Ittle turns that way and uses the button.
 		private static void Use(string arrow, string button)
 		{
-			Harness.Hold(1, arrow);
-			Harness.Hold(1, button);
+			Hold(1, arrow);
+			Hold(1, button);
 		}
 
 		// Ittle goes up to the boss and uses the button on it.
@@ -106,14 +107,14 @@ namespace Game.Tests
 		{
 			System.Func<Vector2> to = () => boss.Character.Collider.Center - Ittle.Character.Center;
 			for (int i = 0; i < 300 && to().magnitude > 1.6f; i++)
-				Harness.Hold(1, Harness.Arrow(to()));
-			Use(Harness.Arrow(to()), button);
+				Hold(1, Arrow(to()));
+			Use(Arrow(to()), button);
 		}
 
 		// The shots in flight (with their shadow; a removed one may linger for its particles).
 		private static T[] Flying<T>() where T : Projectile
 		{
-			return Harness.All<T>().Where(shot => shot.GetComponentInChildren<PackedSprite>() != null).ToArray();
+			return All<T>().Where(shot => shot.GetComponentInChildren<PackedSprite>() != null).ToArray();
 		}
 
 		[Fact]
@@ -121,34 +122,34 @@ namespace Game.Tests
 		{
 			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 1, "FIRE", "ICE");
 			Use(ruby, "Attack");
-			Harness.Until(() => Harness.Shows("BlockSpark"), 30);
-			Harness.Frames(30);
+			Until(() => Shows("BlockSpark"), 30);
+			Frames(30);
 			Use(ruby, "IceWand");
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(4, ruby.Character.Health);
 
 			for (int health = 4; health > 0; health--)
 			{
 				// The pad drops a bomb; Ittle, beside it, lights it when the boss begins its charge at her.
 				WalkTo(20, 35);
-				Harness.Until(() => Harness.All<Bomb>().Any(b => !b.IsDestroying), 60);
+				Until(() => All<Bomb>().Any(b => !b.IsDestroying), 60);
 				WalkTo(24, 28);
-				Harness.Until(() => Harness.Playing(ruby) == "TellUp", 3000);
+				Until(() => Playing(ruby) == "TellUp", 3000);
 				Use("RightArrow", "Attack");
-				Harness.Until(() => ruby.Character.Health < health, 200);
+				Until(() => ruby.Character.Health < health, 200);
 				if (health == 1)
 					break;
 
 				// It jumps off, three enemies land in its place; when they are dead (as Ittle's sword kills them), it comes back.
-				Harness.Until(() => Harness.All<Enemy>().Count(e => e.SpawnedByBoss && e.IsAlive) == 3, 300);
-				Harness.Frames(120);
-				foreach (Enemy enemy in Harness.All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive))
+				Until(() => All<Enemy>().Count(e => e.SpawnedByBoss && e.IsAlive) == 3, 300);
+				Frames(120);
+				foreach (Enemy enemy in All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive))
 					enemy.Character.Kill();
-				Harness.Until(() => !ruby.IsJumping, 300);
+				Until(() => !ruby.IsJumping, 300);
 			}
 
 			Dies(ruby);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -156,9 +157,9 @@ namespace Game.Tests
 		{
 			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 1, "FIRE", "ICE");
 			Use(jenny, "Attack");
-			Harness.Until(() => Harness.Shows("BlockSpark"), 30);
-			Harness.Until(() => Harness.All<MagicOrb>().Any(), 600);
-			Harness.Until(() => Harness.All<MagicOrbBullet>().Count() == 8, 200);
+			Until(() => Shows("BlockSpark"), 30);
+			Until(() => All<MagicOrb>().Any(), 600);
+			Until(() => All<MagicOrbBullet>().Count() == 8, 200);
 			Assert.Equal(3, jenny.Character.Health);
 
 			// She shows the way her ball will fly; Ittle waits in its way and, as it comes, turns to it and swings.
@@ -166,21 +167,21 @@ namespace Game.Tests
 			System.Func<bool> near = () => Flying<DeerJennyMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
 			for (int round = 0; round < 6 && jenny.IsAlive; round++)
 			{
-				Harness.Until(() => Harness.Playing(jenny) == "Ultra", 1200);
-				Harness.Until(() => Harness.Playing(jenny) != "Ultra", 120);
-				Point way = ways[Harness.Playing(jenny)];
+				Until(() => Playing(jenny) == "Ultra", 1200);
+				Until(() => Playing(jenny) != "Ultra", 120);
+				Point way = ways[Playing(jenny)];
 				int health = jenny.Character.Health;
 				for (int i = 0; i < 300 && !near(); i++)
 				{
 					WalkTo(way.X, way.Y);
-					Harness.Frames();
+					Frames();
 				}
-				Use(Harness.Arrow(jenny.Character.Collider.Center - Ittle.Character.Center), "Attack");
-				Harness.Until(() => jenny.Character.Health < health || !Flying<DeerJennyMagicBall>().Any(), 200);
+				Use(Arrow(jenny.Character.Collider.Center - Ittle.Character.Center), "Attack");
+				Until(() => jenny.Character.Health < health || !Flying<DeerJennyMagicBall>().Any(), 200);
 			}
 
 			Dies(jenny);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -189,9 +190,9 @@ namespace Game.Tests
 			TheLichousTurnip turnip = Enter<TheLichousTurnip>("ICE", 0, 1, "FIRE", "ICE");
 			System.Func<int> orbs = () => turnip.GetComponentsInChildren<UnityEngine.ParticleSystem>().Count(p => p.name.StartsWith("Orb") && p.isPlaying);
 			Use(turnip, "Attack");
-			Harness.Until(() => Harness.Shows("BlockSpark"), 30);
+			Until(() => Shows("BlockSpark"), 30);
 			Use(turnip, "IceWand");
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(3, turnip.Character.Health);
 
 			System.Func<bool> near = () => Flying<TheLichousMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
@@ -202,28 +203,28 @@ namespace Game.Tests
 				for (int i = 0; i < 600 && !near(); i++)
 				{
 					WalkTo(Mathf.FloorToInt(turnip.Position2D.Position.x + 0.25f), 36);
-					Harness.Frames();
+					Frames();
 				}
-				Use(Harness.Arrow(Flying<TheLichousMagicBall>().First().Collider.Center - Ittle.Character.Center), "Attack");
-				Harness.Until(() => turnip.Character.Health < health || !Flying<TheLichousMagicBall>().Any(), 200);
+				Use(Arrow(Flying<TheLichousMagicBall>().First().Collider.Center - Ittle.Character.Center), "Attack");
+				Until(() => turnip.Character.Health < health || !Flying<TheLichousMagicBall>().Any(), 200);
 				if (turnip.Character.Health == health || !turnip.IsAlive)
 					continue;
 
 				// Hurt, it burns and chases her: in line with it, she puts out its three orbs with the ice wand.
-				Harness.Until(() => orbs() == 3, 120);
+				Until(() => orbs() == 3, 120);
 				for (int i = 0; i < 900 && orbs() > 0; i++)
 				{
 					Vector2 to = turnip.Character.Collider.Center - Ittle.Character.Center;
 					if (Mathf.Min(Mathf.Abs(to.x), Mathf.Abs(to.y)) < 0.6f)
-						Use(Harness.Arrow(to), "IceWand");
+						Use(Arrow(to), "IceWand");
 					else
-						Harness.Hold(2, Harness.Arrow(Mathf.Abs(to.x) < Mathf.Abs(to.y) ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
+						Hold(2, Arrow(Mathf.Abs(to.x) < Mathf.Abs(to.y) ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
 				}
 				Assert.Equal(0, orbs());
 			}
 
 			Dies(turnip);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -231,34 +232,34 @@ namespace Game.Tests
 		{
 			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2);
 			Use(itan, "Attack");
-			Harness.Frames(30);
+			Frames(30);
 			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
-			Harness.Until(() => !itan.IsAlive, 600);
+			Until(() => !itan.IsAlive, 600);
 			Dies(itan);
 			Assert.True(Services.ProfileManager.ActiveProfile.IsCutsceneWatched(20));
 
 			// Once Ittle has opened the chest he drops, the stairs up come down.
 			WalkTo(77, 47);
-			Harness.Hold(10, "UpArrow");
-			Harness.Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
-			Harness.Hold(5, "Attack");
-			Harness.Until(() => MechaItan.Stairs.Sprite.Visible, 300);
-			Harness.Frames(200);
+			Hold(10, "UpArrow");
+			Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
+			Hold(5, "Attack");
+			Until(() => MechaItan.Stairs.Sprite.Visible, 300);
+			Frames(200);
 			WalkTo(75, 47);
-			Harness.Hold(20, "UpArrow");
-			Harness.Until(() => Services.World.ActiveFloor.Index == 1, 200);
-			Assert.Empty(Harness.Exceptions);
+			Hold(20, "UpArrow");
+			Until(() => Services.World.ActiveFloor.Index == 1, 200);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void MechaItanRunsThePhaseOfIttlesIceWandWhereHisOwnLitBombsHurtHim()
 		{
 			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2, "ICE");
-			Harness.Until(() => itan.CurrentPhase == MechaItan.Phases.Ice, 150);
-			Harness.Until(() => Harness.All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
-			Harness.Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);
+			Until(() => itan.CurrentPhase == MechaItan.Phases.Ice, 150);
+			Until(() => All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
+			Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);
 			Assert.Equal(MechaItan.Phases.Ice, itan.CurrentPhase);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -5,6 +5,7 @@ using Core.Utility;
 using UnityEngine;
 using World;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -36,7 +37,7 @@ namespace Game.Tests
 			WorldHarness.Enter(x, y, origin.X + tx, origin.Y + ty);
 			if (atEntry != null)
 				atEntry();
-			Harness.Frames(40);
+			Frames(40);
 			return ActiveRoom.Enemies.OfType<T>().First();
 		}
 
@@ -49,7 +50,7 @@ namespace Game.Tests
 			{
 				Vector2 to = target() - Ittle.Character.Center;
 				Vector2 before = Ittle.Position;
-				Harness.Hold(2, Harness.Arrow((Mathf.Abs(to.x) > Mathf.Abs(to.y)) != detour > 0 ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
+				Hold(2, Arrow((Mathf.Abs(to.x) > Mathf.Abs(to.y)) != detour > 0 ? new Vector2(to.x, 0f) : new Vector2(0f, to.y)));
 				detour = Ittle.Position == before && detour == 0 ? 10 : Mathf.Max(0, detour - 1);
 			}
 			Assert.True(until());
@@ -65,16 +66,16 @@ namespace Game.Tests
 			for (int i = 0; i < times && !until(); i++)
 			{
 				WalkTo(() => enemy.Character.Collider.Center + (near ? Vector2.zero : side()), there, 300);
-				Harness.Hold(1, Harness.Arrow(to()));
-				Harness.Hold(1, button);
-				Harness.Frames(25);
+				Hold(1, Arrow(to()));
+				Hold(1, button);
+				Frames(25);
 			}
 			Assert.True(until());
 		}
 
 		private static bool Says(string text)
 		{
-			return Harness.All<TextMesh>().Any(t => t.gameObject.activeInHierarchy && t.text == text);
+			return All<TextMesh>().Any(t => t.gameObject.activeInHierarchy && t.text == text);
 		}
 
 		private static Point Tile(Enemy enemy)
@@ -86,17 +87,17 @@ namespace Game.Tests
 		public void TheCactusWakesWhenIttleComesNearHopsAtHerAndShootsThorns()
 		{
 			Cactus cactus = Enter<Cactus>(0, 5);
-			Assert.True(Harness.Shows("EnemySpawn"));
-			Harness.Frames(60);
+			Assert.True(Shows("EnemySpawn"));
+			Frames(60);
 			Assert.Equal(new Point(29, 84), Tile(cactus));
 
-			Harness.Hold(62, "RightArrow");
-			Harness.Until(() => Tile(cactus).X < 29, 120);
-			Harness.Until(() => Harness.All<Thorn>().Length == 8);
-			Harness.Until(() => Ittle.Health < 16);
+			Hold(62, "RightArrow");
+			Until(() => Tile(cactus).X < 29, 120);
+			Until(() => All<Thorn>().Length == 8);
+			Until(() => Ittle.Health < 16);
 
 			Use(cactus, "Attack", () => cactus.Character.Health < 6);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -104,26 +105,26 @@ namespace Game.Tests
 		{
 			Titan titan = Enter<Titan>(1, 5);
 			Point start = Tile(titan);
-			Harness.Until(() => Tile(titan) != start, 120);
+			Until(() => Tile(titan) != start, 120);
 
-			Use(titan, "Attack", () => Harness.Shows("BlockSpark"));
+			Use(titan, "Attack", () => Shows("BlockSpark"));
 			Assert.Equal(3, titan.Character.Health);
 
 			Use(titan, "IceWand", () => titan.IsFrozen, false);
-			Harness.Until(() => titan.GetComponent<Pushable>().IsFrozen, 60);
+			Until(() => titan.GetComponent<Pushable>().IsFrozen, 60);
 			Use(titan, "Attack", () => !titan.IsAlive);
-			Harness.Until(() => Harness.Shows("EnemyMelt"), 60);
-			Assert.Empty(Harness.Exceptions);
+			Until(() => Shows("EnemyMelt"), 60);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void JennyRichBlueWalksShootsRoundsOfLasersAndIsDizzyAfter()
 		{
 			JennyRichBlue jenny = Enter<JennyRichBlue>(2, 5);
-			Harness.Until(() => jenny.Animator.State == JennyAnimation.Walk && jenny.Character.IsVisible);
-			Harness.Until(() => Harness.All<Laser>().Length >= 4, 300);
-			Harness.Until(() => jenny.Animator.State == JennyAnimation.Special, 600);
-			Assert.Empty(Harness.Exceptions);
+			Until(() => jenny.Animator.State == JennyAnimation.Walk && jenny.Character.IsVisible);
+			Until(() => All<Laser>().Length >= 4, 300);
+			Until(() => jenny.Animator.State == JennyAnimation.Special, 600);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -132,15 +133,15 @@ namespace Game.Tests
 			JennyRichGreen jenny = Enter<JennyRichGreen>(3, 5);
 			WalkTo(() => jenny.Character.Collider.Center, () => Ittle.Health < 16);
 			Assert.Equal(JennyAnimation.Attack, jenny.Animator.State);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void JennyRichYellowThrowsAnAxeAtIttleInLine()
 		{
 			JennyRichYellow jenny = Enter<JennyRichYellow>(4, 5);
-			WalkTo(() => jenny.Character.Collider.Center, () => Harness.All<Axe>().Any());
-			Assert.Empty(Harness.Exceptions);
+			WalkTo(() => jenny.Character.Collider.Center, () => All<Axe>().Any());
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -152,36 +153,36 @@ namespace Game.Tests
 			Ittle.LostTools("FIRE", true);
 			Use(oldMan, "Attack", () => Says("Ouch! Put that stick away."));
 			Ittle.LostTools("FIRE", false);
-			Use(oldMan, "Attack", () => Harness.Playing(oldMan) == "Burning");
-			Harness.Until(() => !oldMan.IsAlive, 150);
+			Use(oldMan, "Attack", () => Playing(oldMan) == "Burning");
+			Until(() => !oldMan.IsAlive, 150);
 			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void APancakeEatsTheBombBesideItAndALitOneBlowsItUp()
 		{
 			Pancake pancake = Enter<Pancake>(1, 6, 8, 4);
-			Bomb bomb = Harness.All<Bomb>().Single();
-			Harness.Until(() => bomb.IsDestroying, 60);
+			Bomb bomb = All<Bomb>().Single();
+			Until(() => bomb.IsDestroying, 60);
 			Assert.True(pancake.IsAlive);
 
-			pancake = Enter<Pancake>(1, 6, 8, 4, () => Harness.Hold(1, "Attack"));
-			bomb = Harness.All<Bomb>().Single();
-			Harness.Until(() => !pancake.IsAlive, 60);
+			pancake = Enter<Pancake>(1, 6, 8, 4, () => Hold(1, "Attack"));
+			bomb = All<Bomb>().Single();
+			Until(() => !pancake.IsAlive, 60);
 			Assert.True(bomb.IsDestroying);
-			Assert.True(Harness.Shows("Explosion"));
-			Assert.Empty(Harness.Exceptions);
+			Assert.True(Shows("Explosion"));
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void ThePetalSlugShootsThornsAndWeaponsGlanceOffIt()
 		{
 			PetalSlug slug = Enter<PetalSlug>(2, 6);
-			Harness.Until(() => Harness.All<Thorn>().Length == 8);
-			Use(slug, "Attack", () => Harness.Shows("BlockSpark"));
+			Until(() => All<Thorn>().Length == 8);
+			Use(slug, "Attack", () => Shows("BlockSpark"));
 			Assert.Equal(3, slug.Character.Health);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -189,43 +190,43 @@ namespace Game.Tests
 		{
 			Fishbun fishbun = Enter<Fishbun>(3, 6);
 			Point start = Tile(fishbun);
-			Harness.Until(() => Tile(fishbun) != start);
+			Until(() => Tile(fishbun) != start);
 			Assert.Equal(1, Mathf.Abs(Tile(fishbun).X - start.X) + Mathf.Abs(Tile(fishbun).Y - start.Y));
 
 			WalkTo(() => fishbun.Character.Collider.Center, () => Ittle.Health < 16);
 			Use(fishbun, "Attack", () => !fishbun.IsAlive);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheFlopFlopFlopsAboutAndHurtsIttle()
 		{
 			FlopFlop flopFlop = Enter<FlopFlop>(4, 6);
-			Harness.Until(() => Ittle.Health < 16, 900);
+			Until(() => Ittle.Health < 16, 900);
 			Use(flopFlop, "Attack", () => flopFlop.Character.Health < 2);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheGhostCatchesIttleAndTheRoomRestarts()
 		{
 			Ghost ghost = Enter<Ghost>(5, 5);
-			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.Ignore);
-			Harness.Until(() => ghost == null, 300);
-			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 300);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.Ignore);
+			Until(() => ghost == null, 300);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 300);
 			Assert.Equal(new Point(105, 84), Ittle.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(new Point(115, 84), Tile(ActiveRoom.Enemies.OfType<Ghost>().Single()));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheTurnipSpinsAlongAndPushesTheBlockItRunsInto()
 		{
 			Turnip turnip = Enter<Turnip>(6, 5);
-			Transform block = Harness.All<PushBlock>().Single().transform;
-			Harness.Until(() => block.position.x < 127, 300);
-			Harness.Until(() => Tile(turnip).Y > 81, 600);
-			Assert.Empty(Harness.Exceptions);
+			Transform block = All<PushBlock>().Single().transform;
+			Until(() => block.position.x < 127, 300);
+			Until(() => Tile(turnip).Y > 81, 600);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -234,17 +235,17 @@ namespace Game.Tests
 			Turdinacart cart = Enter<Turdinacart>(5, 6, 8, 6);
 			for (int i = 0; i < 180; i++)
 			{
-				Harness.Frames();
+				Frames();
 				Assert.Equal(TileType.Track, Services.World.GetTileTypeAt(Tile(cart)));
 			}
-			Harness.Until(() => Harness.All<MagmaBall>().Any());
+			Until(() => All<MagmaBall>().Any());
 
-			Transform block = Harness.All<PushBlock>().Single().transform;
-			Harness.Hold(80, "UpArrow");
+			Transform block = All<PushBlock>().Single().transform;
+			Hold(80, "UpArrow");
 			Assert.Equal(-94f, block.position.y);
-			Harness.Until(() => !cart.IsAlive, 1200);
-			Harness.Until(() => Harness.Shows("Explosion"), 60);
-			Assert.Empty(Harness.Exceptions);
+			Until(() => !cart.IsAlive, 1200);
+			Until(() => Shows("Explosion"), 60);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -252,18 +253,18 @@ namespace Game.Tests
 		{
 			Picerate picerate = Enter<Picerate>(6, 6);
 			WalkTo(() => picerate.Character.Collider.Center, () => picerate.IsAttacking);
-			Harness.Until(() => Ittle.Health < 16, 120);
-			Assert.Empty(Harness.Exceptions);
+			Until(() => Ittle.Health < 16, 120);
+			Assert.Empty(Exceptions);
 		}
 
 		// The sleeping Cactus stands in Ittle's row, nine tiles to her right.
 		private Cactus FrozenCactus()
 		{
 			Cactus cactus = Enter<Cactus>(0, 5);
-			Harness.Hold(1, "RightArrow");
-			Harness.Hold(1, "IceWand");
-			Harness.Until(() => cactus.IsFrozen, 90);
-			Assert.Equal("Frozen", Harness.Playing(cactus));
+			Hold(1, "RightArrow");
+			Hold(1, "IceWand");
+			Until(() => cactus.IsFrozen, 90);
+			Assert.Equal("Frozen", Playing(cactus));
 			return cactus;
 		}
 
@@ -272,14 +273,14 @@ namespace Game.Tests
 		{
 			Cactus cactus = FrozenCactus();
 			Vector2 position = cactus.Position2D.Position;
-			Harness.Frames((int)(cactus.Data.FreezeTime * 60) - 20);
+			Frames((int)(cactus.Data.FreezeTime * 60) - 20);
 			Assert.True(cactus.IsFrozen);
 			Assert.Equal(position, cactus.Position2D.Position);
 
-			Harness.Until(() => !cactus.IsFrozen, 30);
-			Harness.Until(() => Harness.Playing(cactus) == "Wakeup", 5);
-			Harness.Until(() => cactus.Position2D.Position != position, 200);
-			Assert.Empty(Harness.Exceptions);
+			Until(() => !cactus.IsFrozen, 30);
+			Until(() => Playing(cactus) == "Wakeup", 5);
+			Until(() => cactus.Position2D.Position != position, 200);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -292,9 +293,9 @@ namespace Game.Tests
 
 			Ittle.LostTools("FIRE", false);
 			Use(cactus, "Attack", () => !cactus.IsAlive);
-			Harness.Until(() => Harness.Shows("EnemyMelt"), 30);
-			Harness.Until(() => Harness.All<MonoBehaviour>().Any(b => b.GetType().Name == "Heart"), 90);
-			Assert.Empty(Harness.Exceptions);
+			Until(() => Shows("EnemyMelt"), 30);
+			Until(() => All<MonoBehaviour>().Any(b => b.GetType().Name == "Heart"), 90);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -302,36 +303,36 @@ namespace Game.Tests
 		{
 			Cactus cactus = FrozenCactus();
 			WalkTo(() => cactus.Character.Collider.Center, () => (cactus.Character.Collider.Center - Ittle.Character.Center).magnitude < 0.3f);
-			Harness.Hold(1, "PortalBlock");
-			Harness.Frames(20);
+			Hold(1, "PortalBlock");
+			Frames(20);
 			float y = cactus.Position2D.Position.y;
-			Harness.Hold(20, "LeftArrow");
+			Hold(20, "LeftArrow");
 
-			Harness.Until(() => !cactus.IsAlive, 30);
-			Harness.Until(() => cactus.Position2D.Position.y < y - 5f, 60);
-			Assert.True(Harness.Shows("EnemyFlySmoke"));
-			Harness.Frames(60);
-			Assert.DoesNotContain(Harness.All<MonoBehaviour>(), b => b.GetType().Name == "Heart");
-			Assert.Empty(Harness.Exceptions);
+			Until(() => !cactus.IsAlive, 30);
+			Until(() => cactus.Position2D.Position.y < y - 5f, 60);
+			Assert.True(Shows("EnemyFlySmoke"));
+			Frames(60);
+			Assert.DoesNotContain(All<MonoBehaviour>(), b => b.GetType().Name == "Heart");
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheMonsterDoorOpensWhenTheRoomsLastEnemyDies()
 		{
 			Fishbun[] fishbuns = { Enter<Fishbun>(3, 6), ActiveRoom.Enemies.OfType<Fishbun>().Last() };
-			NewDoor door = Harness.All<NewDoor>().Single();
+			NewDoor door = All<NewDoor>().Single();
 			Assert.False(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
 
 			fishbuns[0].Character.Kill();
-			Harness.Until(() => Harness.All<Sparkle>().Any(), 90);
-			Harness.Frames(60);
+			Until(() => All<Sparkle>().Any(), 90);
+			Frames(60);
 			Assert.False(door.IsOpen);
 
 			fishbuns[1].Character.Kill();
-			Harness.Until(() => door.IsOpen, 90);
+			Until(() => door.IsOpen, 90);
 			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
 			Assert.True(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -22,18 +23,18 @@ namespace Game.Tests
 		{
 			EngineHost.SetPointer(new Vector2(x, y));
 			EngineHost.SetHeld(fingers.Length == 0 ? new[] { "Mouse0" } : fingers);
-			Harness.Frames(frames);
+			Frames(frames);
 			if (letGo)
 			{
 				EngineHost.SetHeld(new string[0]);
-				Harness.Frames(3);
+				Frames(3);
 			}
 		}
 
 		private static void Start(string scene)
 		{
 			WorldHarness.Start(scene: scene);
-			Harness.Frames(15);
+			Frames(15);
 		}
 
 		[Fact]
@@ -46,11 +47,11 @@ namespace Game.Tests
 			Assert.Equal(start.y, Feet.y);
 			Assert.Equal(PlayerAnimation.Walking, Services.Player.Animator.State);
 			EngineHost.SetHeld(new string[0]);
-			Harness.Frames(3);
+			Frames(3);
 			Vector2 stopped = Feet;
-			Harness.Frames(20);
+			Frames(20);
 			Assert.Equal(stopped, Feet);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// A press on the pad's middle moves nothing; a finger slid onto it keeps the way it went, one slid off the pad
@@ -74,7 +75,7 @@ namespace Game.Tests
 
 			Press(250, 250, 20);
 			Assert.True(Feet.x > slid.x + 0.5f && Feet.y < slid.y - 0.5f);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -85,7 +86,7 @@ namespace Game.Tests
 			Assert.Equal(PlayerAnimation.Standing, Services.Player.Animator.State);
 			Press(1180, 100, 1, false);
 			Assert.Equal(PlayerAnimation.StickUse, Services.Player.Animator.State);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// The pause chord fires only while both corners are held; a release lets go of both, also when the chord took
@@ -105,7 +106,7 @@ namespace Game.Tests
 			Assert.False(PauseMenuController.IsShowing);
 			Press(1220, 660);
 			Assert.False(PauseMenuController.IsShowing);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// A volume bar sets the percent where it is pressed (rounded to a tenth); a press elsewhere in the menu changes nothing.
@@ -123,7 +124,7 @@ namespace Game.Tests
 			Assert.Equal(0f, MusicPlayer.MusicMultiplier, 3);
 			Press(1000, 540);
 			Assert.Equal(0f, MusicPlayer.MusicMultiplier, 3);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 			PauseMenuController.Hide();
 		}
 
@@ -136,7 +137,7 @@ namespace Game.Tests
 			Start("Start");
 			Press(280, 414);
 			Assert.True(GameObject.Find("Start Game").activeInHierarchy);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 
 			Harness.Reset();
 			EngineHost.Platform = RuntimePlatform.IPhonePlayer;
@@ -146,7 +147,7 @@ namespace Game.Tests
 			Assert.True(GameObject.Find("Start Game").activeInHierarchy);
 			Press(280, 414);
 			Assert.NotNull(GameObject.Find("Music"));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.IO;
 using Core;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -19,19 +20,19 @@ namespace Game.Tests
 		private static void Start(string scene, bool keepSaves = false)
 		{
 			WorldHarness.Start(keepSaves, scene);
-			Harness.Frames(2);
+			Frames(2);
 		}
 
 		private static void Press(params string[] names)
 		{
-			Harness.Hold(3, names);
-			Harness.Frames(3);
+			Hold(3, names);
+			Frames(3);
 		}
 
 		private static void PlayUntilIttleIsSet()
 		{
 			for (int i = 0; i < 200 && (Services.Player == null || Services.Player.Character.Data == null); i++)
-				Harness.Frames();
+				Frames();
 		}
 
 		// The open main menu layer and its selected item.
@@ -77,10 +78,10 @@ namespace Game.Tests
 			Assert.Equal(2, Services.ProfileManager.ActiveProfile.Number);
 			Services.ProfileManager.ActiveProfile.FireSwordUnlocked = new Profile.Progress(true);
 			Services.ProfileManager.ActiveProfile.PaperPieces = 4;
-			Harness.Frames(120);
+			Frames(120);
 			EngineHost.Quit();
-			Harness.Frames();
-			Assert.Empty(Harness.Exceptions);
+			Frames();
+			Assert.Empty(Exceptions);
 
 			Harness.Reset();
 			Start("Start", keepSaves: true);
@@ -93,7 +94,7 @@ namespace Game.Tests
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
 			Assert.Equal(2, Services.ProfileManager.ActiveProfile.Number);
 			Assert.True(Services.ProfileManager.ActiveProfile.FireSwordUnlocked.Value);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -102,7 +103,7 @@ namespace Game.Tests
 			Start("World");
 			Vector2 spawn = Services.Player.Character.FeetPosition;
 			EngineHost.SetHeld(new[] { "RightArrow" });
-			Harness.Frames(20);
+			Frames(20);
 			Press("Pause");
 			Vector2 paused = Services.Player.Character.FeetPosition;
 			Assert.True(PauseMenuController.IsShowing);
@@ -139,7 +140,7 @@ namespace Game.Tests
 			Press("DownArrow");
 			Press("MenuAccept");
 			Assert.False(PauseMenuController.IsShowing);
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal(spawn, Services.Player.Character.FeetPosition);
 
 			Press("Pause");
@@ -150,7 +151,7 @@ namespace Game.Tests
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "IttleDew", "save1.ittlesave")));
 			Press("Attack");
 			Assert.Equal("Main: Start Game", Menu());
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// A slider moves a tenth a step and stays between 0 and 1; a set percent is rounded to a tenth. The main menu's
@@ -195,7 +196,7 @@ namespace Game.Tests
 			MainMenuController.RunCommand("back", null);
 			Assert.Equal("Main: Times", Menu());
 			Assert.Throws<ArgumentException>(() => MainMenuController.RunCommand("goto Nowhere", null));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// The card screen shows the owned cards in order, pages to the next and the one before, stops at both ends, and
@@ -207,7 +208,7 @@ namespace Game.Tests
 			GlobalProfile.Instance.UnlockCard(12);
 			GlobalProfile.Instance.UnlockCard(3);
 			MainMenuController.RunCommand("cards", null);
-			Harness.Frames(2);
+			Frames(2);
 			Func<string> title = () => GameObject.Find("Card Title").GetComponent<TextMesh>().text;
 			Assert.Equal("Fishbun", title());
 			Press("LeftArrow");
@@ -218,7 +219,7 @@ namespace Game.Tests
 			Press("MenuAccept");
 			Assert.Null(GameObject.Find("Card Title"));
 			Assert.Equal("Main: Start Game", Menu());
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Pausing waits for every lock to be lifted and for the world's input layer.
@@ -240,7 +241,7 @@ namespace Game.Tests
 			Press("Pause");
 			Assert.True(PauseMenuController.IsShowing);
 			Assert.True(UpdateManager.GetPause(UpdateLayer.Zero));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 			PauseMenuController.Hide();
 		}
 
@@ -267,7 +268,7 @@ namespace Game.Tests
 			Assert.False(PauseMenuController.IsShowing);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
 			Assert.Equal(1f, Time.timeScale);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

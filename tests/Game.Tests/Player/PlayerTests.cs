@@ -4,6 +4,7 @@ using Core.Collision;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -15,7 +16,7 @@ namespace Game.Tests
 		{
 			Harness.Reset();
 			WorldHarness.Start();
-			Harness.Frames(15);
+			Frames(15);
 		}
 
 		private static Player Ittle { get { return Services.Player; } }
@@ -34,17 +35,17 @@ namespace Game.Tests
 		[Fact]
 		public void IttleWalksWhereSheIsToldAndStopsAtTheWalls()
 		{
-			Harness.Hold(200, "LeftArrow");
+			Hold(200, "LeftArrow");
 			Assert.Equal(new Point(69, 58), Tile);
 			Assert.Equal(Direction.Left, Ittle.Facing);
 			Assert.Equal(PlayerAnimation.Walking, Ittle.Animator.State);
 
-			Harness.Hold(200, "UpArrow");
-			Harness.Frames(2);
+			Hold(200, "UpArrow");
+			Frames(2);
 			Assert.Equal(new Point(69, 54), Tile);
 			Assert.Equal(Direction.Up, Ittle.Facing);
 			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -52,77 +53,77 @@ namespace Game.Tests
 		{
 			WorldHarness.UnlockTools();
 			Ittle.LostTools("FIRE", true);
-			Harness.Hold(200, "LeftArrow");
-			Harness.Hold(1, "IceWand");
-			Harness.Frames(30);
-			IceMirror mirror = Harness.All<IceMirror>().Single();
+			Hold(200, "LeftArrow");
+			Hold(1, "IceWand");
+			Frames(30);
+			IceMirror mirror = All<IceMirror>().Single();
 			Assert.Equal(new Vector2(68, 58), mirror.Position);
 
-			Harness.Hold(1, "Attack");
-			Harness.Frames(2);
+			Hold(1, "Attack");
+			Frames(2);
 			Assert.Same(Ittle.Stick, Ittle.CurrentWeapon);
 			Assert.Equal(PlayerAnimation.StickUse, Ittle.Animator.State);
 			Assert.Equal(new Point(68, 58), Ittle.Stick.HitBox.Center.ToTilePosition());
-			Harness.Frames(30);
+			Frames(30);
 			Assert.True(mirror.IsFrozen);
 
 			Ittle.LostTools("FIRE", false);
-			Harness.Hold(1, "Attack");
-			Harness.Frames(2);
+			Hold(1, "Attack");
+			Frames(2);
 			Assert.Same(Ittle.FireSword, Ittle.CurrentWeapon);
 			Assert.Equal(PlayerAnimation.SwordUse, Ittle.Animator.State);
-			Harness.Frames(45);
+			Frames(45);
 			Assert.False(mirror.IsFrozen);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheIceWandsShotFreezesTheWallItHitsIntoAnIceMirrorThatMelts()
 		{
 			WorldHarness.UnlockTools();
-			Harness.Hold(1, "LeftArrow");
-			Harness.Hold(1, "IceWand");
-			Harness.Frames(2);
+			Hold(1, "LeftArrow");
+			Hold(1, "IceWand");
+			Frames(2);
 			Assert.Equal(PlayerAnimation.IceWandUse, Ittle.Animator.State);
-			Assert.Single(Harness.All<IceBullet>());
+			Assert.Single(All<IceBullet>());
 
-			Harness.Frames(60);
-			IceMirror mirror = Harness.All<IceMirror>().Single();
+			Frames(60);
+			IceMirror mirror = All<IceMirror>().Single();
 			Assert.Equal(new Vector2(68, 58), mirror.Position);
 			Assert.True(mirror.IsFrozen);
 
-			Harness.Frames((int)(Constants.IceWand.WallFreezeTime * 60) + 40);
-			Assert.Empty(Harness.All<IceMirror>());
-			Assert.Empty(Harness.Exceptions);
+			Frames((int)(Constants.IceWand.WallFreezeTime * 60) + 40);
+			Assert.Empty(All<IceMirror>());
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void WhatThePortalWandsBoltHitsIsTeleportedOntoThePortalBlock()
 		{
 			WorldHarness.UnlockTools();
-			Harness.Hold(1, "PortalBlock");
-			Harness.Frames(20);
+			Hold(1, "PortalBlock");
+			Frames(20);
 			TeleportTarget block = Ittle.ActiveTeleportTarget;
 			Assert.Equal(new Vector2(76, 58), block.Position);
 			Assert.False(block.CanTeleport);
 
 			// Off the block it rises; then a shot along row 56 is caught by the bolt.
-			Harness.Hold(24, "UpArrow");
-			Harness.Hold(60, "RightArrow");
+			Hold(24, "UpArrow");
+			Hold(60, "RightArrow");
 			Assert.True(block.CanTeleport);
-			Harness.Hold(1, "LeftArrow");
-			Harness.Hold(1, "IceWand");
-			Harness.Frames(18);
-			IceBullet bullet = Harness.All<IceBullet>().Single();
+			Hold(1, "LeftArrow");
+			Hold(1, "IceWand");
+			Frames(18);
+			IceBullet bullet = All<IceBullet>().Single();
 			Assert.Equal(56, bullet.Collider.Center.ToTilePosition().Y);
-			Harness.Hold(1, "PortalWand");
-			Harness.Frames(25);
+			Hold(1, "PortalWand");
+			Frames(25);
 
 			Assert.Null(Ittle.ActiveTeleportTarget);
 			Assert.Equal(58, bullet.Collider.Center.ToTilePosition().Y);
-			Harness.Frames(70);
-			Assert.Equal(new Vector2(68, 58), Harness.All<IceMirror>().Single().Position);
-			Assert.Empty(Harness.Exceptions);
+			Frames(70);
+			Assert.Equal(new Vector2(68, 58), All<IceMirror>().Single().Position);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -130,22 +131,22 @@ namespace Game.Tests
 		{
 			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 
-			Harness.Hold(15, "DownArrow");
+			Hold(15, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
 			Assert.True(Ittle.Character.IsInvincible);
 			Assert.Equal("ThreeQuarters", HUD("Heart 1"));
-			Harness.Frames(15);
+			Frames(15);
 			Assert.Equal(new Point(76, 58), Tile);
 
-			Harness.Hold(30, "DownArrow");
+			Hold(30, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
 
-			Harness.Frames((int)(Ittle.Character.InvincibleTime * 60));
+			Frames((int)(Ittle.Character.InvincibleTime * 60));
 			Assert.False(Ittle.Character.IsInvincible);
-			Harness.Hold(15, "DownArrow");
+			Hold(15, "DownArrow");
 			Assert.Equal(2, Ittle.Health);
 			Assert.Equal("Half", HUD("Heart 1"));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -154,21 +155,21 @@ namespace Game.Tests
 			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 			Ittle.SetHealth(1);
 
-			Harness.Hold(15, "DownArrow");
+			Hold(15, "DownArrow");
 			Assert.Equal(0, Ittle.Health);
 			Assert.True(Ittle.IsDying);
 			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);
-			Harness.Hold(30, "LeftArrow");
+			Hold(30, "LeftArrow");
 			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);
 
-			Harness.Frames(300);
+			Frames(300);
 			Assert.False(Ittle.IsDying);
 			Assert.Equal(4, Ittle.Health);
 			Assert.Equal(new Point(76, 58), Tile);
 			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
-			Harness.Hold(12, "LeftArrow");
+			Hold(12, "LeftArrow");
 			Assert.Equal(new Point(75, 58), Tile);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -181,7 +182,7 @@ namespace Game.Tests
 
 			Services.ProfileManager.ActiveProfile.PaperPieces = 7;
 			Ittle.SetHealth(99);
-			Harness.Frames();
+			Frames();
 			Assert.Equal(8, Ittle.Health);
 			Assert.Equal("Full", HUD("Heart 2"));
 			Assert.Equal("hidden", HUD("Heart 3"));
@@ -190,11 +191,11 @@ namespace Game.Tests
 		[Fact]
 		public void ALockedToolDoesNothingAndItsButtonIsEmpty()
 		{
-			Harness.Hold(1, "IceWand");
-			Harness.Frames(5);
-			Harness.Hold(1, "PortalBlock");
-			Harness.Frames(20);
-			Assert.Empty(Harness.All<IceBullet>());
+			Hold(1, "IceWand");
+			Frames(5);
+			Hold(1, "PortalBlock");
+			Frames(20);
+			Assert.Empty(All<IceBullet>());
 			Assert.Null(Ittle.ActiveTeleportTarget);
 			Assert.Equal(PlayerAnimation.Standing, Ittle.Animator.State);
 			Assert.Equal("Empty", HUD("Ice Wand"));
@@ -202,14 +203,14 @@ namespace Game.Tests
 
 			WorldHarness.UnlockTools();
 			Ittle.LostTools("ICE", true);
-			Harness.Frames();
-			Harness.Hold(1, "IceWand");
-			Harness.Frames(5);
-			Assert.Empty(Harness.All<IceBullet>());
+			Frames();
+			Hold(1, "IceWand");
+			Frames(5);
+			Assert.Empty(All<IceBullet>());
 			Assert.Equal("Empty", HUD("Ice Wand"));
 			Assert.Equal("PortalWand", HUD("Portal Wand"));
 			Assert.Equal("Sword", HUD("Weapon"));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

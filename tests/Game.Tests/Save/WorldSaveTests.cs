@@ -5,6 +5,7 @@ using Core;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -39,9 +40,9 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			Services.Player.Character.Health = 3;
-			Harness.Until(() => Services.World.ActiveRoomID.Data.Index.Y == 2 && !Services.World.TransitionActive, 200, "UpArrow");
+			Until(() => Services.World.ActiveRoomID.Data.Index.Y == 2 && !Services.World.TransitionActive, 200, "UpArrow");
 			EngineHost.Quit();
-			Harness.Frames();
+			Frames();
 
 			XmlDocument save = Saved("save1.ittlesave");
 			Assert.Equal(new[] { "MAINPATH", "0", "3", "2", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
@@ -50,7 +51,7 @@ namespace Game.Tests
 			Assert.True(played > 1f);
 			Assert.Equal("Version19", Text(Saved("global.ittlesave"), "//GlobalProfile/Version"));
 
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 			Harness.Reset();
 			WorldHarness.Start(keepSaves: true);
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
@@ -58,7 +59,7 @@ namespace Game.Tests
 			Assert.Equal(Point.Parse(Text(save, "//CurrentRoom/Tile")), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(3, Services.Player.Health);
 			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed > played);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// What the profile gains while a save is being written waits in its buffer, and goes in once the save is done.
@@ -77,13 +78,13 @@ namespace Game.Tests
 			Assert.False(profile.IsWarpActive(2));
 
 			for (int i = 0; i < 20 && manager.IsSaving; i++)
-				Harness.Frames();
+				Frames();
 			Assert.False(manager.IsSaving);
 			Assert.Null(Saved("save1.ittlesave").SelectSingleNode("//Chests/Open"));
-			Harness.Frames();
+			Frames();
 			Assert.True(profile.IsChestOpen("MAINPATH", 0, new Point(3, 2)));
 			Assert.True(profile.IsWarpActive(2));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -98,15 +99,15 @@ namespace Game.Tests
 			manager.CompletedGame();
 			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.JustDewIt, Achivement.ThreeHoursDungeon }, global.Achivements);
 			Assert.Equal(profile.SecondsPlayed, global.FastestFirePortal);
-			Harness.Frames(10);
+			Frames(10);
 
 			profile.IceWandUnlocked = new Profile.Progress(true);
 			profile.JennysKilled = 0;
 			manager.CompletedGame();
 			float best = profile.SecondsPlayed;
-			Harness.Frames(10);
+			Frames(10);
 			manager.CompletedGame();
-			Harness.Frames(10);
+			Frames(10);
 
 			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.JustDewIt, Achivement.ThreeHoursDungeon, Achivement.ToolAssisted, Achivement.KeepinItJenny }, global.Achivements);
 			Assert.Equal(best, global.FastestAllItems);
@@ -116,7 +117,7 @@ namespace Game.Tests
 			Assert.Equal(5, saved.SelectNodes("//Achivements/Achivement").Count);
 			Assert.Contains("ToolAssisted", SteamStandIn.Achievements);
 			Assert.Equal((int)(best * 1000), SteamStandIn.LeaderboardScores["AllItems"]);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

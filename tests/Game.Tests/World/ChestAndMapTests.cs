@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -20,23 +21,23 @@ namespace Game.Tests
 		// Walks Ittle up from where she is into what is above; the text the info screen then shows.
 		private static string Open()
 		{
-			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.Chest, 60, "UpArrow");
-			Harness.Until(() => Harness.Shown("Info Text") != null, 150);
-			return Harness.Shown("Info Text");
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.Chest, 60, "UpArrow");
+			Until(() => Shown("Info Text") != null, 150);
+			return Shown("Info Text");
 		}
 
 		private static void Close()
 		{
-			Harness.Hold(5, "Attack");
-			Harness.Frames(2);
+			Hold(5, "Attack");
+			Frames(2);
 		}
 
 		// From the west end of row 71 of her room through the gap into the room west of it.
 		private static void GoWest()
 		{
 			Services.Player.Character.SetFeetPosition(new Vector2((Services.World.ActiveRoomID.Data.Index.X + 1) * 17 + 1.5f, 71.5f));
-			Harness.Until(() => Services.World.TransitionActive, 60, "LeftArrow");
-			Harness.Until(() => !Services.World.TransitionActive, 120);
+			Until(() => Services.World.TransitionActive, 60, "LeftArrow");
+			Until(() => !Services.World.TransitionActive, 120);
 		}
 
 		// The map's explored rooms and its markers (each with the room it is drawn on), read off the map as it is drawn.
@@ -66,29 +67,29 @@ namespace Game.Tests
 		{
 			WorldHarness.StartAt(2, 4, 62, 73);
 
-			Assert.Equal(Harness.Says("InfoScreenFireSword"), Open());
+			Assert.Equal(Says("InfoScreenFireSword"), Open());
 			Assert.True(Profile.FireSwordUnlocked.Value);
 			Assert.Same(Services.Player.FireSword, Services.Player.CurrentWeapon);
 			Close();
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.Null(Harness.Shown("Info Text"));
+			Assert.Null(Shown("Info Text"));
 
 			GoWest();
 			Services.Player.Character.SetFeetPosition(new Vector2(45.5f, 71.5f));
-			Assert.Equal(Harness.Says("InfoScreenMap1"), Open());
+			Assert.Equal(Says("InfoScreenMap1"), Open());
 			Assert.Equal(1, Profile.NumMaps);
 			Close();
 
 			GoWest();
 			Services.Player.Character.SetFeetPosition(new Vector2(25.5f, 71.5f));
-			Assert.Equal(Harness.Says("InfoScreenPaper0"), Open());
+			Assert.Equal(Says("InfoScreenPaper0"), Open());
 			Close();
 			Assert.Equal(0, Profile.PaperPieces);
-			Harness.Frames(160);
+			Frames(160);
 			Assert.Equal(1, Profile.PaperPieces);
 
 			Assert.Equal(new[] { "MAINPATH 0 2,4", "MAINPATH 0 1,4", "MAINPATH 0 0,4" }, Profile.Chests.Select(c => c.ZoneID + " " + c.FloorIndex + " " + c.RoomX + "," + c.RoomY));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Walked into from the side it stays shut; opened, it stays open and gives nothing more.
@@ -96,7 +97,7 @@ namespace Game.Tests
 		public void AChestOpensOnlyFromBelowAndOnlyOnce()
 		{
 			WorldHarness.StartAt(2, 4, 64, 69);
-			Harness.Hold(30, "LeftArrow");
+			Hold(30, "LeftArrow");
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
 			Assert.False(Profile.AnyChestOpen);
 
@@ -104,42 +105,42 @@ namespace Game.Tests
 			Open();
 			Close();
 			Services.World.RestartRoom();
-			Harness.Frames(120);
+			Frames(120);
 			Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 71.5f));
-			Harness.Hold(40, "UpArrow");
+			Hold(40, "UpArrow");
 
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.Equal("Open", Harness.Playing(Harness.All<Chest>().Single()));
+			Assert.Equal("Open", Playing(All<Chest>().Single()));
 			Assert.Single(Profile.Chests);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheMapShowsTheExploredRoomsAndTheirChestsZoomsInPansAndCloses()
 		{
 			WorldHarness.StartAt(2, 4, 62, 73);
-			Harness.Hold(1, "Map");
-			Harness.Frames(2);
+			Hold(1, "Map");
+			Frames(2);
 
 			Assert.Equal(Input.Layer.Map, Input.Manager.CurrentLayer);
 			Assert.Equal(new[] { "Chest 2,4", "Ittle 2,4", "explored 2,4" }, Map());
-			Assert.Equal("Main Path", Harness.Shown("Map Title"));
+			Assert.Equal("Main Path", Shown("Map Title"));
 			Assert.False(ZoomCamera.enabled);
 
-			Harness.Hold(1, "MapMode");
+			Hold(1, "MapMode");
 			Assert.True(ZoomCamera.enabled);
 			float x = ZoomCamera.transform.localPosition.x;
-			Harness.Hold(10, "RightArrow");
+			Hold(10, "RightArrow");
 			Assert.True(ZoomCamera.transform.localPosition.x > x);
-			Harness.Hold(60, "RightArrow");
+			Hold(60, "RightArrow");
 			Assert.Equal(0.64f, ZoomCamera.transform.localPosition.x, 3);
 
-			Harness.Hold(1, "Map");
-			Harness.Frames(2);
+			Hold(1, "Map");
+			Frames(2);
 			Assert.True(Services.HUD.Map.IsHidden);
 			Assert.False(ZoomCamera.enabled);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Without a map the map marks only what lies in explored rooms; one map adds the chests of the floor, a second
@@ -152,11 +153,11 @@ namespace Game.Tests
 			for (int maps = 0; maps < 3; maps++)
 			{
 				Profile.NumMaps = maps;
-				Harness.Hold(1, "Map");
-				Harness.Frames(2);
+				Hold(1, "Map");
+				Frames(2);
 				seen[maps] = Map();
-				Harness.Hold(1, "Map");
-				Harness.Frames(2);
+				Hold(1, "Map");
+				Frames(2);
 			}
 
 			string[] explored = { "Ittle 3,2", "LockLocked 3,2", "Stairs 3,2", "explored 3,2" };
@@ -164,7 +165,7 @@ namespace Game.Tests
 			Assert.Equal(explored, seen[0]);
 			Assert.Equal(chests.Concat(explored).OrderBy(s => s, System.StringComparer.Ordinal), seen[1]);
 			Assert.Equal(chests.Concat(explored).Concat(new[] { "Stairs 3,1" }).OrderBy(s => s, System.StringComparer.Ordinal), seen[2]);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -25,17 +26,17 @@ namespace Game.Tests
 		// Waits for the cutscene, then pages through its steps with Attack: the texts it showed, until the game goes on.
 		private static List<string> PageThroughCutscene()
 		{
-			Harness.Until(() => !string.IsNullOrEmpty(Harness.Shown("Cutscene Text")), 200);
+			Until(() => !string.IsNullOrEmpty(Shown("Cutscene Text")), 200);
 			List<string> texts = new List<string>();
 			while (InCutscene)
 			{
-				string text = Harness.Shown("Cutscene Text");
+				string text = Shown("Cutscene Text");
 				if (!string.IsNullOrEmpty(text) && !texts.Contains(text))
 					texts.Add(text);
-				Harness.Hold(1, "Attack");
-				Harness.Frames(40);
+				Hold(1, "Attack");
+				Frames(40);
 			}
-			Harness.Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 200);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 200);
 			return texts;
 		}
 
@@ -44,7 +45,7 @@ namespace Game.Tests
 		{
 			Heart heart = UnityEngine.Object.Instantiate(Prefabs.Heart());
 			heart.Create(Services.Player.transform.position + new Vector3(-1.5f, 0f, 0f), 0f);
-			Harness.Frames(90);
+			Frames(90);
 		}
 
 		// Walks into the shop from a save above its door, with these coins and what the profile is given.
@@ -54,14 +55,14 @@ namespace Game.Tests
 			Services.Player.Coins = coins;
 			if (profile != null)
 				profile(Profile);
-			Harness.Until(() => Shop.IsInItan, 120, "DownArrow");
-			Harness.Frames(120);
+			Until(() => Shop.IsInItan, 120, "DownArrow");
+			Frames(120);
 		}
 
 		private static void WalkTo(ItansShoppe.EItemSelected item)
 		{
-			Harness.Until(() => Shop.SelectedItem == item, 150, "RightArrow");
-			Harness.Frames(30);
+			Until(() => Shop.SelectedItem == item, 150, "RightArrow");
+			Frames(30);
 		}
 
 		[Fact]
@@ -69,20 +70,20 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			DropHeart();
-			Harness.Hold(20, "LeftArrow");
+			Hold(20, "LeftArrow");
 
 			Assert.Equal(new[] { "A heart! It fills up your health.", "Hearts are the best." }, PageThroughCutscene());
 			Assert.True(Profile.IsCutsceneWatched(15));
 			Assert.Null(GameObject.Find("Steps"));
-			Harness.Hold(10, "RightArrow");
+			Hold(10, "RightArrow");
 			Assert.Equal("Walking Right", Services.Player.Animator.State + " " + Services.Player.Facing);
 
 			DropHeart();
-			Harness.Hold(20, "LeftArrow");
-			Harness.Frames(60);
+			Hold(20, "LeftArrow");
+			Frames(60);
 			Assert.False(InCutscene);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// CutsceneManager.Trigger plays a cutscene unless it was watched, Ittle is dying, or its spot is within 3 tiles
@@ -93,7 +94,7 @@ namespace Game.Tests
 			WorldHarness.Start();
 			Vector2 ittle = Services.Player.Position;
 			Services.CutsceneManager.Trigger(7, ittle + new Vector2(2f, 0f));
-			Harness.Frames(60);
+			Frames(60);
 			Assert.False(InCutscene);
 			Assert.False(Profile.IsCutsceneWatched(6));
 
@@ -102,16 +103,16 @@ namespace Game.Tests
 			Assert.Equal(3, PageThroughCutscene().Count);
 
 			Services.CutsceneManager.Trigger(7, ittle + new Vector2(4f, 0f));
-			Harness.Frames(60);
+			Frames(60);
 			Assert.False(InCutscene);
 
 			Harness.Box(76, 60, 1, 1, Core.Collision.CollisionTags.Spikes);
 			Services.Player.SetHealth(1);
-			Harness.Hold(15, "DownArrow");
+			Hold(15, "DownArrow");
 			Assert.True(Services.Player.IsDying);
 			Services.CutsceneManager.Trigger(8, ittle + new Vector2(4f, 0f));
 			Assert.False(Profile.IsCutsceneWatched(7));
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -122,12 +123,12 @@ namespace Game.Tests
 			Assert.Equal(Tracks.Base.State.Playing, Services.AudioManager.MusicPlayer.Tracks["ITAN"].CurrentState);
 
 			WalkTo(ItansShoppe.EItemSelected.Fire);
-			Assert.Equal(Harness.Says("ItanTriesToSellTheSword0"), Harness.Shown("Itan Text"));
-			Harness.Hold(1, "Attack");
-			Harness.Until(() => Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
-			Harness.Frames(5);
-			Harness.Hold(1, "Attack");
-			Harness.Until(() => !Services.World.TransitionActive, 1500);
+			Assert.Equal(Says("ItanTriesToSellTheSword0"), Shown("Itan Text"));
+			Hold(1, "Attack");
+			Until(() => Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
+			Frames(5);
+			Hold(1, "Attack");
+			Until(() => !Services.World.TransitionActive, 1500);
 
 			Assert.Equal(50, Services.Player.Coins);
 			Assert.True(Profile.FireSwordBought.Value);
@@ -135,7 +136,7 @@ namespace Game.Tests
 			Assert.Equal("FIRE", Services.World.ActiveZone.Name);
 			Assert.Equal(new Core.Point(25, 19), Core.Utility.Position.ToTilePosition(Services.Player.Character.FeetPosition));
 			Assert.True(Services.Player.enabled && Services.HUDCamera.gameObject.activeSelf);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Too few coins: Itan says so and sells nothing; out of the shop Ittle is in front of its door with the main path's
@@ -146,21 +147,21 @@ namespace Game.Tests
 			EnterShop(199);
 			PageThroughCutscene();
 			WalkTo(ItansShoppe.EItemSelected.Fire);
-			Harness.Hold(1, "Attack");
-			Harness.Frames(60);
-			Assert.Equal(Harness.Says("ItanNotEnoughMoney"), Harness.Shown("Itan Text"));
+			Hold(1, "Attack");
+			Frames(60);
+			Assert.Equal(Says("ItanNotEnoughMoney"), Shown("Itan Text"));
 			Assert.False(Shop.IsDecidingToBuy);
 			Assert.Equal(199, Services.Player.Coins);
 			Assert.False(Profile.FireSwordBought.Value);
 
-			Harness.Until(() => !Services.World.TransitionActive, 300, "LeftArrow");
+			Until(() => !Services.World.TransitionActive, 300, "LeftArrow");
 			Assert.Equal(new Core.Point(79, 50), Core.Utility.Position.ToTilePosition(Services.Player.Character.FeetPosition));
 			Assert.NotEqual(Tracks.Base.State.Waiting, Services.AudioManager.MusicPlayer.Tracks["MAINPATH"].CurrentState);
 
-			Harness.Until(() => Shop.IsInItan, 60, "DownArrow");
-			Harness.Frames(200);
+			Until(() => Shop.IsInItan, 60, "DownArrow");
+			Frames(200);
 			Assert.False(InCutscene);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Each tool has its price; the raft stands on the first stand emptied and is sold for the artifact, whatever the coins.
@@ -183,15 +184,15 @@ namespace Game.Tests
 
 			Services.Player.Coins = 1000;
 			WalkTo(ItansShoppe.EItemSelected.Raft);
-			Assert.Equal(Harness.Says("ItanTalksAboutTheRaft"), Harness.Shown("Itan Text"));
-			Harness.Hold(1, "Attack");
-			Harness.Frames(60);
-			Assert.Equal(Harness.Says("ItanTriesToSellTheRaftWithoutArtifact0"), Harness.Shown("Itan Text"));
+			Assert.Equal(Says("ItanTalksAboutTheRaft"), Shown("Itan Text"));
+			Hold(1, "Attack");
+			Frames(60);
+			Assert.Equal(Says("ItanTriesToSellTheRaftWithoutArtifact0"), Shown("Itan Text"));
 			Assert.False(Shop.IsDecidingToBuy);
 
 			Profile.GotArtifact = new Profile.Progress(true);
 			Assert.True(Shop.Itan.HasEnoughMoneyToBuySelectedItem);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// The raft completes the game: its times and achievements go into global.ittlesave, Outro01 plays through and
@@ -206,23 +207,23 @@ namespace Game.Tests
 			});
 			PageThroughCutscene();
 			WalkTo(ItansShoppe.EItemSelected.Raft);
-			Harness.Hold(1, "Attack");
-			Harness.Until(() => Shop.IsDecidingToBuy && Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
-			Harness.Frames(5);
-			Harness.Hold(1, "Attack");
+			Hold(1, "Attack");
+			Until(() => Shop.IsDecidingToBuy && Shop.Ittle.transform.parent.Find("AcceptRoot").gameObject.activeInHierarchy, 200);
+			Frames(5);
+			Hold(1, "Attack");
 
-			Harness.Until(() => Application.loadedLevelName == "Outro01", 300);
+			Until(() => Application.loadedLevelName == "Outro01", 300);
 			Assert.Contains("ToolAssisted", SteamStandIn.Achievements);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "IttleDew", "global.ittlesave")));
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal("Outro01", Application.loadedLevelName);
 
-			Harness.Until(() => Application.loadedLevelName == "Start", 600);
-			Harness.Frames(5);
+			Until(() => Application.loadedLevelName == "Start", 600);
+			Frames(5);
 			UnityEngine.Object[] managers = UnityEngine.Object.FindObjectsOfType(typeof(ProfileManager));
 			Assert.Single(managers);
 			Assert.True(((ProfileManager)managers[0]).GlobalProfile.FastestAllItems > 0f);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

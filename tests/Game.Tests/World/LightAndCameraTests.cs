@@ -4,6 +4,7 @@ using Core;
 using Core.Animation;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -39,14 +40,14 @@ namespace Game.Tests
 			Assert.Same(Constants.Lightings.GetLighting(2), Services.PostProcessCamera.Overlay.Lighting);
 			Assert.Equal(new[] { 1f, 0.4f, 0.2f, 0.4f, 1f }, new[] { Red(89, 32), Red(92, 32), Red(93, 32), Red(94, 32), Red(97, 32) });
 
-			Harness.Hold(2, "LeftArrow");
-			Harness.Hold(1, "Attack");
-			Harness.Frames(10);
+			Hold(2, "LeftArrow");
+			Hold(1, "Attack");
+			Frames(10);
 			Assert.InRange(Red(89, 32), 0.1f, 0.9f);
 
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(new[] { 0f, 0f, 0.2f, 0.4f, 1f }, new[] { Red(89, 32), Red(92, 32), Red(93, 32), Red(94, 32), Red(97, 32) });
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -59,21 +60,21 @@ namespace Game.Tests
 			Assert.False(Services.HUDCamera.TimeDisplayer);
 
 			Services.HUDCamera.TimeDisplayer = true;
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal(2 / 3f, hud.orthographicSize, 3);
 			Assert.Equal(new[] { -0.889f, 0.667f }, new[] { (float)Math.Round(time.position.x, 3), (float)Math.Round(time.position.y, 3) });
 			Assert.Equal("00:00:01", time.GetComponentInChildren<TextMesh>().text);
 
 			RenderTexture lightTexture = Services.LightCamera.Texture;
 			Screen.SetResolution(1280, 800, true);
-			Harness.Frames(2);
+			Frames(2);
 			Assert.Equal(5 / 9f, hud.orthographicSize, 3);
 			Assert.Equal(5 / 9f, time.position.y, 3);
 			Assert.Equal(AspectRatios._16_9, Services.HUDCamera.AspectRatio);
 			Assert.NotSame(lightTexture, Services.LightCamera.Texture);
 			Assert.Equal(new[] { 1280, 720 }, new[] { Services.LightCamera.Texture.width, Services.LightCamera.Texture.height });
 			Assert.Same(Services.LightCamera.Texture, Services.PostProcessCamera.Overlay.Texture);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -81,9 +82,9 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			WorldHarness.Enter(2, 1, 59, 35);
-			Harness.Frames(10);
+			Frames(10);
 			Vector2 rest = Services.WorldCamera.Position;
-			Bomb bomb = Harness.All<Bomb>().Single();
+			Bomb bomb = All<Bomb>().Single();
 			bool exploded = false;
 			bomb.OnExplode += b => exploded = true;
 
@@ -91,7 +92,7 @@ namespace Game.Tests
 			float most = 0;
 			for (int i = 0; i < 240; i++)
 			{
-				Harness.Frames();
+				Frames();
 				if (exploded)
 					most = Mathf.Max(most, (Services.WorldCamera.Position - rest).magnitude);
 			}
@@ -105,23 +106,23 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			WorldHarness.Enter(3, 2, 71, 43);
-			Harness.Frames(2);
+			Frames(2);
 			Overlay overlay = Services.PostProcessCamera.Overlay;
 			float least = overlay.Multiplier;
 			EngineHost.SetHeld(new[] { "UpArrow" });
 			for (int i = 0; i < 300 && (Services.World.ActiveZone.Name != "CAVE" || Services.World.TransitionActive); i++)
 			{
-				Harness.Frames();
+				Frames();
 				least = Mathf.Min(least, overlay.Multiplier);
 			}
-			Harness.Hold(2);
+			Hold(2);
 			Assert.Equal("CAVE", Services.World.ActiveZone.Name);
 			Assert.True(least < 0.1f, "the overlay faded to " + least);
 			Assert.Equal(1f, overlay.Multiplier);
 
 			overlay.Multiplier = 0f;
 			Services.World.RestartRoom(true);
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(0f, overlay.Multiplier);
 		}
 

@@ -6,6 +6,7 @@ using UnityEngine;
 using World.Implementations;
 using World.Interfaces;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -29,7 +30,7 @@ namespace Game.Tests
 		private static void Hold(int frames, params string[] names)
 		{
 			Harness.Hold(frames, names);
-			Harness.Frames(1);
+			Frames(1);
 		}
 
 		// Turns Ittle (stopped by what is there) and swings her weapon.
@@ -37,7 +38,7 @@ namespace Game.Tests
 		{
 			Hold(2, direction);
 			Hold(1, "Attack");
-			Harness.Frames(30);
+			Frames(30);
 		}
 
 		private static T[] Objects<T>()
@@ -55,7 +56,7 @@ namespace Game.Tests
 
 		private static void AssertSolved(bool solved, int roomX, int roomY)
 		{
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 			Assert.Equal(new Point(roomX, roomY), Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(solved, Group.IsAllTriggersOn);
 			Assert.Equal(solved, Door.IsOpen);
@@ -67,13 +68,13 @@ namespace Game.Tests
 		{
 			WorldHarness.Enter(2, 3, 59, 55);
 			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(59, 57));
-			Harness.Until(() => block.GetComponent<Pushable>().IsMoving, 60, "DownArrow");
+			Until(() => block.GetComponent<Pushable>().IsMoving, 60, "DownArrow");
 			while (block.GetComponent<Pushable>().IsMoving)
 			{
 				Assert.False(Group.IsAllTriggersOn);
-				Harness.Frames();
+				Frames();
 			}
-			Harness.Frames(2);
+			Frames(2);
 			Assert.Equal(new Point(59, 58), Tile(block));
 		}
 
@@ -84,10 +85,10 @@ namespace Game.Tests
 			AssertSolved(true, 2, 3);
 
 			Hold(60, "UpArrow");
-			Harness.Frames(30);
+			Frames(30);
 			AssertSolved(false, 2, 2);
 			Hold(30, "DownArrow");
-			Harness.Frames(30);
+			Frames(30);
 
 			AssertSolved(true, 2, 3);
 			Assert.True(Objects<PressurePad>().Single().Trigger.IsGroupActivated);
@@ -99,8 +100,8 @@ namespace Game.Tests
 		{
 			PushBlockOntoPad();
 			EngineHost.Quit();
-			Harness.Frames();
-			Assert.Empty(Harness.Exceptions);
+			Frames();
+			Assert.Empty(Exceptions);
 
 			Harness.Reset();
 			Start(true);
@@ -113,13 +114,13 @@ namespace Game.Tests
 			WorldHarness.Enter(2, 3, 63, 60);
 			Hold(3, "LeftArrow");
 			Hold(1, "IceWand");
-			Harness.Frames(40);
+			Frames(40);
 			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(61, 60));
 			Assert.True(block.GetComponent<Pushable>().IsFrozen);
 
 			Hold(40, "LeftArrow");
 			for (int i = 0; i < 200 && block.GetComponent<Pushable>().IsMoving; i++)
-				Harness.Frames();
+				Frames();
 
 			Assert.Equal(new Point(52, 60), Tile(block));
 			AssertSolved(false, 2, 3);
@@ -137,7 +138,7 @@ namespace Game.Tests
 			AssertSolved(false, 2, 2);
 
 			for (int i = 0; i < 600 && crystal.Trigger.IsActivated; i++)
-				Harness.Frames();
+				Frames();
 			Assert.False(crystal.Trigger.IsActivated);
 			Hold(24, "DownArrow");
 			Swing("RightArrow");
@@ -159,13 +160,13 @@ namespace Game.Tests
 			Services.Player.LostTools("FIRE", true);
 			Hold(96, "UpArrow");
 			Swing("LeftArrow");
-			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+			Frames((int)(Constants.Bomb.FuseTime * 60));
 			Assert.False(exploded);
 
 			Services.Player.LostTools("FIRE", false);
 			Swing("LeftArrow");
 			Assert.False(exploded);
-			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+			Frames((int)(Constants.Bomb.FuseTime * 60));
 
 			Assert.True(exploded && bomb.IsDestroying);
 			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));
@@ -178,9 +179,9 @@ namespace Game.Tests
 			WorldHarness.Enter(2, 1, 59, 35);
 			Bomb bomb = Objects<Bomb>().Single();
 			bomb.Light();
-			Harness.Frames(30);
+			Frames(30);
 			bomb.Eaten();
-			Harness.Frames(5);
+			Frames(5);
 
 			Assert.True(bomb.IsDestroying);
 			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));

@@ -4,6 +4,7 @@ using Core;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -21,27 +22,27 @@ namespace Game.Tests
 		// Asks Tippsie: the tip she gives, which the next press puts away.
 		private static string Ask()
 		{
-			Harness.Hold(1, "Tippsie");
-			Harness.Frames(2);
-			string tip = Harness.Shown("Tip Text");
-			Harness.Hold(1, "Tippsie");
-			Harness.Frames(2);
-			Assert.Null(Harness.Shown("Tip Text"));
+			Hold(1, "Tippsie");
+			Frames(2);
+			string tip = Shown("Tip Text");
+			Hold(1, "Tippsie");
+			Frames(2);
+			Assert.Null(Shown("Tip Text"));
 			return tip;
 		}
 
-		private static string Bubble { get { return Harness.Shown("Text"); } }
+		private static string Bubble { get { return Shown("Text"); } }
 
 		[Fact]
 		public void TippsieGivesTheTipOfTheMainPathThenInTheCaveTheTipOfTheCave()
 		{
 			WorldHarness.StartAt(3, 2, 71, 44);
-			Assert.Equal(Harness.Says("TippsieAfterTutorial"), Ask());
+			Assert.Equal(Says("TippsieAfterTutorial"), Ask());
 
-			Harness.Until(() => Services.World.ActiveZone.Name == "CAVE" && !Services.World.TransitionActive, 300, "UpArrow");
-			Harness.Frames(20);
-			Assert.Equal(Harness.Says("TippsieCave"), Ask());
-			Assert.Empty(Harness.Exceptions);
+			Until(() => Services.World.ActiveZone.Name == "CAVE" && !Services.World.TransitionActive, 300, "UpArrow");
+			Frames(20);
+			Assert.Equal(Says("TippsieCave"), Ask());
+			Assert.Empty(Exceptions);
 		}
 
 		// What Ittle has done so far comes before where she is.
@@ -64,25 +65,25 @@ namespace Game.Tests
 			tips.Add(Ask());
 
 			Assert.Equal(new[] { "TippsieBeforeTutorial", "TippsieBeforeTutorial", "TippsieDuringTutorial", "TippsieCave", "TippsieAfterTutorial",
-				"TippsieGetBackInCastle", "TippsieDefeatedCastleBossBeforeArtifact" }.Select(Harness.Says), tips);
-			Assert.Empty(Harness.Exceptions);
+				"TippsieGetBackInCastle", "TippsieDefeatedCastleBossBeforeArtifact" }.Select(Says), tips);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void TheSignSpeaksToIttleBelowItFacingItButNotBesideIt()
 		{
 			WorldHarness.StartAt(2, 4, 56, 72);
-			Harness.Hold(60, "UpArrow");
-			Assert.Equal(Harness.Says("SignChests"), Bubble);
+			Hold(60, "UpArrow");
+			Assert.Equal(Says("SignChests"), Bubble);
 
-			Harness.Hold(12, "DownArrow");
-			Harness.Hold(15, "RightArrow");
-			Harness.Hold(24, "UpArrow");
-			Harness.Hold(12, "LeftArrow");
-			Harness.Frames(15);
+			Hold(12, "DownArrow");
+			Hold(15, "RightArrow");
+			Hold(24, "UpArrow");
+			Hold(12, "LeftArrow");
+			Frames(15);
 			Assert.Equal(new Point(57, 67), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Null(Bubble);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// It speaks within a tile and a half below it, to Ittle facing up and not too far to the side.
@@ -96,16 +97,16 @@ namespace Game.Tests
 			for (int i = 0; i < heard.Length; i++)
 			{
 				Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 73.5f));
-				Harness.Frames(15);
+				Frames(15);
 				Services.Player.Character.SetFeetPosition(feet[i]);
 				Services.Player.Animator.LookDirection = facing[i];
-				Harness.Frames(15);
+				Frames(15);
 				heard[i] = Bubble;
 			}
 
-			string says = Harness.Says("SignChests");
+			string says = Says("SignChests");
 			Assert.Equal(new[] { says, null, says, null }, heard);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -116,15 +117,15 @@ namespace Game.Tests
 			EngineHost.SetHeld(new[] { "LeftArrow" });
 			for (int i = 0; i < 120 && Services.Player.Character.FeetPosition.x > 37; i++)
 			{
-				Harness.Frames();
+				Frames();
 				remark = remark ?? Bubble;
 			}
 			EngineHost.SetHeld(new string[0]);
-			Harness.Frames(15);
+			Frames(15);
 
-			Assert.Equal(Harness.Says("RemarkOddTile"), remark);
+			Assert.Equal(Says("RemarkOddTile"), remark);
 			Assert.Null(Bubble);
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

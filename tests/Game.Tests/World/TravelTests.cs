@@ -3,6 +3,7 @@ using Core.Utility;
 using UnityEngine;
 using World;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -19,7 +20,7 @@ namespace Game.Tests
 		// Holds the key until a transition starts, then settles it.
 		private static float Enter(string key)
 		{
-			Harness.Until(() => Services.World.TransitionActive, 200, key);
+			Until(() => Services.World.TransitionActive, 200, key);
 			return Settle();
 		}
 
@@ -29,7 +30,7 @@ namespace Game.Tests
 			float curtains = 0;
 			for (int i = 0; i < 120 && Services.World.TransitionActive; i++)
 			{
-				Harness.Frames();
+				Frames();
 				curtains = Mathf.Max(curtains, Services.WorldCamera.Curtains.Left.localScale.x);
 			}
 			return curtains;
@@ -44,7 +45,7 @@ namespace Game.Tests
 
 		private static void AssertIn(string zone, int floor, int roomX, int roomY, int tileX, int tileY)
 		{
-			Assert.Empty(Harness.Exceptions);
+			Assert.Empty(Exceptions);
 			Assert.False(Services.World.TransitionActive);
 			Assert.Equal(zone + " " + floor + " " + new Point(roomX, roomY), Services.World.ActiveZone.Name + " " + Services.World.ActiveFloor.Index + " " + Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(Services.World.ActiveRoomID, Services.World.ActiveRoom.RoomID);
@@ -67,10 +68,10 @@ namespace Game.Tests
 		{
 			GoNorthAndStandAt(81.5f, 43.5f);
 
-			Harness.Hold(50, "UpArrow");
+			Hold(50, "UpArrow");
 			AssertIn("MAINPATH", 0, 3, 2, 81, 41);
 
-			Harness.Hold(60, "DownArrow");
+			Hold(60, "DownArrow");
 			Assert.True(Services.ProfileManager.ActiveProfile.IsTriggerUnlocked(1, "MAINPATH", 0, 3, 2));
 			Enter("UpArrow");
 
@@ -98,7 +99,7 @@ namespace Game.Tests
 			Enter("UpArrow");
 			AssertIn("MAINPATH", 1, 3, 1, 81, 32);
 
-			Harness.Hold(40, "DownArrow");
+			Hold(40, "DownArrow");
 			AssertIn("MAINPATH", 1, 3, 1, 81, 35);
 
 			Services.ProfileManager.ActiveProfile.ActivateWarp(1);
@@ -113,7 +114,7 @@ namespace Game.Tests
 		public void RestartRoomPutsIttleBackAtTheRoomsEntry()
 		{
 			Enter("UpArrow");
-			Harness.Hold(30, "RightArrow");
+			Hold(30, "RightArrow");
 
 			Services.World.RestartRoom();
 			Assert.True(Services.World.TransitionActive);
