@@ -4,6 +4,7 @@ using Core;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -11,17 +12,10 @@ namespace Game.Tests
 	// sixteen health and the cutscene of the first heart watched, comes in at the room's door, the middle of its bottom wall.
 	public class BossTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public BossTests()
 		{
 			Harness.Reset();
 			MechaItan.ResetPhase();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start();
 			Profile profile = Services.ProfileManager.ActiveProfile;
 			profile.PaperPieces = 12;
@@ -50,7 +44,7 @@ namespace Game.Tests
 			Until(() => Enemy.CurrentBoss.IntroCutsceneDone, 900);
 			Assert.Contains(Services.AudioManager.MusicPlayer.Tracks, t => t.Value is Tracks.Boss && t.Value.IsOngoing);
 			Until(() => !Services.WorldCamera.IsDetached, 200);
-			Harness.Frames(90);
+			Frames(90);
 			return boss;
 		}
 
@@ -63,7 +57,7 @@ namespace Game.Tests
 			{
 				if (Input.Manager.CurrentLayer == Input.Layer.Cutscene)
 					PagesThroughCutscene(0);
-				Harness.Frames();
+				Frames();
 			}
 			Assert.False(boss.IsAlive);
 			Assert.Equal(!(boss is MechaItan), Shows("BossConfetti"));
@@ -78,24 +72,10 @@ namespace Game.Tests
 			for (int i = 0; i < 60 && Input.Manager.CurrentLayer == Input.Layer.Cutscene; i++)
 			{
 				Hold(1, "Attack");
-				Harness.Frames(20);
+				Frames(20);
 			}
 			Assert.NotEqual(Input.Layer.Cutscene, Input.Manager.CurrentLayer);
-			Harness.Frames(30);
-		}
-
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		private static void Until(System.Func<bool> condition, int max = 600)
-		{
-			for (int i = 0; i < max && !condition(); i++)
-				Harness.Frames();
-			Assert.True(condition());
+			Frames(30);
 		}
 
 		// Ittle walks to the middle of the tile, along the longer way or, for a while when she gets no nearer (a wall, a fire
@@ -115,11 +95,6 @@ namespace Game.Tests
 			Assert.True(Mathf.Abs(to().x) <= 0.045f && Mathf.Abs(to().y) <= 0.045f);
 		}
 
-		private static string Arrow(Vector2 to)
-		{
-			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
-		}
-
 		// Ittle turns that way and uses the button.
 		private static void Use(string arrow, string button)
 		{
@@ -136,26 +111,10 @@ namespace Game.Tests
 			Use(Arrow(to()), button);
 		}
 
-		private static T[] All<T>() where T : Object
-		{
-			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-		}
-
 		// The shots in flight (with their shadow; a removed one may linger for its particles).
 		private static T[] Flying<T>() where T : Projectile
 		{
 			return All<T>().Where(shot => shot.GetComponentInChildren<PackedSprite>() != null).ToArray();
-		}
-
-		private static bool Shows(string name)
-		{
-			return All<Transform>().Any(t => t.name == name);
-		}
-
-		private static string Playing(Enemy enemy)
-		{
-			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
-			return sprite.animations[sprite.CurAnimIndex].name;
 		}
 
 		[Fact]
@@ -164,9 +123,9 @@ namespace Game.Tests
 			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 1, "FIRE", "ICE");
 			Use(ruby, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
-			Harness.Frames(30);
+			Frames(30);
 			Use(ruby, "IceWand");
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(4, ruby.Character.Health);
 
 			for (int health = 4; health > 0; health--)
@@ -183,14 +142,14 @@ namespace Game.Tests
 
 				// It jumps off, three enemies land in its place; when they are dead (as Ittle's sword kills them), it comes back.
 				Until(() => All<Enemy>().Count(e => e.SpawnedByBoss && e.IsAlive) == 3, 300);
-				Harness.Frames(120);
+				Frames(120);
 				foreach (Enemy enemy in All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive))
 					enemy.Character.Kill();
 				Until(() => !ruby.IsJumping, 300);
 			}
 
 			Dies(ruby);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -215,14 +174,14 @@ namespace Game.Tests
 				for (int i = 0; i < 300 && !near(); i++)
 				{
 					WalkTo(way.X, way.Y);
-					Harness.Frames();
+					Frames();
 				}
 				Use(Arrow(jenny.Character.Collider.Center - Ittle.Character.Center), "Attack");
 				Until(() => jenny.Character.Health < health || !Flying<DeerJennyMagicBall>().Any(), 200);
 			}
 
 			Dies(jenny);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -233,7 +192,7 @@ namespace Game.Tests
 			Use(turnip, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
 			Use(turnip, "IceWand");
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(3, turnip.Character.Health);
 
 			System.Func<bool> near = () => Flying<TheLichousMagicBall>().Any(b => (b.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
@@ -244,7 +203,7 @@ namespace Game.Tests
 				for (int i = 0; i < 600 && !near(); i++)
 				{
 					WalkTo(Mathf.FloorToInt(turnip.Position2D.Position.x + 0.25f), 36);
-					Harness.Frames();
+					Frames();
 				}
 				Use(Arrow(Flying<TheLichousMagicBall>().First().Collider.Center - Ittle.Character.Center), "Attack");
 				Until(() => turnip.Character.Health < health || !Flying<TheLichousMagicBall>().Any(), 200);
@@ -265,7 +224,7 @@ namespace Game.Tests
 			}
 
 			Dies(turnip);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -273,7 +232,7 @@ namespace Game.Tests
 		{
 			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2);
 			Use(itan, "Attack");
-			Harness.Frames(30);
+			Frames(30);
 			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
 			Until(() => !itan.IsAlive, 600);
 			Dies(itan);
@@ -285,11 +244,11 @@ namespace Game.Tests
 			Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
 			Hold(5, "Attack");
 			Until(() => MechaItan.Stairs.Sprite.Visible, 300);
-			Harness.Frames(200);
+			Frames(200);
 			WalkTo(75, 47);
 			Hold(20, "UpArrow");
 			Until(() => Services.World.ActiveFloor.Index == 1, 200);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -300,7 +259,7 @@ namespace Game.Tests
 			Until(() => All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
 			Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);
 			Assert.Equal(MechaItan.Phases.Ice, itan.CurrentPhase);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Collision;
@@ -6,6 +5,7 @@ using Core.Utility;
 using UnityEngine;
 using World;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -14,21 +14,13 @@ namespace Game.Tests
 	// 3,6 (counted from the room's top-left corner) unless a test says otherwise.
 	public class EnemyTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public EnemyTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start();
+			WorldHarness.UnlockTools();
 			Profile profile = Services.ProfileManager.ActiveProfile;
-			profile.FireSwordUnlocked = profile.IceWandUnlocked = profile.PortalWandUnlocked = new Profile.Progress(true, 0f);
 			profile.PaperPieces = 12;
-			Ittle.LostTools("FIRE", false);
 			Ittle.SetHealth(16);
 			foreach (int cutscene in new[] { 7, 8, 9, 17, 18 })
 				profile.SetCutsceneWatched(cutscene - 1, true);
@@ -45,23 +37,8 @@ namespace Game.Tests
 			WorldHarness.Enter(x, y, origin.X + tx, origin.Y + ty);
 			if (atEntry != null)
 				atEntry();
-			Harness.Frames(40);
+			Frames(40);
 			return ActiveRoom.Enemies.OfType<T>().First();
-		}
-
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
-
-		// Runs frames until the condition holds, at most max of them.
-		private static void Until(System.Func<bool> condition, int max = 600)
-		{
-			for (int i = 0; i < max && !condition(); i++)
-				Harness.Frames();
-			Assert.True(condition());
 		}
 
 		// Ittle walks towards the target, along the longer way or, for a while when that stops her, the other, until the
@@ -79,11 +56,6 @@ namespace Game.Tests
 			Assert.True(until());
 		}
 
-		private static string Arrow(Vector2 to)
-		{
-			return Mathf.Abs(to.x) > Mathf.Abs(to.y) ? (to.x > 0 ? "RightArrow" : "LeftArrow") : (to.y > 0 ? "DownArrow" : "UpArrow");
-		}
-
 		// Ittle goes up to the enemy (near: within reach of her weapon; else in line with it, two to six tiles off), turns
 		// to it and uses the button, up to times times until the condition holds.
 		private static void Use(Enemy enemy, string button, System.Func<bool> until, bool near = true, int times = 10)
@@ -96,26 +68,9 @@ namespace Game.Tests
 				WalkTo(() => enemy.Character.Collider.Center + (near ? Vector2.zero : side()), there, 300);
 				Hold(1, Arrow(to()));
 				Hold(1, button);
-				Harness.Frames(25);
+				Frames(25);
 			}
 			Assert.True(until());
-		}
-
-		private static T[] All<T>() where T : Object
-		{
-			return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-		}
-
-		private static bool Shows(string name)
-		{
-			return All<Transform>().Any(t => t.name == name);
-		}
-
-		// The animation the enemy's sprite plays.
-		private static string Playing(Enemy enemy)
-		{
-			PackedSprite sprite = enemy.GetComponentInChildren<PackedSprite>();
-			return sprite.animations[sprite.CurAnimIndex].name;
 		}
 
 		private static bool Says(string text)
@@ -133,7 +88,7 @@ namespace Game.Tests
 		{
 			Cactus cactus = Enter<Cactus>(0, 5);
 			Assert.True(Shows("EnemySpawn"));
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(new Point(29, 84), Tile(cactus));
 
 			Hold(62, "RightArrow");
@@ -142,7 +97,7 @@ namespace Game.Tests
 			Until(() => Ittle.Health < 16);
 
 			Use(cactus, "Attack", () => cactus.Character.Health < 6);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -159,7 +114,7 @@ namespace Game.Tests
 			Until(() => titan.GetComponent<Pushable>().IsFrozen, 60);
 			Use(titan, "Attack", () => !titan.IsAlive);
 			Until(() => Shows("EnemyMelt"), 60);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -169,7 +124,7 @@ namespace Game.Tests
 			Until(() => jenny.Animator.State == JennyAnimation.Walk && jenny.Character.IsVisible);
 			Until(() => All<Laser>().Length >= 4, 300);
 			Until(() => jenny.Animator.State == JennyAnimation.Special, 600);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -178,7 +133,7 @@ namespace Game.Tests
 			JennyRichGreen jenny = Enter<JennyRichGreen>(3, 5);
 			WalkTo(() => jenny.Character.Collider.Center, () => Ittle.Health < 16);
 			Assert.Equal(JennyAnimation.Attack, jenny.Animator.State);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -186,7 +141,7 @@ namespace Game.Tests
 		{
 			JennyRichYellow jenny = Enter<JennyRichYellow>(4, 5);
 			WalkTo(() => jenny.Character.Collider.Center, () => All<Axe>().Any());
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -201,7 +156,7 @@ namespace Game.Tests
 			Use(oldMan, "Attack", () => Playing(oldMan) == "Burning");
 			Until(() => !oldMan.IsAlive, 150);
 			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -217,7 +172,7 @@ namespace Game.Tests
 			Until(() => !pancake.IsAlive, 60);
 			Assert.True(bomb.IsDestroying);
 			Assert.True(Shows("Explosion"));
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -227,7 +182,7 @@ namespace Game.Tests
 			Until(() => All<Thorn>().Length == 8);
 			Use(slug, "Attack", () => Shows("BlockSpark"));
 			Assert.Equal(3, slug.Character.Health);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -240,7 +195,7 @@ namespace Game.Tests
 
 			WalkTo(() => fishbun.Character.Collider.Center, () => Ittle.Health < 16);
 			Use(fishbun, "Attack", () => !fishbun.IsAlive);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -249,7 +204,7 @@ namespace Game.Tests
 			FlopFlop flopFlop = Enter<FlopFlop>(4, 6);
 			Until(() => Ittle.Health < 16, 900);
 			Use(flopFlop, "Attack", () => flopFlop.Character.Health < 2);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -261,7 +216,7 @@ namespace Game.Tests
 			Until(() => Input.Manager.CurrentLayer == Input.Layer.World, 300);
 			Assert.Equal(new Point(105, 84), Ittle.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(new Point(115, 84), Tile(ActiveRoom.Enemies.OfType<Ghost>().Single()));
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -271,7 +226,7 @@ namespace Game.Tests
 			Transform block = All<PushBlock>().Single().transform;
 			Until(() => block.position.x < 127, 300);
 			Until(() => Tile(turnip).Y > 81, 600);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -280,7 +235,7 @@ namespace Game.Tests
 			Turdinacart cart = Enter<Turdinacart>(5, 6, 8, 6);
 			for (int i = 0; i < 180; i++)
 			{
-				Harness.Frames();
+				Frames();
 				Assert.Equal(TileType.Track, Services.World.GetTileTypeAt(Tile(cart)));
 			}
 			Until(() => All<MagmaBall>().Any());
@@ -290,7 +245,7 @@ namespace Game.Tests
 			Assert.Equal(-94f, block.position.y);
 			Until(() => !cart.IsAlive, 1200);
 			Until(() => Shows("Explosion"), 60);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -299,7 +254,7 @@ namespace Game.Tests
 			Picerate picerate = Enter<Picerate>(6, 6);
 			WalkTo(() => picerate.Character.Collider.Center, () => picerate.IsAttacking);
 			Until(() => Ittle.Health < 16, 120);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// The sleeping Cactus stands in Ittle's row, nine tiles to her right.
@@ -318,14 +273,14 @@ namespace Game.Tests
 		{
 			Cactus cactus = FrozenCactus();
 			Vector2 position = cactus.Position2D.Position;
-			Harness.Frames((int)(cactus.Data.FreezeTime * 60) - 20);
+			Frames((int)(cactus.Data.FreezeTime * 60) - 20);
 			Assert.True(cactus.IsFrozen);
 			Assert.Equal(position, cactus.Position2D.Position);
 
 			Until(() => !cactus.IsFrozen, 30);
 			Until(() => Playing(cactus) == "Wakeup", 5);
 			Until(() => cactus.Position2D.Position != position, 200);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -340,7 +295,7 @@ namespace Game.Tests
 			Use(cactus, "Attack", () => !cactus.IsAlive);
 			Until(() => Shows("EnemyMelt"), 30);
 			Until(() => All<MonoBehaviour>().Any(b => b.GetType().Name == "Heart"), 90);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -349,16 +304,16 @@ namespace Game.Tests
 			Cactus cactus = FrozenCactus();
 			WalkTo(() => cactus.Character.Collider.Center, () => (cactus.Character.Collider.Center - Ittle.Character.Center).magnitude < 0.3f);
 			Hold(1, "PortalBlock");
-			Harness.Frames(20);
+			Frames(20);
 			float y = cactus.Position2D.Position.y;
 			Hold(20, "LeftArrow");
 
 			Until(() => !cactus.IsAlive, 30);
 			Until(() => cactus.Position2D.Position.y < y - 5f, 60);
 			Assert.True(Shows("EnemyFlySmoke"));
-			Harness.Frames(60);
+			Frames(60);
 			Assert.DoesNotContain(All<MonoBehaviour>(), b => b.GetType().Name == "Heart");
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -370,14 +325,14 @@ namespace Game.Tests
 
 			fishbuns[0].Character.Kill();
 			Until(() => All<Sparkle>().Any(), 90);
-			Harness.Frames(60);
+			Frames(60);
 			Assert.False(door.IsOpen);
 
 			fishbuns[1].Character.Kill();
 			Until(() => door.IsOpen, 90);
 			Assert.True(ActiveRoom.MonsterTriggerGroup.IsAllTriggersOn);
 			Assert.True(CollisionManager.CanColliderBeHere(Ittle.Character.Collider, door.WorldPosition));
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -4,43 +4,35 @@ using System.IO;
 using Core;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
 	// The main menu (the Start scene) and the World scene's pause menu, as the game's start builds them.
 	public class MenuTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public MenuTests()
 		{
 			Harness.Reset();
 			MusicPlayer.MusicMultiplier = AudioManager.SoundMultiplier = 1f;
 		}
 
-		private void Start(string scene, bool keepSaves = false)
+		private static void Start(string scene, bool keepSaves = false)
 		{
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
 			WorldHarness.Start(keepSaves, scene);
-			Harness.Frames(2);
+			Frames(2);
 		}
 
 		private static void Press(params string[] names)
 		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(3);
-			EngineHost.SetHeld(new string[0]);
-			Harness.Frames(3);
+			Hold(3, names);
+			Frames(3);
 		}
 
 		private static void PlayUntilIttleIsSet()
 		{
 			for (int i = 0; i < 200 && (Services.Player == null || Services.Player.Character.Data == null); i++)
-				Harness.Frames();
+				Frames();
 		}
 
 		// The open main menu layer and its selected item.
@@ -86,9 +78,10 @@ namespace Game.Tests
 			Assert.Equal(2, Services.ProfileManager.ActiveProfile.Number);
 			Services.ProfileManager.ActiveProfile.FireSwordUnlocked = new Profile.Progress(true);
 			Services.ProfileManager.ActiveProfile.PaperPieces = 4;
-			Harness.Frames(120);
+			Frames(120);
 			EngineHost.Quit();
-			Harness.Frames();
+			Frames();
+			Assert.Empty(Exceptions);
 
 			Harness.Reset();
 			Start("Start", keepSaves: true);
@@ -101,7 +94,7 @@ namespace Game.Tests
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
 			Assert.Equal(2, Services.ProfileManager.ActiveProfile.Number);
 			Assert.True(Services.ProfileManager.ActiveProfile.FireSwordUnlocked.Value);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -110,7 +103,7 @@ namespace Game.Tests
 			Start("World");
 			Vector2 spawn = Services.Player.Character.FeetPosition;
 			EngineHost.SetHeld(new[] { "RightArrow" });
-			Harness.Frames(20);
+			Frames(20);
 			Press("Pause");
 			Vector2 paused = Services.Player.Character.FeetPosition;
 			Assert.True(PauseMenuController.IsShowing);
@@ -147,7 +140,7 @@ namespace Game.Tests
 			Press("DownArrow");
 			Press("MenuAccept");
 			Assert.False(PauseMenuController.IsShowing);
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal(spawn, Services.Player.Character.FeetPosition);
 
 			Press("Pause");
@@ -158,7 +151,7 @@ namespace Game.Tests
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "IttleDew", "save1.ittlesave")));
 			Press("Attack");
 			Assert.Equal("Main: Start Game", Menu());
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// A slider moves a tenth a step and stays between 0 and 1; a set percent is rounded to a tenth. The main menu's
@@ -203,7 +196,7 @@ namespace Game.Tests
 			MainMenuController.RunCommand("back", null);
 			Assert.Equal("Main: Times", Menu());
 			Assert.Throws<ArgumentException>(() => MainMenuController.RunCommand("goto Nowhere", null));
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// The card screen shows the owned cards in order, pages to the next and the one before, stops at both ends, and
@@ -215,7 +208,7 @@ namespace Game.Tests
 			GlobalProfile.Instance.UnlockCard(12);
 			GlobalProfile.Instance.UnlockCard(3);
 			MainMenuController.RunCommand("cards", null);
-			Harness.Frames(2);
+			Frames(2);
 			Func<string> title = () => GameObject.Find("Card Title").GetComponent<TextMesh>().text;
 			Assert.Equal("Fishbun", title());
 			Press("LeftArrow");
@@ -226,7 +219,7 @@ namespace Game.Tests
 			Press("MenuAccept");
 			Assert.Null(GameObject.Find("Card Title"));
 			Assert.Equal("Main: Start Game", Menu());
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// Pausing waits for every lock to be lifted and for the world's input layer.
@@ -248,7 +241,7 @@ namespace Game.Tests
 			Press("Pause");
 			Assert.True(PauseMenuController.IsShowing);
 			Assert.True(UpdateManager.GetPause(UpdateLayer.Zero));
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 			PauseMenuController.Hide();
 		}
 
@@ -275,7 +268,7 @@ namespace Game.Tests
 			Assert.False(PauseMenuController.IsShowing);
 			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
 			Assert.Equal(1f, Time.timeScale);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

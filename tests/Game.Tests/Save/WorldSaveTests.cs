@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -6,28 +5,17 @@ using Core;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
 	// Saving and loading as the World scene joins ProfileManager, on the Steam build (the saves are encrypted).
 	public class WorldSaveTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public WorldSaveTests()
 		{
 			Harness.Reset();
 			SteamStandIn.Clear();
-		}
-
-		private void Start(bool keepSaves = false)
-		{
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text);
-			});
-			WorldHarness.Start(keepSaves);
 		}
 
 		private static string File(string name)
@@ -50,14 +38,11 @@ namespace Game.Tests
 		[Fact]
 		public void QuittingSavesTheRoomHealthAndTimeAndStartingAgainLoadsThem()
 		{
-			Start();
+			WorldHarness.Start();
 			Services.Player.Character.Health = 3;
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 200 && (Services.World.ActiveRoomID.Data.Index.Y != 2 || Services.World.TransitionActive); i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Until(() => Services.World.ActiveRoomID.Data.Index.Y == 2 && !Services.World.TransitionActive, 200, "UpArrow");
 			EngineHost.Quit();
-			Harness.Frames();
+			Frames();
 
 			XmlDocument save = Saved("save1.ittlesave");
 			Assert.Equal(new[] { "MAINPATH", "0", "3", "2", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
@@ -66,21 +51,22 @@ namespace Game.Tests
 			Assert.True(played > 1f);
 			Assert.Equal("Version19", Text(Saved("global.ittlesave"), "//GlobalProfile/Version"));
 
+			Assert.Empty(Exceptions);
 			Harness.Reset();
-			Start(keepSaves: true);
+			WorldHarness.Start(keepSaves: true);
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
 			Assert.Equal(new Point(3, 2), Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(Point.Parse(Text(save, "//CurrentRoom/Tile")), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(3, Services.Player.Health);
 			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed > played);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		// What the profile gains while a save is being written waits in its buffer, and goes in once the save is done.
 		[Fact]
 		public void WhatChangesWhileSavingIsKeptUntilTheSaveIsDone()
 		{
-			Start();
+			WorldHarness.Start();
 			ProfileManager manager = Services.ProfileManager;
 			Profile profile = manager.ActiveProfile;
 			manager.SaveActive();
@@ -92,19 +78,19 @@ namespace Game.Tests
 			Assert.False(profile.IsWarpActive(2));
 
 			for (int i = 0; i < 20 && manager.IsSaving; i++)
-				Harness.Frames();
+				Frames();
 			Assert.False(manager.IsSaving);
 			Assert.Null(Saved("save1.ittlesave").SelectSingleNode("//Chests/Open"));
-			Harness.Frames();
+			Frames();
 			Assert.True(profile.IsChestOpen("MAINPATH", 0, new Point(3, 2)));
 			Assert.True(profile.IsWarpActive(2));
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
 		public void CompletingTheGameUnlocksTheAchievementsOfItsToolsAndTimesAndSavesThem()
 		{
-			Start();
+			WorldHarness.Start();
 			ProfileManager manager = Services.ProfileManager;
 			Profile profile = manager.ActiveProfile;
 			GlobalProfile global = manager.GlobalProfile;
@@ -113,15 +99,15 @@ namespace Game.Tests
 			manager.CompletedGame();
 			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.JustDewIt, Achivement.ThreeHoursDungeon }, global.Achivements);
 			Assert.Equal(profile.SecondsPlayed, global.FastestFirePortal);
-			Harness.Frames(10);
+			Frames(10);
 
 			profile.IceWandUnlocked = new Profile.Progress(true);
 			profile.JennysKilled = 0;
 			manager.CompletedGame();
 			float best = profile.SecondsPlayed;
-			Harness.Frames(10);
+			Frames(10);
 			manager.CompletedGame();
-			Harness.Frames(10);
+			Frames(10);
 
 			Assert.Equal(new[] { Achivement.KeepYourCool, Achivement.JustDewIt, Achivement.ThreeHoursDungeon, Achivement.ToolAssisted, Achivement.KeepinItJenny }, global.Achivements);
 			Assert.Equal(best, global.FastestAllItems);
@@ -131,7 +117,7 @@ namespace Game.Tests
 			Assert.Equal(5, saved.SelectNodes("//Achivements/Achivement").Count);
 			Assert.Contains("ToolAssisted", SteamStandIn.Achievements);
 			Assert.Equal((int)(best * 1000), SteamStandIn.LeaderboardScores["AllItems"]);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 	}
 }

@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Animation;
 using UnityEngine;
-using World.Implementations;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -14,23 +13,9 @@ namespace Game.Tests
 	// shake and the zone change's fade through the World scene; then the light map's rules on a map of its own.
 	public class LightAndCameraTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public LightAndCameraTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stack);
-			});
-		}
-
-		private static void Hold(int frames, params string[] names)
-		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
 		}
 
 		// The red of the colour at a tile of the active room (absolute tiles) or of a map of its own.
@@ -57,12 +42,12 @@ namespace Game.Tests
 
 			Hold(2, "LeftArrow");
 			Hold(1, "Attack");
-			Harness.Frames(10);
+			Frames(10);
 			Assert.InRange(Red(89, 32), 0.1f, 0.9f);
 
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(new[] { 0f, 0f, 0.2f, 0.4f, 1f }, new[] { Red(89, 32), Red(92, 32), Red(93, 32), Red(94, 32), Red(97, 32) });
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -75,21 +60,21 @@ namespace Game.Tests
 			Assert.False(Services.HUDCamera.TimeDisplayer);
 
 			Services.HUDCamera.TimeDisplayer = true;
-			Harness.Frames(70);
+			Frames(70);
 			Assert.Equal(2 / 3f, hud.orthographicSize, 3);
 			Assert.Equal(new[] { -0.889f, 0.667f }, new[] { (float)Math.Round(time.position.x, 3), (float)Math.Round(time.position.y, 3) });
 			Assert.Equal("00:00:01", time.GetComponentInChildren<TextMesh>().text);
 
 			RenderTexture lightTexture = Services.LightCamera.Texture;
 			Screen.SetResolution(1280, 800, true);
-			Harness.Frames(2);
+			Frames(2);
 			Assert.Equal(5 / 9f, hud.orthographicSize, 3);
 			Assert.Equal(5 / 9f, time.position.y, 3);
 			Assert.Equal(AspectRatios._16_9, Services.HUDCamera.AspectRatio);
 			Assert.NotSame(lightTexture, Services.LightCamera.Texture);
 			Assert.Equal(new[] { 1280, 720 }, new[] { Services.LightCamera.Texture.width, Services.LightCamera.Texture.height });
 			Assert.Same(Services.LightCamera.Texture, Services.PostProcessCamera.Overlay.Texture);
-			Assert.Empty(exceptions);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -97,9 +82,9 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			WorldHarness.Enter(2, 1, 59, 35);
-			Harness.Frames(10);
+			Frames(10);
 			Vector2 rest = Services.WorldCamera.Position;
-			Bomb bomb = Services.World.ActiveRoomID.Data.StaticObjects.Select(o => ((StaticRoomObject)o).Instance).OfType<Bomb>().Single();
+			Bomb bomb = All<Bomb>().Single();
 			bool exploded = false;
 			bomb.OnExplode += b => exploded = true;
 
@@ -107,7 +92,7 @@ namespace Game.Tests
 			float most = 0;
 			for (int i = 0; i < 240; i++)
 			{
-				Harness.Frames();
+				Frames();
 				if (exploded)
 					most = Mathf.Max(most, (Services.WorldCamera.Position - rest).magnitude);
 			}
@@ -121,13 +106,13 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			WorldHarness.Enter(3, 2, 71, 43);
-			Harness.Frames(2);
+			Frames(2);
 			Overlay overlay = Services.PostProcessCamera.Overlay;
 			float least = overlay.Multiplier;
 			EngineHost.SetHeld(new[] { "UpArrow" });
 			for (int i = 0; i < 300 && (Services.World.ActiveZone.Name != "CAVE" || Services.World.TransitionActive); i++)
 			{
-				Harness.Frames();
+				Frames();
 				least = Mathf.Min(least, overlay.Multiplier);
 			}
 			Hold(2);
@@ -137,7 +122,7 @@ namespace Game.Tests
 
 			overlay.Multiplier = 0f;
 			Services.World.RestartRoom(true);
-			Harness.Frames(60);
+			Frames(60);
 			Assert.Equal(0f, overlay.Multiplier);
 		}
 
@@ -196,8 +181,9 @@ namespace Game.Tests
 		[Fact]
 		public void TheRoomsMixWidensTheRadiusAndASmallRadiusFallsOffFaster()
 		{
-			Assert.Equal(new[] { 0.375f, 0f }, new[] { Red(Map(1, (4, 4, 2)), 5, 4), Red(Map(1, (4, 4, 2)), 6, 4) });
-			Assert.Equal(new[] { 0.75f, 0.5f }, new[] { Red(Map(3, (4, 4, 2)), 5, 4), Red(Map(3, (4, 4, 2)), 6, 4) });
+			LightMap small = Map(1, (4, 4, 2));
+			LightMap mixed = Map(3, (4, 4, 2));
+			Assert.Equal(new[] { 0.375f, 0f, 0.75f, 0.5f }, new[] { Red(small, 5, 4), Red(small, 6, 4), Red(mixed, 5, 4), Red(mixed, 6, 4) });
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Collision;
@@ -7,6 +6,7 @@ using UnityEngine;
 using World.Implementations;
 using World.Interfaces;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -15,31 +15,22 @@ namespace Game.Tests
 	// the bomb block 57,28 and the bomb door 59,27) and 2,0; each room's door north is opened by its group 1.
 	public class PuzzleTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public PuzzleTests()
 		{
 			Harness.Reset();
 			Start(false);
 		}
 
-		private void Start(bool keepSaves)
+		private static void Start(bool keepSaves)
 		{
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				if (type == LogType.Exception)
-					exceptions.Add(text + "\n" + stack);
-			});
 			WorldHarness.Start(keepSaves);
 			WorldHarness.UnlockTools();
 		}
 
 		private static void Hold(int frames, params string[] names)
 		{
-			EngineHost.SetHeld(names);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-			Harness.Frames(1);
+			Harness.Hold(frames, names);
+			Frames(1);
 		}
 
 		// Turns Ittle (stopped by what is there) and swings her weapon.
@@ -47,7 +38,7 @@ namespace Game.Tests
 		{
 			Hold(2, direction);
 			Hold(1, "Attack");
-			Harness.Frames(30);
+			Frames(30);
 		}
 
 		private static T[] Objects<T>()
@@ -63,9 +54,9 @@ namespace Game.Tests
 			return block.Position2D.Position.ToTilePosition();
 		}
 
-		private void AssertSolved(bool solved, int roomX, int roomY)
+		private static void AssertSolved(bool solved, int roomX, int roomY)
 		{
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Exceptions);
 			Assert.Equal(new Point(roomX, roomY), Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(solved, Group.IsAllTriggersOn);
 			Assert.Equal(solved, Door.IsOpen);
@@ -73,20 +64,17 @@ namespace Game.Tests
 		}
 
 		// Pushes the block at 59,57 down onto the pad; the pad counts it only once it rests there.
-		private void PushBlockOntoPad()
+		private static void PushBlockOntoPad()
 		{
 			WorldHarness.Enter(2, 3, 59, 55);
 			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(59, 57));
-			EngineHost.SetHeld(new[] { "DownArrow" });
-			for (int i = 0; i < 60 && !block.GetComponent<Pushable>().IsMoving; i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
+			Until(() => block.GetComponent<Pushable>().IsMoving, 60, "DownArrow");
 			while (block.GetComponent<Pushable>().IsMoving)
 			{
 				Assert.False(Group.IsAllTriggersOn);
-				Harness.Frames();
+				Frames();
 			}
-			Harness.Frames(2);
+			Frames(2);
 			Assert.Equal(new Point(59, 58), Tile(block));
 		}
 
@@ -97,10 +85,10 @@ namespace Game.Tests
 			AssertSolved(true, 2, 3);
 
 			Hold(60, "UpArrow");
-			Harness.Frames(30);
+			Frames(30);
 			AssertSolved(false, 2, 2);
 			Hold(30, "DownArrow");
-			Harness.Frames(30);
+			Frames(30);
 
 			AssertSolved(true, 2, 3);
 			Assert.True(Objects<PressurePad>().Single().Trigger.IsGroupActivated);
@@ -112,7 +100,8 @@ namespace Game.Tests
 		{
 			PushBlockOntoPad();
 			EngineHost.Quit();
-			Harness.Frames();
+			Frames();
+			Assert.Empty(Exceptions);
 
 			Harness.Reset();
 			Start(true);
@@ -125,13 +114,13 @@ namespace Game.Tests
 			WorldHarness.Enter(2, 3, 63, 60);
 			Hold(3, "LeftArrow");
 			Hold(1, "IceWand");
-			Harness.Frames(40);
+			Frames(40);
 			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(61, 60));
 			Assert.True(block.GetComponent<Pushable>().IsFrozen);
 
 			Hold(40, "LeftArrow");
 			for (int i = 0; i < 200 && block.GetComponent<Pushable>().IsMoving; i++)
-				Harness.Frames();
+				Frames();
 
 			Assert.Equal(new Point(52, 60), Tile(block));
 			AssertSolved(false, 2, 3);
@@ -149,7 +138,7 @@ namespace Game.Tests
 			AssertSolved(false, 2, 2);
 
 			for (int i = 0; i < 600 && crystal.Trigger.IsActivated; i++)
-				Harness.Frames();
+				Frames();
 			Assert.False(crystal.Trigger.IsActivated);
 			Hold(24, "DownArrow");
 			Swing("RightArrow");
@@ -171,13 +160,13 @@ namespace Game.Tests
 			Services.Player.LostTools("FIRE", true);
 			Hold(96, "UpArrow");
 			Swing("LeftArrow");
-			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+			Frames((int)(Constants.Bomb.FuseTime * 60));
 			Assert.False(exploded);
 
 			Services.Player.LostTools("FIRE", false);
 			Swing("LeftArrow");
 			Assert.False(exploded);
-			Harness.Frames((int)(Constants.Bomb.FuseTime * 60));
+			Frames((int)(Constants.Bomb.FuseTime * 60));
 
 			Assert.True(exploded && bomb.IsDestroying);
 			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));
@@ -190,9 +179,9 @@ namespace Game.Tests
 			WorldHarness.Enter(2, 1, 59, 35);
 			Bomb bomb = Objects<Bomb>().Single();
 			bomb.Light();
-			Harness.Frames(30);
+			Frames(30);
 			bomb.Eaten();
-			Harness.Frames(5);
+			Frames(5);
 
 			Assert.True(bomb.IsDestroying);
 			Assert.True(CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Point(57, 28)));

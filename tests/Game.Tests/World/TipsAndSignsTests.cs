@@ -4,6 +4,7 @@ using Core;
 using Core.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
@@ -11,55 +12,37 @@ namespace Game.Tests
 	// the remarkable spot at 39,71 of room 1,4, on her way west along row 71.
 	public class TipsAndSignsTests
 	{
-		private readonly List<string> exceptions = new List<string>();
-
 		public TipsAndSignsTests()
 		{
 			Harness.Reset();
-			Application.RegisterLogCallback((text, stack, type) =>
-			{
-				// The music's own faults on a zone change are issue 13's.
-				if (type == LogType.Exception && !stack.Contains("at Tracks."))
-					exceptions.Add(text + "\n" + stack);
-			});
 		}
 
 		private static Profile Profile { get { return Services.ProfileManager.ActiveProfile; } }
-
-		private static void Hold(int frames, params string[] keys)
-		{
-			EngineHost.SetHeld(keys);
-			Harness.Frames(frames);
-			EngineHost.SetHeld(new string[0]);
-		}
 
 		// Asks Tippsie: the tip she gives, which the next press puts away.
 		private static string Ask()
 		{
 			Hold(1, "Tippsie");
-			Harness.Frames(2);
-			string tip = ChestAndMapTests.Shown("Tip Text");
+			Frames(2);
+			string tip = Shown("Tip Text");
 			Hold(1, "Tippsie");
-			Harness.Frames(2);
-			Assert.Null(ChestAndMapTests.Shown("Tip Text"));
+			Frames(2);
+			Assert.Null(Shown("Tip Text"));
 			return tip;
 		}
 
-		private static string Bubble { get { return ChestAndMapTests.Shown("Text"); } }
+		private static string Bubble { get { return Shown("Text"); } }
 
 		[Fact]
 		public void TippsieGivesTheTipOfTheMainPathThenInTheCaveTheTipOfTheCave()
 		{
 			WorldHarness.StartAt(3, 2, 71, 44);
-			Assert.Equal(ChestAndMapTests.Says("TippsieAfterTutorial"), Ask());
+			Assert.Equal(Says("TippsieAfterTutorial"), Ask());
 
-			EngineHost.SetHeld(new[] { "UpArrow" });
-			for (int i = 0; i < 300 && (Services.World.ActiveZone.Name != "CAVE" || Services.World.TransitionActive); i++)
-				Harness.Frames();
-			EngineHost.SetHeld(new string[0]);
-			Harness.Frames(20);
-			Assert.Equal(ChestAndMapTests.Says("TippsieCave"), Ask());
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Until(() => Services.World.ActiveZone.Name == "CAVE" && !Services.World.TransitionActive, 300, "UpArrow");
+			Frames(20);
+			Assert.Equal(Says("TippsieCave"), Ask());
+			Assert.Empty(Exceptions);
 		}
 
 		// What Ittle has done so far comes before where she is.
@@ -82,8 +65,8 @@ namespace Game.Tests
 			tips.Add(Ask());
 
 			Assert.Equal(new[] { "TippsieBeforeTutorial", "TippsieBeforeTutorial", "TippsieDuringTutorial", "TippsieCave", "TippsieAfterTutorial",
-				"TippsieGetBackInCastle", "TippsieDefeatedCastleBossBeforeArtifact" }.Select(ChestAndMapTests.Says), tips);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+				"TippsieGetBackInCastle", "TippsieDefeatedCastleBossBeforeArtifact" }.Select(Says), tips);
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -91,16 +74,16 @@ namespace Game.Tests
 		{
 			WorldHarness.StartAt(2, 4, 56, 72);
 			Hold(60, "UpArrow");
-			Assert.Equal(ChestAndMapTests.Says("SignChests"), Bubble);
+			Assert.Equal(Says("SignChests"), Bubble);
 
 			Hold(12, "DownArrow");
 			Hold(15, "RightArrow");
 			Hold(24, "UpArrow");
 			Hold(12, "LeftArrow");
-			Harness.Frames(15);
+			Frames(15);
 			Assert.Equal(new Point(57, 67), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Null(Bubble);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Exceptions);
 		}
 
 		// It speaks within a tile and a half below it, to Ittle facing up and not too far to the side.
@@ -114,16 +97,16 @@ namespace Game.Tests
 			for (int i = 0; i < heard.Length; i++)
 			{
 				Services.Player.Character.SetFeetPosition(new Vector2(62.5f, 73.5f));
-				Harness.Frames(15);
+				Frames(15);
 				Services.Player.Character.SetFeetPosition(feet[i]);
 				Services.Player.Animator.LookDirection = facing[i];
-				Harness.Frames(15);
+				Frames(15);
 				heard[i] = Bubble;
 			}
 
-			string says = ChestAndMapTests.Says("SignChests");
+			string says = Says("SignChests");
 			Assert.Equal(new[] { says, null, says, null }, heard);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Exceptions);
 		}
 
 		[Fact]
@@ -134,15 +117,15 @@ namespace Game.Tests
 			EngineHost.SetHeld(new[] { "LeftArrow" });
 			for (int i = 0; i < 120 && Services.Player.Character.FeetPosition.x > 37; i++)
 			{
-				Harness.Frames();
+				Frames();
 				remark = remark ?? Bubble;
 			}
 			EngineHost.SetHeld(new string[0]);
-			Harness.Frames(15);
+			Frames(15);
 
-			Assert.Equal(ChestAndMapTests.Says("RemarkOddTile"), remark);
+			Assert.Equal(Says("RemarkOddTile"), remark);
 			Assert.Null(Bubble);
-			Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+			Assert.Empty(Exceptions);
 		}
 	}
 }
