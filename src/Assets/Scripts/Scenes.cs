@@ -19,6 +19,9 @@ public static class Scenes
 
 	public static void Register()
 	{
+		// The project's script execution order: the pause menu updates after the game's update driver, which initializes
+		// Services (and with it their ProfileManager) in the frame after the World scene's load.
+		EngineHost.SetExecutionOrder(typeof(PauseMenuController), 100);
 		Prefabs.Register();
 		EngineHost.RegisterScene("Load", () => new GameObject("Load").AddComponent<Load>());
 		EngineHost.RegisterScene("World", World);

@@ -12,7 +12,7 @@ public static class TouchScenes
 		GameObject hud = GameObject.Find("HUD");
 		GameObject pause = GameObject.Find("Pause Menu");
 		Owner(hud, "HUD Camera", Input.Layer.HUD);
-		Owner(pause, "HUD Camera", Input.Layer.PauseMenu);
+		Owner(pause, "HUD Camera", Input.Layer.PauseMenu).Enable();
 		if (!Platform.HasTouch)
 			return;
 
@@ -79,9 +79,11 @@ public static class TouchScenes
 		}
 	}
 
-	private static void Owner(GameObject parent, string camera, Input.Layer layer)
+	private static ClickObjectOwner Owner(GameObject parent, string camera, Input.Layer layer)
 	{
-		Scenes.Set(parent.AddComponent<ClickObjectOwner>(), new object[] { "_cameraName", camera, "_layer", layer });
+		ClickObjectOwner owner = parent.AddComponent<ClickObjectOwner>();
+		Scenes.Set(owner, new object[] { "_cameraName", camera, "_layer", layer });
+		return owner;
 	}
 
 	// A menu item: a volume's bar (from its knob's left end, 2 long) sets the percent where it is pressed, any other

@@ -83,7 +83,7 @@ namespace Game.Tests
 			Assert.InRange(Source("bg_Tutorial").volume, 0.2f, 0.6f);
 			Frames(32);
 			Assert.Empty(Sources("bg_Tutorial"));
-			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
+			Assert.Equal("ICE_AMB Playing, ICE2 Playing", Tracks());
 		}
 
 		// Zone tracks go by the zone, floor tracks by the zone and floor (counted from 1, as MusicPlayer hands it on).
@@ -92,12 +92,12 @@ namespace Game.Tests
 		{
 			Music.ZoneChange("ICE", 1, Point.Zero);
 			Frames(70);
-			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
+			Assert.Equal("ICE_AMB Playing, ICE2 Playing", Tracks());
 			Assert.Single(Sources("bg_Ice Tomb 2"));
 
 			Music.ZoneChange("ICE", 2, Point.Zero);
 			Frames(70);
-			Assert.Equal("ICE_AMB Playing, ICE2 Playing", Tracks());
+			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
 			Assert.Single(Sources("bg_Ice Tomb"));
 		}
 

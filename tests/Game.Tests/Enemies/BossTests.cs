@@ -25,10 +25,10 @@ namespace Game.Tests
 
 		private static Player Ittle { get { return Services.Player; } }
 
-		// Ittle, with the tools named ("FIRE", "ICE", "PORTAL"), comes in at the door of room x,y of the zone's floor 0;
+		// Ittle, with the tools named ("FIRE", "ICE", "PORTAL"), comes in at the door of room x,y of the zone's floor;
 		// the intro runs: the world camera goes to the boss, the screen flashes, its cutscene plays, the boss's music begins;
 		// then it fights.
-		private static T Enter<T>(string zone, int x, int y, params string[] tools) where T : Enemy
+		private static T Enter<T>(string zone, int floor, int x, int y, params string[] tools) where T : Enemy
 		{
 			Profile profile = Services.ProfileManager.ActiveProfile;
 			profile.FireSwordUnlocked = new Profile.Progress(tools.Contains("FIRE"), 0f);
@@ -36,7 +36,7 @@ namespace Game.Tests
 			profile.PortalWandUnlocked = new Profile.Progress(tools.Contains("PORTAL"), 0f);
 			Ittle.RefreshTools();
 			Point origin = new Point(x, y).ToTilePositionFromRoom();
-			WorldHarness.Enter(zone, 0, x, y, origin.X + 8, origin.Y + 11);
+			WorldHarness.Enter(zone, floor, x, y, origin.X + 8, origin.Y + 11);
 			T boss = ((Room)Services.World.ActiveRoom).Enemies.OfType<T>().Single();
 			Until(() => Services.WorldCamera.IsDetached && Enemy.CurrentBoss == (IBoss)boss, 150);
 			Until(() => Services.PostProcessCamera.Overlay.FlashStrength > 0f, 400);
@@ -120,7 +120,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheRubyChargesAndOnlyTheBombsItsPadDropsHurtIt()
 		{
-			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 1, "FIRE", "ICE");
+			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 0, 1, "FIRE", "ICE");
 			Use(ruby, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
 			Frames(30);
@@ -155,7 +155,7 @@ namespace Game.Tests
 		[Fact]
 		public void DeerJennyIsHurtOnlyByHerOwnBallSentBack()
 		{
-			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 1, "FIRE", "ICE");
+			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 0, 1, "FIRE", "ICE");
 			Use(jenny, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
 			Until(() => All<MagicOrb>().Any(), 600);
@@ -187,7 +187,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheLichousTurnipIsHurtByItsBallSentBackAndThenBurnsUntilIceHasPutOutItsOrbs()
 		{
-			TheLichousTurnip turnip = Enter<TheLichousTurnip>("ICE", 0, 1, "FIRE", "ICE");
+			TheLichousTurnip turnip = Enter<TheLichousTurnip>("ICE", 1, 0, 1, "FIRE", "ICE");
 			System.Func<int> orbs = () => turnip.GetComponentsInChildren<UnityEngine.ParticleSystem>().Count(p => p.name.StartsWith("Orb") && p.isPlaying);
 			Use(turnip, "Attack");
 			Until(() => Shows("BlockSpark"), 30);
@@ -230,7 +230,7 @@ namespace Game.Tests
 		[Fact]
 		public void MechaItanWithoutIttlesToolsSkipsEveryPhaseAndDropsTheMoneyChestAndThenTheStairs()
 		{
-			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2);
+			MechaItan itan = Enter<MechaItan>("CASTLE", 0, 3, 2);
 			Use(itan, "Attack");
 			Frames(30);
 			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
@@ -254,7 +254,7 @@ namespace Game.Tests
 		[Fact]
 		public void MechaItanRunsThePhaseOfIttlesIceWandWhereHisOwnLitBombsHurtHim()
 		{
-			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2, "ICE");
+			MechaItan itan = Enter<MechaItan>("CASTLE", 0, 3, 2, "ICE");
 			Until(() => itan.CurrentPhase == MechaItan.Phases.Ice, 150);
 			Until(() => All<Bomb>().Any(b => b.Sprite.PackedSprite.animations[b.Sprite.PackedSprite.CurAnimIndex].name == "Lit"), 400);
 			Until(() => itan.Character.Health < Constants.MechaItan.PhaseHealths[2], 3000);

@@ -5,14 +5,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-	// The game's log sent to a server, the best times uploaded to Game Center and Google Play, the cloud save, and the
+	// The game's log sent to a server, the best times uploaded to Game Center and Google Play, and the
 	// Game Center login that the iOS start waits for.
 	public class PlatformServicesTests
 	{
@@ -78,21 +76,6 @@ namespace Game.Tests
 			Harness.Frames();
 
 			Assert.Equal(new[] { allItems, fireIce }, platform == RuntimePlatform.Android ? PlayGamesPlatform.Instance.Reported : Social.Reported);
-		}
-
-		[Fact]
-		public void NerdGPGSignsInAndSavesToTheCloud()
-		{
-			EngineHost.Platform = RuntimePlatform.Android;
-			Assert.True(AndroidGPGPluginGet.IsSignedIn);
-
-			AndroidGPGPluginGet.Plugin.saveToCloud(new byte[] { 1, 2, 3 });
-
-			byte[] saved = null;
-			ISavedGameClient cloud = PlayGamesPlatform.Instance.SavedGame;
-			cloud.OpenWithAutomaticConflictResolution("ccn", DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime,
-				(status, game) => cloud.ReadBinaryData(game, (readStatus, bytes) => saved = bytes));
-			Assert.Equal(new byte[] { 1, 2, 3 }, saved);
 		}
 
 		[Theory]

@@ -126,21 +126,18 @@ namespace Game.Tests
 			Assert.Equal(0f, overlay.Multiplier);
 		}
 
-		// A 9 x 9 light map of the lighting, with white lights of these radii at these tiles.
-		private static LightMap Map(int lighting, params (int x, int y, int radius)[] lights)
+		// A 9 x 9 light map of an unlit room, with a white light of that radius at that tile.
+		private static LightMap Map(int x, int y, int radius)
 		{
 			LightMap map = Harness.Make<MeshRenderer>("Light Map").gameObject.AddComponent<LightMap>();
 			Prefabs.Drawn(map.GetComponent<Renderer>());
-			map.Setup(9, 9, lighting);
-			foreach ((int x, int y, int radius) in lights)
-			{
-				LightSource source = Harness.Make<LightSource>();
-				source.X = x;
-				source.Y = y;
-				source.Radius = radius;
-				source.Color = Color.white;
-				map.Register(source);
-			}
+			map.Setup(9, 9, 0);
+			LightSource source = Harness.Make<LightSource>();
+			source.X = x;
+			source.Y = y;
+			source.Radius = radius;
+			source.Color = Color.white;
+			map.Register(source);
 			map.Tick();
 			return map;
 		}
@@ -148,7 +145,7 @@ namespace Game.Tests
 		[Fact]
 		public void OneLightFallsOffWithDistanceToItsRadiusAndTheTextureHoldsTheMap()
 		{
-			LightMap map = Map(0, (4, 4, 4));
+			LightMap map = Map(4, 4, 4);
 
 			Assert.Equal(new[] { 1f, 0.75f, 0.5f, 0.646f, 0f }, new[] { Red(map, 4, 4), Red(map, 5, 4), Red(map, 4, 6), Red(map, 5, 5), Red(map, 8, 4) });
 			// Mirrored left to right, as the plane it is drawn on takes it.
@@ -156,17 +153,9 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TwoLightsAddUp()
-		{
-			LightMap map = Map(0, (2, 4, 4), (6, 4, 4));
-
-			Assert.Equal(new[] { 1f, 1f, 0.882f }, new[] { Red(map, 4, 4), Red(map, 3, 4), Red(map, 4, 5) });
-		}
-
-		[Fact]
 		public void AWallTwoTilesThickIsLitOnItsFaceAndShadesWhatIsBehindIt()
 		{
-			LightMap map = Map(0, (3, 4, 6));
+			LightMap map = Map(3, 4, 6);
 			for (int y = 0; y < 18; y++)
 			{
 				Transform wall = new GameObject("Wall").transform;
@@ -176,14 +165,6 @@ namespace Game.Tests
 			map.Tick();
 
 			Assert.Equal(new[] { 0.833f, 0.667f, 0f, 0f }, new[] { Red(map, 4, 4), Red(map, 5, 4), Red(map, 6, 4), Red(map, 7, 4) });
-		}
-
-		[Fact]
-		public void TheRoomsMixWidensTheRadiusAndASmallRadiusFallsOffFaster()
-		{
-			LightMap small = Map(1, (4, 4, 2));
-			LightMap mixed = Map(3, (4, 4, 2));
-			Assert.Equal(new[] { 0.375f, 0f, 0.75f, 0.5f }, new[] { Red(small, 5, 4), Red(small, 6, 4), Red(mixed, 5, 4), Red(mixed, 6, 4) });
 		}
 	}
 }

@@ -125,7 +125,6 @@ public class PauseMenuController : MonoBehaviour
 		deactivatePause.Clear();
 		
 		BackButton.PushBackAction(Show);
-		GetComponent<ClickObjectOwner>().Enable();
 	}
 	
 	void OnDestroy()
@@ -293,13 +292,9 @@ public class PauseMenuController : MonoBehaviour
 			}
 		}
 		
-		// Services sets its ProfileManager at its Initialize, in the frame after the scene's load.
-		if (Services.ProfileManager != null)
-		{
-			TimeSpan playedTime = TimeSpan.FromSeconds(Services.ProfileManager.ActiveProfile.SecondsPlayed);
-			
-			_textMesh.text = string.Format("{0}:{1}:{2}", playedTime.Hours.ToString("00"), playedTime.Minutes.ToString("00"), playedTime.Seconds.ToString("00"));
-		}
+		TimeSpan playedTime = TimeSpan.FromSeconds(Services.ProfileManager.ActiveProfile.SecondsPlayed);
+		
+		_textMesh.text = string.Format("{0}:{1}:{2}", playedTime.Hours.ToString("00"), playedTime.Minutes.ToString("00"), playedTime.Seconds.ToString("00"));
 		
 		SteamOverlayPause = false;
 	}

@@ -22,9 +22,23 @@ namespace Core
 			public bool Removed;
 		}
 
+		// Each object by itself: a destroyed engine object equals null and every other destroyed one.
+		private sealed class SameObject : IEqualityComparer<IUpdatable>
+		{
+			public bool Equals(IUpdatable x, IUpdatable y)
+			{
+				return ReferenceEquals(x, y);
+			}
+
+			public int GetHashCode(IUpdatable obj)
+			{
+				return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+			}
+		}
+
 		private static readonly List<Entry> pending = new List<Entry>();
 		private static readonly List<Entry> running = new List<Entry>();
-		private static readonly Dictionary<IUpdatable, Entry> entries = new Dictionary<IUpdatable, Entry>(ReferenceEqualityComparer.Instance);
+		private static readonly Dictionary<IUpdatable, Entry> entries = new Dictionary<IUpdatable, Entry>(new SameObject());
 		private static readonly HashSet<UpdateLayer> paused = new HashSet<UpdateLayer>();
 		private static readonly UpdateLayer[] layers = Enum.GetValues(typeof(UpdateLayer)).Cast<UpdateLayer>().Distinct().ToArray();
 		private static UpdateLayer currentLayer = UpdateLayer.Zero;

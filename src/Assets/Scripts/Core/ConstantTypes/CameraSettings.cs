@@ -4,7 +4,7 @@ namespace Core.ConstantTypes
 {
 	public class CameraSettings
 	{
-		public Vector2 PlayerFollowOffset { get; init; }
-		public float FloorCurtainsCameraOffset { get; init; }
+		public Vector2 PlayerFollowOffset { get; set; }
+		public float FloorCurtainsCameraOffset { get; set; }
 	}
 }

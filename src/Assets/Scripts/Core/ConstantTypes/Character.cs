@@ -22,20 +22,20 @@ namespace Core.ConstantTypes
 		[SerializeField] private float _glideOffsetLeft = 0.3f;
 		[SerializeField] private float _glideOffsetRight = 0.3f;
 
-		public int StartingHealth { get { return _startingHealth; } init { _startingHealth = value; } }
-		public bool IsKnockable { get { return _isKnockable; } init { _isKnockable = value; } }
-		public bool IsInvincible { get { return _isInvincible; } init { _isInvincible = value; } }
-		public bool CanGlide { get { return _canGlide; } init { _canGlide = value; } }
-		public bool ShouldDieOverSpikes { get { return _shouldDieOverSpikes; } init { _shouldDieOverSpikes = value; } }
-		public float MoveSpeed { get { return _moveSpeed; } init { _moveSpeed = value; } }
-		public float KnockTime { get { return _knockTime; } init { _knockTime = value; } }
-		public float InvincibleTime { get { return _invincibleTime; } init { _invincibleTime = value; } }
-		public Vector2 FeetOffset { get { return _feetOffset; } init { _feetOffset = value; } }
-		public Vector2 ShadowOffset { get { return _shadowOffset; } init { _shadowOffset = value; } }
-		public Vector3 ShadowScale { get { return _shadowScale; } init { _shadowScale = value; } }
-		public float GlideOffsetTop { get { return _glideOffsetTop; } init { _glideOffsetTop = value; } }
-		public float GlideOffsetBottom { get { return _glideOffsetBottom; } init { _glideOffsetBottom = value; } }
-		public float GlideOffsetLeft { get { return _glideOffsetLeft; } init { _glideOffsetLeft = value; } }
-		public float GlideOffsetRight { get { return _glideOffsetRight; } init { _glideOffsetRight = value; } }
+		public int StartingHealth { get { return _startingHealth; } set { _startingHealth = value; } }
+		public bool IsKnockable { get { return _isKnockable; } set { _isKnockable = value; } }
+		public bool IsInvincible { get { return _isInvincible; } set { _isInvincible = value; } }
+		public bool CanGlide { get { return _canGlide; } set { _canGlide = value; } }
+		public bool ShouldDieOverSpikes { get { return _shouldDieOverSpikes; } set { _shouldDieOverSpikes = value; } }
+		public float MoveSpeed { get { return _moveSpeed; } set { _moveSpeed = value; } }
+		public float KnockTime { get { return _knockTime; } set { _knockTime = value; } }
+		public float InvincibleTime { get { return _invincibleTime; } set { _invincibleTime = value; } }
+		public Vector2 FeetOffset { get { return _feetOffset; } set { _feetOffset = value; } }
+		public Vector2 ShadowOffset { get { return _shadowOffset; } set { _shadowOffset = value; } }
+		public Vector3 ShadowScale { get { return _shadowScale; } set { _shadowScale = value; } }
+		public float GlideOffsetTop { get { return _glideOffsetTop; } set { _glideOffsetTop = value; } }
+		public float GlideOffsetBottom { get { return _glideOffsetBottom; } set { _glideOffsetBottom = value; } }
+		public float GlideOffsetLeft { get { return _glideOffsetLeft; } set { _glideOffsetLeft = value; } }
+		public float GlideOffsetRight { get { return _glideOffsetRight; } set { _glideOffsetRight = value; } }
 	}
 }

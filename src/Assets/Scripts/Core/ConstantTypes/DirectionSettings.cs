@@ -2,6 +2,6 @@ namespace Core.ConstantTypes
 {
 	public class DirectionSettings
 	{
-		public int DirectionTypes { get; init; }
+		public int DirectionTypes { get; set; }
 	}
 }

@@ -32,25 +32,25 @@ namespace Core.ConstantTypes
 			ShouldDieOverSpikes = true;
 		}
 
-		public int Damage { get { return _damage; } init { _damage = value; } }
-		public float KnockBackForce { get { return _knockBackForce; } init { _knockBackForce = value; } }
-		public float MinWalkTime { get { return _minWalkTime; } init { _minWalkTime = value; } }
-		public float MaxWalkTime { get { return _maxWalkTime; } init { _maxWalkTime = value; } }
-		public float SpawnDelay { get { return _spawnDelay; } init { _spawnDelay = value; } }
-		public float PercentageOfHeartDrops { get { return _percentageOfHeartDrops; } init { _percentageOfHeartDrops = value; } }
-		public bool CanFreeze { get { return _canFreeze; } init { _canFreeze = value; } }
-		public float FreezeTime { get { return _freezeTime; } init { _freezeTime = value; } }
-		public float FreezeShakeStartAtFraction { get { return _freezeShakeStartAtFraction; } init { _freezeShakeStartAtFraction = value; } }
-		public float FreezeShakeMinMagnitude { get { return _freezeShakeMinMagnitude; } init { _freezeShakeMinMagnitude = value; } }
-		public float FreezeShakeMaxMagnitude { get { return _freezeShakeMaxMagnitude; } init { _freezeShakeMaxMagnitude = value; } }
-		public Vector2 FreezeParticleOffset { get { return _freezeParticleOffset; } init { _freezeParticleOffset = value; } }
-		public Vector2 DeathEffectOffset { get { return _deathEffectOffset; } init { _deathEffectOffset = value; } }
-		public float DieParticleDelay { get { return _dieParticleDelay; } init { _dieParticleDelay = value; } }
-		public float DeathDelay { get { return _deathDelay; } init { _deathDelay = value; } }
-		public float FlyTime { get { return _flyTime; } init { _flyTime = value; } }
-		public float FlyDistance { get { return _flyDistance; } init { _flyDistance = value; } }
-		public Vector2 MeltOffset { get { return _meltOffset; } init { _meltOffset = value; } }
-		public float DeathShakeStrength { get { return _deathShakeStrength; } init { _deathShakeStrength = value; } }
-		public float DeathShakeNegation { get { return _deathShakeNegation; } init { _deathShakeNegation = value; } }
+		public int Damage { get { return _damage; } set { _damage = value; } }
+		public float KnockBackForce { get { return _knockBackForce; } set { _knockBackForce = value; } }
+		public float MinWalkTime { get { return _minWalkTime; } set { _minWalkTime = value; } }
+		public float MaxWalkTime { get { return _maxWalkTime; } set { _maxWalkTime = value; } }
+		public float SpawnDelay { get { return _spawnDelay; } set { _spawnDelay = value; } }
+		public float PercentageOfHeartDrops { get { return _percentageOfHeartDrops; } set { _percentageOfHeartDrops = value; } }
+		public bool CanFreeze { get { return _canFreeze; } set { _canFreeze = value; } }
+		public float FreezeTime { get { return _freezeTime; } set { _freezeTime = value; } }
+		public float FreezeShakeStartAtFraction { get { return _freezeShakeStartAtFraction; } set { _freezeShakeStartAtFraction = value; } }
+		public float FreezeShakeMinMagnitude { get { return _freezeShakeMinMagnitude; } set { _freezeShakeMinMagnitude = value; } }
+		public float FreezeShakeMaxMagnitude { get { return _freezeShakeMaxMagnitude; } set { _freezeShakeMaxMagnitude = value; } }
+		public Vector2 FreezeParticleOffset { get { return _freezeParticleOffset; } set { _freezeParticleOffset = value; } }
+		public Vector2 DeathEffectOffset { get { return _deathEffectOffset; } set { _deathEffectOffset = value; } }
+		public float DieParticleDelay { get { return _dieParticleDelay; } set { _dieParticleDelay = value; } }
+		public float DeathDelay { get { return _deathDelay; } set { _deathDelay = value; } }
+		public float FlyTime { get { return _flyTime; } set { _flyTime = value; } }
+		public float FlyDistance { get { return _flyDistance; } set { _flyDistance = value; } }
+		public Vector2 MeltOffset { get { return _meltOffset; } set { _meltOffset = value; } }
+		public float DeathShakeStrength { get { return _deathShakeStrength; } set { _deathShakeStrength = value; } }
+		public float DeathShakeNegation { get { return _deathShakeNegation; } set { _deathShakeNegation = value; } }
 	}
 }

@@ -4,9 +4,9 @@ namespace Core.ConstantTypes
 {
 	public class Projectile
 	{
-		public int Damage { get; init; }
-		public float MoveSpeed { get; init; }
-		public float LiveTime { get; init; }
-		public Vector2 ShadowOffset { get; init; }
+		public int Damage { get; set; }
+		public float MoveSpeed { get; set; }
+		public float LiveTime { get; set; }
+		public Vector2 ShadowOffset { get; set; }
 	}
 }

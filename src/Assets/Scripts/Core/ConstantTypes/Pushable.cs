@@ -4,11 +4,11 @@ namespace Core.ConstantTypes
 {
 	public class Pushable
 	{
-		public float MoveSpeed { get; init; }
-		public CollisionTags CollisionTags { get; init; }
-		public CollisionTags CollidesWithTags { get; init; }
-		public string ParticleHorizontalDust { get; init; }
-		public string ParticleVerticalDust { get; init; }
-		public bool PushesDownPlates { get; init; }
+		public float MoveSpeed { get; set; }
+		public CollisionTags CollisionTags { get; set; }
+		public CollisionTags CollidesWithTags { get; set; }
+		public string ParticleHorizontalDust { get; set; }
+		public string ParticleVerticalDust { get; set; }
+		public bool PushesDownPlates { get; set; }
 	}
 }

@@ -21,7 +21,7 @@ namespace Core.ConstantTypes.Enemies
 			PercentageOfHeartDrops = 100f;
 		}
 
-		public float WakeUpDistance { get { return _wakeUpDistance; } init { _wakeUpDistance = value; } }
-		public float TurnSpeed { get { return _turnSpeed; } init { _turnSpeed = value; } }
+		public float WakeUpDistance { get { return _wakeUpDistance; } set { _wakeUpDistance = value; } }
+		public float TurnSpeed { get { return _turnSpeed; } set { _turnSpeed = value; } }
 	}
 }

@@ -14,6 +14,6 @@ namespace Core.ConstantTypes.Enemies
 			MoveSpeed = 3f;
 		}
 
-		public float MoveTowardsPlayerChance { get { return _moveTowardsPlayerChance; } init { _moveTowardsPlayerChance = value; } }
+		public float MoveTowardsPlayerChance { get { return _moveTowardsPlayerChance; } set { _moveTowardsPlayerChance = value; } }
 	}
 }

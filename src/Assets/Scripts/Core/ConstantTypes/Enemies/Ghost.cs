@@ -4,12 +4,12 @@ namespace Core.ConstantTypes.Enemies
 {
 	public class Ghost : Enemy
 	{
-		public Vector2 PlayerOffset { get; init; }
-		public float LengthBeforeRisingSqr { get; init; }
-		public float LengthBeforeFallingSqr { get; init; }
-		public float AttackHeight { get; init; }
-		public float AttackRiseSpeed { get; init; }
-		public float TransitionAnimationCooldown { get; init; }
-		public float KillAreaMultiplier { get; init; }
+		public Vector2 PlayerOffset { get; set; }
+		public float LengthBeforeRisingSqr { get; set; }
+		public float LengthBeforeFallingSqr { get; set; }
+		public float AttackHeight { get; set; }
+		public float AttackRiseSpeed { get; set; }
+		public float TransitionAnimationCooldown { get; set; }
+		public float KillAreaMultiplier { get; set; }
 	}
 }

@@ -2,8 +2,8 @@ namespace Core.ConstantTypes.Enemies
 {
 	public class Jenny : Enemy
 	{
-		public float AttackCooldown { get; init; }
-		public float AttackRange { get; init; }
-		public float DirectionAttackRange { get; init; }
+		public float AttackCooldown { get; set; }
+		public float AttackRange { get; set; }
+		public float DirectionAttackRange { get; set; }
 	}
 }

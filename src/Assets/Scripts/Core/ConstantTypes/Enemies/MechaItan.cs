@@ -2,17 +2,17 @@ namespace Core.ConstantTypes.Enemies
 {
 	public class MechaItan : Enemy
 	{
-		public float IntroMoveSpeed { get; init; }
-		public int[] PhaseHealths { get; init; }
-		public float ShadowAlpha { get; init; }
-		public int FireMaxBombs { get; init; }
-		public int FireIceMaxBombs { get; init; }
-		public int FireIceMaxPancakes { get; init; }
-		public int FirePortalMaxBombs { get; init; }
-		public int FirePortalMaxPetalslugs { get; init; }
-		public int IceMaxBombs { get; init; }
-		public int IceMaxFishbuns { get; init; }
-		public int PortalIceMaxPetalslugs { get; init; }
-		public int PortalMaxTitans { get; init; }
+		public float IntroMoveSpeed { get; set; }
+		public int[] PhaseHealths { get; set; }
+		public float ShadowAlpha { get; set; }
+		public int FireMaxBombs { get; set; }
+		public int FireIceMaxBombs { get; set; }
+		public int FireIceMaxPancakes { get; set; }
+		public int FirePortalMaxBombs { get; set; }
+		public int FirePortalMaxPetalslugs { get; set; }
+		public int IceMaxBombs { get; set; }
+		public int IceMaxFishbuns { get; set; }
+		public int PortalIceMaxPetalslugs { get; set; }
+		public int PortalMaxTitans { get; set; }
 	}
 }

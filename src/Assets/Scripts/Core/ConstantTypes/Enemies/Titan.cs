@@ -2,11 +2,11 @@ namespace Core.ConstantTypes.Enemies
 {
 	public class Titan : Enemy
 	{
-		public float FlightHeight { get; init; }
-		public float FreezeFlyTime { get; init; }
-		public float FreezeFallTime { get; init; }
-		public float FreezeRaiseHeight { get; init; }
-		public float FallShakeStrength { get; init; }
-		public float FallShakeNegation { get; init; }
+		public float FlightHeight { get; set; }
+		public float FreezeFlyTime { get; set; }
+		public float FreezeFallTime { get; set; }
+		public float FreezeRaiseHeight { get; set; }
+		public float FallShakeStrength { get; set; }
+		public float FallShakeNegation { get; set; }
 	}
 }

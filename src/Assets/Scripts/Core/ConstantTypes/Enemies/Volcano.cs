@@ -2,7 +2,7 @@ namespace Core.ConstantTypes.Enemies
 {
 	public class Volcano : Enemy
 	{
-		public float FireCooldown { get; init; }
-		public float FireDistanceSquared { get; init; }
+		public float FireCooldown { get; set; }
+		public float FireDistanceSquared { get; set; }
 	}
 }

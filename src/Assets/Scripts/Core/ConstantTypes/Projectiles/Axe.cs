@@ -2,6 +2,6 @@ namespace Core.ConstantTypes.Projectiles
 {
 	public class Axe : Projectile
 	{
-		public float SpinSpeed { get; init; }
+		public float SpinSpeed { get; set; }
 	}
 }

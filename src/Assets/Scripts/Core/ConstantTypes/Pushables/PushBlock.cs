@@ -4,8 +4,8 @@ namespace Core.ConstantTypes.Pushables
 {
 	public class PushBlock : Pushable
 	{
-		public Vector2 MeltOffset { get; init; }
-		public float DestroyShakeStrength { get; init; }
-		public float DestroyShakeNegation { get; init; }
+		public Vector2 MeltOffset { get; set; }
+		public float DestroyShakeStrength { get; set; }
+		public float DestroyShakeNegation { get; set; }
 	}
 }

@@ -80,8 +80,8 @@ public class MusicPlayer : IWorldObject
 			this.Tracks.Add("DEMOB", new Zone("DEMOB", "Overworld Main", 0.4f));
 		}
         this.Tracks.Add("ICE_AMB", new Zone("ICE", "Temple Ambiance", 0.5f));
-        this.Tracks.Add("ICE", new Floor("ICE1", "Ice Tomb 2", 0.6f));
-        this.Tracks.Add("ICE2", new Floor("ICE2", "Ice Tomb", 0.6f));
+        this.Tracks.Add("ICE", new Floor("ICE2", "Ice Tomb", 0.6f));
+        this.Tracks.Add("ICE2", new Floor("ICE1", "Ice Tomb 2", 0.6f));
         this.Tracks.Add("VOLCANO_AMB", new Zone("FIRE", "Volcano Ambiance", 0.5f));
         this.Tracks.Add("VOLCANO", new Zone("FIRE", "Volcano", 0.525f));
         this.Tracks.Add("FOREST_AMB", new Zone("PORTAL", "Forest Ambiance", 0.4f));
