@@ -90,6 +90,10 @@ internal static class Program
 			{
 				EngineHost.SetPointer(new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)));
 			}
+			else if (words[0] == "button" && words.Length > 1)
+			{
+				EngineHost.ClickButton(string.Join(" ", words, 1, words.Length - 1));
+			}
 			else if (int.TryParse(words[0], out frames))
 			{
 				EngineHost.SetHeld(new ArraySegment<string>(words, 1, words.Length - 1));

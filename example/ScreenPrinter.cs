@@ -324,10 +324,11 @@ internal static class ScreenPrinter
 			markers.Add(Playing(marker) + " in room " + Mathf.FloorToInt(at.x * 7) + "," + Mathf.FloorToInt((1 - at.y / height) * 7));
 		}
 		Camera zoom = map.GetComponentInChildren<Camera>();
-		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "map: {0} floor {1}, {2}; explored rooms {3}; markers: {4}",
+		Texture texture = quad.GetComponent<Renderer>().material.mainTexture;
+		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "map: {0} floor {1}, texture {5}, {2}; explored rooms {3}; markers: {4}",
 			Services.World.ActiveZone.Name, Services.World.ActiveFloor.Index,
 			zoom.enabled ? string.Format(CultureInfo.InvariantCulture, "zoomed in at {0:0.##},{1:0.##}", zoom.transform.localPosition.x, zoom.transform.localPosition.y) : "whole floor",
-			string.Join(" ", explored), string.Join(", ", markers)));
+			string.Join(" ", explored), string.Join(", ", markers), texture == null ? "none" : texture.name));
 	}
 
 	// The cameras as the screen size sets them: the HUD camera's view (its orthographic size and width), the picture it

@@ -80,7 +80,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheZoneDoorClosesTheCurtainsAndOpensThemOnTheCaveWithItsTileset()
+		public void TheZoneDoorClosesTheCurtainsAndOpensThemOnTheCaveWithItsTilesetAndMap()
 		{
 			GoNorthAndStandAt(71.5f, 43.5f);
 
@@ -89,6 +89,7 @@ namespace Game.Tests
 			AssertIn("CAVE", 0, 0, 0, 25, 24);
 			Assert.Equal(0, Services.WorldCamera.Curtains.Left.localScale.x);
 			Assert.Equal(1, Services.World.ActiveTilesetIndex);
+			Assert.Equal("cave1", Services.HUD.Map.transform.Find("Map Quad").GetComponent<Renderer>().material.mainTexture.name);
 		}
 
 		[Fact]

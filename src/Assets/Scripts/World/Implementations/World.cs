@@ -313,6 +313,9 @@ namespace World.Implementations
 			DestroyRoom(oldRoom, true);
 
 			SetActiveRoom(targetRoom);
+			// The map shows the zone and floor Ittle comes to.
+			if (!restartingRoom)
+				Services.HUD.Map.ChangeZone(triggeredObject);
 			global::Room newRoom = CreateRoom(targetRoom);
 			newRoom.LoadAll();
 			ActiveRoom = newRoom;
