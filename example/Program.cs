@@ -68,6 +68,11 @@ internal static class Program
 		int lineNumber = 0;
 		foreach (string raw in File.ReadAllLines(input))
 		{
+			// The game has quit: the run ends.
+			if (EngineHost.HasQuit)
+			{
+				break;
+			}
 			lineNumber++;
 			string line = raw.Trim();
 			if (line.Length == 0 || line.StartsWith("#"))

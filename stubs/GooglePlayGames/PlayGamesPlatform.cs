@@ -1,5 +1,6 @@
-// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plugin): a local sign-in with no network; scores, achievements and
-// UI requests are kept in Reported, saved games in memory, and each call answers through its callback.
+// Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plugin): a local sign-in with no network, which succeeds when the
+// run says the player signs in (Social.PlayerSignsIn); scores, achievements and UI requests are kept in Reported, saved games in
+// memory, and each call answers through its callback.
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -66,11 +67,11 @@ namespace GooglePlayGames
 
 		public void Authenticate(Action<bool, string> callback, bool silent)
 		{
-			_authenticated = true;
-			Log("signed in");
+			_authenticated = UnityEngine.Social.PlayerSignsIn;
+			Log(_authenticated ? "signed in" : "not signed in");
 			if (callback != null)
 			{
-				callback(true, "");
+				callback(_authenticated, _authenticated ? "" : "not signed in");
 			}
 		}
 

@@ -141,6 +141,8 @@ public class MainMenuController : MonoBehaviour
 			instance.Layer = next;
 			break;
 		case "back":
+			// Leaving a layer keeps the options set on it.
+			instance.profileManager.SaveGlobal();
 			if (instance.previousLayers.Count > 0)
 			{
 				MainMenuLayer previous = instance.previousLayers[instance.previousLayers.Count - 1];
@@ -150,6 +152,10 @@ public class MainMenuController : MonoBehaviour
 			break;
 		case "play":
 			instance.StartCoroutine(instance.Play(int.Parse(parts[1].Trim())));
+			break;
+		case "delete":
+			instance.profileManager.ProFileInterface.Delete(new Profile(int.Parse(parts[1].Trim()), instance.GetCurrentGlobalProfile()));
+			((SelectSaveLayer)instance.currentLayer).CheckSaves();
 			break;
 		case "cards":
 			instance.ShowCards();
@@ -163,7 +169,17 @@ public class MainMenuController : MonoBehaviour
 		case "achievements":
 			SteamLeaderboards.ShowAchievements();
 			break;
+		// The rows that depend on the sign-in show anew.
+		case "signin":
+			AndroidGPGPluginGet.Plugin.signIn();
+			instance.Layer = instance.currentLayer;
+			break;
+		case "signout":
+			AndroidGPGPluginGet.Plugin.signOut();
+			instance.Layer = instance.currentLayer;
+			break;
 		case "quit":
+			instance.profileManager.SaveGlobal();
 			Application.Quit();
 			break;
 		}

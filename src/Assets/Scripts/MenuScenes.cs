@@ -26,12 +26,21 @@ public static class MenuScenes
 		Item(main, "Quit", 0, -2, "quit");
 		Item(main, "Times", 1, 0, "goto Times", MainMenuSelectable.DisableMode.IfNoTimes);
 		Item(main, "Cards", 1, -1, "cards", MainMenuSelectable.DisableMode.IfNoCards);
+		Item(main, "Leaderboards", 1, -2, "leaderboards", MainMenuSelectable.DisableMode.IfNoLeaderboards);
+		Item(main, "Achievements", 1, -3, "achievements", MainMenuSelectable.DisableMode.IfNoLeaderboards);
+		// On Android, Google Play's sign-in and, in its place once signed in, the sign-out.
+		if (Application.platform == RuntimePlatform.Android)
+		{
+			Item(main, "Sign In", 0, -3, "signin", MainMenuSelectable.DisableMode.IfAndroidSignedIn);
+			Scenes.Set(Item(main, "Sign Out", 0, -3, "signout", MainMenuSelectable.DisableMode.IfAndroidSignedIn), "_reverseDisable", true);
+		}
 
 		SelectSaveLayer save = Scenes.Add<SelectSaveLayer>(menu, "Save");
 		GameObject[] slots = new GameObject[3];
 		for (int i = 0; i < 3; i++)
 		{
 			slots[i] = Item(save, "Slot " + (i + 1), 0, -i, "play " + (i + 1)).gameObject;
+			Item(save, "Delete " + (i + 1), 1, -i, "delete " + (i + 1));
 			foreach (string part in new[] { "Ittle", "Fire", "Ice", "Portal", "Heart1", "Heart2", "Heart3", "Heart4" })
 			{
 				Scenes.Drawn(slots[i], part);
@@ -54,7 +63,7 @@ public static class MenuScenes
 		MainMenuLayer options = Scenes.Add<MainMenuLayer>(menu, "Options");
 		Slider(Item(options, "Music", 0, 0, "music"), PauseMenuSlider.Type.Music);
 		Slider(Item(options, "Sound", 0, -1, "sound"), PauseMenuSlider.Type.Sound);
-		Checkmark(Item(options, "Show Time", 0, -2, "time"));
+		Checkmark(Item(options, "Show Time", 0, -2, "time"), PauseMenuCheckmark.Type.DisplayText);
 		Back(options, -3);
 
 		MainMenuCardScreen cards = Scenes.Add<MainMenuCardScreen>(menu, "Card Screen");
@@ -93,8 +102,11 @@ public static class MenuScenes
 		Scenes.Set(options, "currentSelectable", music);
 		Slider(music, PauseMenuSlider.Type.Music);
 		Slider(PauseItem(options, "Sound", -1, "sound"), PauseMenuSlider.Type.Sound);
-		Checkmark(PauseItem(options, "Show Time", -2, "time"));
-		PauseItem(options, "Back", -3, "goto Start");
+		Checkmark(PauseItem(options, "Show Time", -2, "time"), PauseMenuCheckmark.Type.DisplayText);
+		// On a touch platform, the move controls: the pad's icons, or (checked) the screen.
+		if (Platform.HasTouch)
+			Checkmark(PauseItem(options, "Move Controls", -3, "touchmove"), PauseMenuCheckmark.Type.MoveControls);
+		PauseItem(options, "Back", Platform.HasTouch ? -4 : -3, "goto Start");
 
 		ControlHelpScreen controlHelp = Scenes.Add<ControlHelpScreen>(menu, "Control Help Screen");
 		Scenes.Add<TextMesh>(controlHelp.gameObject, "Controls").text = "Arrows: walk\nAttack: stick or fire sword\nIceWand: ice wand\n"
@@ -179,8 +191,8 @@ public static class MenuScenes
 		Scenes.Set(Scenes.Add<PauseMenuSlider>(item.gameObject, "Slider"), new object[] { "_type", type, "_right", new Vector3(2f, 0f, 0f) });
 	}
 
-	private static void Checkmark(Component item)
+	private static void Checkmark(Component item, PauseMenuCheckmark.Type type)
 	{
-		Scenes.Set(Scenes.Drawn(item.gameObject, "Checkmark").AddComponent<PauseMenuCheckmark>(), "_type", PauseMenuCheckmark.Type.DisplayText);
+		Scenes.Set(Scenes.Drawn(item.gameObject, "Checkmark").AddComponent<PauseMenuCheckmark>(), "_type", type);
 	}
 }

@@ -35,6 +35,10 @@ internal class WindowsProFileInterface : IProFileInterface
 
 	public void SaveGlobal(GlobalProfile globalProfile)
 	{
+		if (!Directory.Exists(savePath))
+		{
+			Directory.CreateDirectory(savePath);
+		}
 		globalProfile.CompileXML();
 		string data = string.Empty;
 		StringWriter sw = new StringWriter();

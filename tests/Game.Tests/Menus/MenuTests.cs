@@ -97,6 +97,48 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// The main menu's options are saved when their layer is left, and the next start reads them.
+		[Fact]
+		public void OptionsSetInTheMainMenuAreThereAfterARestart()
+		{
+			Start("Start");
+			Press("DownArrow");
+			Press("MenuAccept");
+			Press("LeftArrow");
+			Press("DownArrow");
+			Press("DownArrow");
+			Press("MenuAccept");
+			Press("Escape");
+			Assert.Empty(Exceptions);
+
+			Harness.Reset();
+			MusicPlayer.MusicMultiplier = 1f;
+			Start("Start", keepSaves: true);
+			Assert.Equal(0.9, MusicPlayer.MusicMultiplier, 3);
+			Assert.True(GlobalProfile.Instance.DisplayTime);
+		}
+
+		// A slot deleted on the save screen shows empty, and playing it starts a new game.
+		[Fact]
+		public void ADeletedSlotShowsEmptyAndStartsANewGame()
+		{
+			WorldHarness.StartAt(3, 2, 79, 45);
+			Harness.Reset();
+			Start("Start", keepSaves: true);
+			Press("MenuAccept");
+			Assert.StartsWith("Ittle", Slot(1));
+			Press("RightArrow");
+			Press("MenuAccept");
+			Assert.Equal("", Slot(1));
+
+			Press("LeftArrow");
+			Press("MenuAccept");
+			PlayUntilIttleIsSet();
+			Assert.False(Services.ProfileManager.SuccessfulLoad);
+			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed < 60f);
+			Assert.Empty(Exceptions);
+		}
+
 		[Fact]
 		public void ThePauseMenuSetsTheVolumesAndTheTimeDisplayShowsControlHelpResetsTheRoomAndQuitsToIntro05()
 		{

@@ -84,6 +84,7 @@ namespace Game.Tests
 		public void NerdGPGSignsInAndSavesToTheCloud()
 		{
 			EngineHost.Platform = RuntimePlatform.Android;
+			Social.PlayerSignsIn = true;
 			Assert.True(AndroidGPGPluginGet.IsSignedIn);
 
 			AndroidGPGPluginGet.Plugin.saveToCloud(new byte[] { 1, 2, 3 });

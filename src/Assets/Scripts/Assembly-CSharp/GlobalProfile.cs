@@ -15,7 +15,8 @@ public class GlobalProfile
 	{
 		TouchScreen = 0,
 		TouchIcons = 1,
-		Off = 2
+		// The touch icons off: the mode TouchScreen.
+		Off = TouchScreen
 	};
 
 	//== Constants
