@@ -35,6 +35,7 @@ internal class WindowsProFileInterface : IProFileInterface
 
 	public void SaveGlobal(GlobalProfile globalProfile)
 	{
+		Directory.CreateDirectory(savePath);
 		globalProfile.CompileXML();
 		string data = string.Empty;
 		StringWriter sw = new StringWriter();
