@@ -278,7 +278,28 @@ public static class Prefabs
 				"_introFlashSound", flash, "_fadingInSound", fadeIn, "_enemiesLandSounds", lands, "_fireLandsSounds", lands, "_titanLandsSounds", lands,
 				"_movingSounds", Sounds("BossMove"), "_shootSounds", Sounds("BossShoot"),
 			}),
+			Boss<Fishbunjin>("Fishbunjin", CollisionTags.EnemyWeapon, sounds, go => new object[]
+			{
+				"_dumbbellPrefab", Dumbbell("Fishbunjin Dumbbell", false), "_bellPrefab", Dumbbell("Fishbunjin Bell", true),
+			}),
 		};
+	}
+
+	// The Fishbunjin's dumbbell, or its bell (which homes in on Ittle and stays until the boss kills it): it flies over
+	// walls, turned by its thrower's bounds, hurts Ittle and is sent back by her weapon.
+	private static FishbunjinDumbbell Dumbbell(string name, bool bell)
+	{
+		return Build(name, go =>
+		{
+			RectCollider collider = go.AddComponent<RectCollider>();
+			collider.Width = collider.Height = 0.5f;
+			collider.ChangeTags(CollisionTags.EnemyWeapon, CollisionTags.Player | CollisionTags.PlayerWeapon);
+			Scenes.Set(go.AddComponent<FishbunjinDumbbell>(), new object[]
+			{
+				"_collider", collider, "_bounceSound", Sounds("ShotBounce"), "_hitPlayerSounds", Sounds("DumbbellHit"),
+				"_despawnSounds", Sounds("DumbbellBurst"), "_dontRemove", bell, "_isHoming", bell,
+			});
+		}).GetComponent<FishbunjinDumbbell>();
 	}
 
 	// A boss: an enemy of 2 x 2 tiles, stopped by the room's solid parts and Ittle, whose hurt box (tagged Boss, what a

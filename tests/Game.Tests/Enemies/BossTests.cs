@@ -8,8 +8,9 @@ using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
-	// The bosses in their rooms of the World scene (World.txt: room 0,1 of FIRE, PORTAL and ICE floor 0, CASTLE 3,2): Ittle, with
-	// sixteen health and the cutscene of the first heart watched, comes in at the room's door, the middle of its bottom wall.
+	// The bosses in their rooms of the World scene (World.txt: room 0,1 of FIRE, PORTAL and ICE floor 0, CASTLE 3,2, MAINPATH
+	// 6,3): Ittle, with sixteen health and the cutscene of the first heart watched, comes in at the room's door, the middle of
+	// its bottom wall.
 	public class BossTests
 	{
 		public BossTests()
@@ -224,6 +225,31 @@ namespace Game.Tests
 			}
 
 			Dies(turnip);
+			Assert.Empty(Exceptions);
+		}
+
+		[Fact]
+		public void TheFishbunjinIsHurtOnlyByItsOwnDumbbellsSentBackAndTakesItsBellWithItWhenItDies()
+		{
+			// Its room, 6,3 of MAINPATH floor 0, has no intro: it fights as soon as Ittle comes in at its door.
+			WorldHarness.Enter("MAINPATH", 0, 6, 3, 127, 63);
+			Fishbunjin fishbunjin = ((Room)Services.World.ActiveRoom).Enemies.OfType<Fishbunjin>().Single();
+			Use(fishbunjin, "Attack");
+			Until(() => Shows("BlockSpark"), 30);
+			Assert.Equal(3, fishbunjin.Character.Health);
+
+			// As a dumbbell or the bell comes near, Ittle turns to it and swings.
+			System.Func<FishbunjinDumbbell> near = () => Flying<FishbunjinDumbbell>().FirstOrDefault(d => (d.Collider.Center - Ittle.Character.Center).magnitude < 1.7f);
+			for (int i = 0; i < 3000 && fishbunjin.IsAlive; i++)
+			{
+				if (near() != null)
+					Use(Arrow(near().Collider.Center - Ittle.Character.Center), "Attack");
+				Frames();
+			}
+
+			Assert.False(fishbunjin.IsAlive);
+			Until(() => Flying<FishbunjinDumbbell>().Length == 0, 400);
+			Until(() => All<NewDoor>().Single().IsOpen, 600);
 			Assert.Empty(Exceptions);
 		}
 

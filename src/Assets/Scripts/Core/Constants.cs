@@ -377,7 +377,7 @@ namespace Core
 		{
 			Damage = 1,
 			MoveSpeed = 4f,
-			LiveTime = 3f,
+			LiveTime = 6f,
 			ShadowOffset = new Vector2(0f, -0.5f)
 		};
 
@@ -535,6 +535,17 @@ namespace Core
 			InvincibleTime = 1.5f,
 			Damage = 1,
 			KnockBackForce = 1.5f,
+			PercentageOfHeartDrops = 0f,
+			FeetOffset = new Vector2(1f, 1f),
+			ShadowOffset = new Vector2(1f, -1f),
+			ShadowScale = new Vector3(1.5f, 1f, 1f)
+		};
+
+		public static readonly ConstantTypes.Enemy Fishbunjin = new ConstantTypes.Enemy
+		{
+			StartingHealth = 3,
+			IsKnockable = false,
+			InvincibleTime = 1.5f,
 			PercentageOfHeartDrops = 0f,
 			FeetOffset = new Vector2(1f, 1f),
 			ShadowOffset = new Vector2(1f, -1f),

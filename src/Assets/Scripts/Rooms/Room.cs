@@ -389,6 +389,7 @@ public class Room : PrefabListItem, IRoom
             case ObjectType.DeerJenny:
             case ObjectType.TheLichousTurnip:
             case ObjectType.MechaItan:
+            case ObjectType.Fishbunjin:
                 return true;
             default:
                 return false;

@@ -37,6 +37,7 @@ namespace World
 		DeerJenny,
 		TheRuby,
 		TheLichousTurnip,
-		MechaItan
+		MechaItan,
+		Fishbunjin
 	}
 }
