@@ -44,7 +44,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThroughTheZoneDoorMainpathsMusicFadesOutAndTheCavesFadesInWithItsReverb()
 		{
-			Hold(150, "UpArrow");
+			Until(() => Services.World.ActiveRoomID.Data.Index.Y == 2, 400, "UpArrow");
 			Frames(60);
 			Assert.Equal("MAINPATH_AMB Playing, MAINPATH Playing", Tracks());
 			Assert.Equal("Plain(Clone)", Services.WorldCamera.GetComponentInChildren<AudioReverbZone>().name);
@@ -84,6 +84,23 @@ namespace Game.Tests
 			Frames(32);
 			Assert.Empty(Sources("bg_Tutorial"));
 			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
+		}
+
+		// A new game sounds the beach; once the tutorial's stairs up have completed it, the beach has the main path's music.
+		[Fact]
+		public void CompletingTheTutorialTurnsOnTheMainPathsMusic()
+		{
+			Frames(70);
+			Assert.Equal("BEACH_AMB Playing", Tracks());
+
+			Hold(61, "LeftArrow");
+			Until(() => Services.World.ActiveZone.Name == "TUTORIAL" && !Services.World.TransitionActive, 200, "UpArrow");
+			Until(() => Services.World.ActiveFloor.Index == 1 && !Services.World.TransitionActive, 200, "UpArrow");
+			Until(() => Services.World.ActiveFloor.Index == 0 && !Services.World.TransitionActive, 200, "UpArrow");
+			Until(() => Services.World.ActiveZone.Name == "MAINPATH", 200, "DownArrow");
+			Frames(70);
+			Assert.Equal("MAINPATH_AMB Playing, MAINPATH Playing", Tracks());
+			Assert.Empty(Exceptions);
 		}
 
 		// Zone tracks go by the zone, floor tracks by the zone and floor (counted from 1, as MusicPlayer hands it on).

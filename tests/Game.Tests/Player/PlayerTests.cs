@@ -8,14 +8,14 @@ using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
-	// Ittle in the World scene's default room 3,3 (a new game: one heart, only the stick): its walls are at x 68 and 84
-	// and at y 52-53 and 64; she starts on tile 76,58 facing down.
+	// Ittle in room 3,3, where a save starts her (one heart, only the stick): its walls are at x 68 and 84 and at y 52-53
+	// and 64; she starts on tile 76,58 facing down.
 	public class PlayerTests
 	{
 		public PlayerTests()
 		{
 			Harness.Reset();
-			WorldHarness.Start();
+			WorldHarness.StartAt(3, 3, 76, 58);
 			Frames(15);
 		}
 

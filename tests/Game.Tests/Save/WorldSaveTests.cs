@@ -40,12 +40,12 @@ namespace Game.Tests
 		{
 			WorldHarness.Start();
 			Services.Player.Character.Health = 3;
-			Until(() => Services.World.ActiveRoomID.Data.Index.Y == 2 && !Services.World.TransitionActive, 200, "UpArrow");
+			Until(() => Services.World.ActiveRoomID.Data.Index.Y == 3 && !Services.World.TransitionActive, 200, "UpArrow");
 			EngineHost.Quit();
 			Frames();
 
 			XmlDocument save = Saved("save1.ittlesave");
-			Assert.Equal(new[] { "MAINPATH", "0", "3", "2", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
+			Assert.Equal(new[] { "MAINPATH", "0", "3", "3", "3" }, new[] { Text(save, "//CurrentRoom/Zone"), Text(save, "//CurrentRoom/Floor"),
 				Text(save, "//CurrentRoom/X"), Text(save, "//CurrentRoom/Y"), Text(save, "//CurrentHealth") });
 			float played = float.Parse(Text(save, "//SecondsPlayed"), Parsing.Culture);
 			Assert.True(played > 1f);
@@ -55,7 +55,7 @@ namespace Game.Tests
 			Harness.Reset();
 			WorldHarness.Start(keepSaves: true);
 			Assert.True(Services.ProfileManager.SuccessfulLoad);
-			Assert.Equal(new Point(3, 2), Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
 			Assert.Equal(Point.Parse(Text(save, "//CurrentRoom/Tile")), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(3, Services.Player.Health);
 			Assert.True(Services.ProfileManager.ActiveProfile.SecondsPlayed > played);

@@ -106,7 +106,7 @@ namespace Game.Tests
 			Frames(60);
 			Assert.False(InCutscene);
 
-			Harness.Box(76, 60, 1, 1, Core.Collision.CollisionTags.Spikes);
+			Harness.Box(76, 73, 1, 1, Core.Collision.CollisionTags.Spikes);
 			Services.Player.SetHealth(1);
 			Hold(15, "DownArrow");
 			Assert.True(Services.Player.IsDying);

@@ -7,14 +7,14 @@ using static Game.Tests.Harness;
 
 namespace Game.Tests
 {
-	// Ittle's travel in the world of Resources/World.txt: from the default room 3,3 north through the edge into 3,2,
-	// whose door north is locked by the pressure pad's group 1 and whose zone door leads to the CAVE.
+	// Ittle's travel in the world of Resources/World.txt: from room 3,3 (a save starts her there) north through the edge
+	// into 3,2, whose door north is locked by the pressure pad's group 1 and whose zone door leads to the CAVE.
 	public class TravelTests
 	{
 		public TravelTests()
 		{
 			Harness.Reset();
-			WorldHarness.Start();
+			WorldHarness.StartAt(3, 3, 76, 58);
 		}
 
 		// Holds the key until a transition starts, then settles it.

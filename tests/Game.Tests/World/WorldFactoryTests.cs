@@ -7,7 +7,7 @@ namespace Game.Tests
 	using World;
 	using World.Implementations;
 
-	// The world of Resources/World.txt: MAINPATH floor 0 with the default room 3,3 and the room 3,2 north of it.
+	// The world of Resources/World.txt: MAINPATH floor 0 with the beach 3,4, where a new game starts, and the room 3,2.
 	public class WorldFactoryTests
 	{
 		public WorldFactoryTests()
@@ -26,11 +26,11 @@ namespace Game.Tests
 			World world = WorldHarness.Build(new TriggerUnlocked(new RoomVariable<int>("MAINPATH", 0, 3, 2, 1)));
 
 			Floor floor = world.GetZone("MAINPATH").GetFloor(0);
-			Room start = floor.GetRoom(3, 3);
+			Room start = floor.GetRoom(3, 4);
 			Room north = floor.GetRoom(3, 2);
 			Assert.Null(floor.GetRoom(0, 0));
 			Assert.Same(start, world.ActiveRoomID);
-			Assert.Equal(new[] { "PlayerSpawn 76,58", "Animation 71,57", "Animation 81,61", "Block 73,60" }, Objects(start));
+			Assert.Equal(new[] { "PlayerSpawn 76,71", "ZoneDoor 71,67", "ZoneDoor 69,74", "ZoneDoor 83,74", "ZoneDoor 80,76" }, Objects(start));
 			Assert.Equal(new[] { "Block 75,44", "Block 77,44", "Animation 80,46", "PressurePad 81,46", "NewDoor 81,40", "ZoneDoor 71,40", "ZoneDoor 79,51" }, Objects(north));
 
 			Assert.True(north.GetTriggerGroup(1).IsAllTriggersOn);

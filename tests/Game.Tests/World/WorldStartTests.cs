@@ -20,14 +20,17 @@ namespace Game.Tests
 			WorldHarness.Start();
 
 			Assert.Equal("MAINPATH", Services.World.ActiveZone.Name);
-			Assert.Equal(new Point(3, 3), Services.World.ActiveRoomID.Data.Index);
-			Assert.Equal(new Point(76, 58), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Equal(new Point(3, 4), Services.World.ActiveRoomID.Data.Index);
+			Assert.Equal(new Point(76, 71), Services.Player.Character.FeetPosition.ToTilePosition());
 			Assert.Equal(4, Services.Player.Health);
 			PackedSprite ittle = Services.Player.Animator.Sprite.PackedSprite;
 			Assert.Equal(ittle.GetAnim("StandingDown").index, ittle.CurAnimIndex);
 
+			// North of the beach, room 3,3: its walls, block and grass.
+			WorldHarness.Enter(3, 3, 76, 58);
+
 			RectCollider[] walls = Services.World.ActiveRoom.Transform.GetComponentsInChildren<RectCollider>();
-			Assert.Equal(5, walls.Count(w => w.CollisionTags == CollisionTags.Wall));
+			Assert.Equal(6, walls.Count(w => w.CollisionTags == CollisionTags.Wall));
 			RectCollider body = Services.Player.Character.Collider;
 			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(69, 53)), "a wall");
 			Assert.False(CollisionManager.CanColliderBeHere(body, new Point(73, 60)), "the block");

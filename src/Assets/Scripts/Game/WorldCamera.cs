@@ -476,7 +476,8 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 					if (Services.World.ActiveRoomID.Data.Index.Y == 4)
 					{
 						GameObject top = GameObject.Find("FxMesh4-6");
-						top.transform.localPosition += new Vector3(0, -0.4f, 0);
+						if (top != null)
+							top.transform.localPosition += new Vector3(0, -0.4f, 0);
 					}
 				}
 			}
