@@ -105,7 +105,8 @@ public static class Scenes
 	{
 		AudioManager audioManager = Add<AudioManager>(services, "Audio Manager");
 		Set(audioManager, "_reverbZones", new[] { Reverb("MAINPATH", "Plain"), Reverb("CAVE", "Cave"), Reverb("ICE", "Stoneroom", "StoneCorridor"),
-			Reverb("FIRE", "Cave"), Reverb("PORTAL", "Forest"), Reverb("CASTLE", "Hallway", "Room") });
+			Reverb("FIRE", "Cave"), Reverb("PORTAL", "Forest"), Reverb("CASTLE", "Hallway", "Room"), Reverb("TUTORIAL", "Cave"),
+			Reverb("EASTERN", "Plain"), Reverb("WESTERN", "Plain"), Reverb("SWAMP", "Plain") });
 		MenuSounds(services);
 		return audioManager;
 	}
