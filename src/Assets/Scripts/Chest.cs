@@ -5,8 +5,9 @@ using World;
 using World.Interfaces;
 using World.Settings;
 
-// A chest of the room: Ittle opens it by walking into it from below. It gives its item to the profile, marks the room's
-// chest open (on the map too) and shows the info screen, which holds the game until Ittle has seen it.
+// A chest of the room: Ittle opens it by walking into it from below. It marks the room's chest open (on the map too) and
+// opens the room's warps; a money chest sends its money to the HUD as coins, any other gives its item to the profile and
+// shows the info screen, which holds the game until Ittle has seen it.
 public class Chest : PrefabListItem, IRoomObject
 {
 	[SerializeField] private RectCollider _bodyCollider = null;
@@ -20,6 +21,7 @@ public class Chest : PrefabListItem, IRoomObject
 	public IRoom Room { get; private set; }
 	public int CardIndex { get; set; }
 	public InfoScreen.Screen Item { get; set; }
+	public int Money { get; set; }
 	// MechaItan's money chest: hidden until he drops it (MechaItan.Chest); once opened, the stairs follow.
 	public bool BossDrop { get; set; }
 
@@ -64,8 +66,17 @@ public class Chest : PrefabListItem, IRoomObject
 
 		Profile profile = Services.ProfileManager.ActiveProfile;
 		profile.OpenChestInCurrentRoom();
-		if (BossDrop)
+		((global::Room)Room).ActivateWarps();
+		Services.HUD.Map.OpenChest(this);
+		if (Money > 0)
+		{
+			// A coin for each CoinWorth, flying one after another; each adds its worth as it reaches the HUD.
 			Services.Player.HasOpenedMoneyChestRecently = true;
+			for (int i = 0; i < Money / Coin.CoinWorth; i++)
+				new GameObject("Coin").AddComponent<Coin>().Initialize(transform.position, 1f + i * 0.05f);
+			return;
+		}
+
 		switch (Item)
 		{
 			case InfoScreen.Screen.FireSword:
@@ -85,7 +96,6 @@ public class Chest : PrefabListItem, IRoomObject
 				break;
 		}
 		Services.Player.RefreshTools();
-		Services.HUD.Map.OpenChest(this);
 
 		// The paper piece itself goes to the profile when it reaches the HUD (InfoScreen).
 		Services.Player.GainItem();

@@ -232,9 +232,10 @@ public class HUD : MonoBehaviour
 		SetCoinVisible(keepCoins || coinCounter > 0);
 	}
 
-	// A coin reached the counter.
+	// A coin reached the counter: its worth is Ittle's.
 	public void CoinJump()
 	{
+		Services.Player.Coins += Coin.CoinWorth;
 		coinCounter = Constants.HUD.CoinShowTime;
 		SetCoinVisible(true);
 		StartCoroutine(Jumping());

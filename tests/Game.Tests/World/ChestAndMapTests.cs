@@ -115,6 +115,27 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// The money chest of CASTLE room 6,4 (127,70) sends its 100 coins to the HUD, 5 a coin, and opens the room's warp
+		// (123,73), which leads back to the main path above Itan's shop; cutscene 13 (the profile's index 12) follows.
+		[Fact]
+		public void AMoneyChestSendsItsCoinsAndOpensTheWarpOfItsRoom()
+		{
+			WorldHarness.Start();
+			WorldHarness.Enter("CASTLE", 0, 6, 4, 127, 72);
+			Hold(20, "UpArrow");
+			Warp warp = All<Warp>().Single();
+			Assert.True(warp.IsOpen && Profile.IsWarpActive(warp.WarpID));
+			Until(() => Services.Player.Coins > 0, 120);
+			Assert.Equal(5, Services.Player.Coins);
+			Until(() => Services.Player.Coins == 100, 120);
+
+			Services.Player.Character.SetFeetPosition(warp.PlayerPosition);
+			Until(() => Input.Manager.CurrentLayer == Input.Layer.Cutscene, 200);
+			Assert.True(Profile.IsCutsceneWatched(12));
+			Assert.Equal("MAINPATH 3,2 79,44", Services.World.ActiveZone.Name + " " + Services.World.ActiveRoomID.Data.Index + " " + Core.Utility.Position.ToTilePosition(Services.Player.Character.FeetPosition));
+			Assert.Empty(Exceptions);
+		}
+
 		[Fact]
 		public void TheMapShowsTheExploredRoomsAndTheirChestsZoomsInPansAndCloses()
 		{
