@@ -51,6 +51,10 @@ public class Chest : PrefabListItem, IRoomObject
 	{
 		Sprite.Visible = true;
 		_bodyCollider.Register();
+		// MechaItan's chest lands once he is beaten: he stays beaten.
+		Profile profile = Services.ProfileManager.ActiveProfile;
+		if (BossDrop && !profile.DefeatedCastleBoss.Value)
+			profile.DefeatedCastleBoss = new Profile.Progress(true);
 	}
 
 	private void OnCollision(RectCollider self, RectCollider other)
@@ -94,6 +98,9 @@ public class Chest : PrefabListItem, IRoomObject
 			case InfoScreen.Screen.Card:
 				profile.UnlockCard(CardIndex);
 				break;
+			case InfoScreen.Screen.Artifact:
+				profile.GotArtifact = new Profile.Progress(true);
+				break;
 		}
 		Services.Player.RefreshTools();
 
@@ -112,7 +119,7 @@ public class Chest : PrefabListItem, IRoomObject
 
 	public void EnterTransitionEnd()
 	{
-		if (!BossDrop)
+		if (!BossDrop || Services.ProfileManager.ActiveProfile.DefeatedCastleBoss.Value)
 			Activate();
 	}
 

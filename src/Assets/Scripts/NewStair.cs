@@ -60,7 +60,10 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 
 	public void EnterTransitionEnd()
 	{
-		if (!BossDrop)
+		// MechaItan's stairs stay once he is beaten.
+		if (BossDrop && Services.ProfileManager.ActiveProfile.DefeatedCastleBoss.Value)
+			sprite.Visible = true;
+		if (sprite.Visible)
 			Activate();
 	}
 

@@ -228,7 +228,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MechaItanWithoutIttlesToolsSkipsEveryPhaseAndDropsTheMoneyChestAndThenTheStairs()
+		public void MechaItanWithoutIttlesToolsSkipsEveryPhaseDropsTheMoneyChestAndTheStairsAndStaysBeatenAcrossASave()
 		{
 			MechaItan itan = Enter<MechaItan>("CASTLE", 3, 2);
 			Use(itan, "Attack");
@@ -242,9 +242,17 @@ namespace Game.Tests
 			WalkTo(77, 47);
 			Hold(10, "UpArrow");
 			Until(() => Services.Player.HasOpenedMoneyChestRecently, 60);
-			Hold(5, "Attack");
 			Until(() => MechaItan.Stairs.Sprite.Visible, 300);
 			Frames(200);
+
+			// Saved and started again from the save, he does not come back; his stairs stay.
+			EngineHost.Quit();
+			Frames();
+			Harness.Reset();
+			WorldHarness.Start(keepSaves: true);
+			Frames(300);
+			Assert.Null(Enemy.CurrentBoss);
+			Assert.True(MechaItan.Stairs.Sprite.Visible);
 			WalkTo(75, 47);
 			Hold(20, "UpArrow");
 			Until(() => Services.World.ActiveFloor.Index == 1, 200);

@@ -64,6 +64,7 @@ public class InfoScreen : MonoBehaviour
         Paper,
         Map,
         Card,
+        Artifact,
     }
 
     private Screen screenType = Screen.IceWand;
@@ -170,6 +171,9 @@ public class InfoScreen : MonoBehaviour
             case Screen.Card:
                 this._item.PlayAnim("Card");
                 Services.AudioManager.PlayOneShot(this._cardFromChestSound, AudioManager.AudioLayer.Chest);
+                break;
+            case Screen.Artifact:
+                this._item.PlayAnim("Artifact");
                 break;
         }
         this._item.transform.position = chest.transform.position;
