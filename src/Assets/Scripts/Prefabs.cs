@@ -60,8 +60,11 @@ public static class Prefabs
 		SpeechBubble speechBubble = SpeechBubble();
 		Player player = Build("Ittle", go =>
 		{
-			// The body is a child: Character's knock-back counts its local position as an offset from Ittle's.
+			// The body is a child at Ittle's position (Character's knock-back counts its local position as an offset). Twice
+			// the glide offsets wide and high, with her feet in its middle, it glides round a wall into a gap her feet are in.
 			RectCollider body = Scenes.Add<RectCollider>(go, "Body");
+			body.Width = 0.6f;
+			body.Height = 0.6f;
 			body.ChangeTags(CollisionTags.Player | CollisionTags.Character, CollisionTags.Wall | CollisionTags.Block | CollisionTags.Spikes);
 			Scenes.Set(go.AddComponent<Character>(), "_bodyCollider", body);
 			IceWand iceWand = Scenes.Add<IceWand>(go, "Ice Wand");

@@ -234,6 +234,8 @@ namespace Game.Tests
 			Use(itan, "Attack");
 			Frames(30);
 			Assert.Equal(Constants.MechaItan.PhaseHealths[0], itan.Character.Health);
+			// She steps back: within 3 tiles of him his death's cutscene would not play.
+			Hold(24, "DownArrow");
 			Until(() => !itan.IsAlive, 600);
 			Dies(itan);
 			Assert.True(Services.ProfileManager.ActiveProfile.IsCutsceneWatched(20));

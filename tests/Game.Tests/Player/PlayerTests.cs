@@ -131,7 +131,7 @@ namespace Game.Tests
 		{
 			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 
-			Hold(15, "DownArrow");
+			Hold(18, "DownArrow");
 			Assert.Equal(3, Ittle.Health);
 			Assert.True(Ittle.Character.IsInvincible);
 			Assert.Equal("ThreeQuarters", HUD("Heart 1"));
@@ -155,7 +155,7 @@ namespace Game.Tests
 			Harness.Box(76, 60, 1, 1, CollisionTags.Spikes);
 			Ittle.SetHealth(1);
 
-			Hold(15, "DownArrow");
+			Hold(18, "DownArrow");
 			Assert.Equal(0, Ittle.Health);
 			Assert.True(Ittle.IsDying);
 			Assert.Equal(PlayerAnimation.Dying, Ittle.Animator.State);

@@ -108,7 +108,7 @@ namespace Game.Tests
 
 			Harness.Box(76, 60, 1, 1, Core.Collision.CollisionTags.Spikes);
 			Services.Player.SetHealth(1);
-			Hold(15, "DownArrow");
+			Hold(18, "DownArrow");
 			Assert.True(Services.Player.IsDying);
 			Services.CutsceneManager.Trigger(8, ittle + new Vector2(4f, 0f));
 			Assert.False(Profile.IsCutsceneWatched(7));

@@ -79,6 +79,20 @@ namespace Game.Tests
 			Assert.Equal(TransportationObjectType.Door, Services.World.LastUsedEntryObject.TransportationType);
 		}
 
+		// As a player comes to a one-tile door: up from the entry, left along the room until she is in the zone door's
+		// column, off its middle, then up: her body glides into the gap.
+		[Fact]
+		public void IttleWalksIntoAOneTileDoorFromTheSide()
+		{
+			Enter("UpArrow");
+			Hold(36, "UpArrow");
+			Hold(64, "LeftArrow");
+			Assert.InRange(Services.Player.Character.FeetPosition.x, 71.1f, 71.4f);
+
+			Enter("UpArrow");
+			AssertIn("CAVE", 0, 0, 0, 25, 24);
+		}
+
 		[Fact]
 		public void TheZoneDoorClosesTheCurtainsAndOpensThemOnTheCaveWithItsTileset()
 		{

@@ -101,7 +101,9 @@ namespace Core
 				StartingHealth = 4,
 				MoveSpeed = 5f,
 				CanGlide = true,
-				InvincibleTime = 1.5f
+				InvincibleTime = 1.5f,
+				FeetOffset = new Vector2(0.3f, 0.3f),
+				ShadowOffset = new Vector2(0.3f, -0.3f)
 			};
 
 			public const float PushDelay = 0.3f;
