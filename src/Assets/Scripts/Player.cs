@@ -440,10 +440,13 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		return null;
 	}
 
-	// Spikes hurt Ittle when she walks into them and throw her back.
+	// Spikes hurt Ittle when she walks into them, and so does a magma ball's blast (tagged as spikes) bursting on her
+	// with the Turdinacart's damage; both throw her back.
 	private void OnBodyCollision(RectCollider self, RectCollider other)
 	{
-		if ((other.CollisionTags & CollisionTags.Spikes) != 0)
+		if (other.Tag is MagmaBall)
+			Character.TakeDamage(Constants.Volcano.Damage, -Facing.GetVectorFromDirection() * Constants.Volcano.KnockBackForce, DamageType.Explosion);
+		else if ((other.CollisionTags & CollisionTags.Spikes) != 0)
 			Character.TakeDamage(Constants.Player.SpikeDamage, -Facing.GetVectorFromDirection() * Constants.Player.SpikeKnockBack, DamageType.Misc);
 	}
 

@@ -418,7 +418,8 @@ public static class Prefabs
 		})).GetComponent<Axe>();
 	}
 
-	// The Turdinacart's shot: it flies at Ittle's feet and bursts there.
+	// The Turdinacart's shot: it flies at Ittle's feet and bursts there, its blast a tile round that point; Ittle's body
+	// reacts to it as to spikes.
 	private static MagmaBall MagmaBall()
 	{
 		return Build("Magma Ball", go =>
@@ -426,7 +427,7 @@ public static class Prefabs
 			MagmaBall ball = go.AddComponent<MagmaBall>();
 			Scenes.Set(ball, new object[]
 			{
-				"_plane", Scenes.Add<Transform>(go, "Plane").gameObject, "_explosionCollider", Box(go, "Explosion", 1f, CollisionTags.EnemyWeapon, CollisionTags.None),
+				"_plane", Scenes.Add<Transform>(go, "Plane").gameObject, "_explosionCollider", Box(go, "Explosion", 1f, CollisionTags.EnemyWeapon | CollisionTags.Spikes, CollisionTags.None, Vector2.zero),
 				"_explosionSounds", Sounds("Explosion"), "_flyingSounds", Sounds("MagmaBallFly"),
 			});
 		}).GetComponent<MagmaBall>();

@@ -248,6 +248,22 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// A magma ball flies at Ittle's feet: one tile aside, she is left alone by its blast; standing, she is hurt and thrown back.
+		[Fact]
+		public void TheMagmaBallsBlastHurtsIttleWhenItBurstsOnHerAndNotATileAway()
+		{
+			Enter<Turdinacart>(5, 6, 7, 7);
+			Until(() => All<MagmaBall>().Any());
+			Hold(13, "RightArrow");
+			Frames(100);
+			Assert.Equal(16, Ittle.Health);
+
+			Until(() => Ittle.Health < 16, 300);
+			Assert.Equal(16 - Constants.Volcano.Damage, Ittle.Health);
+			Assert.True(Ittle.Character.IsKnocked);
+			Assert.Empty(Exceptions);
+		}
+
 		[Fact]
 		public void ThePicerateStrikesWhenIttleTouchesIt()
 		{
