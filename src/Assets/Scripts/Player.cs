@@ -78,12 +78,14 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 
 	private Tool[] Tools { get { return new Tool[] { _stick, _fireSword, _iceWand, _teleportWand, _teleportTarget }; } }
 
+	// In a boss's room the fight starts once the boss has come in (its body is in the room): Ittle waits until then.
 	private bool CanAct
 	{
 		get
 		{
 			return isInitialized && enabled && !IsDying && Character.IsAlive && !Character.IsKnocked &&
-				!UpdateManager.GetPause(UpdateLayer.Player) && !Services.World.TransitionActive;
+				!UpdateManager.GetPause(UpdateLayer.Player) && !Services.World.TransitionActive &&
+				!(Enemy.CurrentBoss is Enemy boss && boss != null && !boss.Character.Collider.Participates);
 		}
 	}
 
