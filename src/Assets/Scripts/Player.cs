@@ -78,12 +78,14 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 
 	private Tool[] Tools { get { return new Tool[] { _stick, _fireSword, _iceWand, _teleportWand, _teleportTarget }; } }
 
+	// In a boss's room the fight starts once the boss has come in (its body is in the room): Ittle waits until then.
 	private bool CanAct
 	{
 		get
 		{
 			return isInitialized && enabled && !IsDying && Character.IsAlive && !Character.IsKnocked &&
-				!UpdateManager.GetPause(UpdateLayer.Player) && !Services.World.TransitionActive;
+				!UpdateManager.GetPause(UpdateLayer.Player) && !Services.World.TransitionActive &&
+				!(Enemy.CurrentBoss is Enemy boss && boss != null && !boss.Character.Collider.Participates);
 		}
 	}
 
@@ -440,10 +442,13 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		return null;
 	}
 
-	// Spikes hurt Ittle when she walks into them and throw her back.
+	// Spikes hurt Ittle when she walks into them, and so does a magma ball's blast (tagged as spikes) bursting on her
+	// with the Turdinacart's damage; both throw her back.
 	private void OnBodyCollision(RectCollider self, RectCollider other)
 	{
-		if ((other.CollisionTags & CollisionTags.Spikes) != 0)
+		if (other.Tag is MagmaBall)
+			Character.TakeDamage(Constants.Volcano.Damage, -Facing.GetVectorFromDirection() * Constants.Volcano.KnockBackForce, DamageType.Explosion);
+		else if ((other.CollisionTags & CollisionTags.Spikes) != 0)
 			Character.TakeDamage(Constants.Player.SpikeDamage, -Facing.GetVectorFromDirection() * Constants.Player.SpikeKnockBack, DamageType.Misc);
 	}
 

@@ -60,8 +60,11 @@ public static class Prefabs
 		SpeechBubble speechBubble = SpeechBubble();
 		Player player = Build("Ittle", go =>
 		{
-			// The body is a child: Character's knock-back counts its local position as an offset from Ittle's.
+			// The body is a child at Ittle's position (Character's knock-back counts its local position as an offset). Twice
+			// the glide offsets wide and high, with her feet in its middle, it glides round a wall into a gap her feet are in.
 			RectCollider body = Scenes.Add<RectCollider>(go, "Body");
+			body.Width = 0.6f;
+			body.Height = 0.6f;
 			body.ChangeTags(CollisionTags.Player | CollisionTags.Character, CollisionTags.Wall | CollisionTags.Block | CollisionTags.Spikes);
 			Scenes.Set(go.AddComponent<Character>(), "_bodyCollider", body);
 			IceWand iceWand = Scenes.Add<IceWand>(go, "Ice Wand");
@@ -436,7 +439,8 @@ public static class Prefabs
 		})).GetComponent<Axe>();
 	}
 
-	// The Turdinacart's shot: it flies at Ittle's feet and bursts there.
+	// The Turdinacart's shot: it flies at Ittle's feet and bursts there, its blast a tile round that point; Ittle's body
+	// reacts to it as to spikes.
 	private static MagmaBall MagmaBall()
 	{
 		return Build("Magma Ball", go =>
@@ -444,7 +448,7 @@ public static class Prefabs
 			MagmaBall ball = go.AddComponent<MagmaBall>();
 			Scenes.Set(ball, new object[]
 			{
-				"_plane", Scenes.Add<Transform>(go, "Plane").gameObject, "_explosionCollider", Box(go, "Explosion", 1f, CollisionTags.EnemyWeapon, CollisionTags.None),
+				"_plane", Scenes.Add<Transform>(go, "Plane").gameObject, "_explosionCollider", Box(go, "Explosion", 1f, CollisionTags.EnemyWeapon | CollisionTags.Spikes, CollisionTags.None, Vector2.zero),
 				"_explosionSounds", Sounds("Explosion"), "_flyingSounds", Sounds("MagmaBallFly"),
 			});
 		}).GetComponent<MagmaBall>();
