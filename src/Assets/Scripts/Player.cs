@@ -83,9 +83,10 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 	{
 		get
 		{
+			Enemy boss = Enemy.CurrentBoss as Enemy;
 			return isInitialized && enabled && !IsDying && Character.IsAlive && !Character.IsKnocked &&
 				!UpdateManager.GetPause(UpdateLayer.Player) && !Services.World.TransitionActive &&
-				!(Enemy.CurrentBoss is Enemy boss && boss != null && !boss.Character.Collider.Participates);
+				(boss == null || boss.Character.Collider.Participates);
 		}
 	}
 
