@@ -188,5 +188,20 @@ namespace Game.Tests
 			Assert.Equal(chests.Concat(explored).Concat(new[] { "Stairs 3,1" }).OrderBy(s => s, System.StringComparer.Ordinal), seen[2]);
 			Assert.Empty(Exceptions);
 		}
+
+		// A new game's walk into the tutorial: its map has its title in words and its texture.
+		[Fact]
+		public void TheTutorialsMapHasItsTitleAndTexture()
+		{
+			WorldHarness.Start();
+			Hold(61, "LeftArrow");
+			Until(() => Services.World.ActiveZone.Name == "TUTORIAL" && !Services.World.TransitionActive, 200, "UpArrow");
+			Hold(1, "Map");
+			Frames(2);
+
+			Assert.Equal("Tutorial", Shown("Map Title"));
+			Assert.Equal("tutorial1", Services.HUD.Map.transform.Find("Map Quad").GetComponent<Renderer>().material.mainTexture.name);
+			Assert.Empty(Exceptions);
+		}
 	}
 }
