@@ -122,7 +122,7 @@ public class NewDoor : PrefabListItem, IDoor, IUpdatable
 
 	public void Tick()
 	{
-		if (!IsOpen || Services.Player == null || Services.Player.Character.Data == null)
+		if (!IsOpen)
 			return;
 
 		Vector2 feet = Services.Player.Character.FeetPosition;

@@ -106,9 +106,6 @@ public class NewStair : PrefabListItem, IRoomObject, IUpdatable
 
 	public void Tick()
 	{
-		if (Services.Player == null || Services.Player.Character.Data == null)
-			return;
-
 		Vector2 feet = Services.Player.Character.FeetPosition;
 		if (feet.x >= WorldPosition.x && feet.x < WorldPosition.x + 1 && feet.y >= WorldPosition.y && feet.y < WorldPosition.y + 1)
 			Services.World.ChangeRoom(Me);

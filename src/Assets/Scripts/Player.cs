@@ -99,10 +99,9 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 		{
 			gameObject.AddComponent<Input.Manager>();
 		}
-	}
 
-	private void Start()
-	{
+		// Ittle is set going in the frame she is spawned in, as the objects of the room she is spawned in are: she is
+		// initialized before any of them ticks.
 		UpdateManager.Add(this, UpdateLayer.Player);
 		UpdateManager.Add(Character, UpdateLayer.Player);
 	}

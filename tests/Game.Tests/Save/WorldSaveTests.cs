@@ -62,6 +62,27 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// A save in a room whose warp is open (its money chest opened): the load sets Ittle going before the warp ticks,
+		// and she takes the warp back to the main path.
+		[Fact]
+		public void ASaveInARoomWithAnOpenWarpLoadsAndIttleTakesTheWarp()
+		{
+			WorldHarness.Start();
+			WorldHarness.Enter("CASTLE", 0, 6, 4, 127, 72);
+			Services.ProfileManager.ActiveProfile.OpenChest("CASTLE", 0, 6, 4);
+			Services.ProfileManager.ActiveProfile.ActivateWarp(2);
+			EngineHost.Quit();
+			Frames();
+
+			Harness.Reset();
+			WorldHarness.Start(keepSaves: true);
+			Assert.Empty(Exceptions);
+			Hold(48, "LeftArrow");
+			Until(() => Services.World.ActiveZone.Name == "MAINPATH" && !Services.World.TransitionActive, 200, "DownArrow");
+			Assert.Equal(new Point(79, 44), Services.Player.Character.FeetPosition.ToTilePosition());
+			Assert.Empty(Exceptions);
+		}
+
 		// What the profile gains while a save is being written waits in its buffer, and goes in once the save is done.
 		[Fact]
 		public void WhatChangesWhileSavingIsKeptUntilTheSaveIsDone()
