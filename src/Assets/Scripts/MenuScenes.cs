@@ -103,10 +103,15 @@ public static class MenuScenes
 		Slider(music, PauseMenuSlider.Type.Music);
 		Slider(PauseItem(options, "Sound", -1, "sound"), PauseMenuSlider.Type.Sound);
 		Checkmark(PauseItem(options, "Show Time", -2, "time"), PauseMenuCheckmark.Type.DisplayText);
-		// On a touch platform, the move controls: the pad's icons, or (checked) the screen.
+		// On a touch platform, the move controls: the pad's icons, or (checked) the screen; the pad's size while it is drawn.
 		if (Platform.HasTouch)
+		{
 			Checkmark(PauseItem(options, "Move Controls", -3, "touchmove"), PauseMenuCheckmark.Type.MoveControls);
-		PauseItem(options, "Back", Platform.HasTouch ? -4 : -3, "goto Start");
+			PauseMenuSelectable dpadScale = PauseItem(options, "D-Pad Size", -4, "dpadscale");
+			Scenes.Set(dpadScale, "_disableMode", MainMenuSelectable.DisableMode.IfTouchControl);
+			Slider(dpadScale, PauseMenuSlider.Type.DPadScale);
+		}
+		PauseItem(options, "Back", Platform.HasTouch ? -5 : -3, "goto Start");
 
 		ControlHelpScreen controlHelp = Scenes.Add<ControlHelpScreen>(menu, "Control Help Screen");
 		Scenes.Add<TextMesh>(controlHelp.gameObject, "Controls").text = "Arrows: walk\nAttack: stick or fire sword\nIceWand: ice wand\n"

@@ -16,14 +16,17 @@ public static class TouchScenes
 		if (!Platform.HasTouch)
 			return;
 
+		// The pad, which D-Pad Size grows towards its largest frame: twice its size, 40 pixels off the corner as it is.
 		GameObject pad = Drawn(hud, "Pad", 160, 160, 240);
-		Scenes.Set(pad.AddComponent<ClickDirectionObject>(), new object[]
-		{
-			"_layer", Input.Layer.HUD,
-			"_prio", 1,
-			"_hudCamera", GameObject.Find("HUD Camera").GetComponent<Camera>(),
-			"_zeroCol", pad.GetComponent<Collider>(),
-		});
+		Transform frame = Scenes.Add<Transform>(hud, "Pad Frame");
+		frame.localPosition = new Vector3(600f / 720f, 320f / 720f, 0f);
+		frame.localScale = new Vector3(2f, 2f, 1f);
+		Direction(pad, frame);
+		// The whole picture, for the move controls TouchScreen: a finger walks Ittle the way it lies from the middle.
+		GameObject moveScreen = Scenes.Add<Transform>(hud, "Move Screen").gameObject;
+		moveScreen.transform.localPosition = Vector3.forward;
+		Box(moveScreen, Vector3.zero, new Vector3(1280f / 720f, 1f, 1f));
+		Direction(moveScreen, null);
 
 		Transform tools = hud.transform.Find("Tool Buttons");
 		Button(OnScreen(tools.Find("Weapon").gameObject, 1180, 100, 120), hud, "Attack");
@@ -32,6 +35,10 @@ public static class TouchScenes
 		Button(OnScreen(tools.Find("Portal Block").gameObject, 1180, 230, 120), hud, "PortalBlock");
 		ClickMultiButton left = Button(Drawn(hud, "Pause Left", 60, 660, 100), pause, "OuyaOnPause");
 		Scenes.Set(left, "_otherBtns", new List<ClickMultiButton> { Button(Drawn(hud, "Pause Right", 1220, 660, 100), pause, "OuyaOnPause") });
+		MoveControls controls = hud.AddComponent<MoveControls>();
+		controls.Pad = pad;
+		controls.MoveScreen = moveScreen;
+		controls.Buttons = hud.GetComponentsInChildren<ClickMultiButton>();
 
 		// The pause menu at a sixth of its size, its first item at 560, 540 and a row every 72 pixels below.
 		pause.transform.localPosition = new Vector3(-1f / 9f, 0.25f, 1f);
@@ -99,6 +106,53 @@ public static class TouchScenes
 		Box(item.gameObject, Vector3.zero, new Vector3(3f, 0.5f, 1f));
 		item.gameObject.AddComponent<ClickMenuObject>();
 		item.gameObject.AddComponent<ClickBounceObject>();
+	}
+
+	private static void Direction(GameObject part, Transform alternateParent)
+	{
+		Scenes.Set(part.AddComponent<ClickDirectionObject>(), new object[]
+		{
+			"_layer", Input.Layer.HUD,
+			"_prio", 1,
+			"_hudCamera", GameObject.Find("HUD Camera").GetComponent<Camera>(),
+			"_zeroCol", part.GetComponent<Collider>(),
+			"_alternateParent", alternateParent,
+		});
+	}
+
+	// The move controls of the global profile's TouchControlMode: the pad (TouchIcons) or the whole picture
+	// (TouchScreen), switched as the mode changes; a finger held on a button or a pause corner walks Ittle with neither.
+	private sealed class MoveControls : MonoBehaviour
+	{
+		public GameObject Pad;
+		public GameObject MoveScreen;
+		public ClickMultiButton[] Buttons;
+
+		private void Start()
+		{
+			Input.Manager.BindMouse(OnButton, Input.Layer.HUD, 2);
+		}
+
+		private void Update()
+		{
+			bool icons = GlobalProfile.Instance.TouchControlMode == GlobalProfile.TouchMode.TouchIcons;
+			Pad.SetActive(icons);
+			MoveScreen.SetActive(!icons);
+		}
+
+		private bool OnButton(Input.MouseMode mode, Vector2 P)
+		{
+			if (mode != Input.MouseMode.Drag && mode != Input.MouseMode.Cancel)
+				return false;
+			Ray ray = GetComponent<ClickObjectOwner>().GetScreenRay(P);
+			foreach (ClickMultiButton button in Buttons)
+			{
+				RaycastHit hit;
+				if (button.GetComponent<Collider>().Raycast(ray, out hit, 10000))
+					return true;
+			}
+			return false;
+		}
 	}
 
 	private static ClickMultiButton Button(GameObject button, GameObject target, string message)

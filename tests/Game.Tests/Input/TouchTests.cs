@@ -37,10 +37,25 @@ namespace Game.Tests
 			Frames(15);
 		}
 
+		// The World with the move controls TouchIcons (Move Controls unchecked): the pad is drawn.
+		private static void StartWithPad()
+		{
+			Start("World");
+			GlobalProfile.Instance.TouchControlMode = GlobalProfile.TouchMode.TouchIcons;
+			Frames(2);
+		}
+
+		private static Vector2 Walked(float x, float y)
+		{
+			Vector2 start = Feet;
+			Press(x, y, 30);
+			return Feet - start;
+		}
+
 		[Fact]
 		public void ThePadWalksIttleTheWayItIsPressedUntilLetGo()
 		{
-			Start("World");
+			StartWithPad();
 			Vector2 start = Feet;
 			Press(260, 160, 30, false);
 			Assert.True(Feet.x > start.x + 1f);
@@ -59,7 +74,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePadsMiddleIsADeadZone()
 		{
-			Start("World");
+			StartWithPad();
 			Vector2 start = Feet;
 			Press(160, 160, 20);
 			Assert.Equal(start, Feet);
@@ -75,6 +90,44 @@ namespace Game.Tests
 
 			Press(250, 250, 20);
 			Assert.True(Feet.x > slid.x + 0.5f && Feet.y < slid.y - 0.5f);
+			Assert.Empty(Exceptions);
+		}
+
+		// The move controls TouchScreen (the default): no pad; a finger held anywhere walks Ittle the way it lies from the
+		// screen's middle, but not one held on a button.
+		[Fact]
+		public void WithoutThePadAFingerOnTheScreenWalksIttleFromItsMiddle()
+		{
+			Start("World");
+			Assert.False(GameObject.Find("HUD").transform.Find("Pad").gameObject.activeInHierarchy);
+			Vector2 walked = Walked(1100, 360);
+			Assert.True(walked.x > 1f && walked.y == 0f);
+			Assert.True(Walked(640, 100).y > 1f);
+			Assert.Equal(Vector2.zero, Walked(1180, 100));
+			Assert.Empty(Exceptions);
+		}
+
+		// Unchecking Move Controls in the pause menu brings the pad, and its D-Pad Size row; at size 1 a press far right
+		// of the small pad's middle lies inside the larger pad and walks Ittle right.
+		[Fact]
+		public void MoveControlsUncheckedBringThePadWhichDPadSizeGrows()
+		{
+			Start("World");
+			Press(60, 660, 3, false);
+			Press(1220, 660, 3, true, "Mouse0", "Mouse1");
+			Press(560, 468, 1);
+			Assert.Null(GameObject.Find("D-Pad Size"));
+			Press(560, 324, 1);
+			Assert.Equal(GlobalProfile.TouchMode.TouchIcons, GlobalProfile.Instance.TouchControlMode);
+			Assert.NotNull(GameObject.Find("D-Pad Size"));
+			Assert.True(GameObject.Find("HUD").transform.Find("Pad").gameObject.activeInHierarchy);
+			Press(800, 252, 1);
+			Assert.Equal(1f, GlobalProfile.Instance.DPadScale);
+			Press(560, 180, 1);
+			Press(560, 540, 1);
+			Assert.False(PauseMenuController.IsShowing);
+
+			Assert.True(Walked(560, 340).x > 1f);
 			Assert.Empty(Exceptions);
 		}
 
