@@ -45,6 +45,14 @@ namespace Game.Tests
 			Frames(2);
 		}
 
+		// The pause chord, then the pause menu's Options.
+		private static void OpenOptions()
+		{
+			Press(60, 660, 3, false);
+			Press(1220, 660, 3, true, "Mouse0", "Mouse1");
+			Press(560, 468);
+		}
+
 		private static Vector2 Walked(float x, float y)
 		{
 			Vector2 start = Feet;
@@ -113,9 +121,7 @@ namespace Game.Tests
 		public void MoveControlsUncheckedBringThePadWhichDPadSizeGrows()
 		{
 			Start("World");
-			Press(60, 660, 3, false);
-			Press(1220, 660, 3, true, "Mouse0", "Mouse1");
-			Press(560, 468, 1);
+			OpenOptions();
 			Assert.Null(GameObject.Find("D-Pad Size"));
 			Press(560, 324, 1);
 			Assert.Equal(GlobalProfile.TouchMode.TouchIcons, GlobalProfile.Instance.TouchControlMode);
@@ -167,9 +173,7 @@ namespace Game.Tests
 		public void APauseMenuVolumeBarSetsThePercentWhereItIsPressed()
 		{
 			Start("World");
-			Press(60, 660, 3, false);
-			Press(1220, 660, 3, true, "Mouse0", "Mouse1");
-			Press(560, 468);
+			OpenOptions();
 			Assert.Equal(PauseMenuLayer.Layer.Options, ((PauseMenuController)Object.FindObjectOfType(typeof(PauseMenuController))).Layer);
 			Press(728, 540);
 			Assert.Equal(0.7f, MusicPlayer.MusicMultiplier, 3);
