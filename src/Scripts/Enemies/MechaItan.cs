@@ -300,7 +300,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         yield return Introing();
         this.OnSpawn();
         spawnCoroutine = null;
-        isSpawned = false;
+        isSpawned = true;
     }
 
     /// <summary>
@@ -1029,7 +1029,6 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             pushblock.BossActivate();
             pushblock.EnterTransitionBegin();
             pushblock.EnterTransitionEnd();
-            pushBlocks.Add(pushblock);
         }
     }
 

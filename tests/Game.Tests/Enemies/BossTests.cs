@@ -154,6 +154,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheRubyBlockingInTheMiddleOfItsChargeDoesNotHurtIttle()
+		{
+			TheRuby ruby = Enter<TheRuby>("FIRE", 0, 0, 1, "FIRE", "ICE");
+			// Below it at the door, facing it, Ittle swings as it charges down at her: it blocks, and stands; she walks up to it.
+			Until(() => Playing(ruby) == "TellDown", 600);
+			Until(() => Playing(ruby) == "Down", 60);
+			Use("UpArrow", "Attack");
+			Until(() => Playing(ruby) == "DefenseDown", 30);
+			Frames(40);
+			Hold(20, "UpArrow");
+			Frames(20);
+			Assert.Equal(16, Ittle.Character.Health);
+			Assert.Empty(Exceptions);
+		}
+
+		[Fact]
 		public void DeerJennyIsHurtOnlyByHerOwnBallSentBack()
 		{
 			DeerJenny jenny = Enter<DeerJenny>("PORTAL", 0, 0, 1, "FIRE", "ICE");

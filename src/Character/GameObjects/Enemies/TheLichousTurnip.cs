@@ -308,7 +308,7 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
             _rightHandParticles.enableEmission = true;
 
             chargingSound = Services.AudioManager.Play(_chargingMagicBallSound);
-            chargingSound.transform.parent = transform.parent;
+            chargingSound.transform.parent = transform;
             chargingSound.transform.localPosition = Vector3.zero;
 
             //Pick a random point within an ellipse around the spawn position
@@ -602,6 +602,11 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
                 }
 
                 moveCoroutine.Stop();
+                if (chargingSound != null)
+                {
+                    Destroy(chargingSound.gameObject);
+                    chargingSound = null;
+                }
                 _rightHandParticles.enableEmission = false;
                 _leftHandParticles.enableEmission = false;
 

@@ -202,7 +202,10 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
     removeFireTrailCoroutine.Stop();
     removeFireTrailCoroutine = null;
 
-    Destroy(bomb, 2f);
+    if (bomb != null)
+    {
+      Destroy(bomb.gameObject, 2f);
+    }
     Services.Player.IgnoreRestartRoom = false;
     Services.WorldCamera.CancelAllBossCutscenes();
   }
@@ -463,6 +466,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
       blockingCoroutine.Stop();
       blockingCoroutine = Services.CoroutineManager.StartCoroutine(Blocking());
       moveCoroutine.Stop();
+      _attackCollider.Unregister();
     }
   }
   private IEnumerator Blocking()
@@ -517,7 +521,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
         float t = counter / 1.2f;
         transform.position = Misc.QubicEaseOut(startPosition, endPosition, t);
         Character.ShadowSprite.Transform.localScale = Misc.QubicEaseIn(shadowBeginScale, Vector3.zero, t);
-        Character.ShadowSprite.Transform.localPosition = Misc.QubicEaseOut(shadowPosition, new Vector3(Constants.TheRuby.ShadowOffset.x, Constants.TheRuby.ShadowOffset.x - 10f, 0f), t);
+        Character.ShadowSprite.Transform.localPosition = Misc.QubicEaseOut(shadowPosition, new Vector3(Constants.TheRuby.ShadowOffset.x, -10f - Constants.TheRuby.ShadowOffset.y, 0f), t);
         yield return null;
       }
     }
@@ -613,7 +617,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
         float t = counter / 1.6f;
         transform.position = Misc.QubicEaseIn(endPosition, startPosition, t);
         Character.ShadowSprite.Transform.localScale = Misc.QubicEaseIn(Vector3.zero, shadowBeginScale, t);
-        Character.ShadowSprite.Transform.localPosition = Misc.QubicEaseIn(new Vector3(Constants.TheRuby.ShadowOffset.x, Constants.TheRuby.ShadowOffset.x - 10f, 0f), shadowPosition, t);
+        Character.ShadowSprite.Transform.localPosition = Misc.QubicEaseIn(new Vector3(Constants.TheRuby.ShadowOffset.x, -10f - Constants.TheRuby.ShadowOffset.y, 0f), shadowPosition, t);
         yield return null;
       }
       Services.CameraEffects.Impact(1.25f, 1.8f);

@@ -55,7 +55,7 @@ class DeerJennyMagicBall : Projectile
             if ((obj.CollisionTags & CollisionTags.Player) > 0)
             {
                 Services.Player.Character.TakeDamage(
-                    Constants.TheLichousMagicBall.Damage, 
+                    Constants.DeerJennyMagicBall.Damage, 
                     Services.Player.Character.Collider.Center - Collider.Center, 
                     DamageType.Misc);
 
