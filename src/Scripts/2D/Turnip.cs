@@ -228,7 +228,7 @@ public class Turnip : Enemy {
     if ((other.CollisionTags & CollisionTags.Ground) != 0) {
       if (other.transform.parent.GetComponent<Bomb>() != null) {
         // bomb hit me
-        Direction dir = Core.Utility.Position.GeneralDirectionFromVector(other.Center - self.Center);
+        Direction dir = Core.Utility.Position.GeneralDirectionFromVector(self.Center - other.Center);
         Character.TakeDamage(Constants.Bomb.EnemyDamage, Core.Utility.Position.GetVectorFromDirection(dir) * Constants.Bomb.EnemyExplosionKnockBackForce, DamageType.Explosion);
       }
     }

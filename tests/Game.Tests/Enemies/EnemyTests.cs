@@ -198,6 +198,44 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// Right of the tile that a Fishbun leaves downwards lies open floor (the room's ends at x 83), away from the other
+		// Fishbun: it picked the way down, not turned to it from a blocked way right.
+		[Fact]
+		public void FishbunsPickTheWayDownAtRandomToo()
+		{
+			Fishbun[] fishbuns = { Enter<Fishbun>(3, 6), ActiveRoom.Enemies.OfType<Fishbun>().Last() };
+			Point[] left = fishbuns.Select(Tile).ToArray();
+			bool down = false;
+			for (int i = 0; i < 3000 && !down; i++)
+			{
+				Frames();
+				for (int f = 0; f < 2; f++)
+				{
+					Point tile = Tile(fishbuns[f]), other = Tile(fishbuns[1 - f]);
+					down |= tile.Y == left[f].Y + 1 && left[f].X < 83 && Mathf.Abs(other.X - left[f].X - 1) + Mathf.Abs(other.Y - left[f].Y) > 1;
+					left[f] = tile;
+				}
+			}
+			Assert.True(down);
+			Assert.Empty(Exceptions);
+		}
+
+		// A dumbbell of the Fishbunjin's, its collider meeting enemies too, thrown at a Fishbun hurts it.
+		[Fact]
+		public void AFishbunjinsDumbbellThatMeetsAnEnemyHurtsIt()
+		{
+			Fishbun fishbun = Enter<Fishbun>(3, 6);
+			World.Settings.PrefabListItem fishbunjin = All<World.Settings.WorldFactorySettings>().Single().GetPrefab(ObjectType.Fishbunjin);
+			FishbunjinDumbbell dumbbell = Object.Instantiate((FishbunjinDumbbell)typeof(Fishbunjin).GetField("_dumbbellPrefab",
+				System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(fishbunjin));
+			dumbbell.Collider.CollidesWithTags |= CollisionTags.Enemy;
+			Vector2 to = fishbun.Character.Collider.Center, from = to + new Vector2(-3f, 0f);
+			dumbbell.SetBounds(new Bounds(to, new Vector3(12f, 12f, 0f)));
+			dumbbell.Fire(to - from, from);
+			Until(() => fishbun.Character.Health < 2, 60);
+			Assert.Empty(Exceptions);
+		}
+
 		[Fact]
 		public void TheFlopFlopFlopsAboutAndHurtsIttle()
 		{

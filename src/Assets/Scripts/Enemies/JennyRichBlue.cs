@@ -145,6 +145,9 @@ public class JennyRichBlue : Enemy
                 if (attackCooldown < 0)
                 {
                     yield return Attack();
+                    // A freeze cuts the attack short before its end: it is over all the same
+                    attackCooldown = Core.Constants.JennyRichBlue.AttackCooldown;
+                    IsAttacking = false;
                     if(loopSound != null)
                         Destroy(loopSound.gameObject);
                     yield return Confused();
@@ -172,6 +175,7 @@ public class JennyRichBlue : Enemy
 
     private IEnumerator Attack()
     {
+        IsAttacking = true;
         loopSound = Services.AudioManager.Play(_chargeSounds, transform.position);
         Services.AudioManager.PlayOneShot(_startsChargingSounds, this.transform.position);
         

@@ -181,6 +181,7 @@ public class JennyRichYellow : Enemy
         Services.AudioManager.PlayOneShot(_throwSounds, transform.position);
 
         // Pick the attack direction
+        wasFrozen = false;
         moveDirection = Position.GeneralDirectionFromVector(Services.Player.Character.Center - Character.Center);
         Animator.LookDirection = moveDirection; 
         // Start the animation

@@ -115,7 +115,7 @@ public class Pancake : Enemy
     private IEnumerator Move()
     {
         direction = default(Direction);
-        Direction newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes - 1);
+        Direction newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
         Vector2 newPosition = Position;
 
         Vector2 step = Vector2.zero;
@@ -181,7 +181,7 @@ public class Pancake : Enemy
                 bombs.Clear();
                 Character.Collider.CollidesWithTags = oldTags;
 
-                newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes - 1);
+                newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
                 Character.Collider.CollidesWithTags &= ~CollisionTags.Player;
                 int loopCounter = 0;
                 bool foundDirection = true;

@@ -196,7 +196,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
                 // Don't allow randomly trying to go in the same direction that was blocked
                 continue;
             }
-            Vector2 moveVec = Core.Utility.Position.GetVectorFromDirection((Direction)dir) * (Constants.JennyRichGreen.MoveSpeed * Constants.Elapsed);
+            Vector2 moveVec = Core.Utility.Position.GetVectorFromDirection((Direction)dir) * (Constants.PetalSlug.MoveSpeed * Constants.Elapsed);
             Vector2 targetPosition = Position2D.Position + moveVec;
             if (CollisionManager.CanColliderBeHere(Character.Collider, targetPosition, false))
             {

@@ -176,6 +176,7 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 		Character.Collider.CollisionCallback -= OnBodyCollision;
 		Character.TakeDamageCallback -= OnTakeDamage;
 		Character.DeathCallback -= OnDeath;
+		Character.TeleportCallback -= OnTeleport;
 
 		_hurtBox.CollisionCallback -= OnBodyCollision;
 		_hurtBox.Unregister();

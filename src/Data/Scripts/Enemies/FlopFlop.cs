@@ -355,7 +355,7 @@ public class FlopFlop : Enemy
         {
             if(other.transform.parent.GetComponent<Bomb>() != null)
             {
-                Direction direction = Core.Utility.Position.GeneralDirectionFromVector(other.Center - self.Center);
+                Direction direction = Core.Utility.Position.GeneralDirectionFromVector(self.Center - other.Center);
                 this.Character.TakeDamage(
                     Constants.Bomb.EnemyDamage, 
                     Core.Utility.Position.GetVectorFromDirection(direction) * Constants.Bomb.EnemyExplosionKnockBackForce,

@@ -98,7 +98,7 @@ public class Fishbun : Enemy
 	IEnumerator Move()
 	{
 		direction = Direction.Right;
-		Direction newDirection = (Direction)Random.Range(0, 3);
+		Direction newDirection = (Direction)Random.Range(0, 4);
 		Vector2 newPosition = Position;
 
 		Vector2 step = Vector2.zero;
@@ -138,7 +138,7 @@ public class Fishbun : Enemy
 
 				if (Random.Range(0f, 1f) < 0.33f)
 				{
-					newDirection = (Direction)Random.Range(0, 3);
+					newDirection = (Direction)Random.Range(0, 4);
 				}
 
 				int loopCounter = 0;
@@ -179,6 +179,10 @@ public class Fishbun : Enemy
 
 				if (ProgressionTracker.CurrentZone == "TUTORIAL")
 				{
+					if (moveSound != null)
+					{
+						Destroy(moveSound.gameObject, moveSound.clip.length);
+					}
 					moveSound = Services.AudioManager.Play(_movesInsideSounds, transform.position, AudioManager.AudioLayer.World);
 				}
 				else
@@ -188,6 +192,10 @@ public class Fishbun : Enemy
 
 				if (Random.Range(0f, 1f) < 0.25f)
 				{
+					if (moveSound != null)
+					{
+						Destroy(moveSound.gameObject, moveSound.clip.length);
+					}
 					moveSound = Services.AudioManager.Play(_movesVoiceSounds, transform.position, AudioManager.AudioLayer.World);
 				}
 			}

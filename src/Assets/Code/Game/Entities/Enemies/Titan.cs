@@ -203,7 +203,7 @@ public class Titan : Enemy, IBlockableEnemy
 		loopSound.transform.parent = transform;
 		loopSound.transform.localPosition = Vector3.zero;
 		animator.State = Animator.EState.Flying;
-		Direction newDirection = (Direction)Random.Range(0, 3);
+		Direction newDirection = (Direction)Random.Range(0, 4);
 		Vector2 newPosition = Position;
 		Vector2 step = Vector2.zero;
 		int numSteps = 0;
@@ -234,7 +234,7 @@ public class Titan : Enemy, IBlockableEnemy
 				// Pick a new direction sometimes anyway
 				if(Random.Range(0f, 1f) < 0.33f)
 				{
-					newDirection = (Direction)Random.Range(0, 3);
+					newDirection = (Direction)Random.Range(0, 4);
 				}
 
 				// Remove things we don't want to collide with from it
@@ -258,6 +258,8 @@ public class Titan : Enemy, IBlockableEnemy
 
 					if(++attempts == 4)
 					{
+						collider.CollidesWithTags |= CollisionTags.Pit;
+						collider.CollidesWithTags |= CollisionTags.Player;
 						blocked = true;
 						break;
 					}

@@ -185,7 +185,7 @@ class FishbunjinDumbbell : Projectile
                 }
                 return;
             }
-            else if ((obj.CollidesWithTags & CollisionTags.Enemy) > 0)
+            else if ((obj.CollisionTags & CollisionTags.Enemy) > 0)
             {
                 Character enemy = obj.Tag as Character;
                 if (enemy != null && !(enemy.Owner is IBoss))

@@ -288,7 +288,7 @@ public class Picerate : Enemy, IBlockableEnemy
                     continue;
             }
 
-            var moveSpeed = Constants.JennyRichGreen.MoveSpeed * Constants.Elapsed;
+            var moveSpeed = Constants.Picerate.MoveSpeed * Constants.Elapsed;
             var moveVector = Core.Utility.Position.GetVectorFromDirection((Direction)newDirection) * moveSpeed;
 
             // See if we can move, if so, we have a new direction.
