@@ -220,7 +220,7 @@ internal static class ScreenPrinter
 		return selected ? "[" + shown + "]" : shown;
 	}
 
-	// The music: each track that sounds and how (a boss track keeps its state after its end); the reverb on the world camera;
+	// The music: each track that sounds and how; the reverb on the world camera;
 	// every sound source with its volume, and whether it plays (the music's are bg_<clip>).
 	private static void PrintAudio()
 	{
@@ -228,7 +228,7 @@ internal static class ScreenPrinter
 		foreach (KeyValuePair<string, Tracks.Base> track in Services.AudioManager.MusicPlayer.Tracks)
 		{
 			Tracks.Base.State state = track.Value.CurrentState;
-			if (state != Tracks.Base.State.Waiting && (track.Value.IsOngoing || !(track.Value is Tracks.Boss)))
+			if (state != Tracks.Base.State.Waiting)
 				music.Add(track.Key + (state == Tracks.Base.State.FadeIn ? " fading in" : state == Tracks.Base.State.FadeOut ? " fading out" : ""));
 		}
 		AudioReverbZone reverb = Services.WorldCamera == null ? null : Services.WorldCamera.GetComponentInChildren<AudioReverbZone>();

@@ -172,6 +172,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 		if (delay == 0f)
 		{
 			InstantPlay(audioSource, autoDestroy, audioLayer);
+			audioLayers[(int)audioLayer].Add(audioSource);
 		}
 		else
 		{
@@ -294,6 +295,8 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 	public void PlayOneShot(AudioSource[] prefab, out int played, int ignore, AudioLayer audioLayer = AudioLayer.World, float delay = 0f, string name = null, float cooldown = 0.0f)
 	{
 		played = 0;
+		if (prefab.Length == 0)
+			return;
 		int value = randomGenerator.Next() % prefab.Length;
 		if (value == ignore && (++value >= prefab.Length))
 			value = 0;
@@ -338,17 +341,19 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 	
 	public AudioSource Play(AudioSource[] prefab, AudioLayer audioLayer = AudioLayer.World, float delay = 0f, string name = null, float cooldown = 0.0f)
 	{
-		return Play(prefab.Length == 0 ? null : prefab[randomGenerator.Next() % prefab.Length], audioLayer, delay, name, cooldown);
+		return prefab.Length == 0 ? null : Play(prefab[randomGenerator.Next() % prefab.Length], audioLayer, delay, name, cooldown);
 	}
 	
 	public AudioSource Play(AudioSource[] prefab, Vector2 unityPosition, AudioLayer audioLayer = AudioLayer.World, float delay = 0f, string name = null, float cooldown = 0.0f)
 	{
-		return Play(prefab.Length == 0 ? null : prefab[randomGenerator.Next() % prefab.Length], unityPosition, audioLayer, delay, name, cooldown);
+		return prefab.Length == 0 ? null : Play(prefab[randomGenerator.Next() % prefab.Length], unityPosition, audioLayer, delay, name, cooldown);
 	}
 	
 	public AudioSource Play(AudioSource[] prefab, out int played, int ignore, AudioLayer audioLayer = AudioLayer.World, float delay = 0f, string name = null, float cooldown = 0.0f)
 	{
 		played = 0;
+		if (prefab.Length == 0)
+			return null;
 		
 		int value = randomGenerator.Next() % prefab.Length;
 		if (value == ignore && (++value >= prefab.Length))
@@ -361,6 +366,8 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 	public AudioSource Play(AudioSource[] prefab, out int played, Vector2 unityPosition, int ignore, AudioLayer audioLayer = AudioLayer.World, float delay = 0f, string name = null, float cooldown = 0.0f)
 	{
 		played = 0;
+		if (prefab.Length == 0)
+			return null;
 		
 		int value = randomGenerator.Next() % prefab.Length;
 		if (value == ignore && (++value >= prefab.Length))
@@ -450,7 +457,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 	public void ZoneTransitionBegin(ITransportationObject triggeredObject, bool restartingRoom)
 	{
 		TakeOutTrash();
-		if (!restartingRoom)
+		if (!restartingRoom && triggeredObject.Target != null)
 			ChangeReverb(triggeredObject.Target.RoomID.Data.Floor.Zone.Name, triggeredObject.Target.RoomID.Data.Floor.Index);
 	}
 	

@@ -64,6 +64,24 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// A zone transition from an object with no target that does not restart the room: a warp's keeps the music of its
+		// room's zone, any other object's turns on Itan's.
+		[Fact]
+		public void AZoneTransitionWithNoTargetPlaysItsRoomsZoneOrItans()
+		{
+			Frames(70);
+			World.Interfaces.IRoomID room = Services.World.ActiveRoomID;
+			var warp = new World.Implementations.TransportationObjectHolder(World.TransportationObjectType.Warp, room, Vector2.zero);
+			Music.ZoneTransitionBegin(warp, false);
+			Services.AudioManager.ZoneTransitionBegin(warp, false);
+			Frames(70);
+			Assert.Equal("BEACH_AMB Playing", Tracks());
+
+			Music.ZoneTransitionBegin(new World.Implementations.TransportationObjectHolder(World.TransportationObjectType.Door, room, Vector2.zero), false);
+			Frames(70);
+			Assert.Equal("ITAN_AMB Playing, ITAN Playing", Tracks());
+		}
+
 		[Fact]
 		public void ATrackFadesInToItsVolumeTimesTheMusicSliderAndOutToNothing()
 		{
@@ -116,6 +134,30 @@ namespace Game.Tests
 			Frames(70);
 			Assert.Equal("ICE_AMB Playing, ICE Playing", Tracks());
 			Assert.Single(Sources("bg_Ice Tomb"));
+		}
+
+		// A track with a timeout (Itan's: once played, it starts again after the timeout), zone's or floor's, that is taken up
+		// again while it fades out still starts again once its clip has ended and the timeout has passed.
+		[Fact]
+		public void ATrackWithATimeoutTakenUpWhileFadingOutStartsAgainAfterIt()
+		{
+			Music.Tracks["ITAN"] = new global::Tracks.Zone("ITAN", "Itan", 0.3f, 1f);
+			Music.Tracks["CASTLE"] = new global::Tracks.Floor("CASTLE1", "Castle 2", 0.55f, 1f);
+			foreach (string zone in new[] { "ITAN", "CASTLE" })
+			{
+				Music.ZoneChange(zone, 1, Point.Zero);
+				Frames(70);
+				Music.ZoneChange("ICE", 1, Point.Zero);
+				Frames(20);
+				Music.ZoneChange(zone, 1, Point.Zero);
+				Frames(70);
+				AudioSource source = Sources("bg_Itan").Concat(Sources("bg_Castle 2")).Single();
+				source.time = source.clip.length - 0.1f;
+				Frames(30);
+				Assert.False(source.isPlaying);
+				Frames(60);
+				Assert.True(source.isPlaying);
+			}
 		}
 
 		// Leaving the main path or an overworld zone hands the music's position to the other overworld tracks.
@@ -204,6 +246,21 @@ namespace Game.Tests
 			Assert.False(sound.isPlaying);
 			Pauser.Game();
 			Assert.True(sound.isPlaying);
+		}
+
+		// A sound played at once is in its layer as one played after a delay: a chest's screen pauses the world's sounds,
+		// and back in the game they go on.
+		[Fact]
+		public void AChestsScreenPausesTheWorldsSounds()
+		{
+			AudioSource sound = Services.AudioManager.Play(Prefabs.Sound("Warp"));
+			Frames(12);
+			Pauser.Chest();
+			Frames(30);
+			Assert.False(sound.isPlaying);
+			Pauser.Game();
+			Assert.True(sound.isPlaying);
+			Assert.Equal(0.2f, sound.time, 2);
 		}
 	}
 }

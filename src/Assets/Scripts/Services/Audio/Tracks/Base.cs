@@ -45,7 +45,7 @@ namespace Tracks
 
         protected IEnumerator FadeIn(AudioSource source, float finalVolume)
         {
-            float counter = source.volume / finalVolume * 5.0f;
+            float counter = source.volume / (finalVolume * MusicPlayer.MusicMultiplier);
 
             while (counter < 1.0f)
             {
@@ -68,7 +68,7 @@ namespace Tracks
                 {
                     counter -= Constants.Elapsed;
                     var factor = counter / 1.0f;
-                    source.volume = (factor) * startingVolume * MusicPlayer.MusicMultiplier;
+                    source.volume = (factor) * startingVolume;
                     yield return null;
                 }
             }

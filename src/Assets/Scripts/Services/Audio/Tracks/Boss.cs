@@ -63,8 +63,11 @@ namespace Tracks
             state = State.FadeIn;
             
             yield return null;
-            Create();
-            Source.Play();
+            if (Source == null)
+            {
+                Create();
+                Source.Play();
+            }
             
             yield return FadeIn(Source, Volume);
             
@@ -87,8 +90,10 @@ namespace Tracks
         
         IEnumerator FadeOut()
         {
+            state = State.FadeOut;
             yield return FadeOut(Source);
 
+            state = State.Waiting;
             Destroy();
         }
 

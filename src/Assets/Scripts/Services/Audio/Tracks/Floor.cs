@@ -69,6 +69,8 @@ namespace Tracks
                 Source.Play();
                 Source.timeSamples = StartAtSample;
             }
+            else if (this.Timeout > 0.0f)
+                timeoutCoroutine = Services.CoroutineManager.StartCoroutine(TimeoutCheck(), null, CoroutineLayer.Music);
             state = State.FadeIn;
 
             yield return FadeIn(Source, Volume);

@@ -285,7 +285,7 @@ public class MusicPlayer : IWorldObject
 		{
 			zoneName = "ITAN";
 		}
-		else if (restartingRoom)
+		else if (restartingRoom || triggeredObject.Target == null)
 		{
 			zoneName = triggeredObject.RoomID.Data.Floor.Zone.Name;
 		}
@@ -295,7 +295,7 @@ public class MusicPlayer : IWorldObject
 		}
 
         int floor = 0;
-        if (restartingRoom)
+        if (restartingRoom || triggeredObject.Target == null)
         {
             floor = triggeredObject.RoomID.Data.Floor.Index;
         }
@@ -305,7 +305,7 @@ public class MusicPlayer : IWorldObject
         }
 
         Point roomIndex;
-        if (restartingRoom)
+        if (restartingRoom || triggeredObject.Target == null)
         {
             roomIndex = triggeredObject.RoomID.Data.Index;
         }

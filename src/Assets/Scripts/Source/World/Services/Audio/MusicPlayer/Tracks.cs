@@ -391,6 +391,11 @@ namespace Tracks
                 this.Source.Play();
                 Source.timeSamples = this.StartAtSample;
             }
+            else if (this.Timeout > 0)
+            {
+                // Taken up again while fading out: End stopped the timeout
+                timeoutCoroutine = Services.CoroutineManager.StartCoroutine(TimeoutCheck(), null, CoroutineLayer.Music);
+            }
 
             // Go through the fade in process
             state = State.FadeIn;
