@@ -1,6 +1,6 @@
 // Stand-in for GooglePlayGames.PlayGamesPlatform (Google Play Games plugin): a local sign-in with no network, which succeeds when the
 // run says the player signs in (Social.PlayerSignsIn); scores, achievements and UI requests are kept in Reported, saved games in
-// memory, and each call answers through its callback.
+// memory (a commit closes the opened saved game, as the plugin's does), and each call answers through its callback.
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -167,7 +167,7 @@ namespace GooglePlayGames
 				IsOpen = isOpen;
 			}
 
-			public bool IsOpen { get; private set; }
+			public bool IsOpen { get; set; }
 
 			public string Filename { get; private set; }
 
@@ -227,6 +227,8 @@ namespace GooglePlayGames
 					return;
 				}
 				_data[metadata.Filename] = (byte[])updatedBinaryData.Clone();
+				// A commit closes the saved game: the next commit needs it opened again.
+				((Metadata)metadata).IsOpen = false;
 				if (updateForMetadata.UpdatedDescription != null)
 				{
 					_descriptions[metadata.Filename] = updateForMetadata.UpdatedDescription;

@@ -120,7 +120,8 @@ public class MemoryReflection
         while (objectsToVisit.Count > 0)
         {
             object curObject = objectsToVisit.Dequeue();
-            visitedObjects.Add(curObject);
+            if (!visitedObjects.Add(curObject))
+                continue;
             
             var curObjectType = curObject.GetType();
 

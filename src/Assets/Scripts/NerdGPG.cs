@@ -188,7 +188,7 @@ public class NerdGPG : MonoBehaviour
 
 	void loadGameMetadata(Action onDone)
 	{
-		if(savedGame != null)
+		if(savedGame != null && savedGame.IsOpen)
 		{
 			if(onDone != null)
 				onDone();

@@ -78,12 +78,12 @@ public class AnimationManager : MonoBehaviour, IUpdatable {
             throw new System.Exception("sprite " + map._spriteRes + " is null");
           }
           loadedResources.Add(map._spriteRes, resource);
+        }
 
-          // It's a tileset
-          if (_animationMap.IsTileset(name, currentTileset)) {
-            if (!tilesetSprites.ContainsKey(name)) {
-              tilesetSprites.Add(name, resource);
-            }
+        // It's a tileset
+        if (_animationMap.IsTileset(name, currentTileset)) {
+          if (!tilesetSprites.ContainsKey(name)) {
+            tilesetSprites.Add(name, resource);
           }
         }
 

@@ -287,6 +287,25 @@ namespace Game.Tests
 			PauseMenuController.Hide();
 		}
 
+		// Reset Room closes the pause menu as Resume does: Escape then opens it again.
+		[Fact]
+		public void AfterResetRoomEscapeOpensThePauseMenuAgain()
+		{
+			Start("World");
+			Press("Escape");
+			for (int i = 0; i < 4; i++)
+				Press("DownArrow");
+			Press("MenuAccept");
+			Assert.False(PauseMenuController.IsShowing);
+			Frames(70);
+
+			Press("Escape");
+			Assert.True(PauseMenuController.IsShowing);
+			Press("Escape");
+			Assert.False(PauseMenuController.IsShowing);
+			Assert.Empty(Exceptions);
+		}
+
 		// Escape runs the newest back action only: in play it opens the pause menu, then it leaves the control help, the
 		// options layer and at last the pause menu, one at a time.
 		[Fact]

@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using GooglePlayGames;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
 using Xunit;
 
@@ -117,6 +119,22 @@ namespace Game.Tests
 			GameCenterLoggerInner.CheckLogin(() => calls.Add("done 3"), () => calls.Add("fail 3"));
 
 			Assert.Equal(new[] { answer + 0, answer + 1, answer + 2, answer + 3 }, calls);
+		}
+
+		// Each save to Google Play's cloud is kept: a commit closes the saved game, and the next save opens it again.
+		[Fact]
+		public void EverySaveToTheCloudIsCommitted()
+		{
+			EngineHost.Platform = RuntimePlatform.Android;
+			Social.PlayerSignsIn = true;
+			NerdGPG.Instance.saveToCloud(new byte[] { 1 });
+			NerdGPG.Instance.saveToCloud(new byte[] { 2 });
+
+			byte[] saved = null;
+			ISavedGameClient client = PlayGamesPlatform.Instance.SavedGame;
+			client.OpenWithAutomaticConflictResolution("ccn", DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime,
+				(status, game) => client.ReadBinaryData(game, (read, data) => saved = data));
+			Assert.Equal(new byte[] { 2 }, saved);
 		}
 
 		private static int FreePort()

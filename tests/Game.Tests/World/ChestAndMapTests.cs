@@ -92,6 +92,22 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// Back (Escape) ends the info screen as Attack does; the Attack after it ends nothing more: one paper piece.
+		[Fact]
+		public void BackOnTheInfoScreenEndsItOnce()
+		{
+			WorldHarness.StartAt(0, 4, 25, 73);
+			Open();
+			Hold(3, "Escape");
+			Assert.Null(Shown("Info Text"));
+			Close();
+			Frames(160);
+
+			Assert.Equal(1, Profile.PaperPieces);
+			Assert.Equal(Input.Layer.World, Input.Manager.CurrentLayer);
+			Assert.Empty(Exceptions);
+		}
+
 		// Walked into from the side it stays shut; opened, it stays open and gives nothing more.
 		[Fact]
 		public void AChestOpensOnlyFromBelowAndOnlyOnce()

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Core;
@@ -76,6 +77,25 @@ namespace Game.Tests
 			Assert.Equal(new[] { new Vector3(-16, 2, 3), new Vector3(-13, 5, 6), new Vector3(-10, 8, 9) }, mesh.vertices);
 			Assert.Equal(new[] { new Vector2(1, 0) }, mesh.uv);
 			Assert.Equal(new[] { 2, 0, 1 }, mesh.triangles);
+		}
+
+		// An OBJ writes its numbers with a decimal point, also on a device whose language writes a comma.
+		[Fact]
+		public void ImportObjReadsDecimalPointsWhateverTheDevicesLanguage()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Mesh mesh = Import("v 17.5 0.25 -1.5\nv 18 1 0\nv 18 0 0\nvt 0.5 0.75\nf 1 2 3\n");
+
+				Assert.Equal(new[] { new Vector3(0.5f, 0.25f, -1.5f), new Vector3(1, 1, 0), new Vector3(1, 0, 0) }, mesh.vertices);
+				Assert.Equal(new[] { new Vector2(0.5f, 0.75f) }, mesh.uv);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Core;
 using Core.Animation;
 using UnityEngine;
@@ -124,6 +126,27 @@ namespace Game.Tests
 			Services.World.RestartRoom(true);
 			Frames(60);
 			Assert.Equal(0f, overlay.Multiplier);
+		}
+
+		// Two tileset animations of one sprite (Grass in tileset 0, Decoration in 1): in a zone of tileset 1 both make Decoration.
+		[Fact]
+		public void TilesetAnimationsThatShareASpriteBothFollowTheTileset()
+		{
+			WorldHarness.Start();
+			AnimationMap map = (AnimationMap)typeof(AnimationManager).GetField("_animationMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Services.AnimationManager);
+			List<AnimationMap.TableEntry> table = (List<AnimationMap.TableEntry>)typeof(AnimationMap).GetField("table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(map);
+			string[] names = { "Bush", "Flower" };
+			foreach (string name in names)
+			{
+				table.Add(new AnimationMap.TableEntry { _name = name, _spriteRes = "Grass", _isTileset = true, _tileset = 0 });
+				table.Add(new AnimationMap.TableEntry { _name = name, _spriteRes = "Decoration", _isTileset = true, _tileset = 1 });
+			}
+			Transform container = new GameObject("Container").transform;
+			Func<string, string> make = name => ((SpriteResource)Services.AnimationManager.CreateAnimation(name, container).PackedSprite.myResource).SpriteName;
+			Assert.Equal(new[] { "Grass", "Grass" }, names.Select(make).ToArray());
+
+			WorldHarness.Enter("CAVE", 0, 0, 0, 25, 20);
+			Assert.Equal(new[] { "Decoration", "Decoration" }, names.Select(make).ToArray());
 		}
 
 		// A 9 x 9 light map of an unlit room, with a white light of that radius at that tile.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 using UnityEngine;
@@ -28,7 +29,7 @@ public class Importer
 				if (line.StartsWith("v ")) 
 				{
 					var s = line.Split(' ');
-					verts[n++] = new Vector3 (float.Parse (s[1]) - (17), float.Parse (s[2]), float.Parse (s[3]));
+					verts[n++] = new Vector3 (float.Parse (s[1], CultureInfo.InvariantCulture) - (17), float.Parse (s[2], CultureInfo.InvariantCulture), float.Parse (s[3], CultureInfo.InvariantCulture));
 				}
 			}
 			
@@ -39,7 +40,7 @@ public class Importer
 				if (line.StartsWith("vt ")) 
 				{
 					var s = line.Split(' ');
-					uvs[n++] = new Vector2(float.Parse(s[1]), float.Parse(s[2]));
+					uvs[n++] = new Vector2(float.Parse(s[1], CultureInfo.InvariantCulture), float.Parse(s[2], CultureInfo.InvariantCulture));
 				}
 			}
 

@@ -182,6 +182,8 @@ public class PauseMenuController : MonoBehaviour
 
 		Services.HUD.HideCoinPause();
 		
+		BackButton.PopBackAction(instance.OnBack);
+		
 		Services.CoroutineManager.StartCoroutine(instance.ResetSoon());
 	}
 

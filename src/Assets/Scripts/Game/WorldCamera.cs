@@ -349,14 +349,14 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 	{
 		Vector2 startPosition = Position2D.FromVector3(transform.position);
 
-		for (float t = 0; t < 1; t += Constants.Elapsed)
+		for (float t = 0; t < time; t += Constants.Elapsed)
 		{
 			Vector2 playerPosition = CalculateCameraPosition(
 				player.Position + Constants.Camera.PlayerFollowOffset, 
 				Services.World.ActiveRoomID);
 
 			SetPosition(Misc.SmoothStep(startPosition, 
-				playerPosition, t / 1), Services.World.ActiveRoomID);
+				playerPosition, t / time), Services.World.ActiveRoomID);
 
 			if ((startPosition - playerPosition).magnitude < 0.05f)
 				break;

@@ -174,6 +174,10 @@ namespace Input
 				mouseCancelled = false;
 				pressLayer = CurrentLayer;
 				SendMouse(MouseMode.Left, pointer, pressLayer);
+				if (up && !held)
+				{
+					SendMouse(MouseMode.LeftUp, pointer, pressLayer);
+				}
 			}
 			else if (held && mouseHeld)
 			{

@@ -119,7 +119,7 @@ public class HUDCamera : MonoBehaviour, Core.IUpdatable
                 TimeSpan time = TimeSpan.FromSeconds(inSec);
                 if (time.Days > 0)
                 {
-                    _timeDisplayer.text = "23:59:99";
+                    _timeDisplayer.text = "23:59:59";
                 }
                 else
                 {
@@ -139,6 +139,7 @@ public class HUDCamera : MonoBehaviour, Core.IUpdatable
         if (RenderTexture != null)
         {
             RenderTexture.Release();
+            Destroy(RenderTexture);
         }
         RenderTexture = new RenderTexture(width, height, 24);
 

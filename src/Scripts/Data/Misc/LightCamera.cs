@@ -49,6 +49,11 @@ public class LightCamera : MonoBehaviour, IUpdatable
     private void AspectRatioChanged(HUDCamera obj)
     {
         GetComponent<Camera>().aspect = _hudCamera.CameraAspectRatio;
+        if (GetComponent<Camera>().targetTexture != null)
+        {
+            GetComponent<Camera>().targetTexture.Release();
+            Destroy(GetComponent<Camera>().targetTexture);
+        }
         GetComponent<Camera>().targetTexture = new RenderTexture(_hudCamera.RenderTexture.width, _hudCamera.RenderTexture.height,
             _hudCamera.RenderTexture.depth, _hudCamera.RenderTexture.format);
         GetComponent<Camera>().targetTexture.wrapMode = TextureWrapMode.Clamp;

@@ -403,6 +403,9 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
         Destroy(_leftSprite.GetComponent<Renderer>().material);
         Destroy(_rightSprite.GetComponent<Renderer>().material);
         Destroy(_textBackground.GetComponent<Renderer>().material);
+        Destroy(_leftBackSprite.GetComponent<Renderer>().material);
+        Destroy(_rightBackSprite.GetComponent<Renderer>().material);
+        Destroy(_pointer.GetComponent<Renderer>().material);
 
         Destroy(_faderObject.gameObject);
         Destroy(_leftSprite.gameObject);

@@ -121,7 +121,7 @@ public class SpriteAnimation : IAnimatedObject
     public bool IsDone { get; private set; }
     public bool Paused
     {
-        get { return sprite.IsAnimating(); }
+        get { return !sprite.IsAnimating(); }
         set
         {
             if (value)

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Security.Policy;
 using Core;
 using Core.Utility;
+using Coroutines;
 
 
 public class InfoScreen : MonoBehaviour
@@ -260,7 +261,6 @@ public class InfoScreen : MonoBehaviour
             this._cardInfoScreen.Activate(Services.CardHolder, Services.CardHolder.GetCardForIndex(chest.CardIndex), null, null);
         }
 
-        this.showCoroutine = null;
         while (true)
         {
             if (UnityEngine.Input.GetAxisRaw("Attack") > 0 || UnityEngine.Input.GetMouseButton(0))
@@ -279,6 +279,7 @@ public class InfoScreen : MonoBehaviour
     public void End()
     {
         BackButton.PopBackAction(this.End);
+        this.showCoroutine.Stop();
         Services.Player.EndGainItemAnimation();
         if (this.isPaper)
         {
