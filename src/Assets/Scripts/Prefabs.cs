@@ -406,11 +406,11 @@ public static class Prefabs
 		return box;
 	}
 
-	// The old man stands in the middle of his tile, and his body with him; it stops Ittle.
+	// The old man stands in the middle of his tile, and his body and hurt box with him; the body stops Ittle.
 	private static RectCollider OldManBody(GameObject oldMan)
 	{
 		RectCollider body = oldMan.GetComponent<Character>().Collider;
-		body.transform.localPosition = new Vector3(-0.5f, 0.5f, 0f);
+		body.transform.localPosition = oldMan.transform.Find("Hurt Box").localPosition = new Vector3(-0.5f, 0.5f, 0f);
 		body.CollisionTags |= CollisionTags.Block;
 		return body;
 	}

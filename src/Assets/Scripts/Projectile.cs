@@ -117,7 +117,7 @@ public abstract class Projectile : MonoBehaviour, IUpdatable, IRoomObjectTransit
 
 		foreach (RectCollider other in collidedAgainst)
 		{
-			if ((other.CollisionTags & CollisionTags.PlayerWeapon) != 0 && other.Tag is MeleeWeapon)
+			if (other != reflectedBy && (other.CollisionTags & CollisionTags.PlayerWeapon) != 0 && other.Tag is MeleeWeapon)
 			{
 				reflectedBy = other;
 				Reflect();

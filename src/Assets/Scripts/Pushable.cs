@@ -114,6 +114,9 @@ public class Pushable : MonoBehaviour
     public void ForceStop()
     {
         Stop();
+        //Let the move see the stop and end as a stop does (StoppedCallback, plate tag back) before it is killed.
+        if (moveCoroutine != null)
+            moveCoroutine.Step();
         moveCoroutine.Stop();
         moveCoroutine = null;
     }
@@ -123,13 +126,17 @@ public class Pushable : MonoBehaviour
         if (Services.World.GetTileTypeAt(currentTile) == TileType.Hole || IsMoving || direction == Direction.None)
             return;
         //Move to the new tile.
+        stop = false;
         moveCoroutine = Services.CoroutineManager.StartCoroutine(Move(direction));
     }
 
     IEnumerator Move(Direction direction)
     {
         if (IsBeeingRemoved || stop)
+        {
+            moveCoroutine = null;
             yield break;
+        }
         if(data.PushesDownPlates)
             Collider.CollisionTags &= ~CollisionTags.Plate;
         //We should move
@@ -311,6 +318,8 @@ public class Pushable : MonoBehaviour
         Reserver.Position = Utility.Position.ToWorldPosition(currentTile) + colliderOffset;
         Reserver.Unregister();
         bool wasMoving = IsMoving;
+        if (!IsFrozen)
+            ForceStop();
         moveCoroutine.Stop();
         moveCoroutine = null;
         if (wasMoving && IsFrozen)

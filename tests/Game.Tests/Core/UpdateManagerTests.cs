@@ -56,6 +56,21 @@ namespace Game.Tests
 			}, log);
 		}
 
+		// Removed by another's Initialize in the same start batch before its own Initialize ran, it is not cleaned up.
+		[Fact]
+		public void RemovingWhatIsStillWaitingInTheStartBatchDoesNotCleanItUp()
+		{
+			Probe a = new Probe("a", log, startOrder: 1);
+			Probe b = new Probe("b", log, startOrder: 2);
+			a.OnInitialize = () => UpdateManager.Remove(b);
+			UpdateManager.Add(a);
+			UpdateManager.Add(b);
+
+			Harness.Frames();
+
+			Assert.Equal(new[] { "init a", "tick a", "late a" }, log);
+		}
+
 		[Fact]
 		public void APausedLayerDoesNotTickUntilItRunsAgain()
 		{
@@ -90,8 +105,9 @@ namespace Game.Tests
 			public int UpdateOrder { get; }
 			public int StartOrder { get; }
 			public Action OnTick { get; set; }
+			public Action OnInitialize { get; set; }
 
-			public void Initialize() { log.Add("init " + name); }
+			public void Initialize() { log.Add("init " + name); OnInitialize?.Invoke(); }
 			public void Tick() { log.Add("tick " + name); OnTick?.Invoke(); }
 			public void LateTick() { log.Add("late " + name); }
 			public void Cleanup() { log.Add("cleanup " + name); }

@@ -126,6 +126,62 @@ namespace Game.Tests
 			Assert.Empty(Exceptions);
 		}
 
+		// The portal block dropped at 76,58 rises once Ittle steps off it; pushed right and frozen by the ice wand's shot as
+		// it slides, it slides on to the wall (x 84) and stops there, ready to teleport to.
+		[Fact]
+		public void APortalBlockFrozenMidSlideSlidesOnToTheWallAndStops()
+		{
+			WorldHarness.UnlockTools();
+			Hold(1, "PortalBlock");
+			Frames(20);
+			TeleportTarget block = Ittle.ActiveTeleportTarget;
+			Hold(40, "LeftArrow");
+			Frames(20);
+			Until(() => !block.CanTeleport, 90, "RightArrow");
+			Hold(1, "IceWand");
+
+			Until(() => block.IsFrozen && block.CanTeleport, 300);
+			Assert.Equal(new Vector2(83, 58), block.Position);
+			Assert.Empty(Exceptions);
+		}
+
+		// Ittle dies within the portal block's placement delay: no block is placed.
+		[Fact]
+		public void IttleDyingAsSheDropsAPortalBlockDropsNone()
+		{
+			WorldHarness.UnlockTools();
+			Ittle.SetHealth(1);
+			Hold(1, "PortalBlock");
+			Harness.Box(76, 58, 1, 1, CollisionTags.Spikes);
+			Frames(30);
+
+			Assert.True(Ittle.IsDying);
+			Assert.Null(Ittle.ActiveTeleportTarget);
+			Assert.Empty(All<TeleportTarget>());
+			Assert.Empty(Exceptions);
+		}
+
+		// DeerJenny's ball sent back by the stick just in front of a boss (a character tagged Boss) hits the boss at once,
+		// though it still touches the stick, and is not sent back again and again while the swing lasts.
+		[Fact]
+		public void ABallSentBackRightInFrontOfTheBossHitsIt()
+		{
+			Character boss = Harness.Character(new Vector2(78f, 57.5f), new Core.ConstantTypes.Character { StartingHealth = 3 });
+			boss.Collider.ChangeTags(CollisionTags.Boss, CollisionTags.None);
+			DeerJenny jenny = Prefabs.RoomObjects().OfType<DeerJenny>().First();
+			var prefab = typeof(DeerJenny).GetField("_magicBulletPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			DeerJennyMagicBall ball = Object.Instantiate((DeerJennyMagicBall)prefab.GetValue(jenny));
+			Hold(1, "RightArrow");
+			ball.Fire(Direction.Left, new Vector2(81f, 58f));
+			Until(() => ball.Collider.Position.x < 77.45f, 80);
+			Hold(1, "Attack");
+			Frames(10);
+
+			Assert.Equal(2, boss.Health);
+			Assert.Equal(4, Ittle.Health);
+			Assert.Empty(Exceptions);
+		}
+
 		[Fact]
 		public void SpikesHurtIttleThrowHerBackAndSheIsInvincibleForAWhile()
 		{

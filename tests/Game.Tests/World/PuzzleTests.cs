@@ -95,6 +95,39 @@ namespace Game.Tests
 			Assert.Equal(new Point(59, 57), Tile(Objects<PushBlock>().First()));
 		}
 
+		// A block stopped (as melting stops it) while it rests is pushed later as any other.
+		[Fact]
+		public void AStoppedBlockIsPushedLater()
+		{
+			WorldHarness.Enter(2, 3, 59, 55);
+			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(59, 57));
+			block.GetComponent<Pushable>().Stop();
+
+			Until(() => Group.IsAllTriggersOn, 120, "DownArrow");
+			Frames(30);
+			Assert.False(block.GetComponent<Pushable>().IsMoving);
+			Assert.Equal(new Point(59, 58), Tile(block));
+		}
+
+		// Leaving the room stops a block mid-push at once (ExitTransitionBegin): its push ends as a stop does, and the
+		// block presses pads again.
+		[Fact]
+		public void ABlockForceStoppedMidPushEndsItsPush()
+		{
+			WorldHarness.Enter(2, 3, 59, 55);
+			PushBlock block = Objects<PushBlock>().Single(b => Tile(b) == new Point(59, 57));
+			Pushable pushable = block.GetComponent<Pushable>();
+			Until(() => pushable.IsMoving, 60, "DownArrow");
+			Frames(3);
+			Assert.Equal(CollisionTags.None, pushable.Collider.CollisionTags & CollisionTags.Plate);
+
+			block.ExitTransitionBegin();
+
+			Assert.False(pushable.IsMoving);
+			Assert.NotEqual(CollisionTags.None, pushable.Collider.CollisionTags & CollisionTags.Plate);
+			Assert.Empty(Exceptions);
+		}
+
 		[Fact]
 		public void TheSolvedGroupIsKeptAcrossASave()
 		{

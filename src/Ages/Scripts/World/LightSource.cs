@@ -27,7 +27,7 @@ public class LightSource : UL.MonoBehaviour
     [UL.SerializeField]
     private float _intensity = 1.0f;
     [UL.SerializeField]
-    private UC _color = new UL.Color32(1, 1, 1, 1);
+    private UC _color = new UL.Color(1, 1, 1, 1);
     [UL.SerializeField]
     private int _x;
     [UL.SerializeField]

@@ -82,9 +82,11 @@ namespace Core
 			if (updatable == null || !entries.TryGetValue(updatable, out entry))
 				return;
 
+			// Only what was initialized is cleaned up: one still waiting in this frame's start batch was not.
+			bool initialized = running.Contains(entry);
 			Drop(entry);
 
-			if (!pending.Remove(entry))
+			if (!pending.Remove(entry) && initialized)
 				updatable.Cleanup();
 		}
 

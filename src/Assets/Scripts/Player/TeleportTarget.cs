@@ -195,8 +195,13 @@ public class TeleportTarget : MonoBehaviour, IUpdatable, IRoomObjectTransitions
         }
         if (IsFrozen)
         {
-            icePushLoopSound.Stop();
-            GameObject.Destroy(icePushLoopSound.gameObject);
+            //Pushed before it froze, it has no loop sound.
+            if (icePushLoopSound != null)
+            {
+                icePushLoopSound.Stop();
+                GameObject.Destroy(icePushLoopSound.gameObject);
+                icePushLoopSound = null;
+            }
             Services.AudioManager.PlayOneShot(_iceBlockStopSounds, transform.position, AudioManager.AudioLayer.World);
         }
     }

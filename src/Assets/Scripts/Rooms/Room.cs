@@ -270,8 +270,6 @@ public class Room : PrefabListItem, IRoom
                     }
                 }
 
-                generatedContent.AddComponent<WallContainer>();
-
                 List<Vector2> points = new List<Vector2>();
 
                 index = 0;
@@ -304,6 +302,8 @@ public class Room : PrefabListItem, IRoom
                 }
             }
         }
+
+        generatedContent.AddComponent<WallContainer>();
 
         nextObjectToLoad = 0;
     }

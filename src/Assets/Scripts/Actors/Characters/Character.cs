@@ -217,7 +217,7 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable {
 	}
 
 	public Vector2 GetFeetPosition() {
-        if (isTileBased)
+        if (!isTileBased)
             return Position + FeetOffset + new Vector2(0, 1f / 96);
 
 		return Position + FeetOffset;

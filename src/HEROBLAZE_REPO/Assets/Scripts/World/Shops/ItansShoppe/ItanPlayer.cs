@@ -235,7 +235,7 @@ public class ItanPlayer: MonoBehaviour
         }
         else if((currentAnimation!="IdleRight")&&(currentAnimation!="IdleLeft"))
         {
-            sprite.Play("Idle");
+            sprite.Play(currentAnimation=(currentAnimation=="Left") ? "IdleLeft" : "IdleRight");
         }
     }
 

@@ -1,5 +1,6 @@
 using Core;
 using Core.Utility;
+using Coroutines;
 using UnityEngine;
 
 public class TeleportWandTarget : Tool
@@ -17,11 +18,18 @@ public class TeleportWandTarget : Tool
 
     private Player Player                           {get { return Services.Player; } }
 
+    private ICoroutineID placingCoroutine;
+
     protected override void BeginUsing(Direction toolDirection)
     {
          base.BeginUsing(toolDirection);
 
-        Services.CoroutineManager.StartCoroutine(Using());
+        placingCoroutine = Services.CoroutineManager.StartCoroutine(Using());
+    }
+
+    protected override void Aborted()
+    {
+        placingCoroutine.Stop();
     }
 
     protected override System.Collections.IEnumerator GetUsingCoroutine(Direction toolDirection)
