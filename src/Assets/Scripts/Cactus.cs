@@ -6,32 +6,32 @@ using World.Interfaces;
 
 
 
-using UL = UnityEngine;
+using UnityEngine;
 
-using MTH = Core.Utility.Misc;
+using Core.Utility;
 
-using IEnumerator = System.Collections.IEnumerator;
+using System.Collections;
 using ConstantTypes = Core.ConstantTypes;
 
 public class Cactus : Enemy
 {
     #region Variables
 
-    [UL.SerializeField]
+    [SerializeField]
     private ConstantTypes.Enemies.Cactus _constants;
-    [UL.SerializeField]
+    [SerializeField]
     private Thorn _thornPrefab;
 
-    [UL.SerializeField]
-    private UL.AudioSource[] _shootingSounds;
-    [UL.SerializeField]
-    private UL.AudioSource[] _movementSounds;
-    [UL.SerializeField]
-    private UL.AudioSource _wakeupSound;
+    [SerializeField]
+    private AudioSource[] _shootingSounds;
+    [SerializeField]
+    private AudioSource[] _movementSounds;
+    [SerializeField]
+    private AudioSource _wakeupSound;
 
-    [UL.SerializeField]
+    [SerializeField]
     private ObjectType _realType = ObjectType.BossEnemy3_MiniBoss;
-    [UL.SerializeField]
+    [SerializeField]
     private string _spriteAnim = "Cactus";
 
     private ICoroutineID moveCoroutine;
@@ -45,8 +45,8 @@ public class Cactus : Enemy
     private float spriteStartY;
     private float spritePeakY;
 
-    private UL.Vector3 shadowStartScale;
-    private UL.Vector3 shadowFloorScale;
+    private Vector3 shadowStartScale;
+    private Vector3 shadowFloorScale;
 
     private int prevFrame = -1;
 
@@ -54,7 +54,7 @@ public class Cactus : Enemy
     private string currentAnimation;
 
     private Timer jumpTimer;
-    private UL.Vector2 originalSpriteLocalPosition;
+    private Vector2 originalSpriteLocalPosition;
 
     #endregion
 
@@ -151,8 +151,8 @@ public class Cactus : Enemy
         // Wait for Link to move near us, then wake up
         while (!wakeUp)
         {
-            UL.Vector2 D = Services.Player.Character.FeetPosition - Character.FeetPosition;
-            if (D.sqrMagnitude < wakeUpDist2) { wakeUp = true; }
+            Vector2 toPlayer = Services.Player.Character.FeetPosition - Character.FeetPosition;
+            if (toPlayer.sqrMagnitude < wakeUpDist2) { wakeUp = true; }
             yield return null;
         }
 
@@ -162,11 +162,11 @@ public class Cactus : Enemy
         // Wait until we've woken up completely
         while (!sprite.IsDone) { yield return null; }
 
-        UL.Vector2 moveDir = UL.Vector2.zero;
+        Vector2 moveDir = Vector2.zero;
         while (true)
         {
             // First, get a (pseudo) random time to walk for this iteration
-            float moveTimeMax = moveTime = UL.Random.Range(_constants.MinWalkTime, _constants.MaxWalkTime);
+            float moveTimeMax = moveTime = Random.Range(_constants.MinWalkTime, _constants.MaxWalkTime);
 
             // Get the initial direction to move
             moveDir = (Services.Player.Character.FeetPosition - Character.FeetPosition).normalized;
@@ -184,26 +184,26 @@ public class Cactus : Enemy
                 float moveFraction = moveTime / moveTimeMax;
 
                 // Arc our way towards Link over time
-                UL.Vector2 wantDir = (Services.Player.Character.FeetPosition - Character.FeetPosition).normalized;
+                Vector2 wantDir = (Services.Player.Character.FeetPosition - Character.FeetPosition).normalized;
 
                 // Since our direction and target direction are both normalized, the cross product (difAngle) will give a good representation of angle deviation
-                float curAngle = UL.Mathf.Atan2(moveDir.y, moveDir.x);
-                float difAngle = UL.Mathf.Atan2(moveDir.x * wantDir.y - moveDir.y * wantDir.x, moveDir.x * wantDir.x + moveDir.y * wantDir.y);
+                float curAngle = Mathf.Atan2(moveDir.y, moveDir.x);
+                float difAngle = Mathf.Atan2(moveDir.x * wantDir.y - moveDir.y * wantDir.x, moveDir.x * wantDir.x + moveDir.y * wantDir.y);
 
                 // We want to turn quicker when we just launched
                 curAngle += (difAngle > 0 ? _constants.TurnSpeed : -_constants.TurnSpeed) * Constants.Elapsed * (1 - moveFraction);
 
                 // Get the current dir and move us along it
-                moveDir = new UL.Vector2(UL.Mathf.Cos(curAngle), UL.Mathf.Sin(curAngle));
+                moveDir = new Vector2(Mathf.Cos(curAngle), Mathf.Sin(curAngle));
                 if (jumpVelocity > 0)
                 {
-                    CollisionTags iskey = Character.Collider.CollidesWithTags;
+                    CollisionTags oldTags = Character.Collider.CollidesWithTags;
                     if (Services.Player.Character.IsInvincible)
                     {
                         Character.Collider.CollidesWithTags &= ~CollisionTags.Player;
                     }
-                    Character.Move(moveDir, MTH.SmoothStep(_constants.MoveSpeed, (_constants.MoveSpeed + 2.25f) * 2.2f, moveFraction));
-                    Character.Collider.CollidesWithTags = iskey;
+                    Character.Move(moveDir, Misc.SmoothStep(_constants.MoveSpeed, (_constants.MoveSpeed + 2.25f) * 2.2f, moveFraction));
+                    Character.Collider.CollidesWithTags = oldTags;
 
                 }
 
@@ -285,8 +285,8 @@ public class Cactus : Enemy
         }
 
         // Move our sprite and shadow up and down as we jump
-        UL.Vector3 spriteLocalPos = sprite.Transform.localPosition;
-        UL.Vector3 shadowScale = Character.ShadowSprite.Transform.localScale;
+        Vector3 spriteLocalPos = sprite.Transform.localPosition;
+        Vector3 shadowScale = Character.ShadowSprite.Transform.localScale;
 
         if (jumpVelocity == 0)
         {
@@ -295,8 +295,8 @@ public class Cactus : Enemy
         }
         else
         {
-            spriteLocalPos.y = MTH.LinearStep(spriteStartY, spritePeakY, jumpVelocity);
-            shadowScale = MTH.LinearStep(shadowFloorScale, shadowStartScale, 1 - jumpVelocity);
+            spriteLocalPos.y = Misc.LinearStep(spriteStartY, spritePeakY, jumpVelocity);
+            shadowScale = Misc.LinearStep(shadowFloorScale, shadowStartScale, 1 - jumpVelocity);
         }
 
         sprite.Transform.localPosition = spriteLocalPos;
@@ -310,9 +310,9 @@ public class Cactus : Enemy
         int num = 8;
         for (int i = 0; i < num; i++)
         {
-            Thorn thorn = UL.Object.Instantiate(_thornPrefab);
-            float rad = 2 * UL.Mathf.PI * i / (float)num;
-            UL.Vector2 dir = new UL.Vector2((float)System.Math.Cos(rad), (float)System.Math.Sin(rad));
+            Thorn thorn = Object.Instantiate(_thornPrefab);
+            float rad = 2 * Mathf.PI * i / num;
+            Vector2 dir = new Vector2((float)System.Math.Cos(rad), (float)System.Math.Sin(rad));
             thorn.Fire(dir, Character.Collider.Center);
         }
     }
@@ -333,13 +333,13 @@ public class Cactus : Enemy
         // If we should knock Link back, do so and make sure we're woken up
         if ((self.CollisionTags & CollisionTags.Enemy) != 0 && (other.CollisionTags & CollisionTags.Player) != 0)
         {
-            UL.Vector2 knockKnack = (other.Center - self.Center).normalized * _constants.KnockBackForce;
-            Services.Player.Character.TakeDamage(_constants.Damage, knockKnack, DamageType.Bump);
+            Vector2 knockBack = (other.Center - self.Center).normalized * _constants.KnockBackForce;
+            Services.Player.Character.TakeDamage(_constants.Damage, knockBack, DamageType.Bump);
             wakeUp = true;
         }
     }
 
-    protected override void OnTakeDamage(int damage, UL.Vector2 knockForce, DamageType damageType)
+    protected override void OnTakeDamage(int damage, Vector2 knockForce, DamageType damageType)
     {
         base.OnTakeDamage(damage, knockForce, damageType);
 
@@ -367,7 +367,7 @@ public class Cactus : Enemy
         Character.Collider.CollisionTags &= ~CollisionTags.Enemy;
     }
 
-    protected override void OnFreezeShake(UL.Vector2 vector)
+    protected override void OnFreezeShake(Vector2 vector)
     {
         base.OnFreezeShake(vector);
 

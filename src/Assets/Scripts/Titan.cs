@@ -8,7 +8,6 @@ using World.Interfaces;
 using ConstantTypes = Core.ConstantTypes;
 using Utility = Core.Utility;
 
-using TileType = World.TileType;
 using Coroutines;
 
 public class Titan : Enemy, IBlockableEnemy

@@ -4,14 +4,12 @@ using Core.Collision;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Collider = Core.Collision.RectCollider;
-using Point = Core.Point;
 
 public class Pancake : Enemy
 {
     #region Editor Variables
     [SerializeField]
-    private Collider _reserver;
+    private RectCollider _reserver;
     [SerializeField]
     private AudioSource[] _eatBombSounds;
     [SerializeField]
@@ -54,7 +52,7 @@ public class Pancake : Enemy
 
     private SpriteAnimation sprite;
 
-    private List<Collider> bombs = new List<Collider>(1);
+    private List<RectCollider> bombs = new List<RectCollider>(1);
 
     private bool hasBeenFrozen;
     #endregion
@@ -280,7 +278,7 @@ public class Pancake : Enemy
         sprite.GameObject.transform.localPosition = originalSpriteLocalPosition + vector;
     }
 
-    protected override void OnBodyCollision(Collider self, Collider other)
+    protected override void OnBodyCollision(RectCollider self, RectCollider other)
     {
         base.OnBodyCollision(self, other);
         if ((other.CollisionTags & CollisionTags.PlayerWeapon) != 0 && other.transform.parent.GetComponent<Bomb>() != null)

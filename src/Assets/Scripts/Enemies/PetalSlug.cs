@@ -1,12 +1,9 @@
-using Collider = Core.Collision.RectCollider;
-
 using Core;
 using Core.Collision;
 using Coroutines;
 using System;
 using System.Collections;
 using UnityEngine;
-using Point = Core.Point;
 
 public class PetalSlug : Enemy, IBlockableEnemy
 {
@@ -229,7 +226,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
         base.Launch();
     }
 
-    protected override void OnBodyCollision(Collider self, Collider other)
+    protected override void OnBodyCollision(RectCollider self, RectCollider other)
     {
         base.OnBodyCollision(self, other);
         if ((self.CollisionTags & CollisionTags.Enemy) != 0 && (other.CollisionTags & CollisionTags.Player) != 0)
