@@ -118,9 +118,9 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 	{
 		Services.AudioManager.PlayOneShot(_spawnDespawnSmokeSounds, transform.position, AudioManager.AudioLayer.World);
 
-		Transform t = Services.ParticleSystemManager.CreateParticleSystem("EnemySpawn");
-		t.localPosition = transform.position + (Vector3)Data.DeathEffectOffset;
-		Destroy(t.gameObject, 2.0f);
+		Transform smoke = Services.ParticleSystemManager.CreateParticleSystem("EnemySpawn");
+		smoke.localPosition = transform.position + (Vector3)Data.DeathEffectOffset;
+		Destroy(smoke.gameObject, 2.0f);
 
 		yield return Core.Utility.Coroutines.WaitForTime(Data.SpawnDelay);
 
@@ -143,9 +143,9 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 
 		if (IsAlive)
 		{
-			Transform t = Services.ParticleSystemManager.CreateParticleSystem("EnemySpawn");
-			t.localPosition = transform.position + (Vector3)Data.DeathEffectOffset;
-			Destroy(t.gameObject, 2.0f);
+			Transform smoke = Services.ParticleSystemManager.CreateParticleSystem("EnemySpawn");
+			smoke.localPosition = transform.position + (Vector3)Data.DeathEffectOffset;
+			Destroy(smoke.gameObject, 2.0f);
 
 			Character.ShadowSprite.Alpha = 0f;
 			Services.AudioManager.PlayOneShot(_spawnDespawnSmokeSounds, transform.position, AudioManager.AudioLayer.World);
@@ -327,8 +327,8 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 		{
 			if (IsFrozen)
 			{
-				MeleeWeapon w = other.Tag as MeleeWeapon;
-				if (w != null && w.IsBurning)
+				MeleeWeapon weapon = other.Tag as MeleeWeapon;
+				if (weapon != null && weapon.IsBurning)
 				{
 					Melt();
 					return;
@@ -428,10 +428,10 @@ public abstract class Enemy : PrefabListItem, IRoomObject, IUpdatable, ISparkleO
 			{
 				if (UnityEngine.Random.Range(0f, 100f) < percOfHeartDrops)
 				{
-					Heart h = Instantiate<Heart>(_heartPrefab);
+					Heart heart = Instantiate<Heart>(_heartPrefab);
 					Vector3 flippedFootLoc = Character.FeetOffset;
 					flippedFootLoc.y = -flippedFootLoc.y;
-					h.Create(transform.position + flippedFootLoc, ++i);
+					heart.Create(transform.position + flippedFootLoc, ++i);
 				}
 
 				percOfHeartDrops -= 100f;

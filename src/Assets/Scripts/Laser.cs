@@ -34,8 +34,8 @@ class Laser : Projectile
 	protected override void CustomLateTick()
 	{
 		// rotate self
-		Quaternion q = Quaternion.AngleAxis(_rotation, Vector3.forward);
-		directionVector = q * directionVector;
+		Quaternion rotation = Quaternion.AngleAxis(_rotation, Vector3.forward);
+		directionVector = rotation * directionVector;
 
 		float angle = -Mathf.Atan2(directionVector.y, directionVector.x) * Mathf.Rad2Deg;
 		sprite.Transform.localRotation = Quaternion.Euler(0.0f, 0.0f, angle);

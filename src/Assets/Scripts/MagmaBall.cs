@@ -150,19 +150,19 @@ class MagmaBall : MonoBehaviour, IUpdatable, IRoomObjectTransitions
             counter += Constants.Elapsed;
 
             // Fraction completed
-            float e = counter / Constants.MagmaBall.Time;
+            float fraction = counter / Constants.MagmaBall.Time;
 
             // Lerp across distance between two points
-            currentPosition = Misc.LinearStep(startPosition, endPosition, e);
+            currentPosition = Misc.LinearStep(startPosition, endPosition, fraction);
 
             // Set current height bassed on what time to boss the projectile was spawned by
             if (SpawnedByBoss)
-                height = Misc.QuadraticBezierCurve(Constants.MagmaBall.MinHeight + 3, Constants.MagmaBall.Height + 3, Constants.MagmaBall.MinHeight, e);
+                height = Misc.QuadraticBezierCurve(Constants.MagmaBall.MinHeight + 3, Constants.MagmaBall.Height + 3, Constants.MagmaBall.MinHeight, fraction);
             else
-                height = Misc.QuadraticBezierCurve(Constants.MagmaBall.MinHeight, Constants.MagmaBall.Height, Constants.MagmaBall.MinHeight, e);
+                height = Misc.QuadraticBezierCurve(Constants.MagmaBall.MinHeight, Constants.MagmaBall.Height, Constants.MagmaBall.MinHeight, fraction);
             
             // Bezier curve for shadow scale
-            shadowSprite.GameObject.transform.localScale = Misc.QuadraticBezierCurve(Constants.MagmaBall.ShadowScale, Constants.MagmaBall.SmallShadowScale, Constants.MagmaBall.ShadowScale, e);
+            shadowSprite.GameObject.transform.localScale = Misc.QuadraticBezierCurve(Constants.MagmaBall.ShadowScale, Constants.MagmaBall.SmallShadowScale, Constants.MagmaBall.ShadowScale, fraction);
             
             // Move the audio position with the projectile
             loopSound.transform.position = AudioManager.ToAudioPosition(loopSound.transform.position);
@@ -184,9 +184,9 @@ class MagmaBall : MonoBehaviour, IUpdatable, IRoomObjectTransitions
         Position2D.SetDepth(shadowSprite.Transform, Constants.DepthOrder.MagmaShadow);
 
         // Set height
-        Vector3 p = _plane.transform.localPosition;
-        p.y = height;
-        _plane.transform.localPosition = p;
+        Vector3 planePosition = _plane.transform.localPosition;
+        planePosition.y = height;
+        _plane.transform.localPosition = planePosition;
     }
 
     public void Explode()

@@ -354,8 +354,7 @@ public class Titan : Enemy, IBlockableEnemy
 
 		Character.Collider.Unregister();
 
-		RectCollider reserverCollider = _reserver;
-		reserverCollider.CollisionTags |= CollisionTags.Enemy;
+		_reserver.CollisionTags |= CollisionTags.Enemy;
 	}
 
 	protected override void OnThaw()
@@ -366,8 +365,7 @@ public class Titan : Enemy, IBlockableEnemy
 
 		Character.Collider.Register();
 
-		RectCollider reserverCollider = _reserver;
-		reserverCollider.CollisionTags &= ~CollisionTags.Enemy;
+		_reserver.CollisionTags &= ~CollisionTags.Enemy;
 	}
 
 	public override void OnTeleport()
@@ -632,8 +630,7 @@ public class Titan : Enemy, IBlockableEnemy
 
 				freezeCoroutine = Services.CoroutineManager.StartCoroutine(Freezing());
 				
-				RectCollider reserverCollider = titan._reserver;
-				reserverCollider.CollisionTags |= CollisionTags.Enemy;
+				titan._reserver.CollisionTags |= CollisionTags.Enemy;
 			}
 		}
 

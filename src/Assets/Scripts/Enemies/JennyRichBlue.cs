@@ -219,14 +219,14 @@ public class JennyRichBlue : Enemy
 
             for(int dir = 0; dir < 4; dir++)
             {
-                Laser l = (Laser)Instantiate(_laserPrefab);
+                Laser laser = Instantiate(_laserPrefab);
                 float angle = 2.0f * (float)Math.PI * dir / 4.0f;
 
                 if(shootMode)
                     angle += (float)Math.PI * 0.25f;
 
-                Vector2 ldir = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
-                l.Fire(ldir, Character.Collider.Center);
+                Vector2 laserDirection = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
+                laser.Fire(laserDirection, Character.Collider.Center);
                 Services.AudioManager.PlayOneShot(_shootsSounds, this.transform.position);
             }
             counter = 0;
@@ -284,17 +284,17 @@ public class JennyRichBlue : Enemy
         for(var i = 0; i < 4; i++)
         {
             // Connect the direction back up into 0-3
-            var d = (startVal + i) % 4;
+            var direction = (startVal + i) % 4;
 
             // If the enemy was blocked then it needs to switch directions
-            if(wasBlocked && d == (int)moveDirection)
+            if(wasBlocked && direction == (int)moveDirection)
                 continue;
             // Calculate the position
-            var loc = Position.GetVectorFromDirection((Direction)d) * (Constants.JennyRichBlue.MoveSpeed * Core.Constants.Elapsed);
+            var loc = Position.GetVectorFromDirection((Direction)direction) * (Constants.JennyRichBlue.MoveSpeed * Core.Constants.Elapsed);
             var testAreaLoc = Position2D.Position + loc;
             // Check to see if this is a good location
             if(CollisionManager.CanColliderBeHere(Character.Collider, testAreaLoc))
-                return (Direction)d;
+                return (Direction)direction;
         }
         // Couldn't find a good spot, so give up
         return (Direction)Random.Range(0, 4);

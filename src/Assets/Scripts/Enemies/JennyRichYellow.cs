@@ -200,7 +200,7 @@ public class JennyRichYellow : Enemy
             if (!thrown && counter > 0.75f * animationLength)
             {
                 // Throw axe in the look direction
-                Axe axe = (Axe) Instantiate(_axePrefab);
+                Axe axe = Instantiate(_axePrefab);
                 switch (Animator.LookDirection)
                 {
                     case Direction.Right:
@@ -242,17 +242,17 @@ public class JennyRichYellow : Enemy
         for(var i = 0; i < 4; i++)
         {
             // Connect the direction back up into 0-3
-            var d = (startVal + i) % 4;
+            var direction = (startVal + i) % 4;
 
             // If the enemy was blocked then it needs to switch directions
-            if(wasBlocked && d == (int)moveDirection)
+            if(wasBlocked && direction == (int)moveDirection)
                 continue;
             // Calculate the position
-            var loc = Position.GetVectorFromDirection((Direction)d) * (Constants.JennyRichYellow.MoveSpeed * Core.Constants.Elapsed);
+            var loc = Position.GetVectorFromDirection((Direction)direction) * (Constants.JennyRichYellow.MoveSpeed * Core.Constants.Elapsed);
             var testAreaLoc = Position2D.Position + loc;
             // Check to see if this is a good location
             if(CollisionManager.CanColliderBeHere(Character.Collider, testAreaLoc))
-                return (Direction)d;
+                return (Direction)direction;
         }
         // Couldn't find a good spot, so give up
         return moveDirection;

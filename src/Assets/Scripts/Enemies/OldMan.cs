@@ -98,7 +98,7 @@ class OldMan : Enemy, IOldMan
 		spriteAnimation = Services.AnimationManager.CreateAnimation("OldMan", gameObject.transform);
 		spriteAnimation.PlaySingleFrame("Idle", 0);
 
-		speechBubble = (SpeechBubble)Object.Instantiate(_speechBubblePrefab);
+		speechBubble = Object.Instantiate(_speechBubblePrefab);
 		speechBubble.transform.parent = transform;
 		originalSpriteOffset = spriteAnimation.Transform.localPosition;
 		shakeVector = Vector3.zero;
