@@ -8,7 +8,6 @@ using Input;
 using UnityEngine;
 using World;
 using World.Interfaces;
-using ConstantTypes = Core.ConstantTypes;
 using Random = UnityEngine.Random;
 
 public class JennyRichYellow : Enemy
