@@ -164,10 +164,10 @@ public class Pancake : Enemy
                             }
                             if (!bombEaten && sprite.GetAnimation(animationName).CurrentFrame == 2)
                             {
-                                Bomb b = bombs[0].Tag as Bomb;
-                                if (b != null)
+                                Bomb eatenBomb = bombs[0].Tag as Bomb;
+                                if (eatenBomb != null)
                                 {
-                                    b.Eaten();
+                                    eatenBomb.Eaten();
                                 }
                                 bombEaten = true;
                             }
