@@ -8,7 +8,6 @@ using World.Interfaces;
 using ConstantTypes = Core.ConstantTypes;
 using Utility = Core.Utility;
 
-using TileType = World.TileType;
 using Coroutines;
 
 public class Titan : Enemy, IBlockableEnemy
@@ -355,8 +354,7 @@ public class Titan : Enemy, IBlockableEnemy
 
 		Character.Collider.Unregister();
 
-		RectCollider reserverCollider = _reserver;
-		reserverCollider.CollisionTags |= CollisionTags.Enemy;
+		_reserver.CollisionTags |= CollisionTags.Enemy;
 	}
 
 	protected override void OnThaw()
@@ -367,8 +365,7 @@ public class Titan : Enemy, IBlockableEnemy
 
 		Character.Collider.Register();
 
-		RectCollider reserverCollider = _reserver;
-		reserverCollider.CollisionTags &= ~CollisionTags.Enemy;
+		_reserver.CollisionTags &= ~CollisionTags.Enemy;
 	}
 
 	public override void OnTeleport()
@@ -633,8 +630,7 @@ public class Titan : Enemy, IBlockableEnemy
 
 				freezeCoroutine = Services.CoroutineManager.StartCoroutine(Freezing());
 				
-				RectCollider reserverCollider = titan._reserver;
-				reserverCollider.CollisionTags |= CollisionTags.Enemy;
+				titan._reserver.CollisionTags |= CollisionTags.Enemy;
 			}
 		}
 
