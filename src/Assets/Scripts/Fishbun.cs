@@ -98,7 +98,7 @@ public class Fishbun : Enemy
 	IEnumerator Move()
 	{
 		direction = Direction.Right;
-		Direction newDirection = (Direction)Random.Range(0, 4);
+		Direction newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
 		Vector2 newPosition = Position;
 
 		Vector2 step = Vector2.zero;
@@ -138,7 +138,7 @@ public class Fishbun : Enemy
 
 				if (Random.Range(0f, 1f) < 0.33f)
 				{
-					newDirection = (Direction)Random.Range(0, 4);
+					newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
 				}
 
 				int loopCounter = 0;

@@ -277,11 +277,11 @@ public class Picerate : Enemy, IBlockableEnemy
 
     private Direction FindNewWalkDirection(bool wasBlocked)
     {
-        var startDirection = UnityEngine.Random.Range(0, 4);
-        for (var i = 0; i < 4; i++)
+        var startDirection = UnityEngine.Random.Range(0, Constants.Direction.DirectionTypes);
+        for (var i = 0; i < Constants.Direction.DirectionTypes; i++)
         {
             // Cycle through the directions (if not blocked).
-            var newDirection = (startDirection + i) % 4;
+            var newDirection = (startDirection + i) % Constants.Direction.DirectionTypes;
             if (wasBlocked)
             {
                 if (newDirection == (int)moveDirection)
@@ -301,7 +301,7 @@ public class Picerate : Enemy, IBlockableEnemy
             }
         }
 
-        return (Direction)UnityEngine.Random.Range(0, 4);
+        return (Direction)UnityEngine.Random.Range(0, Constants.Direction.DirectionTypes);
     }
 
     private Direction GetPlayerDirection()

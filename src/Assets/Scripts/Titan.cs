@@ -202,7 +202,7 @@ public class Titan : Enemy, IBlockableEnemy
 		loopSound.transform.parent = transform;
 		loopSound.transform.localPosition = Vector3.zero;
 		animator.State = Animator.EState.Flying;
-		Direction newDirection = (Direction)Random.Range(0, 4);
+		Direction newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
 		Vector2 newPosition = Position;
 		Vector2 step = Vector2.zero;
 		int numSteps = 0;
@@ -233,7 +233,7 @@ public class Titan : Enemy, IBlockableEnemy
 				// Pick a new direction sometimes anyway
 				if(Random.Range(0f, 1f) < 0.33f)
 				{
-					newDirection = (Direction)Random.Range(0, 4);
+					newDirection = (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
 				}
 
 				// Remove things we don't want to collide with from it

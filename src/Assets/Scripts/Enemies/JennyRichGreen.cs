@@ -185,12 +185,12 @@ public class JennyRichGreen : Enemy
 
     private Direction FindNewWalkDirection(bool wasBlocked)
     {
-        var startVal = Random.Range(0, 4); // Direction.Right
+        var startVal = Random.Range(0, Constants.Direction.DirectionTypes); // Direction.Right
         // Try out each direction
-        for(var i = 0; i < 4; i++)
+        for(var i = 0; i < Constants.Direction.DirectionTypes; i++)
         {
             // Connect the direction back up into 0-3
-            var direction = (startVal + i) % 4;
+            var direction = (startVal + i) % Constants.Direction.DirectionTypes;
 
             // If the enemy was blocked then it needs to switch directions
             if(wasBlocked && direction == (int)moveDirection)
@@ -203,7 +203,7 @@ public class JennyRichGreen : Enemy
                 return (Direction)direction;
         }
         // Couldn't find a good spot, so give up
-        return (Direction)Random.Range(0, 4);
+        return (Direction)Random.Range(0, Constants.Direction.DirectionTypes);
     }
 
     private Direction GetPlayerDirection()

@@ -135,7 +135,7 @@ public class Pancake : Enemy
                 _reserver.Position = newPosition;
                 CollisionTags oldTags = Character.Collider.CollidesWithTags;
                 Character.Collider.CollidesWithTags = CollisionTags.Bomb;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < Constants.Direction.DirectionTypes; i++)
                 {
                     if (!CollisionManager.CanColliderBeHere(Character.Collider, Position + Core.Utility.Position.GetVectorFromDirection((Direction)i), false, bombs))
                     {

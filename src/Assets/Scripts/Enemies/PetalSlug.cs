@@ -184,7 +184,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
 
     private Direction FindNewWalkDirection(bool wasBlocked)
     {
-        int randomStart = UnityEngine.Random.Range(0, 4);
+        int randomStart = UnityEngine.Random.Range(0, Constants.Direction.DirectionTypes);
         for (int i = 0; i < Constants.Direction.DirectionTypes; i++)
         {
             int dir = (randomStart + i) % Constants.Direction.DirectionTypes;
@@ -200,7 +200,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
                 return (Direction)dir;
             }
         }
-        return (Direction)UnityEngine.Random.Range(0, 4);
+        return (Direction)UnityEngine.Random.Range(0, Constants.Direction.DirectionTypes);
     }
     #endregion
 
