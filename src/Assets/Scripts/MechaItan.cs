@@ -6,15 +6,14 @@ using Core;
 using Core.Utility;
 using Core.Collision;
 using UnityEngine;
-using Utility = Core.Utility;
 
 public class MechaItan : Enemy, IBoss, IBlockableEnemy
 {
-    #region __shootCallback
-    delegate void __shootCallback(Component go);
+    #region ShootCallback
+    delegate void ShootCallback(Component go);
     #endregion
 
-    delegate System.Collections.IEnumerator phaseFunc();
+    delegate System.Collections.IEnumerator PhaseFunc();
 
     [SerializeField]
     private Pancake _pancakePrefab;
@@ -79,7 +78,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
     private List<Point> tempIgnoreTiles = new List<Point>();
     private List<MagmaBall> magmaBalls = new List<MagmaBall>();
 
-    private phaseFunc[] phaseFuncs;
+    private PhaseFunc[] phaseFuncs;
 
     public enum Phases
     {
@@ -169,9 +168,9 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
         Set(Constants.MechaItan, sprite.GameObject);
 		
-		phaseFuncs = new phaseFunc[] { FirePhase, PortalPhase, IcePhase, FireAndPortalPhase, FireAndIcePhase, PortalAndIcePhase, FirePortalIcePhase };
+		phaseFuncs = new PhaseFunc[] { FirePhase, PortalPhase, IcePhase, FireAndPortalPhase, FireAndIcePhase, PortalAndIcePhase, FirePortalIcePhase };
 
-        speechBubble = GameObject.Instantiate(_speechBubblePrefab) as SpeechBubble;
+        speechBubble = GameObject.Instantiate(_speechBubblePrefab);
         speechBubble.transform.parent = transform;
 
         CurrentBoss = this;
@@ -285,14 +284,14 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         Services.AudioManager.MusicPlayer.StopAllMusic(false);
         float timer = 2.0f;
         var player = Services.Player;
-        var P = Character.Position;
+        var itanPosition = Character.Position;
         while (timer > 0)
         {
             timer -= Core.Constants.Elapsed;
 
-            var D = P - player.Position;
+            var fromPlayer = itanPosition - player.Position;
             
-            if (D.sqrMagnitude < (5 * 2))
+            if (fromPlayer.sqrMagnitude < (5 * 2))
                 break;
 
             yield return null;
@@ -589,23 +588,23 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         
         // Camera movement
         Services.WorldCamera.BossIntroCutscene(this);
-        yield return Utility.Coroutines.WaitForTime(3f);
+        yield return Core.Utility.Coroutines.WaitForTime(3f);
 
         // Lightning flash
         Services.AudioManager.PlayOneShot(_introFlashSound, AudioManager.AudioLayer.World, 0, null, 0);
         yield return null;
         
         Services.PostProcessCamera.Overlay.Flash(2, 0.1f);
-        yield return Utility.Coroutines.WaitForTime(0.2f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.2f);
         Services.PostProcessCamera.Overlay.Flash(2, 0.2f);
-        yield return Utility.Coroutines.WaitForTime(1.6f);
+        yield return Core.Utility.Coroutines.WaitForTime(1.6f);
         Services.PostProcessCamera.Overlay.Flash(2, 0.1f);
-        yield return Utility.Coroutines.WaitForTime(0.2f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.2f);
         Services.PostProcessCamera.Overlay.Flash(2, 0.3f);
         
-        yield return Utility.Coroutines.WaitForTime(0.75f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.75f);
         Services.CutsceneManager.Trigger(20, Character.Collider.Center, string.Empty);
-        yield return Utility.Coroutines.WaitForTime(0.75f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.75f);
 
         // Fading in
         Services.AudioManager.MusicPlayer.BossSpawn("FINALBOSS");
@@ -626,9 +625,9 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         Character.ShadowSprite.Alpha = startingShadowAlpha;
         sprite.Alpha = 1.0f;
 
-        yield return Utility.Coroutines.WaitForTime(0.25f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.25f);
         IntroCutsceneDone = true;
-        yield return Utility.Coroutines.WaitForTime(0.75f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.75f);
     }
 
     /// <summary>
@@ -639,7 +638,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         while (true)
         {
             yield return phaseFuncs[(int) phase.Value]();
-            yield return Utility.Coroutines.WaitForTime(1f);
+            yield return Core.Utility.Coroutines.WaitForTime(1f);
         }
     }
 
@@ -748,9 +747,9 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
             float f = counter / time;
 
-            mainObj.position = Utility.Misc.LinearStep(pos.startPosition, pos.finalPosition, f);
-            spriteObj.localPosition = Utility.Misc.QuadraticBezierCurve(pos.spriteStart, pos.spriteTop, pos.spriteFinal, f);
-            shadowObj.localScale = Utility.Misc.QuadraticBezierCurve(pos.shadowScaleFinal, pos.shadowScaleTop, pos.shadowScaleFinal, f);
+            mainObj.position = Misc.LinearStep(pos.startPosition, pos.finalPosition, f);
+            spriteObj.localPosition = Misc.QuadraticBezierCurve(pos.spriteStart, pos.spriteTop, pos.spriteFinal, f);
+            shadowObj.localScale = Misc.QuadraticBezierCurve(pos.shadowScaleFinal, pos.shadowScaleTop, pos.shadowScaleFinal, f);
             Position2D.SetDepth(shadowObj, Core.Constants.DepthOrder.Shadow);
 
             if (!owner.skipShoot)
@@ -794,7 +793,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
     /// <returns>A new, instantiated shadow object.</returns>
     static GameObject MakeShadowObject(GameObject prefab, Transform parent)
     {
-        var shadowObject = GameObject.Instantiate(prefab) as GameObject;
+        var shadowObject = GameObject.Instantiate(prefab);
         shadowObject.SetActiveRecursively(true);
         shadowObject.transform.parent = parent;
         shadowObject.transform.localPosition = new Vector3(0.5f, -0.5f, 0.5f);
@@ -853,7 +852,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             landingTile = tile.Value;
         }
 
-        var bomb = GameObject.Instantiate(_bombPrefab) as Bomb;
+        var bomb = GameObject.Instantiate(_bombPrefab);
         bomb.SpawnedByBoss = true;
         bomb.CreateVisuals(landingTile, Services.World.ActiveRoom);
         bombs.Add(bomb);
@@ -921,7 +920,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             landingTile = tile.Value;
         }
         
-        var fireBasin = GameObject.Instantiate(_fireBasinPrefab) as FireBasin;
+        var fireBasin = GameObject.Instantiate(_fireBasinPrefab);
         fireBasin.SpawnedByBoss = true;
         fireBasin.CreateVisuals(landingTile, Services.World.ActiveRoom);
         fireBasin.Sprite.Play("Extinguished");
@@ -992,7 +991,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             landingTile = tile.Value;
         }
 
-        var pushblock = GameObject.Instantiate(_pushBlockPrefab) as PushBlock;
+        var pushblock = GameObject.Instantiate(_pushBlockPrefab);
         pushblock.BossCreate(landingTile);
         pushBlocks.Add(pushblock);
         context.ShotObject = pushblock;
@@ -1050,7 +1049,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
         Point landingTile = tile;
 
-        var block = GameObject.Instantiate(_blockPrefab) as Block;
+        var block = GameObject.Instantiate(_blockPrefab);
         block.CreateVisuals(landingTile, Services.World.ActiveRoom);
         blocks.Add(block);
         context.ShotObject = block;
@@ -1107,7 +1106,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
                 yield return null;
         }
 
-        var magmaBall = GameObject.Instantiate(_magmaBallPrefab) as MagmaBall;
+        var magmaBall = GameObject.Instantiate(_magmaBallPrefab);
         magmaBalls.Add(magmaBall);
         magmaBall.transform.position = this.transform.position;
         magmaBall.SpawnedByBoss = true;
@@ -1236,7 +1235,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         {
             CreateBubble("ItanTaunt_12");
         }
-        yield return Utility.Coroutines.WaitForTime(5f);
+        yield return Core.Utility.Coroutines.WaitForTime(5f);
         RemoveBubble();
     }
 
@@ -1249,15 +1248,15 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
     /// <returns>Whether Itan has reached his destination.</returns>
     static bool MoveTowards(Transform trans, Vector2 target, float speed)
     {
-        var D = target - (Vector2)trans.position;
-        var N = D.normalized;
-        var S = N * speed * Core.Constants.Elapsed;
-        if (D.sqrMagnitude <= S.sqrMagnitude)
+        var toTarget = target - (Vector2)trans.position;
+        var direction = toTarget.normalized;
+        var step = direction * speed * Core.Constants.Elapsed;
+        if (toTarget.sqrMagnitude <= step.sqrMagnitude)
         {
             trans.position = target;
             return true;
         }
-        trans.position += (Vector3)S;
+        trans.position += (Vector3)step;
         return false;
     }
 
@@ -1363,7 +1362,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         oldManShooter.Shoot(new Point(73, 42));
         oldManShooter.Shoot(new Point(79, 42));
 
-        yield return Utility.Coroutines.WaitForTime(0.5f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.5f);
         sprite.Play("Idle");
 
         var cooldown = 0.0f;
@@ -1749,7 +1748,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         oldManShooter.Shoot(new Point(70, 41));
         oldManShooter.Shoot(new Point(82, 41));
 
-        yield return Utility.Coroutines.WaitForTime(0.5f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.5f);
         sprite.Play("Idle");
 
         var cooldown = 0.0f;
@@ -1850,7 +1849,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             blockShooter.Shoot(ShootBlock(context, t), context);
         }
         
-        yield return Utility.Coroutines.WaitForTime(0.5f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.5f);
 
         sprite.Play("Idle");
 
@@ -2145,7 +2144,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             yield return null;
         }
 
-        yield return Utility.Coroutines.WaitForTime(0.1f);
+        yield return Core.Utility.Coroutines.WaitForTime(0.1f);
 
         yield return ShootStairs();
     }
@@ -2205,11 +2204,11 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
     private bool skipShoot = false;
 
-    class EnemyShooter<Type> where Type : Enemy
+    class EnemyShooter<T> where T : Enemy
     {
         public delegate bool CollisionCheckFunc(RectCollider collider, Point landingTile);
-        public delegate void StartAnimateFunc(Type obj);
-        public delegate SpriteAnimation GetShadowSpriteFunc(Type obj);
+        public delegate void StartAnimateFunc(T obj);
+        public delegate SpriteAnimation GetShadowSpriteFunc(T obj);
 
         public Vector3 PositionAdjust { get; set; }
         public GetShadowSpriteFunc GetShadowSprite { get; set; }
@@ -2217,15 +2216,15 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         public CollisionTags AdditionalCollisionTags { get; set; }
 
         private MechaItan owner;
-        private Type prefab;
+        private T prefab;
         private AudioSource[] landSounds;
-        private List<Type> enemyList;
-        private List<Type> tempList = new List<Type>();
+        private List<T> enemyList;
+        private List<T> tempList = new List<T>();
         private StartAnimateFunc onAnimate;
         private CollisionCheckFunc onCheckCollision;
         private List<ICoroutineID> activeShooters = new List<ICoroutineID>();
 
-        public EnemyShooter(MechaItan owner, Type prefab, AudioSource[] landSounds, List<Type> enemyList,
+        public EnemyShooter(MechaItan owner, T prefab, AudioSource[] landSounds, List<T> enemyList,
             StartAnimateFunc onAnimate, CollisionCheckFunc onCheckCollision)
         {
             this.owner = owner;
@@ -2236,7 +2235,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             this.onCheckCollision = onCheckCollision;
             if (onCheckCollision == null)
                 this.onCheckCollision = DefaultCollisionCheck;
-            GetShadowSprite = delegate(Type obj)
+            GetShadowSprite = delegate(T obj)
             {
                 return obj.Character.ShadowSprite;
             };
@@ -2289,7 +2288,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             }
 
             owner.tempIgnoreTiles.Add(landingTile);
-            var enemy = GameObject.Instantiate(prefab) as Type;
+            var enemy = GameObject.Instantiate(prefab);
             enemy.SpawnedByBoss = true;
             enemy.CreateVisuals(landingTile, Services.World.ActiveRoom);
             if (onAnimate != null)
@@ -2351,23 +2350,23 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
         public void Shoot(Point? tile)
         {
-            var c = Services.CoroutineManager;
+            var coroutineManager = Services.CoroutineManager;
             for (int i = 0; i < activeShooters.Count; ++i)
             {
                 if (!activeShooters[i].Active)
                 {
-                    activeShooters[i] = c.StartCoroutine(DoShoot(tile));
+                    activeShooters[i] = coroutineManager.StartCoroutine(DoShoot(tile));
                     return;
                 }
             }
-            activeShooters.Add(c.StartCoroutine(DoShoot(tile)));
+            activeShooters.Add(coroutineManager.StartCoroutine(DoShoot(tile)));
         }
 
         public void Clear()
         {
-            foreach (var p in activeShooters)
+            foreach (var shooter in activeShooters)
             {
-                p.Stop();
+                shooter.Stop();
             }
             activeShooters.Clear();
 
@@ -2441,9 +2440,9 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
         public void Clear()
         {
-            foreach (var p in activeShooters)
+            foreach (var routine in activeShooters)
             {
-                p.Destroy(this);
+                routine.Destroy(this);
             }
             activeShooters.Clear();
         }
