@@ -156,10 +156,8 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 		yield return Core.Utility.Coroutines.WaitForTime(0.2f, UpdateLayer.Core);
 		Services.PostProcessCamera.Overlay.Flash(2f, 0.3f);
 		Services.AudioManager.PlayOneShot(this._fadingInSound, AudioManager.AudioLayer.World, 0f, null, 0f);
-		SpriteAnimation sprite = this.sprite;
-		Direction direction = Direction.NorthEast;
-		this.Direction = direction;
-		sprite.Play(direction.ToString());
+		this.Direction = Direction.NorthEast;
+		this.sprite.Play(this.Direction.ToString());
 		float counter = 0f;
 		this.Character.ShadowSprite.Visible = true;
 		float shadowAlpha = this.Character.ShadowSprite.Alpha;
@@ -264,11 +262,11 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 			}
 			loadParticle.Stop();
 			UnityEngine.Object.Destroy(loadParticle.gameObject, loadParticle.time);
-			this.currentMagicOrb = (UnityEngine.Object.Instantiate(this._magicOrbPrefab, orbPosition, base.transform.rotation) as MagicOrb);
+			this.currentMagicOrb = UnityEngine.Object.Instantiate(this._magicOrbPrefab, orbPosition, base.transform.rotation);
 			this._ballParticle.transform.localScale = Vector3.zero;
 			this._staffParticle.Play(true);
 			this._staffParticle.Stop(false);
-			this.Direction = (Direction)(UnityEngine.Random.Range(0, 2147483647) % 4);
+			this.Direction = (Direction)(UnityEngine.Random.Range(0, int.MaxValue) % 4);
 			this.sprite.Play(this.Direction.ToString());
 			yield return null;
 			Services.AudioManager.PlayOneShot(this._bulletChargeSound, AudioManager.AudioLayer.World, 0f, null, 0f);
@@ -314,9 +312,9 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 			yield return null;
 			yield return null;
 			this.sprite.Play("Beam");
-			Vector2 nrmlzdVector = (Services.Player.transform.position - base.transform.position).normalized;
-			Vector2 right = Vector3.Cross(nrmlzdVector, new Vector3(0f, 0f, 1f));
-			Vector2 left = Vector3.Cross(nrmlzdVector, new Vector3(0f, 0f, -1f));
+			Vector2 toPlayer = (Services.Player.transform.position - base.transform.position).normalized;
+			Vector2 right = Vector3.Cross(toPlayer, new Vector3(0f, 0f, 1f));
+			Vector2 left = Vector3.Cross(toPlayer, new Vector3(0f, 0f, -1f));
 			this.beam[0].SetDirection(right);
 			this.beam[1].SetDirection(left);
 			this.beam[0].Show();
@@ -330,12 +328,12 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 			{
 				counter += Constants.Elapsed;
 				float t = counter / time;
-				this.beam[0].SetDirection(Vector2.Lerp(right, nrmlzdVector, t).normalized);
-				this.beam[1].SetDirection(Vector2.Lerp(left, nrmlzdVector, t).normalized);
+				this.beam[0].SetDirection(Vector2.Lerp(right, toPlayer, t).normalized);
+				this.beam[1].SetDirection(Vector2.Lerp(left, toPlayer, t).normalized);
 				yield return null;
 			}
-			this.beam[0].SetDirection(nrmlzdVector);
-			this.beam[1].SetDirection(nrmlzdVector);
+			this.beam[0].SetDirection(toPlayer);
+			this.beam[1].SetDirection(toPlayer);
 			this.beamSound.Stop();
 			UnityEngine.Object.Destroy(this.beamSound.gameObject);
 			Services.AudioManager.PlayOneShot(this._beamDissapearSound, AudioManager.AudioLayer.World, 0f, null, 0f);
@@ -347,10 +345,8 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 			yield return null;
 			this.beam[0].Hide();
 			this.beam[1].Hide();
-			SpriteAnimation sprite = this.sprite;
-			Direction direction = Direction.NorthEast;
-			this.Direction = direction;
-			sprite.Play(direction.ToString());
+			this.Direction = Direction.NorthEast;
+			this.sprite.Play(this.Direction.ToString());
 			yield return null;
 		}
 	}
@@ -369,9 +365,9 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 		while (true)
 		{
 			counter += Constants.Elapsed * 2f;
-			if (counter > 6.2831855f)
+			if (counter > Mathf.PI * 2f)
 			{
-				counter -= 6.2831855f;
+				counter -= Mathf.PI * 2f;
 			}
 			Vector3 localPosition = this.sprite.Transform.localPosition;
 			float sin = Mathf.Sin(counter) * 0.125f;
