@@ -60,7 +60,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
   private List<Transform> trailParticles1;
   private List<Transform> trailParticles2;
   private Direction _direction;
-  private int _trialParticleIndex;
+  private int _trailParticleIndex;
   private float removeFireTrailCounter;
   private bool deathAnimationRunning;
 
@@ -82,7 +82,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
   }
   public List<Transform> TrailParticles
   {
-    get { return _trialParticleIndex == 1 ? trailParticles1 : trailParticles2; }
+    get { return _trailParticleIndex == 1 ? trailParticles1 : trailParticles2; }
   }
   public bool IsJumping
   {
@@ -278,14 +278,14 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
         target = spawnPosition + random;
         target.x = Mathf.RoundToInt(target.x) + 0.5f;
         target.y = Mathf.RoundToInt(target.y) - 0.75f;
-        Vector2 d = target - (Vector2)transform.position;
-        Direction = Position.GeneralDirectionFromVector(new Vector2(d.x, -d.y));
+        Vector2 toTarget = target - (Vector2)transform.position;
+        Direction = Position.GeneralDirectionFromVector(new Vector2(toTarget.x, -toTarget.y));
         if (Direction == Direction.Center)
         {
           Direction = Direction.Down;
         }
         sprite.Play(Direction.ToString());
-        numMoveSteps = Mathf.CeilToInt(d.magnitude / movementSpeed);
+        numMoveSteps = Mathf.CeilToInt(toTarget.magnitude / movementSpeed);
         int moveStep = 0;
         while (moveStep < numMoveSteps)
         {
@@ -306,9 +306,9 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
       }
       Services.AudioManager.PlayOneShot(_chargeAlertSounds);
       {
-        Vector2 d = (Vector2)Services.Player. transform.position - (Vector2)transform.position;
-        d = d.normalized * 5f;
-        Direction = Position.GeneralDirectionFromVector(new Vector2(d.x, -d.y));
+        Vector2 toPlayer = (Vector2)Services.Player.transform.position - (Vector2)transform.position;
+        toPlayer = toPlayer.normalized * 5f;
+        Direction = Position.GeneralDirectionFromVector(new Vector2(toPlayer.x, -toPlayer.y));
         if (Direction == Direction.Center)
         {
           Direction = Direction.Down;
@@ -334,14 +334,14 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
           yield return null;
         }
         Services.AudioManager.PlayOneShot(_startChargeSound);
-        Vector2 t = target - (Vector2)transform.position;
-        Direction = Position.GeneralDirectionFromVector(new Vector2(t.x, -t.y));
+        Vector2 toTarget = target - (Vector2)transform.position;
+        Direction = Position.GeneralDirectionFromVector(new Vector2(toTarget.x, -toTarget.y));
         if (Direction == Direction.Center)
         {
           Direction = Direction.Down;
         }
         sprite.Play(Direction.ToString());
-        numMoveSteps = Mathf.RoundToInt(d.magnitude / movementSpeed) / 7;
+        numMoveSteps = Mathf.RoundToInt(toPlayer.magnitude / movementSpeed) / 7;
       }
       {
         int moveStep = 0;
@@ -433,7 +433,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
         if (removeFireTrailCounter < 0)
         {
           List<Transform> trailParticles = TrailParticles;
-          _trialParticleIndex = (_trialParticleIndex == 1 ? 0 : 1);
+          _trailParticleIndex = (_trailParticleIndex == 1 ? 0 : 1);
           foreach (Transform particles in trailParticles)
           {
             particles.GetComponent<UnityEngine.ParticleSystem>().Stop(true);
@@ -641,7 +641,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
       Destroy(enemies[index].gameObject, 0.2f);
       enemies[index] = null;
     }
-    enemies[index] = (Enemy)Instantiate(enemyPrefab);
+    enemies[index] = Instantiate(enemyPrefab);
     Point tilePosition = Position.ToTilePosition(spawnPosition) + offset;
     tilePosition.Y = -tilePosition.Y - 1;
     enemies[index].CreateVisuals(tilePosition, Services.World.ActiveRoom);
@@ -746,7 +746,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
     {
       Point tilePosition = Position.ToTilePosition(spawnPosition) + new Point(0, 3);
       tilePosition.Y = -tilePosition.Y - 1;
-      bomb = (Bomb)Instantiate(_bombPrefab);
+      bomb = Instantiate(_bombPrefab);
       bomb.CreateVisuals(tilePosition, Services.World.ActiveRoom);
       bomb.EnterTransitionEnd();
       bomb.OnExplode += OnBombExplode;
