@@ -338,7 +338,7 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
             {
                 moveStep += 1;
 
-                transform.position = Misc.SmoothStep(startPosition, target, (float)((float)moveStep / (float)numMoveSteps));
+                transform.position = Misc.SmoothStep(startPosition, target, (float)moveStep / numMoveSteps);
                 AudioManager.SetDepth(chargingSound.transform);
                 yield return null;
             }
@@ -434,17 +434,17 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
 
             }
 
-            Vector2 nrmlzdVector = toPlayer.normalized;
+            Vector2 toPlayerDirection = toPlayer.normalized;
 
 
             //We choose a direction to circle around (dir)
-            Vector3 crossed = Vector3.Cross(nrmlzdVector, new Vector3(0.0f, 0.0f, dir ? 1.0f : -1.0f)) * _spinSpeed;
+            Vector3 crossed = Vector3.Cross(toPlayerDirection, new Vector3(0.0f, 0.0f, dir ? 1.0f : -1.0f)) * _spinSpeed;
             //Then we lerp to find how much we will spin vs attack
-            Vector2 actualMovement = Vector3.Lerp(crossed, nrmlzdVector, followIntensity) * speed;
+            Vector2 actualMovement = Vector3.Lerp(crossed, toPlayerDirection, followIntensity) * speed;
 
             //If knockback is more than 0 then we lerp to find the knockback.
 
-            transform.position += Vector3.Lerp(actualMovement, nrmlzdVector * -1.0f * Constants.Elapsed * 4f, knockBack);
+            transform.position += Vector3.Lerp(actualMovement, toPlayerDirection * -1.0f * Constants.Elapsed * 4f, knockBack);
 
             followIntensity += Constants.Elapsed * 0.05f; //We want to slowly turn the creature towards the player
             speed += movementSpeed * 0.1f * Constants.Elapsed * (4 - sunCharges); //We want to speed up the boss as you remove sun charges
