@@ -6,6 +6,7 @@ using Core;
 using Core.Utility;
 using Core.Collision;
 using UnityEngine;
+using Utility = Core.Utility;
 
 public class MechaItan : Enemy, IBoss, IBlockableEnemy
 {
@@ -13,7 +14,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
     delegate void ShootCallback(Component go);
     #endregion
 
-    delegate System.Collections.IEnumerator PhaseFunc();
+    delegate System.Collections.IEnumerator phaseFunc();
 
     [SerializeField]
     private Pancake _pancakePrefab;
@@ -78,7 +79,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
     private List<Point> tempIgnoreTiles = new List<Point>();
     private List<MagmaBall> magmaBalls = new List<MagmaBall>();
 
-    private PhaseFunc[] phaseFuncs;
+    private phaseFunc[] phaseFuncs;
 
     public enum Phases
     {
@@ -168,7 +169,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
         Set(Constants.MechaItan, sprite.GameObject);
 		
-		phaseFuncs = new PhaseFunc[] { FirePhase, PortalPhase, IcePhase, FireAndPortalPhase, FireAndIcePhase, PortalAndIcePhase, FirePortalIcePhase };
+		phaseFuncs = new phaseFunc[] { FirePhase, PortalPhase, IcePhase, FireAndPortalPhase, FireAndIcePhase, PortalAndIcePhase, FirePortalIcePhase };
 
         speechBubble = GameObject.Instantiate(_speechBubblePrefab);
         speechBubble.transform.parent = transform;
@@ -588,23 +589,23 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         
         // Camera movement
         Services.WorldCamera.BossIntroCutscene(this);
-        yield return Core.Utility.Coroutines.WaitForTime(3f);
+        yield return Utility.Coroutines.WaitForTime(3f);
 
         // Lightning flash
         Services.AudioManager.PlayOneShot(_introFlashSound, AudioManager.AudioLayer.World, 0, null, 0);
         yield return null;
         
         Services.PostProcessCamera.Overlay.Flash(2, 0.1f);
-        yield return Core.Utility.Coroutines.WaitForTime(0.2f);
+        yield return Utility.Coroutines.WaitForTime(0.2f);
         Services.PostProcessCamera.Overlay.Flash(2, 0.2f);
-        yield return Core.Utility.Coroutines.WaitForTime(1.6f);
+        yield return Utility.Coroutines.WaitForTime(1.6f);
         Services.PostProcessCamera.Overlay.Flash(2, 0.1f);
-        yield return Core.Utility.Coroutines.WaitForTime(0.2f);
+        yield return Utility.Coroutines.WaitForTime(0.2f);
         Services.PostProcessCamera.Overlay.Flash(2, 0.3f);
         
-        yield return Core.Utility.Coroutines.WaitForTime(0.75f);
+        yield return Utility.Coroutines.WaitForTime(0.75f);
         Services.CutsceneManager.Trigger(20, Character.Collider.Center, string.Empty);
-        yield return Core.Utility.Coroutines.WaitForTime(0.75f);
+        yield return Utility.Coroutines.WaitForTime(0.75f);
 
         // Fading in
         Services.AudioManager.MusicPlayer.BossSpawn("FINALBOSS");
@@ -625,9 +626,9 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         Character.ShadowSprite.Alpha = startingShadowAlpha;
         sprite.Alpha = 1.0f;
 
-        yield return Core.Utility.Coroutines.WaitForTime(0.25f);
+        yield return Utility.Coroutines.WaitForTime(0.25f);
         IntroCutsceneDone = true;
-        yield return Core.Utility.Coroutines.WaitForTime(0.75f);
+        yield return Utility.Coroutines.WaitForTime(0.75f);
     }
 
     /// <summary>
@@ -638,7 +639,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         while (true)
         {
             yield return phaseFuncs[(int) phase.Value]();
-            yield return Core.Utility.Coroutines.WaitForTime(1f);
+            yield return Utility.Coroutines.WaitForTime(1f);
         }
     }
 
@@ -747,9 +748,9 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
 
             float f = counter / time;
 
-            mainObj.position = Misc.LinearStep(pos.startPosition, pos.finalPosition, f);
-            spriteObj.localPosition = Misc.QuadraticBezierCurve(pos.spriteStart, pos.spriteTop, pos.spriteFinal, f);
-            shadowObj.localScale = Misc.QuadraticBezierCurve(pos.shadowScaleFinal, pos.shadowScaleTop, pos.shadowScaleFinal, f);
+            mainObj.position = Utility.Misc.LinearStep(pos.startPosition, pos.finalPosition, f);
+            spriteObj.localPosition = Utility.Misc.QuadraticBezierCurve(pos.spriteStart, pos.spriteTop, pos.spriteFinal, f);
+            shadowObj.localScale = Utility.Misc.QuadraticBezierCurve(pos.shadowScaleFinal, pos.shadowScaleTop, pos.shadowScaleFinal, f);
             Position2D.SetDepth(shadowObj, Core.Constants.DepthOrder.Shadow);
 
             if (!owner.skipShoot)
@@ -1235,7 +1236,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         {
             CreateBubble("ItanTaunt_12");
         }
-        yield return Core.Utility.Coroutines.WaitForTime(5f);
+        yield return Utility.Coroutines.WaitForTime(5f);
         RemoveBubble();
     }
 
@@ -1362,7 +1363,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         oldManShooter.Shoot(new Point(73, 42));
         oldManShooter.Shoot(new Point(79, 42));
 
-        yield return Core.Utility.Coroutines.WaitForTime(0.5f);
+        yield return Utility.Coroutines.WaitForTime(0.5f);
         sprite.Play("Idle");
 
         var cooldown = 0.0f;
@@ -1748,7 +1749,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
         oldManShooter.Shoot(new Point(70, 41));
         oldManShooter.Shoot(new Point(82, 41));
 
-        yield return Core.Utility.Coroutines.WaitForTime(0.5f);
+        yield return Utility.Coroutines.WaitForTime(0.5f);
         sprite.Play("Idle");
 
         var cooldown = 0.0f;
@@ -1849,7 +1850,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             blockShooter.Shoot(ShootBlock(context, t), context);
         }
         
-        yield return Core.Utility.Coroutines.WaitForTime(0.5f);
+        yield return Utility.Coroutines.WaitForTime(0.5f);
 
         sprite.Play("Idle");
 
@@ -2144,7 +2145,7 @@ public class MechaItan : Enemy, IBoss, IBlockableEnemy
             yield return null;
         }
 
-        yield return Core.Utility.Coroutines.WaitForTime(0.1f);
+        yield return Utility.Coroutines.WaitForTime(0.1f);
 
         yield return ShootStairs();
     }
