@@ -246,7 +246,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 		if (IsInCooldown(name))
 			return;
 
-		AudioSource clone = GameObject.Instantiate(prefab) as AudioSource;
+		AudioSource clone = GameObject.Instantiate(prefab);
 		clone.name = prefab.name;
 		clone.gameObject.transform.parent = Listener;
 		clone.gameObject.transform.localPosition = Vector3.zero;
@@ -262,7 +262,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 		if (IsInCooldown(name))
 			return;
 
-		AudioSource clone = GameObject.Instantiate(prefab) as AudioSource;
+		AudioSource clone = GameObject.Instantiate(prefab);
 		clone.name = prefab.name;
 		clone.transform.position = ToAudioPosition(unityPosition);
 		clone.loop = false;
@@ -311,7 +311,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 		if (IsInCooldown(name))
 			return null;
 
-		AudioSource clone = GameObject.Instantiate(prefab) as AudioSource;
+		AudioSource clone = GameObject.Instantiate(prefab);
 		clone.name = prefab.name;
 		clone.gameObject.transform.parent = Listener;
 		clone.gameObject.transform.localPosition = Vector3.zero;
@@ -328,7 +328,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 		if (IsInCooldown(name))
 			return null;
 
-		AudioSource clone = GameObject.Instantiate(prefab) as AudioSource;
+		AudioSource clone = GameObject.Instantiate(prefab);
 		clone.name = prefab.name;
 		clone.transform.position = ToAudioPosition(unityPosition);
 		clone.volume *= SoundMultiplier;
@@ -502,7 +502,7 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 		if (reverbZone != null)
 			Destroy(reverbZone.gameObject);
 		
-		reverbZone = Instantiate(reverbZonePrefab) as AudioReverbZone;
+		reverbZone = Instantiate(reverbZonePrefab);
 		reverbZone.gameObject.transform.parent = Services.WorldCamera.transform;
 		reverbZone.gameObject.transform.localPosition = Vector3.zero;
 	}

@@ -18,6 +18,6 @@ public class MenuSounds : MonoBehaviour {
 	
 	public static void Play(AudioSource src, Camera cam)
 	{
-		Destroy(((AudioSource)Instantiate(src, cam.transform.position, Quaternion.identity)).gameObject, 0.3f);
+		Destroy(Instantiate(src, cam.transform.position, Quaternion.identity).gameObject, 0.3f);
 	}
 }

@@ -174,7 +174,7 @@ public class Pauser
 
             if (source != null && source.enabled == true && source.isPlaying == true)
             {
-                pausedSources.Add((UnityEngine.AudioSource)audioObject[i]);
+                pausedSources.Add(source);
                 source.Pause();
             }
         }
@@ -190,7 +190,7 @@ public class Pauser
 
             if (source != null && source.enabled == true && source.isPlaying == true && source.gameObject.name.StartsWith("bg_") == false)
             {
-                pausedSources.Add((UnityEngine.AudioSource)audioObject[i]);
+                pausedSources.Add(source);
                 source.Pause();
             }
         }

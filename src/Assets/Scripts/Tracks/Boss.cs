@@ -28,7 +28,7 @@ namespace Tracks
         {
             get
             {
-                return (float)Source.timeSamples / (float)Source.clip.frequency;
+                return (float)Source.timeSamples / Source.clip.frequency;
             }
         }
 
