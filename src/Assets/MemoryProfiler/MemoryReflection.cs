@@ -103,12 +103,12 @@ public class MemoryReflection
         //We first add all UnityEngine.Objects
         var objects = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.Object));
         
-        foreach (var unityOBject in objects)
+        foreach (var unityObject in objects)
         {
-            if (ignoreTypes.Contains(unityOBject.GetType()))
+            if (ignoreTypes.Contains(unityObject.GetType()))
                 continue;
 
-            objectsToVisit.Enqueue(unityOBject);
+            objectsToVisit.Enqueue(unityObject);
         }
 
         currentProfilePoint = new ProfilePoint();
@@ -224,8 +224,8 @@ public class MemoryReflection
     {
         var searchTypes = typesToDisplay ?? new HashSet<Type>(currentAssembly.GetTypes());
 
-        foreach (var relationship in profilePoints)
-            relationship.PrintInformation(searchTypes);
+        foreach (var profilePoint in profilePoints)
+            profilePoint.PrintInformation(searchTypes);
     }
 
     public void CreateGraphicRepresentation(HashSet<Type> typesToDisplay = null,

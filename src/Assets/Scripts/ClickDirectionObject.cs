@@ -26,26 +26,26 @@ public class ClickDirectionObject : MonoBehaviour
 			return true;
 		return false;
 	}
-	static bool IsOverCollider(Collider col, Ray ray, out Vector3 P)
+	static bool IsOverCollider(Collider col, Ray ray, out Vector3 hitPoint)
 	{
 		RaycastHit hit;
 		if (col.Raycast(ray, out hit, 10000))
 		{
-			P = hit.point;
+			hitPoint = hit.point;
 			return true;
 		}
-		P = ray.origin;
+		hitPoint = ray.origin;
 		return false;
 	}
 
 	bool hasMouse;
 	Vector2 lastDir;
 
-	bool GotMouseInput(MouseMode mode, Vector2 P)
+	bool GotMouseInput(MouseMode mode, Vector2 point)
 	{
 		if (mode == MouseMode.Drag || mode == MouseMode.Cancel)
 		{
-			Ray ray = _hudCamera.ScreenPointToRay(P);
+			Ray ray = _hudCamera.ScreenPointToRay(point);
 			Vector2 dir = Vector2.zero;
 			Vector3 collisionPoint;
 			if (IsOverCollider(_zeroCol, ray, out collisionPoint))

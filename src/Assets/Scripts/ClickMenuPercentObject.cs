@@ -25,11 +25,10 @@ public class ClickMenuPercentObject : MonoBehaviour
 			click.OnPosClick -= GotPosClick;
 	}
 
-	void GotPosClick(Vector3 P, GameObject go) {
-		var p = P;
+	void GotPosClick(Vector3 point, GameObject go) {
 		var size = realCollider.bounds.size;
 		var center = realCollider.bounds.center;
-		var offset = p.x - center.x;
+		var offset = point.x - center.x;
 		var percent = offset / size.x;
 		percent += 0.5f;
 		menuObj.SetPercent(percent);

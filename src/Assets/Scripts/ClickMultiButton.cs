@@ -96,11 +96,11 @@ public class ClickMultiButton : MonoBehaviour
         isPressed = false;
     }
 
-    private bool GotMouseEvent(MouseMode mode, Vector2 P)
+    private bool GotMouseEvent(MouseMode mode, Vector2 point)
     {
         if (mode == MouseMode.Left)
         {
-            Ray ray = clickOwner.GetScreenRay(P);
+            Ray ray = clickOwner.GetScreenRay(point);
 
             RaycastHit hit;
 

@@ -31,9 +31,9 @@ public class ClickObjectOwner : MonoBehaviour
         }
     }
 
-    public Ray GetScreenRay(Vector2 P)
+    public Ray GetScreenRay(Vector2 point)
     {
-        return _hudCamera.ScreenPointToRay(P);
+        return _hudCamera.ScreenPointToRay(point);
     }
 
     public void Enable()
@@ -114,12 +114,12 @@ public class ClickObjectOwner : MonoBehaviour
     /// Checks all game object for clickable components that might be clicked at the mouse position of the event.
     /// </summary>
     /// <returns>True if a click was registered for any child game objects</returns>
-    private bool GotMouseEvent(MouseMode mode, Vector2 P)
+    private bool GotMouseEvent(MouseMode mode, Vector2 point)
     {
         if (mode == MouseMode.Left)
         {
             ClickableObject[] objs = GetComponentsInChildren<ClickableObject>(false);
-            Ray ray = _hudCamera.ScreenPointToRay(P);
+            Ray ray = _hudCamera.ScreenPointToRay(point);
             foreach (ClickableObject obj in objs)
             {
                 if (obj.TestClick(ray))

@@ -4,7 +4,7 @@ using UnityEngine;
 public class ClickableObject : MonoBehaviour
 {
     public delegate void OnClickFunc(GameObject obj);
-    public delegate void OnPosClickFunc(Vector3 P, GameObject obj);
+    public delegate void OnPosClickFunc(Vector3 point, GameObject obj);
 
     public event OnClickFunc OnClick;
     public event OnPosClickFunc OnPosClick;

@@ -63,8 +63,8 @@ public static class HttpRequest
 			return false;
 		}
 
-		StreamReader reader1 = new StreamReader(response.GetResponseStream());
-		data = reader1.ReadToEnd();
+		StreamReader responseReader = new StreamReader(response.GetResponseStream());
+		data = responseReader.ReadToEnd();
 		response.Close();
 
 		return true;

@@ -28,8 +28,8 @@ public class Importer
 			{
 				if (line.StartsWith("v ")) 
 				{
-					var s = line.Split(' ');
-					verts[n++] = new Vector3 (float.Parse (s[1], CultureInfo.InvariantCulture) - (17), float.Parse (s[2], CultureInfo.InvariantCulture), float.Parse (s[3], CultureInfo.InvariantCulture));
+					var parts = line.Split(' ');
+					verts[n++] = new Vector3 (float.Parse (parts[1], CultureInfo.InvariantCulture) - (17), float.Parse (parts[2], CultureInfo.InvariantCulture), float.Parse (parts[3], CultureInfo.InvariantCulture));
 				}
 			}
 			
@@ -39,8 +39,8 @@ public class Importer
 			{
 				if (line.StartsWith("vt ")) 
 				{
-					var s = line.Split(' ');
-					uvs[n++] = new Vector2(float.Parse(s[1], CultureInfo.InvariantCulture), float.Parse(s[2], CultureInfo.InvariantCulture));
+					var parts = line.Split(' ');
+					uvs[n++] = new Vector2(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
 				}
 			}
 
@@ -50,10 +50,10 @@ public class Importer
 			{
 				if (line.StartsWith("f ")) 
 				{
-					var s = line.Split(' ');
-					indices[n++] =  int.Parse(s[1].Split('/')[0]) - 1;
-					indices[n++] =  int.Parse(s[2].Split('/')[0]) - 1;
-					indices[n++] =  int.Parse(s[3].Split('/')[0]) - 1;
+					var parts = line.Split(' ');
+					indices[n++] =  int.Parse(parts[1].Split('/')[0]) - 1;
+					indices[n++] =  int.Parse(parts[2].Split('/')[0]) - 1;
+					indices[n++] =  int.Parse(parts[3].Split('/')[0]) - 1;
 				}
 			}
 			

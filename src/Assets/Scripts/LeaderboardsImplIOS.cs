@@ -43,14 +43,14 @@ public static class GameCenterLoggerInner
         isLoggingIn = false;
         if(success) {
             accumOnFail = null;
-            OnLoginDone fact = accumOnDone;
+            OnLoginDone callback = accumOnDone;
             accumOnDone = null;
-            if(fact != null) fact();
+            if(callback != null) callback();
         } else {
             triedAndFailed = true;
             accumOnDone = null;
-            OnLoginDone fact = accumOnFail;
-            if(fact != null) fact();
+            OnLoginDone callback = accumOnFail;
+            if(callback != null) callback();
         }
     }
 }

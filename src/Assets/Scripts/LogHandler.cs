@@ -63,12 +63,12 @@ public class LogHandler {
     public string GetCurrentLog() {
         if(!string.IsNullOrEmpty(currentFile)) {
 
-            string f = currentFile;
+            string file = currentFile;
             Close();
 
-            string text = File.ReadAllText(f);
+            string text = File.ReadAllText(file);
             
-            Open(f);
+            Open(file);
 
             return text;
         }
@@ -91,24 +91,24 @@ public class LogHandler {
 
     public static void SendCurrentLog(string url) {
         if(currentInstance != null) {
-            HttpRequest.HttpRequestData r = new HttpRequest.HttpRequestData();
+            HttpRequest.HttpRequestData request = new HttpRequest.HttpRequestData();
 
-            r.contentType = "application/x-www-form-urlencoded; charset=UTF-8";
+            request.contentType = "application/x-www-form-urlencoded; charset=UTF-8";
 
             string body = "data=" + WWW.EscapeURL(currentInstance.GetCurrentLog());
-            r.method = "POST";
+            request.method = "POST";
 
-            r.payload = System.Text.Encoding.UTF8.GetBytes(body);
+            request.payload = System.Text.Encoding.UTF8.GetBytes(body);
 
-            string ret;
-            if(!HttpRequest.SendHttpRequest(url, r, out ret)) {
-                Debug.LogWarning("Error sending log: " + ret);
+            string response;
+            if(!HttpRequest.SendHttpRequest(url, request, out response)) {
+                Debug.LogWarning("Error sending log: " + response);
             }
             else {
-                if(ret == "OK") {
+                if(response == "OK") {
                     Debug.Log("Log sent successfully.");
                 } else {
-                    Debug.Log("Log sent with code: " + ret);
+                    Debug.Log("Log sent with code: " + response);
                 }
             }
         } else {

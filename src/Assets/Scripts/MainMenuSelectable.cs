@@ -42,8 +42,8 @@ public class MainMenuSelectable : MonoBehaviour, IMenuSelectable {
 	{
 		startPosition = transform.localPosition;
 		sprites = gameObject.GetComponentsInChildren<PackedSprite>();
-		foreach (PackedSprite p in sprites)
-			p.PlayAnim(0);
+		foreach (PackedSprite sprite in sprites)
+			sprite.PlayAnim(0);
 		Unselect ();
 	}
 	
@@ -58,8 +58,8 @@ public class MainMenuSelectable : MonoBehaviour, IMenuSelectable {
 	
 	public void Select()
 	{
-		foreach (PackedSprite p in sprites)
-			p.PlayAnim(0);
+		foreach (PackedSprite sprite in sprites)
+			sprite.PlayAnim(0);
 		if (!Platform.HasTouch)
 		{
 			transform.localScale = new Vector3(1.25f * startScale.x, 1.25f * startScale.y, 1.25f * startScale.z);
@@ -69,8 +69,8 @@ public class MainMenuSelectable : MonoBehaviour, IMenuSelectable {
 	
 	public void Unselect()
 	{
-		foreach (PackedSprite p in sprites)
-			p.PauseAnim();
+		foreach (PackedSprite sprite in sprites)
+			sprite.PauseAnim();
 		transform.localScale = new Vector3(1f * startScale.x, 1f * startScale.y, 1f * startScale.z);
 		transform.localPosition = startPosition;
 	}

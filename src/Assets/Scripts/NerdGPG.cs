@@ -97,11 +97,11 @@ public class NerdGPG : MonoBehaviour
 				PlayGamesPlatform.DebugLogEnabled = true;
 				// Activate the Google Play Games platform
 				platform = PlayGamesPlatform.Activate();
-				platform.Authenticate((bool b,string s)=>{
-					Debug.Log("gpg auth: " + b + "; "+ s);
+				platform.Authenticate((bool success,string data)=>{
+					Debug.Log("gpg auth: " + success + "; "+ data);
 					if(this.OnLoggedIn != null)
 					{
-						this.OnLoggedIn(b,s);
+						this.OnLoggedIn(success,data);
 					}
 				},true);
 
@@ -123,11 +123,11 @@ public class NerdGPG : MonoBehaviour
 	{
 		if(platform != null)
 		{
-			platform.localUser.Authenticate ((bool s,string str)=>{
-				Debug.Log("GPG signed in: " + s + "; "+ str);
+			platform.localUser.Authenticate ((bool success,string data)=>{
+				Debug.Log("GPG signed in: " + success + "; "+ data);
 				if(this.OnLoggedIn != null)
 				{
-					this.OnLoggedIn(s,str);
+					this.OnLoggedIn(success,data);
 				}
 			});
 		}
@@ -159,8 +159,8 @@ public class NerdGPG : MonoBehaviour
 
 	public void submitScore(string leaderBoardId,long score)
 	{
-		platform.ReportScore (score, leaderBoardId, (bool s)=>{
-			Debug.Log("Reported score to " + leaderBoardId + ": " + s);
+		platform.ReportScore (score, leaderBoardId, (bool success)=>{
+			Debug.Log("Reported score to " + leaderBoardId + ": " + success);
 		});
 	}
 

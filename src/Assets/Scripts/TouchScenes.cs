@@ -140,11 +140,11 @@ public static class TouchScenes
 			MoveScreen.SetActive(!icons);
 		}
 
-		private bool OnButton(Input.MouseMode mode, Vector2 P)
+		private bool OnButton(Input.MouseMode mode, Vector2 point)
 		{
 			if (mode != Input.MouseMode.Drag && mode != Input.MouseMode.Cancel)
 				return false;
-			Ray ray = GetComponent<ClickObjectOwner>().GetScreenRay(P);
+			Ray ray = GetComponent<ClickObjectOwner>().GetScreenRay(point);
 			foreach (ClickMultiButton button in Buttons)
 			{
 				RaycastHit hit;

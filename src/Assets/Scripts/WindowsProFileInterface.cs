@@ -41,17 +41,17 @@ internal class WindowsProFileInterface : IProFileInterface
 		StringWriter sw = new StringWriter();
 		XmlTextWriter writer = new XmlTextWriter(sw);
 		writer.Formatting = Formatting.Indented;
-		XmlNode firstChild = globalProfile.XML.FirstChild.NextSibling;
+		XmlNode root = globalProfile.XML.FirstChild.NextSibling;
 		globalProfile.XML.FirstChild.WriteTo(writer);
-		if (firstChild != null)
+		if (root != null)
 		{
-			writer.WriteStartElement(firstChild.Prefix, firstChild.LocalName, firstChild.NamespaceURI);
-			foreach (XmlNode node in firstChild)
+			writer.WriteStartElement(root.Prefix, root.LocalName, root.NamespaceURI);
+			foreach (XmlNode node in root)
 			{
 				writer.WriteStartElement(node.Prefix, node.LocalName, node.NamespaceURI);
-				foreach (XmlNode child2 in node.ChildNodes)
+				foreach (XmlNode child in node.ChildNodes)
 				{
-					child2.WriteTo(writer);
+					child.WriteTo(writer);
 				}
 				writer.WriteEndElement();
 			}
@@ -72,18 +72,18 @@ internal class WindowsProFileInterface : IProFileInterface
 		StringWriter sw = new StringWriter();
 		XmlTextWriter writer = new XmlTextWriter(sw);
 		writer.Formatting = Formatting.Indented;
-		XmlNode firstChild = profile.XML.FirstChild.NextSibling;
+		XmlNode root = profile.XML.FirstChild.NextSibling;
 		profile.XML.FirstChild.WriteTo(writer);
-		if (firstChild != null)
+		if (root != null)
 		{
-			writer.WriteStartElement(firstChild.Prefix, firstChild.LocalName, firstChild.NamespaceURI);
+			writer.WriteStartElement(root.Prefix, root.LocalName, root.NamespaceURI);
 			int loopCounter = 0;
-			foreach (XmlNode node in firstChild)
+			foreach (XmlNode node in root)
 			{
 				writer.WriteStartElement(node.Prefix, node.LocalName, node.NamespaceURI);
-				foreach (XmlNode node2 in node.ChildNodes)
+				foreach (XmlNode child in node.ChildNodes)
 				{
-					node2.WriteTo(writer);
+					child.WriteTo(writer);
 					loopCounter++;
 					if (loopCounter % 50 == 0)
 					{

@@ -112,9 +112,9 @@ public class PauseMenuLayer : MonoBehaviour
 	
 	PauseMenuSelectable IsThereSelectableAt(int x, int y)
 	{
-		foreach (PauseMenuObject o in layerObjects)
+		foreach (PauseMenuObject menuObject in layerObjects)
 		{
-			PauseMenuSelectable selectable = o as PauseMenuSelectable;
+			PauseMenuSelectable selectable = menuObject as PauseMenuSelectable;
 			
 			if (selectable != null)
 			{
@@ -131,25 +131,25 @@ public class PauseMenuLayer : MonoBehaviour
 	// Not inherited from PauseMenuObject - we need an PauseMenuController reference.
 	public void Begin(PauseMenuController controller)
 	{
-		foreach (PauseMenuObject o in layerObjects)
+		foreach (PauseMenuObject menuObject in layerObjects)
 		{
-			PauseMenuSelectable selectable = o as PauseMenuSelectable;
+			PauseMenuSelectable selectable = menuObject as PauseMenuSelectable;
 			
 			if (selectable != null)
 			{
 				if (controller.CheckSelectableForDisable(selectable) == false)
 				{
 					// Activate only if it can be selected.
-					o.Begin();
+					menuObject.Begin();
 				}
 				else
 				{
-					Misc.SetActiveRecursively(o.gameObject, false);
+					Misc.SetActiveRecursively(menuObject.gameObject, false);
 				}
 			}
 			else
 			{
-				o.Begin();
+				menuObject.Begin();
 			}
 		}
 		
@@ -251,9 +251,9 @@ public class PauseMenuLayer : MonoBehaviour
 			currentSelectable.Function();
 		}
 		
-		foreach (PauseMenuObject o in layerObjects)
+		foreach (PauseMenuObject menuObject in layerObjects)
 		{
-			o.Tick();
+			menuObject.Tick();
 		}
 	}
 
@@ -281,9 +281,9 @@ public class PauseMenuLayer : MonoBehaviour
 	{
 		BackButton.PopBackAction(OnBack);
 		
-		foreach (PauseMenuObject o in layerObjects)
+		foreach (PauseMenuObject menuObject in layerObjects)
 		{
-			o.End();
+			menuObject.End();
 		}
 	}
 	#endregion

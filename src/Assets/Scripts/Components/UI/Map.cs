@@ -61,8 +61,8 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
             {
                 if (marker == global::Map.Marker.EMarker.Chest || marker == global::Map.Marker.EMarker.Gold)
                 {
-                    Core.Point RI = Core.Utility.Position.ToRoomIndex(worldPosition);
-                    if (Services.ProfileManager.ActiveProfile.IsChestOpen(Services.World.ActiveZone.Name, Services.World.ActiveFloor.Index, RI))
+                    Core.Point roomIndex = Core.Utility.Position.ToRoomIndex(worldPosition);
+                    if (Services.ProfileManager.ActiveProfile.IsChestOpen(Services.World.ActiveZone.Name, Services.World.ActiveFloor.Index, roomIndex))
                     {
                         isOpened = true;
                     }
@@ -398,12 +398,12 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
         {
             for (int y = 0; y < 7; ++y)
             {
-                GameObject gameObject = new GameObject(@"Room-" + x.ToString() + @"-" + y.ToString());
+                GameObject hideObject = new GameObject(@"Room-" + x.ToString() + @"-" + y.ToString());
 
-                gameObject.transform.parent = hideObjectContainer.transform;
-                gameObject.layer = mapObject.layer;
-                MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
-                MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
+                hideObject.transform.parent = hideObjectContainer.transform;
+                hideObject.layer = mapObject.layer;
+                MeshFilter meshFilter = hideObject.AddComponent<MeshFilter>();
+                MeshRenderer meshRenderer = hideObject.AddComponent<MeshRenderer>();
 
                 meshFilter.mesh = new Mesh();
                 meshRenderer.sharedMaterial = hideMaterial;
@@ -427,9 +427,9 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
                     2, 1, 0,
                 };
 
-                gameObject.transform.localPosition = new Vector3(x * 1.0f, y * 0.7647059f, 0);
-                gameObject.transform.localScale = new Vector3(1, 1, 1);
-                hideObjects[x, y] = gameObject;
+                hideObject.transform.localPosition = new Vector3(x * 1.0f, y * 0.7647059f, 0);
+                hideObject.transform.localScale = new Vector3(1, 1, 1);
+                hideObjects[x, y] = hideObject;
             }
         }
 
@@ -442,16 +442,16 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     }
     private System.Collections.IEnumerator Flash()
     {
-        float i = 0.0f;
+        float phase = 0.0f;
         while (true)
         {
             while (IsHidden) { yield return null; }
-            i += Core.Constants.Elapsed * 6.0f;
-            if (i > Mathf.PI)
+            phase += Core.Constants.Elapsed * 6.0f;
+            if (phase > Mathf.PI)
             {
-                i -= Mathf.PI;
+                phase -= Mathf.PI;
             }
-            float alpha = Mathf.Sin(i);
+            float alpha = Mathf.Sin(phase);
             if (alpha < 0.2f)
             {
                 alpha = 0.2f;
@@ -506,11 +506,11 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     float pressTime;
     bool didMove;
     Vector2 pressPos, prevPos;
-    bool MouseInput(Input.MouseMode mode, Vector2 P)
+    bool MouseInput(Input.MouseMode mode, Vector2 point)
     {
         if (mode == Input.MouseMode.Left)
         {
-            prevPos = pressPos = P;
+            prevPos = pressPos = point;
             pressTime = Time.realtimeSinceStartup;
             didMove = false;
         }
@@ -528,19 +528,19 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
         {
             if (!didMove)
             {
-                float x = 5.0f / 720.0f * Screen.height;
-                if (Vector2.Distance(pressPos, P) > x)
+                float moveThreshold = 5.0f / 720.0f * Screen.height;
+                if (Vector2.Distance(pressPos, point) > moveThreshold)
                 {
                     didMove = true;
                 }
             }
             
-            if (didMove && Vector2.Distance(prevPos, P) > 5)
+            if (didMove && Vector2.Distance(prevPos, point) > 5)
             {
-                Vector2 D = (P - prevPos) * 0.05f;
-                MoveMap(-D);
+                Vector2 delta = (point - prevPos) * 0.05f;
+                MoveMap(-delta);
 
-                prevPos = P;
+                prevPos = point;
                 didMove = true;
             }
         }
@@ -581,11 +581,11 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
         if (direction.y > 0) MapDown();
         if (direction.y < 0) MapUp();
     }
-    public void MoveMap(Vector2 D)
+    public void MoveMap(Vector2 delta)
     {
         Vector3 p = _zoomCamera.transform.localPosition;
-        p.x += D.x * Core.Constants.Elapsed;
-        p.y += D.y * Core.Constants.Elapsed;
+        p.x += delta.x * Core.Constants.Elapsed;
+        p.y += delta.y * Core.Constants.Elapsed;
         p.x = Mathf.Clamp(p.x, _cameraClampMin.x, _cameraClampMax.x);
         p.y = Mathf.Clamp(p.y, _cameraClampMin.y, _cameraClampMax.y);
         _zoomCamera.transform.localPosition = p;
@@ -787,9 +787,9 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
 
         if (markers != null)
         {
-            foreach (var a in markers)
+            foreach (var marker in markers)
             {
-                a.Destroy();
+                marker.Destroy();
             }
         }
         markers = new List<Marker>();
@@ -818,10 +818,10 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
                 {
                     if (Services.ProfileManager.ActiveProfile.NumMaps > 1)
                     {
-                        int newval = (int)Marker.EMarker.Gold + 1;
-                        newval += (int)floor.MapTiles[x, y] - (int)World.MapTile.EnemyMarker;
-                        Marker.EMarker m = (Marker.EMarker)newval;
-                        markers.Add(new Marker(m, pos));
+                        int markerIndex = (int)Marker.EMarker.Gold + 1;
+                        markerIndex += (int)floor.MapTiles[x, y] - (int)World.MapTile.EnemyMarker;
+                        Marker.EMarker markerType = (Marker.EMarker)markerIndex;
+                        markers.Add(new Marker(markerType, pos));
                     }
                 }
                 else if (floor.MapTiles[x, y] == World.MapTile.iZone || floor.MapTiles[x, y] == World.MapTile.oZone)
