@@ -233,7 +233,6 @@ public class NerdGPG : MonoBehaviour
 			Debug.LogError("Empty bytes param for saveToCloud"); 
 			return;
 		}
-		string base64String = Convert.ToBase64String(bytes); 
 		loadGameMetadata(()=>{
 			doSaveBytes(savedGame,bytes);
 		});

@@ -471,7 +471,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     }
     void PlaceMarker(Marker marker)
     {
-        Vector2 normalizedPosition = new Vector2((marker.worldPosition.x - 17) / 119.0f, 1.0f - (Mathf.Abs(marker.worldPosition.y) - 13) / 91.0f);
+        Vector2 normalizedPosition = new Vector2((marker.worldPosition.x - numTilesXInRooms) / 119.0f, 1.0f - (Mathf.Abs(marker.worldPosition.y) - numTilesYInRooms) / 91.0f);
         marker.SetVisible(true);
 
         float width = mesh.vertices[1].x - mesh.vertices[0].x;
@@ -493,7 +493,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
 
         if (RecommendedDestination.Value && RecommendedDestination.FloorIndex == currentFloorIndex && RecommendedDestination.RoomX >= 0 && RecommendedDestination.RoomY >= 0)
         {
-            recommendedMarker.worldPosition = new Vector2((RecommendedDestination.RoomX + 1.5f) * 17, (RecommendedDestination.RoomY + 1.5f) * 13);
+            recommendedMarker.worldPosition = new Vector2((RecommendedDestination.RoomX + 1.5f) * numTilesXInRooms, (RecommendedDestination.RoomY + 1.5f) * numTilesYInRooms);
             recommendedMarker.SetVisible(true);
         }
         else
@@ -715,7 +715,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     {
         Vector2 pos = Services.Player.transform.position;
         ittleMarker.worldPosition = pos;
-        playerUVPosition = new Vector2((pos.x - 17) / 119.0f, 1.0f - (Mathf.Abs(pos.y) - 13) / 91.0f);
+        playerUVPosition = new Vector2((pos.x - numTilesXInRooms) / 119.0f, 1.0f - (Mathf.Abs(pos.y) - numTilesYInRooms) / 91.0f);
 
         Vector3 p = _zoomCamera.transform.localPosition;
         p.x = Core.Utility.Misc.LinearStep(_cameraClampMin.x, _cameraClampMax.x, playerUVPosition.x);
@@ -768,7 +768,7 @@ public class Map : MonoBehaviour, Core.IUpdatable, World.Interfaces.IWorldObject
     void ClearMap(World.Interfaces.ITransportationObject triggeredObject = null, bool useTarget = true)
     {
         World.Interfaces.IFloor floor = default(World.Interfaces.IFloor);
-        if ((object)triggeredObject == null)
+        if (triggeredObject == null)
         {
             floor = Services.World.ActiveFloor;
         }
