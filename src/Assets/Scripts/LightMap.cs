@@ -1,20 +1,12 @@
 using System.Collections.Generic;
 using Core;
+using UnityEngine;
 using World;
+using World.Interfaces;
 
-using UTF = Core.IUpdatable;
-
-using UL = UnityEngine;
-using IRON = World.Interfaces.IRoomObjectTransitions;
-using US = System.Collections.Generic.List<UnityEngine.Transform>; //Unity blocks == game logic objects
-
-using MTH = Core.Utility.Misc;
-
-using UC = UnityEngine.Color;
-using T = UnityEngine.Texture2D;
 using ConstantTypes = Core.ConstantTypes;
 
-public class LightMap : UL.MonoBehaviour, UTF, IRON
+public class LightMap : MonoBehaviour, IUpdatable, IRoomObjectTransitions
 {
     private struct Source
     {
@@ -39,18 +31,18 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
     // Used to keep track of where collisions are
     private bool[] collisionMap;
     // The color map is the map of the lightmap
-    private UC[] colorMap;
+    private Color[] colorMap;
 
     // The world width and height of the lightmap
     private int width;
     private int height;
 
-    [UL.SerializeField] private T texture;
+    [SerializeField] private Texture2D texture;
 
     //litsources and block transform
     private List<Source> sources;
 
-    private US blocks;
+    private List<Transform> blocks;
 
     private bool updateLightMap;
     private int lightingIndex;
@@ -61,9 +53,9 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
     public int LightingIndex => lightingIndex;
     public ConstantTypes.Lightings.LightSettings Settings => Constants.Lightings.GetLighting(lightingIndex);
 
-    public UC GetColorAt(Point tile)
+    public Color GetColorAt(Point tile)
     {
-        return colorMap[Convert(tile.X, tile.Y)];
+        return colorMap[ToIndex(tile.X, tile.Y)];
     }
     public void LightChanged() { updateLightMap = true; }
 
@@ -90,14 +82,14 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
     //Create lightmap
     public void Setup(int width, int height, int lightingIndex)
     {
-        UL.Vector3 pos = gameObject.transform.localPosition;
+        Vector3 pos = gameObject.transform.localPosition;
         pos.x = width / 2.0f;
         pos.y = -height / 2.0f;
 
         gameObject.transform.localPosition = pos;
-        gameObject.transform.localRotation = UL.Quaternion.Euler(-90f, 0f, 0f);
+        gameObject.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
 
-        UL.Vector3 scale = gameObject.transform.localScale;
+        Vector3 scale = gameObject.transform.localScale;
         scale.x *= width * 0.1f;
         scale.z *= height * 0.1f;
         gameObject.transform.localScale = scale;
@@ -105,22 +97,22 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
         this.width = width;
         this.height = height;
         this.lightingIndex = lightingIndex;
-        blocks = new US();
+        blocks = new List<Transform>();
         sources = new List<Source>();
-        colorMap = new UC[width * height];
+        colorMap = new Color[width * height];
         collisionMap = new bool[width * height];
 
-        texture = new T(width, height, UL.TextureFormat.ARGB32, false);
-        texture.filterMode = UL.FilterMode.Trilinear;
-        texture.wrapMode = UL.TextureWrapMode.Clamp;
+        texture = new Texture2D(width, height, TextureFormat.ARGB32, false);
+        texture.filterMode = FilterMode.Trilinear;
+        texture.wrapMode = TextureWrapMode.Clamp;
 
-        GetComponent<UL.Renderer>().material.mainTexture = texture;
+        GetComponent<Renderer>().material.mainTexture = texture;
     }
 
     public void Destroy()
     {
-        UL.Object.Destroy(texture);
-        UL.Object.Destroy(GetComponent<UL.Renderer>().material);
+        Object.Destroy(texture);
+        Object.Destroy(GetComponent<Renderer>().material);
         blocks.Clear();
         sources.Clear();
         colorMap = null;
@@ -133,7 +125,7 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
         sources.Add(new Source(source, width, height));
         updateLightMap = true;
     }
-    public void Register(UL.Transform block)
+    public void Register(Transform block)
     {
         blocks.Add(block);
         updateLightMap = true;
@@ -151,7 +143,7 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
         }
         updateLightMap = true;
     }
-    public void Unregister(UL.Transform block)
+    public void Unregister(Transform block)
     {
         blocks.Remove(block);
         updateLightMap = true;
@@ -183,8 +175,8 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
 
         for (int i = 0; i < blocks.Count; i++)
         {
-            UL.Vector3 pos = blocks[i].localPosition;
-            collisionMap[Convert((int)pos.x, -(int)pos.y)] = true;
+            Vector3 pos = blocks[i].localPosition;
+            collisionMap[ToIndex((int)pos.x, -(int)pos.y)] = true;
         }
 
         for (int i = 0; i < sources.Count; i++)
@@ -203,13 +195,13 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
         Clear();
         for (int i = 0; i < sources.Count; i++)
         {
-            UL.Color colr = sources[i].Light.Color *sources[i].Light.Intensity;
+            Color color = sources[i].Light.Color *sources[i].Light.Intensity;
             for (int y = 0; y < height; y++)
             {
                 for (int x = 0; x < width; x++)
                 {
-                    int index = Convert(x, y);
-                    colorMap[index] += colr * sources[i].intensityMap[index];
+                    int index = ToIndex(x, y);
+                    colorMap[index] += color * sources[i].intensityMap[index];
                 }
             }
         }
@@ -219,7 +211,7 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
     {
         for (int i = 0; i < colorMap.Length; i++)
         {
-            colorMap[i] = UL.Color.black;
+            colorMap[i] = Color.black;
         }
     }
 
@@ -235,39 +227,38 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
     {
         //setting the light map edge with this x and y
         //also int type for optimization and just getting rid of decimal points
-        int r; float sr;
+        int radius;
         int mix = (int)Settings.Mix - 1;
         if(mix < 0) { mix = 0; }
-        r = source.Light.Radius + mix;
-        float r2 = r;
-        if(r2 < 4) { r2 *= 0.8f; }
-        sr = r2;
+        radius = source.Light.Radius + mix;
+        float falloffRadius = radius;
+        if(falloffRadius < 4) { falloffRadius *= 0.8f; }
 
-        UnityEngine.Vector2 sPos = new UnityEngine.Vector2(source.Light.X, source.Light.Y);
+        Vector2 sourcePos = new Vector2(source.Light.X, source.Light.Y);
         //this loop traveres tile size of source radius
-        int xi = (source.Light.X - r);
-        int xe = (source.Light.X + r);
-        for (int x = xi; x < xe; x++)
+        int xStart = (source.Light.X - radius);
+        int xEnd = (source.Light.X + radius);
+        for (int x = xStart; x < xEnd; x++)
         {
-            for (int y = source.Light.Y - r; y < (source.Light.Y + r); y++)
+            for (int y = source.Light.Y - radius; y < (source.Light.Y + radius); y++)
             {
-                int index = Convert(x, y);
+                int index = ToIndex(x, y);
 
                 //Making sure is still within light radius
                 if (x > -1 && x < width && y > -1 && y < height)
                 {
-                    UnityEngine.Vector2 tPos = new UnityEngine.Vector2(x, y);
-                    float inten = 1f - (tPos-sPos).magnitude/sr;
+                    Vector2 tilePos = new Vector2(x, y);
+                    float intensity = 1f - (tilePos-sourcePos).magnitude/falloffRadius;
              
                     //making sure to stay in boundries to make sure draws nothing in error
-                    if (inten > 0)
+                    if (intensity > 0)
                     {
-                            bool col1;
+                            bool blockedAtEnd;
 
-                            int collision = IsCollisionBetween(source.Light.X, source.Light.Y, x, y, out col1);
-                            if (collision == 2) continue;
-                            source.intensityMap[index] = inten;
-                    } //end if inten >> 0
+                            int collisions = CollisionsBetween(source.Light.X, source.Light.Y, x, y, out blockedAtEnd);
+                            if (collisions == 2) continue;
+                            source.intensityMap[index] = intensity;
+                    } //end if intensity >> 0
 
                 } // end if x > -1
 
@@ -276,14 +267,14 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
         }// end for x loop
     }
 
-    private int Convert(int x, int y)
+    private int ToIndex(int x, int y)
     {
         y++;
         x++;
         return y * width - x;
     }
 
-    private int IsCollisionBetween(int x0, int y0, int x1, int y1, out bool col1)
+    private int CollisionsBetween(int x0, int y0, int x1, int y1, out bool blockedAtEnd)
     {
         int dx = System.Math.Abs(x1 - x0);
         int dy = System.Math.Abs(y1 - y0);
@@ -292,7 +283,7 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
         int sy = y0 < y1 ? 1 : -1;
         int err = dx - dy;
         int collisions = 0;
-        bool c1 = false;
+        bool endBlocked = false;
 
         while (true)
         {
@@ -301,18 +292,18 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
                 collisions++;
                 if (collisions > 1)
                 {
-                    col1 = false;
+                    blockedAtEnd = false;
                     return collisions;
                 }
                 if (x0 == x1 && y0 == y1)
                 {
-                    c1 = true;
+                    endBlocked = true;
                 }
             }
 
             if (x0 == x1 && y0 == y1)
             {
-                col1 = c1;
+                blockedAtEnd = endBlocked;
                 return collisions;
             }
 
@@ -333,7 +324,7 @@ public class LightMap : UL.MonoBehaviour, UTF, IRON
 
     private bool CheckTile(int x, int y)
     {
-        return collisionMap[Convert(x, y)];
+        return collisionMap[ToIndex(x, y)];
     }
 
 

@@ -1,39 +1,27 @@
 using Core;
+using UnityEngine;
 using World;
 using World.Interfaces;
 
-
-using IRoomOb = World.Interfaces.IRoomObjectTransitions;
-using OT = World.ObjectType;
-
-using IRoom = World.Interfaces.IRoom;
-
-
-using UL = UnityEngine;
-
-using MTH = Core.Utility.Misc;
-
-using UC = UnityEngine.Color;
-using PO = Core.Point;
 using Utility = Core.Utility;
 
-public class LightSource : UL.MonoBehaviour
+public class LightSource : MonoBehaviour
 {
     private Room owningRoom;
 
 
-    [UL.SerializeField]
+    [SerializeField]
     private int _radius = 2;
-    [UL.SerializeField]
+    [SerializeField]
     private float _intensity = 1.0f;
-    [UL.SerializeField]
-    private UC _color = new UL.Color(1, 1, 1, 1);
-    [UL.SerializeField]
+    [SerializeField]
+    private Color _color = new Color(1, 1, 1, 1);
+    [SerializeField]
     private int _x;
-    [UL.SerializeField]
+    [SerializeField]
     private int _y;
 
-    [UL.SerializeField]
+    [SerializeField]
     private bool _active = true;
 
     private LightMap lightMap;
@@ -53,7 +41,7 @@ public class LightSource : UL.MonoBehaviour
     public bool IsCreated { get; private set; }
 
     public float Intensity { get { return _intensity; } set { _intensity = value; } }
-    public UC Color { get { return _color; } set { _color = value; } }
+    public Color Color { get { return _color; } set { _color = value; } }
 
     public int X
     {
@@ -93,9 +81,9 @@ public class LightSource : UL.MonoBehaviour
     }
 
     //when the rooms light tile positon is set to a light source object give light map the positionds
-    public void Create(PO tilePosition, IRoom owningRoom)
+    public void Create(Point tilePosition, IRoom owningRoom)
     {
-        PO roomTile = Utility.Position.ToTilePositionFromRoom(owningRoom.RoomID.Data.Index);
+        Point roomTile = Utility.Position.ToTilePositionFromRoom(owningRoom.RoomID.Data.Index);
         X = tilePosition.X - roomTile.X;
         Y = tilePosition.Y - roomTile.Y;
         lightMap = (this.owningRoom = owningRoom as Room).LightMap;
