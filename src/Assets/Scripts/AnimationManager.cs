@@ -57,27 +57,27 @@ public class AnimationManager : MonoBehaviour, IUpdatable {
     if (sprite == null)
     {
       // Ok, we haven't. If we're here, we might not have even loaded the packedsprite resource, so let's grab that
-      AnimationMap.TableEntry map = _animationMap.GetAnimation(name, currentTileset);
-      if (map.Sprite == null) { // If the sprite is null, then we haven't loaded the resource, and we'll have to.
+      AnimationMap.TableEntry entry = _animationMap.GetAnimation(name, currentTileset);
+      if (entry.Sprite == null) { // If the sprite is null, then we haven't loaded the resource, and we'll have to.
 
         // See if we have already loaded the resource we need...
-        if (loadedResources.TryGetValue(map._spriteRes, out resource)) {
+        if (loadedResources.TryGetValue(entry._spriteRes, out resource)) {
           if (resource.IsValid) {
             sprite = resource.Sprite;
           } else {
             resource = null;
-            loadedResources.Remove(map._spriteRes);
+            loadedResources.Remove(entry._spriteRes);
           }
         }
       
         // ... and if not, load and cache it
         if(resource == null) {
-          resource = new SpriteResource(map._spriteRes);
+          resource = new SpriteResource(entry._spriteRes);
           sprite = resource.Sprite;
           if (sprite == null) {
-            throw new System.Exception("sprite " + map._spriteRes + " is null");
+            throw new System.Exception("sprite " + entry._spriteRes + " is null");
           }
-          loadedResources.Add(map._spriteRes, resource);
+          loadedResources.Add(entry._spriteRes, resource);
         }
 
         // It's a tileset
@@ -93,12 +93,12 @@ public class AnimationManager : MonoBehaviour, IUpdatable {
       else
       {
         // Just grab the preused packed sprite then, no need to go through all that stuff.
-        sprite = map.Sprite;
+        sprite = entry.Sprite;
       }
     }
 
     // Instance the packedsprite, no matter where it came from
-    PackedSprite newSprite = GameObject.Instantiate(sprite) as PackedSprite;
+    PackedSprite newSprite = GameObject.Instantiate(sprite);
 
     newSprite.transform.parent = container;
     newSprite.transform.localPosition = sprite.transform.position;

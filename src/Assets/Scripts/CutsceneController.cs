@@ -70,29 +70,29 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
     {
         get 
         {
-            int nextIndex = _stepIndex - 1;
-            bool lastNextStepFocus = false;
-            bool nextStepFocus = false;
-            if (nextIndex < 0) {
-                lastNextStepFocus = true;
+            int previousIndex = _stepIndex - 1;
+            bool previousFocus = false;
+            bool currentFocus = false;
+            if (previousIndex < 0) {
+                previousFocus = true;
             }
             else {
-                lastNextStepFocus = _cutsceneSteps.Steps[nextIndex].LeftFocused;
+                previousFocus = _cutsceneSteps.Steps[previousIndex].LeftFocused;
             }
 
 
 
             if (_stepIndex < 0)
             {
-                nextStepFocus = false;
+                currentFocus = false;
             }
             else
             {
-                nextStepFocus = _cutsceneSteps.Steps[_stepIndex].LeftFocused;
+                currentFocus = _cutsceneSteps.Steps[_stepIndex].LeftFocused;
             }
 
 
-            return !lastNextStepFocus && nextStepFocus;
+            return !previousFocus && currentFocus;
         }
     }
 
@@ -100,30 +100,30 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
     {
         get
         {
-            int nextIndex = _stepIndex - 1;
-            bool lastNextStepFocus = false;
-            bool nextStepFocus = false;
+            int previousIndex = _stepIndex - 1;
+            bool previousFocus = false;
+            bool currentFocus = false;
 
-            if (nextIndex < 0)
+            if (previousIndex < 0)
             {
-                lastNextStepFocus = true;
+                previousFocus = true;
             } 
             else
             {
-                lastNextStepFocus = _cutsceneSteps.Steps[nextIndex].RightFocused;
+                previousFocus = _cutsceneSteps.Steps[previousIndex].RightFocused;
             }
 
             if (_stepIndex < 0)
             {
-                nextStepFocus = false;
+                currentFocus = false;
             }
             else
             {
-                nextStepFocus = _cutsceneSteps.Steps[_stepIndex].RightFocused;
+                currentFocus = _cutsceneSteps.Steps[_stepIndex].RightFocused;
             }
 
 
-            return !lastNextStepFocus && nextStepFocus;
+            return !previousFocus && currentFocus;
         }
     }
 
@@ -131,33 +131,33 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
     {
         get
         {
-            int nextIndex = _stepIndex - 1;
-            bool lastNextStepFocus = false;
-            bool nextStepFocus = false;
+            int previousIndex = _stepIndex - 1;
+            bool previousFocus = false;
+            bool currentFocus = false;
 
 
-            if (nextIndex < 0)
+            if (previousIndex < 0)
             {
-                lastNextStepFocus = true;
+                previousFocus = true;
             }
             else
             {
-                lastNextStepFocus = _cutsceneSteps.Steps[nextIndex].LeftFocused;
+                previousFocus = _cutsceneSteps.Steps[previousIndex].LeftFocused;
             }
 
 
 
             if (_stepIndex < 0)
             {
-                nextStepFocus = false;
+                currentFocus = false;
             }
             else
             {
-                nextStepFocus = _cutsceneSteps.Steps[_stepIndex].LeftFocused;
+                currentFocus = _cutsceneSteps.Steps[_stepIndex].LeftFocused;
             }
 
 
-            return lastNextStepFocus && !nextStepFocus;
+            return previousFocus && !currentFocus;
         }
     }
 
@@ -165,30 +165,30 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
     {
         get
         {
-            int nextIndex = _stepIndex - 1;
-            bool lastNextStepFocus = false;
-            bool nextStepFocus = false;
+            int previousIndex = _stepIndex - 1;
+            bool previousFocus = false;
+            bool currentFocus = false;
 
-            if (nextIndex < 0)
+            if (previousIndex < 0)
             {
-                lastNextStepFocus = true;
+                previousFocus = true;
             }
             else
             {
-                lastNextStepFocus = _cutsceneSteps.Steps[nextIndex].RightFocused;
+                previousFocus = _cutsceneSteps.Steps[previousIndex].RightFocused;
             }
 
             if (_stepIndex < 0)
             {
-                nextStepFocus = false;
+                currentFocus = false;
             }
             else
             {
-                nextStepFocus = _cutsceneSteps.Steps[_stepIndex].RightFocused;
+                currentFocus = _cutsceneSteps.Steps[_stepIndex].RightFocused;
             }
 
 
-            return lastNextStepFocus && !nextStepFocus;
+            return previousFocus && !currentFocus;
         }
     }
 
@@ -234,30 +234,28 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
         leftStartPosition = _leftSprite.transform.position;
         rightStartPosition = _rightSprite.transform.position;
 
-        Vector3 vectorAddition = new Vector3(2, 0, 0);
+        Vector3 focusOffset = new Vector3(2, 0, 0);
 
-        leftEndPosition = leftStartPosition + vectorAddition;
-        rightEndPosition = rightStartPosition - vectorAddition;
+        leftEndPosition = leftStartPosition + focusOffset;
+        rightEndPosition = rightStartPosition - focusOffset;
 
-        leftBackEndPosition = leftBackStartPosition + vectorAddition * 1.1f;
-        rightBackEndPosition = rightBackStartPosition - vectorAddition * 1.1f;
+        leftBackEndPosition = leftBackStartPosition + focusOffset * 1.1f;
+        rightBackEndPosition = rightBackStartPosition - focusOffset * 1.1f;
 
 
         startScale = _leftSprite.transform.localScale;
 
-        float scaleFloat = 0.05f;
-        endScale = startScale + new Vector3(-scaleFloat, scaleFloat, scaleFloat);
+        float focusScaleChange = 0.05f;
+        endScale = startScale + new Vector3(-focusScaleChange, focusScaleChange, focusScaleChange);
 
         startBackScale = _leftBackSprite.transform.localScale;
 
-        endBackScale = startBackScale + new Vector3(-scaleFloat, scaleFloat, scaleFloat);
+        endBackScale = startBackScale + new Vector3(-focusScaleChange, focusScaleChange, focusScaleChange);
 
         //16:9
         float nativeAspectRatio = 1.7777778f;
 
         float aspectRatio = Screen.width / (float)Screen.height;
-
-        float sizeDifferene = 1 - aspectRatio / nativeAspectRatio;
 
         GetComponent<Camera>().orthographicSize = 7 * 2 * (4 / 3f / aspectRatio);
 
@@ -447,7 +445,7 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
         }
         else if (!IsIntroing)
         {
-            focusCoroutine = Services.CoroutineManager.StartCoroutine(FocusChanged(), doFlerp);
+            focusCoroutine = Services.CoroutineManager.StartCoroutine(FocusChanged(), PlacePointer);
         }
         else
         {
@@ -455,57 +453,57 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
             _leftBackSprite.PlayAnim(CurrentStep.LeftBackAnimation);
             _rightSprite.PlayAnim(CurrentStep.RightAnimation);
             _rightBackSprite.PlayAnim(CurrentStep.RightBackAnimation);
-            doFlerp();
+            PlacePointer();
         }
     }
 
-    private void doFlerp(Coroutines.ICoroutineID id=null)
+    private void PlacePointer(Coroutines.ICoroutineID id=null)
     {
         if (CurrentStep.LeftFocused && !CurrentStep.RightFocused)
         {
             _pointer.GetComponent<Renderer>().material.color = new Color(1, 1, 1, 1);
 
-            Vector3 myPointerVector = _pointer.gameObject.transform.localPosition;
-            Vector3 myPointerScale = _pointer.gameObject.transform.localScale;
+            Vector3 pointerPosition = _pointer.gameObject.transform.localPosition;
+            Vector3 pointerScale = _pointer.gameObject.transform.localScale;
 
             if (CurrentStep.BackCharacterFocused)
             {
-                myPointerVector.x = -75;
-                myPointerVector.y = 20;
-                myPointerScale.z = 2;
+                pointerPosition.x = -75;
+                pointerPosition.y = 20;
+                pointerScale.z = 2;
             } else
             {
-                myPointerVector.x = -50;
-                myPointerVector.y = 16.3f;
-                myPointerScale.z = 1;
+                pointerPosition.x = -50;
+                pointerPosition.y = 16.3f;
+                pointerScale.z = 1;
             }
 
 
-            _pointer.gameObject.transform.localPosition = myPointerVector;
-            _pointer.gameObject.transform.localScale = myPointerScale;
+            _pointer.gameObject.transform.localPosition = pointerPosition;
+            _pointer.gameObject.transform.localScale = pointerScale;
         }
         else if (CurrentStep.RightFocused)
         {
             _pointer.GetComponent<Renderer>().material.color = new Color(1, 1, 1, 1);
-            Vector3 myPointerVector = _pointer.gameObject.transform.localPosition;
-            Vector3 myPointerScale = _pointer.gameObject.transform.localScale;
+            Vector3 pointerPosition = _pointer.gameObject.transform.localPosition;
+            Vector3 pointerScale = _pointer.gameObject.transform.localScale;
 
             if (CurrentStep.BackCharacterFocused)
             {
-                myPointerVector.x = 75;
-                myPointerVector.y = 20;
-                myPointerScale.z = 2;
+                pointerPosition.x = 75;
+                pointerPosition.y = 20;
+                pointerScale.z = 2;
             }
             else
             {
-                myPointerVector.x = 50;
-                myPointerVector.y = 16.3f;
-                myPointerScale.z = 1;
+                pointerPosition.x = 50;
+                pointerPosition.y = 16.3f;
+                pointerScale.z = 1;
             }
 
 
-            _pointer.gameObject.transform.localPosition = myPointerVector;
-            _pointer.gameObject.transform.localScale = myPointerScale;
+            _pointer.gameObject.transform.localPosition = pointerPosition;
+            _pointer.gameObject.transform.localScale = pointerScale;
         }
         else
         {
@@ -524,7 +522,7 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
             }
             first = false;
 
-            bool waitShouldWeSkip = false;
+            bool leftUnchanged = false;
 
             float p = timer.Percent;
 
@@ -598,20 +596,20 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
             }
             else
             {
-                waitShouldWeSkip = true;
+                leftUnchanged = true;
             }
 
             if (RightFocused)
             {
-                Vector3 v = Misc.SmoothStep(
+                Vector3 scale = Misc.SmoothStep(
                     startScale,
                     endScale,
                     p);
 
                 _rightSprite.transform.localScale = new Vector3(
-                    -v.x, 
-                    v.y, 
-                    v.z);
+                    -scale.x, 
+                    scale.y, 
+                    scale.z);
 
                 _rightSprite.transform.position = Misc.SmoothStep(
                     rightStartPosition,
@@ -623,15 +621,15 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
                     Color.white,
                     p);
 
-                v = Misc.SmoothStep(
+                scale = Misc.SmoothStep(
                     startBackScale,
                     endBackScale,
                     p);
 
                 _rightBackSprite.transform.localScale = new Vector3(
-                    -v.x,
-                    v.y,
-                    v.z);
+                    -scale.x,
+                    scale.y,
+                    scale.z);
 
                 _rightBackSprite.transform.position = Misc.SmoothStep(
                     rightBackStartPosition,
@@ -645,15 +643,15 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
             }
             else if (RightUnfocused)
             {
-                Vector3 v = Misc.SmoothStep(
+                Vector3 scale = Misc.SmoothStep(
                     endScale,
                     startScale,
                     p);
 
                 _rightSprite.transform.localScale = new Vector3(
-                    -v.x,
-                    v.y,
-                    v.z);
+                    -scale.x,
+                    scale.y,
+                    scale.z);
 
                 _rightSprite.transform.position = Misc.SmoothStep(
                     rightEndPosition,
@@ -665,15 +663,15 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
                     fadeOutColor,
                     p);
 
-                v = Misc.SmoothStep(
+                scale = Misc.SmoothStep(
                     endBackScale,
                     startBackScale,
                     p);
 
                 _rightBackSprite.transform.localScale = new Vector3(
-                    -v.x,
-                    v.y,
-                    v.z);
+                    -scale.x,
+                    scale.y,
+                    scale.z);
 
                 _rightBackSprite.transform.position = Misc.SmoothStep(
                     rightBackEndPosition,
@@ -685,7 +683,7 @@ public class CutsceneController : MonoBehaviour, IUpdatable {
                     fadeOutColor,
                     p);
             }
-            else if (waitShouldWeSkip) {
+            else if (leftUnchanged) {
                 break;
             }
         }

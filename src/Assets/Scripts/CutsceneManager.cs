@@ -22,7 +22,7 @@ public class CutsceneManager : MonoBehaviour
 
   public bool IsAboutToCutscene { get; private set; }
 
-  public void Trigger(int i, Vector3? position = null, string end = "", float delay = 0f, bool ignoreLength = false, bool skipCameraMovement = false)
+  public void Trigger(int number, Vector3? position = null, string end = "", float delay = 0f, bool ignoreLength = false, bool skipCameraMovement = false)
   {
     if (Constants.LocalDebug.IgnoreCutscenes)
     {
@@ -35,7 +35,7 @@ public class CutsceneManager : MonoBehaviour
       return;
     }
 
-    if (Services.ProfileManager.ActiveProfile.IsCutsceneWatched(i - 1) == false)
+    if (Services.ProfileManager.ActiveProfile.IsCutsceneWatched(number - 1) == false)
     {
       if (ignoreLength == false && position != null && (((Vector2)position - Services.Player.Position).sqrMagnitude < 3 * 3))
       {
@@ -43,13 +43,13 @@ public class CutsceneManager : MonoBehaviour
       }
       else
       {
-        Services.ProfileManager.ActiveProfile.SetCutsceneWatched(i - 1, true);
-        Services.CoroutineManager.StartCoroutine(DoTrigger(i, position, end, delay, ignoreLength, skipCameraMovement));
+        Services.ProfileManager.ActiveProfile.SetCutsceneWatched(number - 1, true);
+        Services.CoroutineManager.StartCoroutine(DoTrigger(number, position, end, delay, ignoreLength, skipCameraMovement));
       }
     }
   }
 
-  private IEnumerator DoTrigger(int i, Vector3? position = null, string end = "", float delay = 0f, bool ignoreLength = false, bool skipCameraMovement = false)
+  private IEnumerator DoTrigger(int number, Vector3? position = null, string end = "", float delay = 0f, bool ignoreLength = false, bool skipCameraMovement = false)
   {
     IsAboutToCutscene = true;
 
@@ -64,7 +64,7 @@ public class CutsceneManager : MonoBehaviour
     yield return null;
 
     IsAboutToCutscene = false;
-    StartCutscene("Cut" + i + end, position, delay, skipCameraMovement);
+    StartCutscene("Cut" + number + end, position, delay, skipCameraMovement);
   }
 
   public void StartCutscene(string name, Vector3? position = null, float delay = 0f, bool skipCameraMovement = false)

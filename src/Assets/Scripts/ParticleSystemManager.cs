@@ -22,12 +22,12 @@ public class ParticleSystemManager : MonoBehaviour
 		if (!prefabs.TryGetValue(name, out particlePrefab))
 			throw new System.ArgumentException(string.Format("No particle system with name {0}", name), "name");
 
-		GameObject instance = (GameObject)Instantiate(particlePrefab);
+		GameObject instance = Instantiate(particlePrefab);
 		instance.name = name;
 
-		Transform t = instance.transform;
-		t.parent = parent;
-		t.localPosition = particlePrefab.transform.localPosition;
-		return t;
+		Transform particleTransform = instance.transform;
+		particleTransform.parent = parent;
+		particleTransform.localPosition = particlePrefab.transform.localPosition;
+		return particleTransform;
 	}
 }

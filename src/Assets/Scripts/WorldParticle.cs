@@ -55,21 +55,19 @@ public class WorldParticle : MonoBehaviour, IUpdatable
 		if (delay < 0.0f)
 		{
 			// Pick a position at random.
-			Vector2 P = positions[Random.Range(0, positions.Length)];
+			Vector2 position = positions[Random.Range(0, positions.Length)];
 
 			// Instantiate particle.
-			var obj = Instantiate(_particlePrefab, Vector3.zero, Quaternion.identity);
-
-			var obj_ps = obj as UnityEngine.ParticleSystem;
+			var particle = Instantiate(_particlePrefab, Vector3.zero, Quaternion.identity);
 
 			// Remember that this particle system belongs to us.
-			obj_ps.transform.parent = transform;
+			particle.transform.parent = transform;
 
 			// Position particle relative to its parent with local coordinates.
-			obj_ps.transform.localPosition = (Vector3)(new Vector2(P.x, -P.y) + new Vector2(0.5f, -0.5f));
+			particle.transform.localPosition = new Vector2(position.x, -position.y) + new Vector2(0.5f, -0.5f);
 
 			// Destory game object after a delay should be long enough.
-			Destroy(obj_ps.gameObject, _destroyTime);
+			Destroy(particle.gameObject, _destroyTime);
 
 			// Get a random delay.
 			delay = Random.Range(_minDelay, _maxDelay);
