@@ -112,11 +112,11 @@ public class HUDCamera : MonoBehaviour, Core.IUpdatable
 
         if (Services.ProfileManager != null)
         {
-            int inSec = (int)Services.ProfileManager.ActiveProfile.SecondsPlayed;
+            int secondsPlayed = (int)Services.ProfileManager.ActiveProfile.SecondsPlayed;
 
-            if (inSec > prevSec)
+            if (secondsPlayed > prevSec)
             {
-                TimeSpan time = TimeSpan.FromSeconds(inSec);
+                TimeSpan time = TimeSpan.FromSeconds(secondsPlayed);
                 if (time.Days > 0)
                 {
                     _timeDisplayer.text = "23:59:59";
@@ -176,21 +176,21 @@ public class HUDCamera : MonoBehaviour, Core.IUpdatable
         }
         else
         {
-            int t_width = (int)(height * aspectRatio);
-            int rightRem = t_width % 8;
-            if (rightRem <= 2)
+            int exactWidth = (int)(height * aspectRatio);
+            int remainder = exactWidth % 8;
+            if (remainder <= 2)
             {
-                width = t_width - rightRem;
+                width = exactWidth - remainder;
             }
-            else if (rightRem >= 6)
+            else if (remainder >= 6)
             {
-                width = t_width + (8 - rightRem);
+                width = exactWidth + (8 - remainder);
             }
             else
             {
                 Debug.LogError(string.Format("{0} is not close to a number divisible by 8. (height {1}, aspectRatio {2})",
-                    t_width, height, aspectRatio.ToString(Core.Constants.Culture)), this);
-                width = t_width;
+                    exactWidth, height, aspectRatio.ToString(Core.Constants.Culture)), this);
+                width = exactWidth;
             }
         }
 

@@ -38,10 +38,10 @@ public class ItanFlyCutscene : MonoBehaviour
         PauseMenuController.LockPausing("fly");
         Done = false;
         this.destination = destination;
-        Services.CoroutineManager.StartCoroutine(Behaviour());
+        Services.CoroutineManager.StartCoroutine(Flight());
     }
 
-    private IEnumerator Behaviour()
+    private IEnumerator Flight()
     {
         float camDepth = _camera.transform.localPosition.z;
 

@@ -46,7 +46,7 @@ public class LightCamera : MonoBehaviour, IUpdatable
 
     }
 
-    private void AspectRatioChanged(HUDCamera obj)
+    private void AspectRatioChanged(HUDCamera hudCamera)
     {
         GetComponent<Camera>().aspect = _hudCamera.CameraAspectRatio;
         if (GetComponent<Camera>().targetTexture != null)

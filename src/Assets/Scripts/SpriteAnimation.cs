@@ -8,75 +8,75 @@ public class SpriteAnimation : IAnimatedObject
 
     public event Action<IAnimatedObject> ReachedEnd;
 
-    public SpriteAnimation(PackedSprite s)
+    public SpriteAnimation(PackedSprite packedSprite)
     {
-        sprite = s;
-        s.SetAnimCompleteDelegate(AnimationCompleted);
+        sprite = packedSprite;
+        packedSprite.SetAnimCompleteDelegate(AnimationCompleted);
         IsDone = false;
     }
 
     public class Settings : IAnimationSettings
     {
-        private UVAnimation uvanim;
+        private UVAnimation uvAnimation;
 
-        public Settings(UVAnimation uva)
+        public Settings(UVAnimation animation)
         {
-            uvanim = uva;
+            uvAnimation = animation;
         }
 
         public float FPS
         {
-            get { return uvanim.framerate; }
-            set { uvanim.framerate = value; }
+            get { return uvAnimation.framerate; }
+            set { uvAnimation.framerate = value; }
         }
 
         public bool Loop
         {
-            get { return uvanim.loopCycles == -1; }
+            get { return uvAnimation.loopCycles == -1; }
             set
             {
                 if (value)
-                    uvanim.loopCycles = -1;
+                    uvAnimation.loopCycles = -1;
                 else
-                    uvanim.loopCycles = 1;
+                    uvAnimation.loopCycles = 1;
             }
         }
 
         public bool PingPong
         {
-            get { return uvanim.loopReverse; }
+            get { return uvAnimation.loopReverse; }
             set
             {
-                uvanim.loopReverse = value;
+                uvAnimation.loopReverse = value;
             }
         }
 
         public int LoopCycles
         {
-            get { return uvanim.loopCycles; }
+            get { return uvAnimation.loopCycles; }
             set
             {
-                uvanim.loopCycles = value;
+                uvAnimation.loopCycles = value;
             }
         }
 
         public int CurrentFrame
         {
-            get { return uvanim.GetCurPosition(); }
+            get { return uvAnimation.GetCurPosition(); }
             set
             {
-                uvanim.SetCurrentFrame(value);
+                uvAnimation.SetCurrentFrame(value);
             }
         }
 
         public int FrameCount
         {
-            get { return uvanim.GetFrameCount(); }
+            get { return uvAnimation.GetFrameCount(); }
         }
 
         public float Length
         {
-            get { return uvanim.GetLength(); }
+            get { return uvAnimation.GetLength(); }
         }
     }
 
@@ -101,9 +101,9 @@ public class SpriteAnimation : IAnimatedObject
         get { return Color.a; }
         set
         {
-            Color c = Color;
-            c.a = value;
-            Color = c;
+            Color color = Color;
+            color.a = value;
+            Color = color;
         }
     }
     public Vector3 Offset
@@ -152,9 +152,9 @@ public class SpriteAnimation : IAnimatedObject
         IsDone = false;
     }
 
-    public void PlayCycles(string id, int nr)
+    public void PlayCycles(string id, int cycles)
     {
-        sprite.GetAnim(id).loopCycles = nr;
+        sprite.GetAnim(id).loopCycles = cycles;
         sprite.PlayAnim(id);
         IsDone = false;
     }
