@@ -108,7 +108,7 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 		SetPosition(CalculateCameraPosition(targetPosition, targetRoom));
 	}
 
-	void AspectRatioChanged(HUDCamera obj)
+	void AspectRatioChanged(HUDCamera hudCamera)
 	{
 		WidthInTiles = HeightInTiles * GetComponent<Camera>().aspect;
 	}
@@ -154,7 +154,7 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 			   py >= topLeft.Y && py < bottomRight.Y;
 	}
 
-	void ChangeTopLayer()
+	void HideTopLayer()
     {
 		TopLayer.GetComponent<Renderer>().enabled = false;
 	}
@@ -163,7 +163,7 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 	{
 		if(!init)
         {
-			ChangeTopLayer();
+			HideTopLayer();
 			SpecialCaseForWaterEffect();
 			init = true;
 		}
@@ -336,16 +336,16 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 		bossCutscene = null;
 	}
 
-	public delegate void returnFunc();
-	public void ReturnFromCutscene(float time = 2, returnFunc func = null)
+	public delegate void ReturnCallback();
+	public void ReturnFromCutscene(float time = 2, ReturnCallback onReturned = null)
 	{
 		IsDetached = true;
 
 		moveCutscene = Services.CoroutineManager.StartCoroutine(
-			ReturnCameraMovement(time, func), layer: Coroutines.CoroutineLayer.PostUpdate);
+			ReturnCameraMovement(time, onReturned), layer: Coroutines.CoroutineLayer.PostUpdate);
 	}
 
-	IEnumerator ReturnCameraMovement(float time, returnFunc func)
+	IEnumerator ReturnCameraMovement(float time, ReturnCallback onReturned)
 	{
 		Vector2 startPosition = Position2D.FromVector3(transform.position);
 
@@ -364,7 +364,7 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 			yield return null;
 		}
 
-		func?.Invoke();
+		onReturned?.Invoke();
 
 		IsDetached = false;
 		moveCutscene = null;
@@ -374,16 +374,16 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 	{
 		Vector2 worldPosition = Core.Utility.Position.ToWorldPositionFromRoom(
 			room.Data.Index);
-		Vector2 offset = worldPosition + new Vector2(
+		Vector2 roomEnd = worldPosition + new Vector2(
 			room.Data.Width, room.Data.Height);
 
 		float cameraHeight = HeightInTiles / 2;
 		float cameraWidth = cameraHeight * GetComponent<Camera>().aspect;
 
 		float px = Mathf.Clamp(position.x, worldPosition.x + cameraWidth, 
-			offset.x - cameraWidth);
+			roomEnd.x - cameraWidth);
 		float py = Mathf.Clamp(position.y, worldPosition.y + cameraHeight, 
-			offset.y - cameraHeight);
+			roomEnd.y - cameraHeight);
 
 		return new Vector2(px, py);
 	}
@@ -423,10 +423,10 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 
 	public void RoomTransitionTick(float f)
 	{
-		float time = Mathf.SmoothStep(0, 1, f);
+		float progress = Mathf.SmoothStep(0, 1, f);
 
 		SetPosition(Vector2.Lerp(transitionBeginPosition, 
-			transitionEndPosition, time));
+			transitionEndPosition, progress));
 	}
 
 	public void RoomTransitionEnd()
@@ -456,7 +456,7 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 
 	public void ZoneTransitionFadeInBegin()
     {
-		ChangeTopLayer();
+		HideTopLayer();
 		SpecialCaseForWaterEffect();
 	}
 
