@@ -336,8 +336,8 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 		bossCutscene = null;
 	}
 
-	public delegate void ReturnCallback();
-	public void ReturnFromCutscene(float time = 2, ReturnCallback onReturned = null)
+	public delegate void returnFunc();
+	public void ReturnFromCutscene(float time = 2, returnFunc onReturned = null)
 	{
 		IsDetached = true;
 
@@ -345,7 +345,7 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject
 			ReturnCameraMovement(time, onReturned), layer: Coroutines.CoroutineLayer.PostUpdate);
 	}
 
-	IEnumerator ReturnCameraMovement(float time, ReturnCallback onReturned)
+	IEnumerator ReturnCameraMovement(float time, returnFunc onReturned)
 	{
 		Vector2 startPosition = Position2D.FromVector3(transform.position);
 
