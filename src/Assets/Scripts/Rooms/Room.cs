@@ -139,13 +139,13 @@ public class Room : PrefabListItem, IRoom
         _lightMap.Setup(Width, Height, data.LightIndex);
         World.Factories.ShadowFactory.CreateShadows(data.ID, _wallShadowMap);
 
-        foreach (ITriggerGroup tiggerGroup in setupData.TriggerGroups)
+        foreach (ITriggerGroup triggerGroup in setupData.TriggerGroups)
         {
-            if (tiggerGroup == setupData.MonsterTriggerGroup)
+            if (triggerGroup == setupData.MonsterTriggerGroup)
                 continue;
 
-            tiggerGroup.AllTriggersActivated += PlayTriggerUnlockSound;
-            tiggerGroup.AllTriggersActivated += SaveProfile;
+            triggerGroup.AllTriggersActivated += PlayTriggerUnlockSound;
+            triggerGroup.AllTriggersActivated += SaveProfile;
         }
 
         string dumpDirectory = Load.Path;
@@ -245,10 +245,10 @@ public class Room : PrefabListItem, IRoom
                 }
                 generatedContent.transform.parent = transform;
                 generatedContent.transform.localPosition = Vector3.zero;
-                foreach (string data2 in lines)
+                foreach (string line in lines)
                 {
-                    if (data2 == string.Empty || data2.StartsWith("Effect")) continue;
-                    string[] values = data2.Split(' ');
+                    if (line == string.Empty || line.StartsWith("Effect")) continue;
+                    string[] values = line.Split(' ');
                     GameObject go = new GameObject(values[0].Trim() + " Collider " + (++index));
                     go.transform.parent = generatedContent.transform;
                     RectCollider rc = go.AddComponent<RectCollider>();
@@ -273,9 +273,9 @@ public class Room : PrefabListItem, IRoom
                 List<Vector2> points = new List<Vector2>();
 
                 index = 0;
-                foreach (string data2 in lines)
+                foreach (string line in lines)
                 {
-                    string[] parts = data2.Split(' ');
+                    string[] parts = line.Split(' ');
                     if (parts[0].Trim() == "Effect")
                     {
                         int startX = int.Parse(parts[1]);
@@ -407,13 +407,13 @@ public class Room : PrefabListItem, IRoom
 
     public void Destroy(bool withMat)
     {
-        for (int y = 0; y < assets.GetLength(0); ++y)
+        for (int x = 0; x < assets.GetLength(0); ++x)
         {
-            for (int x = 0; x < assets.GetLength(1); ++x)
+            for (int y = 0; y < assets.GetLength(1); ++y)
             {
                 for (int z = 0; z < assets.GetLength(2); ++z)
                 {
-                    GameObject meshObject = GetRoomMeshObject(y, x, z);
+                    GameObject meshObject = GetRoomMeshObject(x, y, z);
 
                     if (null != meshObject)
                     {
@@ -421,21 +421,21 @@ public class Room : PrefabListItem, IRoom
                         Object.Destroy(meshObject.GetComponent<Renderer>().material);
                     }
 
-                    if (assets[y, x, z].Mesh != null)
+                    if (assets[x, y, z].Mesh != null)
                     {
-                        Resources.UnloadAsset(assets[y, x, z].Mesh);
+                        Resources.UnloadAsset(assets[x, y, z].Mesh);
                     }
-                    if (assets[y, x, z].Text != null)
+                    if (assets[x, y, z].Text != null)
                     {
-                        Resources.UnloadAsset(assets[y, x, z].Text);
+                        Resources.UnloadAsset(assets[x, y, z].Text);
                     }
-                    if (withMat && assets[y, x, z].Material != null)
+                    if (withMat && assets[x, y, z].Material != null)
                     {
-                        Resources.UnloadAsset(assets[y, x, z].Material);
+                        Resources.UnloadAsset(assets[x, y, z].Material);
                     }
-                    if (assets[y, x, z].Particles != null)
+                    if (assets[x, y, z].Particles != null)
                     {
-                        Object.Destroy(assets[y, x, z].Particles);
+                        Object.Destroy(assets[x, y, z].Particles);
                     }
                 }
             }
