@@ -544,21 +544,21 @@ public class Profile : IProfile {
 		else
 			RoomsEntered.Add(new RoomVariable<bool>(zone, floor, x, y, true));
 	}
-	private bool _crh(World.RoomSetupData roomData, string zone, int floor, int x, int y) {
+	private bool IsRoom(World.RoomSetupData roomData, string zone, int floor, int x, int y) {
 		return roomData.Floor.Zone.Name == zone && roomData.Floor.Index == floor && roomData.Index == new Core.Point(x, y);
 	}
 	public void ExploreRoom (World.RoomSetupData roomData) {
-		if (_crh(roomData, "MASTER", 1, 3, 3)) {
+		if (IsRoom(roomData, "MASTER", 1, 3, 3)) {
 			globalProfile.UnlockAchivement(Achivement.MyBrainIsLarge);
 			CompletedMaster = new Progress(true);
 		}
-		else if (_crh(roomData, "FIRE", 0, 3, 5))
+		else if (IsRoom(roomData, "FIRE", 0, 3, 5))
 			ClearedFireTemple = new Progress(true);
-		else if (_crh(roomData, "ICE", 1, 3, 6))
+		else if (IsRoom(roomData, "ICE", 1, 3, 6))
 			ClearedIceTemple = new Progress(true);
-		else if (_crh(roomData, "PORTAL", 1, 3, 5))
+		else if (IsRoom(roomData, "PORTAL", 1, 3, 5))
 			ClearedPortalTemple = new Progress(true);
-		else if (_crh(roomData, "FIRE", 1, 4, 2) || _crh(roomData, "ICE", 1, 4, 2) || _crh(roomData, "PORTAL", 0, 4, 3))
+		else if (IsRoom(roomData, "FIRE", 1, 4, 2) || IsRoom(roomData, "ICE", 1, 4, 2) || IsRoom(roomData, "PORTAL", 0, 4, 3))
 			globalProfile.UnlockAchivement(Achivement.TheHardWay);
 		string zone = roomData.Floor.Zone.Name;
 		int floor = roomData.Floor.Index;
