@@ -185,17 +185,17 @@ public class ItanPlayer: MonoBehaviour
         {
             if(UnityEngine.Input.GetMouseButton(0))
             {
-                Camera c=Services.World.ItansShoppe.Camera;
+                Camera shopCamera=Services.World.ItansShoppe.Camera;
 
                 Vector3 mousePos=UnityEngine.Input.mousePosition;
-                Vector3 thisPt=c.WorldToScreenPoint(transform.position-Vector3.right*1);
-                Vector3 plusPt=c.WorldToScreenPoint(transform.position+Vector3.right*1);
+                Vector3 leftPoint=shopCamera.WorldToScreenPoint(transform.position-Vector3.right*1);
+                Vector3 rightPoint=shopCamera.WorldToScreenPoint(transform.position+Vector3.right*1);
 
-                if(mousePos.x<thisPt.x)
+                if(mousePos.x<leftPoint.x)
                 {
                     dirAxis=-1;
                 }
-                else if(mousePos.x>plusPt.x)
+                else if(mousePos.x>rightPoint.x)
                 {
                     dirAxis=1;
                 }
@@ -287,12 +287,12 @@ public class ItanPlayer: MonoBehaviour
         }
     }
 
-    IEnumerator DoDrop(PackedSprite sprite)
+    IEnumerator DoDrop(PackedSprite tool)
     {
-        sprite.transform.position=_packedSprite.transform.position;
-        sprite.GetComponent<Renderer>().enabled=true;
+        tool.transform.position=_packedSprite.transform.position;
+        tool.GetComponent<Renderer>().enabled=true;
 
-        Vector3 startP=new Vector3(sprite.transform.position.x, sprite.transform.position.y, -8.9f);
+        Vector3 startP=new Vector3(tool.transform.position.x, tool.transform.position.y, -8.9f);
         Vector3 endP=new Vector3(Core.Utility.Misc.LinearStep(-2.285591f, 4.694094f, (float)random.NextDouble()), -3f, -8.9f);
         Vector3 midP=new Vector3(Core.Utility.Misc.LinearStep(startP.x, endP.x, 0.5f), Core.Utility.Misc.LinearStep(1.4922147f, 3.4922147f, (float)random.NextDouble()), -8.9f);
 
@@ -314,8 +314,8 @@ public class ItanPlayer: MonoBehaviour
             counter+=Core.Constants.Elapsed;
 
             float fraction=counter/time;
-            sprite.transform.position=Core.Utility.Misc.QuadraticBezierCurve(startP, midP, endP, fraction);
-            sprite.transform.Rotate(new Vector3(0, 0, 1), rotation*Core.Constants.Elapsed);
+            tool.transform.position=Core.Utility.Misc.QuadraticBezierCurve(startP, midP, endP, fraction);
+            tool.transform.Rotate(new Vector3(0, 0, 1), rotation*Core.Constants.Elapsed);
 
             yield return null;
         }

@@ -27,11 +27,11 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 		if (Core.Constants.ItansShoppe.ContainerPrefab == null)
 		{
 			var prefab = Resources.Load(Core.Constants.ItansShoppe.ContainerResource, typeof(GameObject)) as GameObject;
-			container = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			container = UnityEngine.Object.Instantiate(prefab);
 		}
 		else
 		{
-			container = UnityEngine.Object.Instantiate(Core.Constants.ItansShoppe.ContainerPrefab) as GameObject;
+			container = UnityEngine.Object.Instantiate(Core.Constants.ItansShoppe.ContainerPrefab);
 		}
 		
 		_clickHandler = container.GetComponent<ClickObjectOwner>();
@@ -61,7 +61,7 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 		declineRootObj = container.transform.Find("DeclineRoot").gameObject;
 
 		float minScreenRatio = 1920f / 1080f;
-		float screenRatio = (float)Screen.width / (float)Screen.height;
+		float screenRatio = (float)Screen.width / Screen.height;
 		float invRatioSize = 1f - (screenRatio / minScreenRatio);
 		camera.rect = new Rect(0f, invRatioSize / 2f, 1f, 1f - invRatioSize);
 
@@ -691,18 +691,17 @@ public class ItansShoppe : World.Interfaces.IItansShoppe
 			Ittle.transform.position = startP + ((endP - startP) * timer.Percent);
 		}
 
-		var T = camera.transform;
-		var P = T.localPosition;
+		var cameraTransform = camera.transform;
+		var cameraPosition = cameraTransform.localPosition;
 		for (int i = 0; i < 8; i++)
 		{
-			var t = 1f - (i / 7f);
-			var D = UnityEngine.Random.insideUnitCircle.normalized * 0.4f * t;
-			var sP = P + new Vector3(D.x, D.y, 0f);
-			T.localPosition = sP;
+			var strength = 1f - (i / 7f);
+			var shake = UnityEngine.Random.insideUnitCircle.normalized * 0.4f * strength;
+			cameraTransform.localPosition = cameraPosition + new Vector3(shake.x, shake.y, 0f);
 			yield return null;
 		}
 		
-		T.localPosition = P;
+		cameraTransform.localPosition = cameraPosition;
 
 		Transform ps = Services.ParticleSystemManager.CreateParticleSystem("ItanCeilingDust");
 		ps.position = Ittle.transform.position;
