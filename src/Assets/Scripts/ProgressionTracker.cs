@@ -76,8 +76,8 @@ public class ProgressionTracker : MonoBehaviour, IWorldObject {
         new RoomVariable<bool>("TUTORIAL", 0, 2, 4, true)
     };
 
-    public static void ForceSetCurrentZone(string val) {
-        instance.currentZoneName = val;
+    public static void ForceSetCurrentZone(string zoneName) {
+        instance.currentZoneName = zoneName;
     }
 
     public void Start() { }

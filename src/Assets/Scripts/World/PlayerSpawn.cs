@@ -14,7 +14,7 @@ public class PlayerSpawn : World.Settings.PrefabListItem, World.Interfaces.IPlay
 	{
 		var tile = tilePosition.ToWorldPosition();
 		
-		var player = (Player)Object.Instantiate(_playerPrefab);
+		var player = Object.Instantiate(_playerPrefab);
 		var position = player.GetComponent<Position2D>();
 		position.Position = tile;
 

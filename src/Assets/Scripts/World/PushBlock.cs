@@ -229,7 +229,7 @@ public class PushBlock : World.Settings.PrefabListItem, IRoomObject
 		var rand = Random.Range(0f, 100f);
 		if(rand < _percentageOfHeartDrop)
 		{
-			var heart = (Heart)Object.Instantiate(_heartPrefab);
+			var heart = Object.Instantiate(_heartPrefab);
 
 			Vector3 offset = new Vector3(0.5f, -0.5f);
 
@@ -251,7 +251,7 @@ public class PushBlock : World.Settings.PrefabListItem, IRoomObject
 		}
 		else
 		{
-			Vector3 offset = (Vector3)direction.GetVectorFromDirection();
+			Vector3 offset = direction.GetVectorFromDirection();
 			offset.y = -offset.y;
 			Services.AudioManager.PlayOneShot(_pushSound, transform.position + new Vector3(0.5f, -0.5f, 0) + offset);
 		}
