@@ -69,16 +69,16 @@ internal class Coin : MonoBehaviour
 
         counter += Time.deltaTime;
 
-        var f = Misc.SmoothStep(counter / time);
-        Vector3 pos3 = Misc.QuadraticBezierCurve(SourcePosition, middleCtrl, coinPos, f);
+        var fraction = Misc.SmoothStep(counter / time);
+        Vector3 position = Misc.QuadraticBezierCurve(SourcePosition, middleCtrl, coinPos, fraction);
 
         var depthDif = Services.HUD.CoinDepth - SourcePosition.y;
 
-        pos3.z = SourcePosition.y - depthDif * f;
+        position.z = SourcePosition.y - depthDif * fraction;
 
-        transform.position = pos3;
+        transform.position = position;
 
-        transform.localScale = baseScale + Vector3.one * (f * 0.5f);
+        transform.localScale = baseScale + Vector3.one * (fraction * 0.5f);
 
         if (counter > time)
         {

@@ -25,7 +25,7 @@ public class IceMirror : MonoBehaviour, IRoomObjectTransitions
     private Position2D position2D;
 
     private Direction direction;
-    private World.TileType tileValue;
+    private World.TileType tileType;
 
     private float freezeTimer;
 
@@ -42,18 +42,18 @@ public class IceMirror : MonoBehaviour, IRoomObjectTransitions
     }
     private bool isRemoved;
 
-    public void Freeze(Vector2 position2D, Direction direction)
+    public void Freeze(Vector2 position, Direction direction)
     {
         this.position2D = this.gameObject.GetComponent<Position2D>();
-        this.Position = position2D;
+        this.Position = position;
         this.direction = direction;
 
         frozenCoroutine = Services.CoroutineManager.StartCoroutine(Frozen());
 
         spriteAnimation = Services.AnimationManager.CreateAnimation("IceMirror", transform);
 
-        var mirrorTileDesc = Core.Utility.Position.ToTilePosition(this.Position);
-        this.tileValue = Services.World.GetTileTypeAt(mirrorTileDesc);
+        var mirrorTile = Core.Utility.Position.ToTilePosition(this.Position);
+        this.tileType = Services.World.GetTileTypeAt(mirrorTile);
 
         Services.World.ActiveRoom.AddObject(this);
 
@@ -68,7 +68,7 @@ public class IceMirror : MonoBehaviour, IRoomObjectTransitions
         _bodyCollider.Tag = this;
 
         string dirString;
-        switch (tileValue)
+        switch (tileType)
         {
             case World.TileType.RightUp:
                 dirString = "RightUp";

@@ -151,7 +151,7 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
 	}
 
 	bool mouseDown;
-	private bool MouseInput(MouseMode mode, Vector2 P)
+	private bool MouseInput(MouseMode mode, Vector2 position)
 	{
 		if (mode == MouseMode.Left)
 		{
@@ -280,9 +280,9 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
 	private string GetTip()
 	{
 		// Boss check...
-		var s = GetBossString();
-		if (!string.IsNullOrEmpty(s))
-			return s;
+		var bossTip = GetBossString();
+		if (!string.IsNullOrEmpty(bossTip))
+			return bossTip;
 
 		string zone = ProgressionTracker.CurrentZone;
 		if (zone == "CASTLE" || zone == "MAINPATH" || zone == "EASTERN" || zone == "WESTERN" || zone == "SWAMP")

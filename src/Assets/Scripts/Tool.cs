@@ -14,7 +14,7 @@ public abstract class Tool : MonoBehaviour
 	private ICoroutineID			usingCoroutine;
     private ICoroutineID			cooldownCoroutine;
 
-    private float                   usedWeaponTime;
+    private float                   lastUseTime;
 
     // Status
     private bool        			isUnlocked;
@@ -27,7 +27,7 @@ public abstract class Tool : MonoBehaviour
     public bool IsReady  { get {return Cancelable; } }
     public bool InUse    { get { return (usingCoroutine != null);} }
     public bool IsUnlocked	{ get { return isUnlocked && !TemporaryBlock; } }
-    public bool Cancelable { get { return Time.realtimeSinceStartup - usedWeaponTime > CancelTime; } }
+    public bool Cancelable { get { return Time.realtimeSinceStartup - lastUseTime > CancelTime; } }
     public bool TemporaryBlock { get; set; }
 
     public bool Unlocked
@@ -80,7 +80,7 @@ public abstract class Tool : MonoBehaviour
 
     protected virtual void BeginUsing(Direction toolDirection)
     {
-        usedWeaponTime = Time.realtimeSinceStartup;
+        lastUseTime = Time.realtimeSinceStartup;
     }
 
     protected abstract System.Collections.IEnumerator GetUsingCoroutine(Direction toolDirection);

@@ -210,8 +210,8 @@ public class TeleportTarget : MonoBehaviour, IUpdatable, IRoomObjectTransitions
         Thaw();
         Despawn();
         Services.Player.SetActiveTeleportTarget(null);
-        Transform p = Services.ParticleSystemManager.CreateParticleSystem("EnemyMelt", transform);
-        Position2D.Set2DPosition(p, Position2D.Position + Constants.PushBlock.MeltOffset,Position2D.Position.y);
+        Transform meltEffect = Services.ParticleSystemManager.CreateParticleSystem("EnemyMelt", transform);
+        Position2D.Set2DPosition(meltEffect, Position2D.Position + Constants.PushBlock.MeltOffset,Position2D.Position.y);
         Services.AudioManager.PlayOneShot(_iceBreakSound, transform.position, AudioManager.AudioLayer.World);
         spriteAnimation.Play("Melt");
         spriteAnimation.Transform.localScale = new Vector3(0.76f, 0.88f, 1.0f);

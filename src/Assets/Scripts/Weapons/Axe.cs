@@ -118,16 +118,16 @@ class Axe : Projectile
 			sprite.Transform.localPosition = position;
 			
 			// Velocity.
-			Vector2 wPosition = transform.position;
+			Vector2 worldPosition = transform.position;
 			if (direction == Direction.Left || direction == Direction.Right)
 			{
-				wPosition += new Vector2(0f, velocity.y) * Constants.Elapsed;
+				worldPosition += new Vector2(0f, velocity.y) * Constants.Elapsed;
 			}
 			else
 			{
-				wPosition += new Vector2(velocity.x, 0f) * Constants.Elapsed;
+				worldPosition += new Vector2(velocity.x, 0f) * Constants.Elapsed;
 			}
-			transform.position = wPosition;
+			transform.position = worldPosition;
 			
 			// Shadow.
 			

@@ -12,7 +12,7 @@ class Beam : MonoBehaviour
 	[SerializeField]
 	MeshFilter _meshFilter;
 
-	private Vector2 vector;
+	private Vector2 direction;
 	private float maxLength;
 
 	private Vector3[] vertices = new Vector3[4];
@@ -115,13 +115,13 @@ class Beam : MonoBehaviour
 		_meshFilter.mesh.triangles = triangles;
 	}
 	
-	public void SetDirection(Vector2 vector)
+	public void SetDirection(Vector2 direction)
 	{
-		vector = vector.normalized;
+		direction = direction.normalized;
 		
-		_rotateObject.transform.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(vector.y, vector.x) * Mathf.Rad2Deg);
+		_rotateObject.transform.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 		
-		this.vector = vector;
+		this.direction = direction;
 	}
 
 	/// <summary>
@@ -129,9 +129,9 @@ class Beam : MonoBehaviour
 	/// </summary>
 	public void Tick()
 	{
-		if (IsActive == true && vector != Vector2.zero)
+		if (IsActive == true && direction != Vector2.zero)
 		{
-			SetActualLength(Services.CollisionManager.Beam(_meshFilter.transform.position, vector * maxLength, CollisionTags));
+			SetActualLength(Services.CollisionManager.Beam(_meshFilter.transform.position, direction * maxLength, CollisionTags));
 		}
 	}
 }
