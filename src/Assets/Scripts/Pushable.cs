@@ -32,7 +32,7 @@ public class Pushable : MonoBehaviour
         IsActivated = true;
         this.data = data;
 
-        container = Instantiate(_containerPrefab) as GameObject;
+        container = Instantiate(_containerPrefab);
         container.transform.parent = this.gameObject.transform;
         container.transform.position = new Vector3(tile.X, -tile.Y, 0.0f);
         Collider = container.transform.Find("Collider").GetComponent<RectCollider>();
@@ -260,13 +260,13 @@ public class Pushable : MonoBehaviour
         //Just in case we have a spike trap at our position, we should manually fire the callback.
         //It is necessary to remove the handler as the position hasn't updated yet.
         Collider.CollisionCallback -= Collided;
-        bool check = !CollisionManager.CanColliderBeHere(Collider, Collider.Position, true);
+        bool collides = !CollisionManager.CanColliderBeHere(Collider, Collider.Position, true);
         Collider.CollisionCallback += Collided;
 
         Collider.CollisionTags = colliderTags;
         Collider.CollidesWithTags = collidesWithTags;
 
-        if (check)
+        if (collides)
         {
             MeltedCallback();
         }

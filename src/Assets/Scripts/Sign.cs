@@ -118,7 +118,7 @@ class Sign : PrefabListItem, ISign, IUpdatable, IRoomObject, IRoomObjectTransiti
         shadowSprite.Transform.localScale = new Vector3(0.7274859f, 0.3702674f, 1f);
         shadowSprite.Alpha = 0.3f;
 
-        speechBubble = (SpeechBubble)Instantiate(_speechBubblePrefab);
+        speechBubble = Instantiate(_speechBubblePrefab);
         speechBubble.transform.parent = transform;
         isClose = false;
     }

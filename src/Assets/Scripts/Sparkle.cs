@@ -6,7 +6,7 @@ using Utility = Core.Utility;
 public class Sparkle : MonoBehaviour, IUpdatable {
     [SerializeField] private AudioSource[] _sparksSounds;
 
-    private const float Time = 0.33f;
+    private const float FlyTime = 0.33f;
 
     private UnityEngine.ParticleSystem particleEffect;
     private ISparkleObject objectToTrack = null;
@@ -95,8 +95,7 @@ public class Sparkle : MonoBehaviour, IUpdatable {
         this.particleEffect.Play();
 
         float counter = 0.0f;
-        const float time = Time;
-        while (counter < time) {
+        while (counter < FlyTime) {
             if (characterToTrack != null) {
                 if (characterToTrack.IsAlive == false)
                     break;
@@ -107,9 +106,9 @@ public class Sparkle : MonoBehaviour, IUpdatable {
             counter += Constants.Elapsed;
 
             if (this.objectToTrack != null)
-                this.transform.position = Utility.Misc.SmoothStep(this.startPosition, this.objectToTrack.SparklePosition, counter / time);
+                this.transform.position = Utility.Misc.SmoothStep(this.startPosition, this.objectToTrack.SparklePosition, counter / FlyTime);
             else
-                this.transform.position = Utility.Misc.SmoothStep(this.startPosition, this.endPosition, counter / time);
+                this.transform.position = Utility.Misc.SmoothStep(this.startPosition, this.endPosition, counter / FlyTime);
 
             Position2D.SetDepth(this.transform, Core.Constants.DepthOrder.Overlay);
 
