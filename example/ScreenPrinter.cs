@@ -360,7 +360,7 @@ internal static class ScreenPrinter
 			return;
 
 		World.RoomSetupData data = Services.World.ActiveRoomID.Data;
-		Core.Point room = Core.Utility.Position.ToTilePositionFromRoom(data.Index);
+		Core.Point roomCorner = Core.Utility.Position.ToTilePositionFromRoom(data.Index);
 		foreach (World.Interfaces.IStaticRoomObject staticObject in data.StaticObjects)
 		{
 			Component instance = (staticObject as World.Implementations.StaticRoomObject)?.Instance as Component;
@@ -369,8 +369,8 @@ internal static class ScreenPrinter
 				continue;
 			int reach = source.Radius + 1;
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "light {0} {1},{2} {3}, intensity {4:0.##}; red x100 of tiles {5}..{6}, {7}..{8}:",
-				staticObject.Type, room.X + source.X, room.Y + source.Y, source.IsActive ? "on" : "off", source.Intensity,
-				room.X + source.X - reach, room.X + source.X + reach, room.Y + source.Y - reach, room.Y + source.Y + reach));
+				staticObject.Type, roomCorner.X + source.X, roomCorner.Y + source.Y, source.IsActive ? "on" : "off", source.Intensity,
+				roomCorner.X + source.X - reach, roomCorner.X + source.X + reach, roomCorner.Y + source.Y - reach, roomCorner.Y + source.Y + reach));
 			for (int y = source.Y - reach; y <= source.Y + reach; y++)
 			{
 				List<string> row = new List<string>();
